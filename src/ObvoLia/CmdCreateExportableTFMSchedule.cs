@@ -1,0 +1,142 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Application = Autodesk.Revit.ApplicationServices.Application;
+
+using System.Collections.Generic;
+using System.Linq;
+using Execption = System.Exception;
+using Path = System.IO.Path;
+using Document = Autodesk.Revit.DB.Document;
+
+using TaxonomyCodeNamespace;
+using Autodesk.Revit.DB.Structure;
+using CommonUtils;
+using System.Windows.Threading;
+using System.Security.Cryptography;
+using Autodesk.Revit.DB.Visual;
+using static CommonUtils.ComponentUtils;
+using Transaction = Autodesk.Revit.DB.Transaction;
+using Autodesk.Revit.DB.Electrical;
+using static CommonUtils.StorageUtil;
+
+ 
+
+
+
+
+namespace ObvoLia
+{
+	/// <summary>
+	/// Builds an itemized multi-category schedule with the IFC GUID and code parameters, meant for
+	/// export.
+	/// </summary>
+	[Transaction(TransactionMode.Manual)]
+	public class CmdCreateExportableTFMSchedule : IExternalCommand
+	{
+
+		 public Result Execute(ExternalCommandData commandData, ref string message,
+			ElementSet elements)
+		{
+			Document doc = commandData.Application.ActiveUIDocument.Document;
+			if (doc.IsFamilyDocument)
+			{                // 当前文档是族
+				return Result.Succeeded;
+			}
+
+			ViewSchedule viewSchedule = null;
+			using (TransactionGroup transactionGroup = new TransactionGroup(doc, "OBVIVEX.AT Plugin"))
+			{
+				transactionGroup.Start();
+				IfcSharedParameters storageInitializer = new IfcSharedParameters(doc);
+				storageInitializer.CreateExtendedParameters();
+				using (Transaction trans = new Transaction(doc, "Create Model Schedule"))
+				{
+					trans.Start();
+					viewSchedule = GenerateModelBuildingSchedule(doc);
+					trans.Commit();
+				}
+
+				transactionGroup.Assimilate();
+			}
+
+
+			if (viewSchedule != null)
+			{
+				TaskDialog.Show("Created Schedule", "Click OK to open created schedule: " + viewSchedule.Name + "\n");
+			}
+			else
+			{
+				TaskDialog.Show("Created Schedule", "Something went wrong");
+			}
+
+
+			return Result.Succeeded;
+		}
+
+
+
+
+
+		private ViewSchedule GenerateModelBuildingSchedule(Document doc)
+		{
+			List<ElementId> parameterIdsToAdd = new List<ElementId>();
+			// IFC_GUID is added first so it becomes the first column.
+			parameterIdsToAdd.Add(new ElementId(BuiltInParameter.IFC_GUID));
+
+
+			ElementId itemParameterId = ElementId.InvalidElementId;
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid01, out ElementId parameterIdTempId)) parameterIdsToAdd.Add(parameterIdTempId);
+			// Guid04 is the field the filter below tests.
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid04, out ElementId parameterId))
+			{
+				parameterIdsToAdd.Add(parameterId);
+				itemParameterId = parameterId;
+			}
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid05, out ElementId parameterIdBaumethode)) parameterIdsToAdd.Add(parameterIdBaumethode);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid06, out ElementId parameterIdMaterialKennwert)) parameterIdsToAdd.Add(parameterIdMaterialKennwert);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid08, out ElementId parameterIdMaterial)) parameterIdsToAdd.Add(parameterIdMaterial);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid07, out ElementId parameterIdEinheit)) parameterIdsToAdd.Add(parameterIdEinheit);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid09, out ElementId parameterIdMenge)) parameterIdsToAdd.Add(parameterIdMenge);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid10, out ElementId parameterIdZusatz)) parameterIdsToAdd.Add(parameterIdZusatz);
+			ViewSchedule viewModelSchedule = ViewSchedule.CreateSchedule(doc, ElementId.InvalidElementId);
+			var avaliableParameters = viewModelSchedule.Definition.GetSchedulableFields().Select(x => x.ParameterId);
+
+			ScheduleFieldId itemParameterScheduleFieldId=null;
+			foreach (ElementId item in parameterIdsToAdd)
+			{
+
+				// Unlike the other schedule, there is no fallback to type fields; a failing
+				// AddField throws out of the transaction.
+				if (!avaliableParameters.Contains(item)) continue;
+				ScheduleField schedulefield = viewModelSchedule.Definition.AddField(ScheduleFieldType.Instance, item);
+				 
+				if(item== itemParameterId) itemParameterScheduleFieldId = schedulefield.FieldId;
+			}
+
+			// The filter is NotEqual with no value set and depends on Guid04 being present; the
+			// field id stays null otherwise.
+			ScheduleFilter sf = new ScheduleFilter
+			{
+				FilterType = ScheduleFilterType.NotEqual,
+				FieldId = itemParameterScheduleFieldId
+			};
+
+			try
+			{
+				// A duplicate name makes the setter throw, and the generated name is then kept.
+				viewModelSchedule.Name = "Base Components";
+			}
+			catch
+			{ }
+
+			// Itemized so each element keeps its own row, with its own IFC GUID.
+			viewModelSchedule.Definition.IsItemized = true;
+			viewModelSchedule.Definition.AddFilter(sf);
+			return viewModelSchedule;
+		}
+	}
+}

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Application = Autodesk.Revit.ApplicationServices.Application;
+
+
+namespace ObvoLia
+{
+
+	/// <summary>
+	/// Opens a help file from the application folder under the user's Documents folder.
+	/// </summary>
+	[Transaction(TransactionMode.Manual)]
+	public class CmdRLOM : IExternalCommand
+	{
+		public Result Execute(
+			ExternalCommandData commandData,
+			ref string message,
+			ElementSet elements)
+		{
+			string dirOur = System.Environment.GetFolderPath(
+				Environment.SpecialFolder.Personal);
+
+			dirOur = Path.Combine(dirOur,
+				CodeTrackerUtils.AppFolder);
+
+			string path = dirOur + @"\RevitLookup.chm";
+
+			// A missing file only shows its expected path and still returns Succeeded.
+			if (!File.Exists(path))
+			{
+				MessageBox.Show(path, "File Not Found");
+				return Result.Succeeded;
+			}
+
+			// Process.Start opens the file with the shell's default viewer for .chm files.
+			System.Diagnostics.Process.Start(path);
+
+			return Result.Succeeded;
+
+		}
+	}
+}

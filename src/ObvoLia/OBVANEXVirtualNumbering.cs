@@ -1,0 +1,683 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using OBVANEXShared;
+
+namespace ObvoLia
+{
+    /// <summary>
+    /// Keeps one cache per numbering field, mapping each group key to the numbers used in it. A new
+    /// number is chosen against these caches, so a Get call should run before the matching Set call
+    /// on the same instance.
+    /// </summary>
+    internal class OBVANEXVirtualNumbering
+    {
+        private CodeTrackerStorageEx Settings { get; set; }
+        private LocalStorageEx Storage = new LocalStorageEx();
+        private Dictionary<string, List<int>> AutoRefPriSysNo1 { get; set; } = new Dictionary<string, List<int>>();
+        private Dictionary<string, List<int>> AutoRefPriSysNo2 { get; set; } = new Dictionary<string, List<int>>();
+        private Dictionary<string, List<int>> AutoRefCompTypeNo1 { get; set; } = new Dictionary<string, List<int>>();
+        private Dictionary<string, List<int>> AutoRefCompTypeNo2 { get; set; } = new Dictionary<string, List<int>>();
+        private Dictionary<string, List<int>> AutoRefCompOccNo { get; set; } = new Dictionary<string, List<int>>();
+        public OBVANEXVirtualNumbering(Document doc, CodeTrackerStorageEx settings)
+        {
+            Settings = settings;
+        }
+        /// <summary>
+        /// For each field on Auto, this drops the cached numbers of every group the items belong
+        /// to. It clears values that are not locked, while locked values stay in place.
+        /// </summary>
+        public void ResetAllCache(IEnumerable<CodeStructure> items)
+        {
+            foreach (CodeStructure t in items)
+            {
+                if (Settings.IdRefPriSysNo1.Name == CodeTrackerUtils._Auto)
+                {
+                    // The key is removed for the whole group, which also forgets numbers used by
+                    // items of that group that are not passed in.
+                    if (AutoRefPriSysNo1.ContainsKey(t.GroupRefPriSysNo1))
+                        AutoRefPriSysNo1.Remove(t.GroupRefPriSysNo1);
+                    if (t.ParameterStatus.RefPriSysNo1Locked == false)
+                        t.RefPriSysNo1 = string.Empty;
+                }
+                if (Settings.IdRefPriSysNo2.Name == CodeTrackerUtils._Auto)
+                {
+                    if (AutoRefPriSysNo2.ContainsKey(t.GroupRefPriSysNo2))
+                        AutoRefPriSysNo2.Remove(t.GroupRefPriSysNo2);
+                    if (t.ParameterStatus.RefPriSysNo2Locked == false)
+                    {
+                        t.RefPriSysNo2 = string.Empty;
+                        // The system's copy is cleared as well, so members reading the system
+                        // value do not bring the old number back.
+                        t.System.RefPriSysNo2 = string.Empty;
+                    }
+                }
+                if (Settings.IdRefCompOccNo.Name == CodeTrackerUtils._Auto)
+                {
+                    if (AutoRefCompOccNo.ContainsKey(t.GroupRefCompOccNo))
+                        AutoRefCompOccNo.Remove(t.GroupRefCompOccNo);
+                    if (t.ParameterStatus.RefCompOccNoLocked == false)
+                        t.RefCompOccNo = string.Empty;
+                }
+                if (Settings.IdRefCompTypeNo1.Name == CodeTrackerUtils._Auto)
+                {
+                    if (AutoRefCompTypeNo1.ContainsKey(t.GroupRefCompTypeNo1))
+                        AutoRefCompTypeNo1.Remove(t.GroupRefCompTypeNo1);
+                    if (t.ParameterStatus.RefCompTypeNo1Locked == false)
+                        t.RefCompTypeNo1 = string.Empty;
+                }
+                if (Settings.IdRefCompTypeNo2.Name == CodeTrackerUtils._Auto)
+                {
+                    if (AutoRefCompTypeNo2.ContainsKey(t.GroupRefCompTypeNo2))
+                        AutoRefCompTypeNo2.Remove(t.GroupRefCompTypeNo2);
+                    if (t.ParameterStatus.RefCompTypeNo2Locked == false)
+                        t.RefCompTypeNo2 = string.Empty;
+                }
+            }
+        }
+        /// <summary>
+        /// Same as ResetAllCache but for one field, and it applies whether or not that field is on
+        /// Auto.
+        /// </summary>
+        public void ResetPropertyIdCache(IEnumerable<CodeStructure> items, PropertyId propertyId)
+        {
+            foreach (CodeStructure t in items)
+            {
+                if (propertyId == PropertyId.RefPriSysNo1)
+                {
+                    if (AutoRefPriSysNo1.ContainsKey(t.GroupRefPriSysNo1))
+                        AutoRefPriSysNo1.Remove(t.GroupRefPriSysNo1);
+                    if (t.ParameterStatus.RefPriSysNo1Locked == false)
+                        t.RefPriSysNo1 = string.Empty;
+                }
+                if (propertyId == PropertyId.RefPriSysNo2)
+                {
+                    if (AutoRefPriSysNo2.ContainsKey(t.GroupRefPriSysNo2))
+                        AutoRefPriSysNo2.Remove(t.GroupRefPriSysNo2);
+                    if (t.ParameterStatus.RefPriSysNo2Locked == false)
+                    {
+                        t.RefPriSysNo2 = string.Empty;
+                        t.System.RefPriSysNo2 = string.Empty;
+                    }
+                }
+                if (propertyId == PropertyId.RefCompOccNo)
+                {
+                    if (AutoRefCompOccNo.ContainsKey(t.GroupRefCompOccNo))
+                        AutoRefCompOccNo.Remove(t.GroupRefCompOccNo);
+                    if (t.ParameterStatus.RefCompOccNoLocked == false)
+                        t.RefCompOccNo = string.Empty;
+                }
+                if (propertyId == PropertyId.RefCompTypeNo1)
+                {
+                    if (AutoRefCompTypeNo1.ContainsKey(t.GroupRefCompTypeNo1))
+                        AutoRefCompTypeNo1.Remove(t.GroupRefCompTypeNo1);
+                    if (t.ParameterStatus.RefCompTypeNo1Locked == false)
+                        t.RefCompTypeNo1 = string.Empty;
+                }
+                if (propertyId == PropertyId.RefCompTypeNo2)
+                {
+                    if (AutoRefCompTypeNo2.ContainsKey(t.GroupRefCompTypeNo2))
+                        AutoRefCompTypeNo2.Remove(t.GroupRefCompTypeNo2);
+                    if (t.ParameterStatus.RefCompTypeNo2Locked == false)
+                        t.RefCompTypeNo2 = string.Empty;
+                }
+            }
+        }
+        /// <summary>
+        /// An item's group value and settings change only when GetGroupingValues succeeds.
+        /// Otherwise the previous grouping stays.
+        /// </summary>
+        public void SetGroupingValue(IEnumerable<CodeStructure> items, CodeTrackerStorageEx settings, PropertyId propertyId)
+        {
+            for (int i = 0; i < items.Count(); i++)
+            {
+                var item = items.ElementAt(i);
+                if (propertyId == PropertyId.RefPriSysNo1)
+                {
+                    if (CodeTrackerUtils.GetGroupingValues(item, settings.IdGroupByRefPriSysNo1X, out string result))
+                    {
+                        items.ElementAt(i).GroupByRefPriSysNo1 = result;
+                        items.ElementAt(i).Settings = settings;
+                    }
+                }
+                else if (propertyId == PropertyId.RefPriSysNo2)
+                {
+                    if (CodeTrackerUtils.GetGroupingValues(item, settings.IdGroupByRefPriSysNo2X, out string result))
+                    {
+                        items.ElementAt(i).GroupByRefPriSysNo2 = result;
+                        items.ElementAt(i).Settings = settings;
+                    }
+                }
+                else if (propertyId == PropertyId.RefCompOccNo)
+                {
+                    if (CodeTrackerUtils.GetGroupingValues(item, settings.IdGroupByRefCompOccNoX, out string result))
+                    {
+                        items.ElementAt(i).GroupByRefCompOccNo = result;
+                        items.ElementAt(i).Settings = settings;
+                    }
+                }
+                else if (propertyId == PropertyId.RefCompTypeNo1)
+                {
+                    if (CodeTrackerUtils.GetGroupingValues(item, settings.IdGroupByRefCompTypeNo1X, out string result))
+                    {
+                        items.ElementAt(i).GroupByRefCompTypeNo1 = result;
+                        items.ElementAt(i).Settings = settings;
+                    }
+                }
+                else if (propertyId == PropertyId.RefCompTypeNo2)
+                {
+                    if (CodeTrackerUtils.GetGroupingValues(item, settings.IdGroupByRefCompTypeNo2X, out string result))
+                    {
+                        items.ElementAt(i).GroupByRefCompTypeNo2 = result;
+                        items.ElementAt(i).Settings = settings;
+                    }
+                }
+            }
+        }
+        #region Entrypoints
+        /// <summary>
+        /// Returns at the first step that fails. The Get calls fill the caches with numbers already
+        /// in use, and the matching Set calls then number only what is still empty.
+        /// </summary>
+        public bool GetSystemNumbering(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            if (!GetAutoRefPriSysNo1(Items, resetAuto))
+                return false;
+            if (!GetAutoRefPriSysNo2(Items, resetAuto))
+                return false;
+            return true;
+        }
+        public bool SetSystemNumbering(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            if (!SetAutoRefPriSysNo1(Items, resetAuto))
+                return false;
+            if (!SetAutoRefPriSysNo2(Items, resetAuto))
+                return false;
+            return true;
+        }
+        public bool GetComponentNumbering(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            if (!GetAutoRefCompOccNo(Items, resetAuto))
+                return false;
+            if (!GetAutoRefCompTypeNo1(Items, resetAuto))
+                return false;
+            if (!GetAutoRefCompTypeNo2(Items, resetAuto))
+                return false;
+            return true;
+        }
+        /// <summary>
+        /// This runs the RefCompTypeNo1 step first and then the RefCompTypeNo2 step. It stops at
+        /// the first step that fails.
+        /// </summary>
+        public bool SetComponentNumbering(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            if (!SetAutoRefCompTypeNo1(Items, resetAuto))
+                return false;
+            if (!SetAutoRefCompTypeNo2(Items, resetAuto))
+                return false;
+            return true;
+        }
+        #endregion Entrypoints
+
+        #region Get/Set new autonumbers
+        public bool SetAutoRefPriSysNo1(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            if (Settings.IdRefPriSysNo1.Name != CodeTrackerUtils._Auto)
+            {
+                return true;
+            }
+
+            // make a of list of groups - {System}
+            var groups = Items
+                .Where(t => string.IsNullOrEmpty(t.RefPriSysClass) == false)
+                .Where(t => string.IsNullOrEmpty(t.RefPriSysNo1))
+                .GroupBy(t => t.GroupRefPriSysNo1);
+            if (Settings.ItemizeRefPriSysNo1 == false)
+            {
+                groups.OrderBy(t => t.Count());
+            }
+
+            return SetNumbering(groups, resetAuto, AutoRefPriSysNo1, Settings.ItemizeRefPriSysNo1, Settings.StartInRefPriSysNo1, "SysNo1", Settings.DigitsRefPriSysNo1, SharedParamUtil.GuidRefPriSysNo1, PropertyId.RefPriSysNo1);
+        }
+        public bool SetAutoRefPriSysNo2(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            if (Settings.IdRefPriSysNo2.Name != CodeTrackerUtils._Auto)
+            {
+                return true;
+            }
+
+            // make a of list of groups - {System}
+            var groups = Items
+                .Where(t => string.IsNullOrEmpty(t.RefPriSysClass) == false)
+                .Where(t => string.IsNullOrEmpty(t.RefPriSysNo2))
+                .GroupBy(t => t.GroupRefPriSysNo2);
+            if (Settings.ItemizeRefPriSysNo2 == false)
+            {
+                groups.OrderBy(t => t.Count());
+            }
+            return SetNumbering(groups, resetAuto, AutoRefPriSysNo2, Settings.ItemizeRefPriSysNo2, Settings.StartInRefPriSysNo2, "SysNo2", Settings.DigitsRefPriSysNo2, SharedParamUtil.GuidRefPriSysNo2, PropertyId.RefPriSysNo2);
+        }
+        public bool SetAutoRefCompTypeNo1(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            if (Settings.IdRefCompTypeNo1.Name != CodeTrackerUtils._Auto)
+            {
+                return true;
+            }
+
+            // make a of list of groups - {Mark}
+            var groups = Items
+                .Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
+                .Where(t => string.IsNullOrEmpty(t.RefCompTypeNo1))
+                .GroupBy(t => t.GroupRefCompTypeNo1);
+
+            if (Settings.ItemizeRefCompTypeNo1 == false)
+            {
+                groups.OrderByDescending(t => t.Count());
+            }
+            return SetNumbering(groups, resetAuto, AutoRefCompTypeNo1, Settings.ItemizeRefCompTypeNo1, Settings.StartInRefCompTypeNo1, "CompNo1", Settings.DigitsRefCompTypeNo1, SharedParamUtil.GuidRefCompTypeNo1, PropertyId.RefCompTypeNo1);
+        }
+        public bool SetAutoRefCompTypeNo2(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            if (Settings.IdRefCompTypeNo2.Name != CodeTrackerUtils._Auto)
+            {
+                return true;
+            }
+
+            // make a of list of groups - {Mark}
+            var groups = Items
+                .Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
+                .Where(t => string.IsNullOrEmpty(t.RefCompTypeNo2))
+                .Where(t => t.ParameterStatus.RefCompTypeNo1Locked == false)
+                .GroupBy(t => t.GroupRefCompTypeNo2);
+
+            if (Settings.ItemizeRefCompTypeNo2 == false)
+            {
+                groups.OrderBy(t => t.Count());
+            }
+            return SetNumbering(groups, resetAuto, AutoRefCompTypeNo2, Settings.ItemizeRefCompTypeNo2, Settings.StartInRefCompTypeNo2, "CompNo2", Settings.DigitsRefCompTypeNo2, SharedParamUtil.GuidRefCompTypeNo2, PropertyId.RefCompTypeNo2);
+        }
+        public bool SetAutoRefCompOccNo(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            if (Settings.IdRefCompOccNo.Name != CodeTrackerUtils._Auto)
+            {
+                return true;
+            }
+
+            var So = Items
+                .Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
+                .Where(t => string.IsNullOrEmpty(t.RefCompOccNo))
+                .GroupBy(t => t.GroupRefCompOccNo);
+
+            if (Settings.ItemizeRefCompOccNo == false)
+            {
+                So.OrderBy(t => t.Count());
+            }
+            return SetNumbering(So, resetAuto, AutoRefCompOccNo, Settings.ItemizeRefCompOccNo, Settings.StartInRefCompOccNo, "CompOcc", Settings.DigitsRefCompOccNo, SharedParamUtil.GuidRefCompOccNo, PropertyId.RefCompOccNo);
+        }
+
+
+        #endregion Get/Set new autonumbers
+
+        #region Get existing autonumber
+        public bool GetAutoRefPriSysNo1(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            // Overridden values are cached first, even when this field is not on Auto, so
+            // automatic numbering skips numbers that were entered by hand.
+            var So = Items.Where(t => string.IsNullOrEmpty(t.RefPriSysClass) == false)
+                .Where(t => t.SystemIsOverriden);
+
+            for (int i = 0; i < So.Count(); i++)
+            {
+                if (int.TryParse(So.ElementAt(i).RefPriSysNo1, out int n))
+                    CacheNewNumber(n, So.ElementAt(i).GroupRefPriSysNo1, AutoRefPriSysNo1);
+            }
+
+            if (Settings.IdRefPriSysNo1.Name != CodeTrackerUtils._Auto)
+            {
+                return true;
+            }
+
+            // With reset on, stored numbers are not read back. Every unlocked, empty item then
+            // gets a new number in the Set step.
+            if (resetAuto == true)
+            {
+                return true;
+            }
+
+            var si = Items
+                .Where(t => string.IsNullOrEmpty(t.RefPriSysClass) == false)
+                .Where(t => string.IsNullOrEmpty(t.RefPriSysNo1))
+                .Where(t => t.SystemIsOverriden == false)
+                .ToList();
+
+            for (int i = 0; i < si.Count(); i++)
+            {
+                // The value is cleared first, so an item without a matching stored entry stays
+                // empty and is picked up by SetAutoRefPriSysNo1.
+                si.ElementAt(i).RefPriSysNo1 = "";
+                if (Storage.Get(si.ElementAt(i).Element, "SysNo1", out string value))
+                {
+                    // Members take their system's number instead of their own stored one, and that
+                    // number is not added to the cache here.
+                    if (si.ElementAt(i).IsMember == true)
+                    {
+                        si.ElementAt(i).RefPriSysNo1 = si.ElementAt(i).System.RefPriSysNo1;
+                        continue;
+                    }
+
+                    si.ElementAt(i).RefPriSysNo1 = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefPriSysNo1, si.ElementAt(i).GroupRefPriSysNo1, Settings.DigitsRefPriSysNo1, resetAuto, AutoRefPriSysNo1);
+                }
+            }
+            return true;
+        }
+        public bool GetAutoRefPriSysNo2(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            var So = Items.Where(t => string.IsNullOrEmpty(t.RefPriSysClass) == false)
+                .Where(t => t.SystemIsOverriden);
+
+            for (int i = 0; i < So.Count(); i++)
+            {
+                if (int.TryParse(So.ElementAt(i).RefPriSysNo2, out int n))
+                    CacheNewNumber(n, So.ElementAt(i).GroupRefPriSysNo2, AutoRefPriSysNo2);
+            }
+
+            if (Settings.IdRefPriSysNo2.Name != CodeTrackerUtils._Auto)
+            {
+                return true;
+            }
+
+            if (resetAuto == true)
+            {
+                return true;
+            }
+
+            var si = Items
+                .Where(t => string.IsNullOrEmpty(t.RefPriSysClass) == false)
+                .Where(t => string.IsNullOrEmpty(t.RefPriSysNo2))
+                .Where(t => t.SystemIsOverriden == false)
+                .ToList();
+
+            for (int i = 0; i < si.Count(); i++)
+            {
+                si.ElementAt(i).RefPriSysNo2 = "";
+                if (Storage.Get(si.ElementAt(i).Element, "SysNo2", out string value))
+                {
+                    si.ElementAt(i).RefPriSysNo2 = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefPriSysNo2, si.ElementAt(i).GroupRefPriSysNo2, Settings.DigitsRefPriSysNo2, resetAuto, AutoRefPriSysNo2);
+                }
+            }
+            return true;
+        }
+        public bool GetAutoRefCompTypeNo1(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            var So = Items.Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
+                .Where(t => t.ComponentTypeIsOverriden);
+
+            for (int i = 0; i < So.Count(); i++)
+            {
+                if (int.TryParse(So.ElementAt(i).RefCompTypeNo1, out int n))
+                    CacheNewNumber(n, So.ElementAt(i).GroupRefCompTypeNo1, AutoRefCompTypeNo1);
+            }
+
+            if (Settings.IdRefCompTypeNo1.Name != CodeTrackerUtils._Auto)
+            {
+                return true;
+            }
+
+            if (resetAuto == true)
+            {
+                return true;
+            }
+
+            var si = Items
+                .Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
+                .Where(t => string.IsNullOrEmpty(t.RefCompTypeNo1))
+                .Where(t => t.ComponentTypeIsOverriden == false)
+                .ToList();
+
+            for (int i = 0; i < si.Count(); i++)
+            {
+                si.ElementAt(i).RefCompTypeNo1 = "";
+                if (Storage.Get(si.ElementAt(i).Element, "CompNo1", out string value))
+                {
+                    si.ElementAt(i).RefCompTypeNo1 = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefCompTypeNo1, si.ElementAt(i).GroupRefCompTypeNo1, Settings.DigitsRefCompTypeNo1, resetAuto, AutoRefCompTypeNo1);
+                }
+            }
+            return true;
+        }
+        public bool GetAutoRefCompTypeNo2(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            var So = Items.Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
+                .Where(t => t.ComponentTypeIsOverriden);
+
+            for (int i = 0; i < So.Count(); i++)
+            {
+                if (int.TryParse(So.ElementAt(i).RefCompTypeNo2, out int n))
+                    CacheNewNumber(n, So.ElementAt(i).GroupRefCompTypeNo2, AutoRefCompTypeNo2);
+            }
+
+            if (Settings.IdRefCompTypeNo2.Name != CodeTrackerUtils._Auto)
+            {
+                return true;
+            }
+
+            if (resetAuto == true)
+            {
+                return true;
+            }
+
+            var si = Items
+                .Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
+                .Where(t => string.IsNullOrEmpty(t.RefCompTypeNo2))
+                .Where(t => t.ParameterStatus.RefCompTypeNo1Locked == false)
+                .Where(t => t.ComponentTypeIsOverriden == false)
+                .ToList();
+
+            for (int i = 0; i < si.Count(); i++)
+            {
+                si.ElementAt(i).RefCompTypeNo2 = "";
+                if (Storage.Get(si.ElementAt(i).Element, "CompNo2", out string value))
+                {
+                    si.ElementAt(i).RefCompTypeNo2 = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefCompTypeNo2, si.ElementAt(i).GroupRefCompTypeNo2, Settings.DigitsRefCompTypeNo2, resetAuto, AutoRefCompTypeNo2);
+                }
+            }
+            return true;
+        }
+        public bool GetAutoRefCompOccNo(IEnumerable<CodeStructure> Items, bool resetAuto)
+        {
+            var So = Items.Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
+                .Where(t => t.ComponentInstIsOverriden);
+
+            for (int i = 0; i < So.Count(); i++)
+            {
+                if (int.TryParse(So.ElementAt(i).RefCompOccNo, out int n))
+                    CacheNewNumber(n, So.ElementAt(i).GroupRefCompOccNo, AutoRefCompOccNo);
+            }
+
+            if (Settings.IdRefCompOccNo.Name != CodeTrackerUtils._Auto)
+            {
+                return true;
+            }
+
+            if (resetAuto == true)
+            {
+                return true;
+            }
+
+            // Unlike the other Get methods, this selection does not require an empty value. Every
+            // non-overridden component is cleared and then refilled from storage, or left empty.
+            var si = Items
+                .Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
+                .Where(t => t.ComponentInstIsOverriden == false);
+
+            for (int i = 0; i < si.Count(); i++)
+            {
+                si.ElementAt(i).RefCompOccNo = "";
+                if (Storage.Get(si.ElementAt(i).Element, "CompOcc", out string value))
+                {
+                    si.ElementAt(i).RefCompOccNo = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefCompOccNo, si.ElementAt(i).GroupRefCompOccNo, Settings.DigitsRefCompOccNo, resetAuto, AutoRefCompOccNo);
+                }
+            }
+            return true;
+        }
+        #endregion Get existing autonumber
+
+
+        #region Private Helpers
+        private bool SetNumbering(IEnumerable<IGrouping<string, CodeStructure>> groups, bool reset, Dictionary<string, List<int>> cache, bool itemized, int startDefault, string fieldNameEx, int padding, Guid guidParam, PropertyId propertyId)
+        {
+            // write or overwrite elements
+            int start = startDefault;
+            // Groups are walked from last to first. The number reached after one group carries
+            // into the next whenever neither branch below resets it, which happens when reset is
+            // true and the group has no cache entry.
+            for (int j = groups.Count() - 1; j >= 0; j--)
+            {
+                IGrouping<string, CodeStructure> grping = groups.ElementAt(j);
+                // This is recomputed for every group, so numbers given to earlier groups in this
+                // loop count as used. Numbers from every group are pooled, so a fresh group starts
+                // above all of them. Example: cache {A:[3], B:[5]} gives MAX 6.
+                IEnumerable<int> usedNumbers = cache.SelectMany(t => t.Value).Distinct();
+                int MAX = start;
+                // With an empty cache, MAX stays at the current start value.
+                if (usedNumbers.Any()) { MAX = usedNumbers.Max() + 1; }
+
+                // pre-populate the numbers here  
+                if (cache.ContainsKey(grping.Key))
+                {
+                    // A group already in the cache continues from its own highest number. When not
+                    // itemized, the whole group shares that number, e.g. A:[3] gives 3 to every
+                    // element. When itemized, numbering continues after it, e.g. A:[3] gives 4, 5,
+                    // 6.
+                    start = (itemized == false) ? cache[grping.Key].Max() : cache[grping.Key].Max() + 1;
+                }
+                else if (reset == false)
+                {
+                    // A new group that is itemized restarts from the configured start, because
+                    // itemized numbers are only unique within a group. A new group that is not
+                    // itemized takes the next number after everything in the cache.
+                    start = (itemized == true) ? startDefault : MAX;
+                }
+
+                // assign the rest a number
+                for (int k = 0; k < grping.Count(); k++)
+                {
+                    // Stored as "groupKey:number". GetExistingNumber compares the part before ':'
+                    // with the element's current group, so moving an element to another group
+                    // drops its old number.
+                    string groupKey = grping.Key + ":" + start.ToString();
+                    // Zero padding only widens the value. A number with more digits than the
+                    // padding is written in full.
+                    string value = start.ToString().PadLeft(padding, '0');
+
+                    SetNumber(grping.ElementAt(k), propertyId, value);
+                    // The number is cached even when the element cannot be written below. This
+                    // keeps later groups from reusing it during this run.
+                    CacheNewNumber(start, grping.Key, cache);
+
+                    // Only elements that pass this check get the storage entry and the shared
+                    // parameter. Others keep the value only on the in-memory item.
+                    if (SharedParameterFactory.ElementIsAvailable(grping.ElementAt(k).Element, out string _))
+                    {
+                        Storage.Set(grping.ElementAt(k).Element, fieldNameEx, groupKey);
+                        var paraEx = grping.ElementAt(k).Element.get_Parameter(guidParam);
+                        SharedParameterFactory.SetStringParameter(value, paraEx, false);
+                        if (itemized == true)
+                        {
+                            // The counter advances only after a successful write. An element that
+                            // fails the check shares its number with the next element in the
+                            // group.
+                            start += 1;
+                        }
+                    }
+                }
+                // Itemized groups restart at the configured start. Groups that are not itemized
+                // move one past the number they used, so the next group gets a different number.
+                start = (itemized == true) ? startDefault : start + 1;
+            }
+            return true;
+        }
+        private void SetNumber(CodeStructure item, PropertyId propId, string number)
+        {
+            if (propId == PropertyId.RefPriSysNo1)
+            {
+                item.RefPriSysNo1 = number;
+            }
+            else if (propId == PropertyId.RefPriSysNo2)
+            {
+                item.RefPriSysNo2 = number;
+            }
+            else if (propId == PropertyId.RefCompOccNo)
+            {
+                item.RefCompOccNo = number;
+            }
+            else if (propId == PropertyId.RefCompTypeNo1)
+            {
+                item.RefCompTypeNo1 = number;
+            }
+            else if (propId == PropertyId.RefCompTypeNo2)
+            {
+                item.RefCompTypeNo2 = number;
+            }
+        }
+        private bool UseExistingValue(bool reset, string groupKey, string value)
+        {
+            if (reset)
+                return false;
+            // An ordinal, case-sensitive match. Any difference in the key means the stored number
+            // is not reused.
+            return groupKey.Equals(value);
+        }
+        private string GetExistingNumber(Element e, string value, Guid paramGuid, string groupKey, int padding, bool reset, Dictionary<string, List<int>> cache)
+        {
+            string tv = "";
+
+            // The stored value is expected as "groupKey:number". Only the key part, f[0], is
+            // compared. A value with no ':' is compared whole.
+            var f = value.Split(':');
+
+            // The parameter value is reused only when its stored key matches the current group and
+            // reset is off. Otherwise an empty string is returned and the element is numbered
+            // afresh by SetNumbering.
+            if (UseExistingValue(reset, groupKey, f[0]) && CodeTrackerUtils.GetNonEmptyParameterString(e.get_Parameter(paramGuid), out string p))
+            {
+                // Leading zeros are removed before parsing, so "007" becomes 7. A value made only
+                // of zeros becomes empty, fails to parse and yields an empty string.
+                p = p.TrimStart('0');
+                if (int.TryParse(p, out int n))
+                {
+                    tv = n.ToString().PadLeft(padding, '0');
+                    // found existing instance of a valid number - so add the key
+                    if (cache.ContainsKey(groupKey))
+                    {
+                        // The number is added without a duplicate check. Repeats only matter to
+                        // Max(), so they give the same result.
+                        cache[groupKey].Add(n);
+                    }
+                    else
+                    {
+                        cache.Add(groupKey, new List<int> { n });
+                    }
+                }
+            }
+            return tv;
+        }
+        private void CacheNewNumber(int n, string groupKey, Dictionary<string, List<int>> cache)
+        {
+            if (cache.ContainsKey(groupKey))
+            {
+                // Numbers are kept unique per group. Many elements of a group that is not itemized
+                // then add only one entry.
+                if (cache[groupKey].Contains(n) == false)
+                    cache[groupKey].Add(n);
+            }
+            else
+            {
+                cache.Add(groupKey, new List<int> { n });
+            }
+        }
+        #endregion Private
+    }
+}

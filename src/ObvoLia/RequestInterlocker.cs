@@ -1,0 +1,25 @@
+using System.Threading;
+
+namespace ObvoLia
+{
+    public class RequestInterlocker
+    {
+        int storedRequest = 0;
+
+        /// <summary>
+        /// Reads the pending request and resets it to 0 in one atomic step, so each request is
+        /// taken once.
+        /// </summary>
+        public RequestId Take()
+        {
+            return (RequestId)Interlocked.Exchange(ref storedRequest,
+                0);
+        }
+
+        public void Make(RequestId request)
+        {
+            // Overwrites any untaken request rather than queuing it.
+            Interlocked.Exchange(ref storedRequest, (int)request);
+        }
+    }
+}

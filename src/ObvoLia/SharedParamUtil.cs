@@ -1,0 +1,1069 @@
+extern alias trans;
+
+using Autodesk.Revit.DB;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using trans::System.Diagnostics;
+using Point = System.Drawing.Point;
+using Autodesk.Revit.DB.ExtensibleStorage;
+using ObvoLia.Source.Properties;
+using ObvoLia;
+
+namespace ObvoLia
+{
+	/// <summary>
+	/// Registers the facility-management shared parameters on a project document and keeps the
+	/// fixed GUIDs that identify each of them. State lives in static members, so each new instance
+	/// rebinds Doc and the category lists for every instance.
+	/// </summary>
+	class SharedParamUtil
+	{
+		/// <summary>
+		/// Each GUID getter returns a new value built from a fixed literal. Changing a literal
+		/// makes a new parameter, so projects that already carry the old one lose their link to it.
+		/// </summary>
+		public static System.Guid GuidRefPriSysLoc
+		{
+			get
+			{
+				return new System.Guid("F414223C-EF23-4324-A526-B6F3FA03CB27");
+			}
+		}
+		public static System.Guid GuidRefPriSysComp
+		{
+			get
+			{
+				return new System.Guid("0F7EC2AF-D832-4257-8E4C-73E5E73550D7");
+			}
+		}
+		public static System.Guid GuidRefSysCompOcc
+		{
+			get
+			{
+				return new System.Guid("8FEB3613-688B-4DA1-B205-357C0730FE6E");
+			}
+		}
+
+		public static System.Guid GuidRefPriSysClass
+		{
+			get
+			{
+				return new System.Guid("E2FFFE27-3677-421B-8C86-E4C56E2103FD");
+			}
+		}
+		public static System.Guid GuidRefPriSysNo1
+		{
+			get
+			{
+				return new System.Guid("EAC8621B-B01C-4ED2-B293-C9D9C0E4F3DD");
+			}
+		}
+		public static System.Guid GuidRefPriSysNo2
+		{
+			get
+			{
+				return new System.Guid("296F96FB-DDD6-4927-972A-E713D29468D8");
+			}
+		}
+		public static System.Guid GuidRefCompClass
+		{
+			get
+			{
+				return new System.Guid("263D4215-6E4A-4760-834B-9AAB08018A1C");
+			}
+		}
+		public static System.Guid GuidRefCompOccNo
+		{
+			get
+			{
+				return new System.Guid("4CC37018-BB97-42B2-A034-097F640CD6DD");
+			}
+		}
+        public static System.Guid GuidRefCompTypeNo1
+		{
+			get
+			{
+				return new System.Guid("2D629635-2E72-4131-87B2-885CCED229C6");
+			}
+		}
+		public static System.Guid GuidRefCompTypeNo2
+		{
+			get
+			{
+				return new System.Guid("9C4BBA29-B76D-4300-8231-2D0DEA0CD478");
+			}
+		}
+		public static System.Guid GuidRefString
+		{
+			get
+			{
+				return new System.Guid("1A2AEC47-9F86-4DC6-8C86-D1704473A886");
+			}
+		}
+		public static System.Guid GuidRefPriSysOcc
+		{
+			get
+			{
+				return new System.Guid("48E332BF-924F-43CA-84DB-C1146C4440CA");
+			}
+		}
+		public static System.Guid GuidRefCompOcc
+		{
+			get
+			{
+				return new System.Guid("B33072FA-BC25-4028-B341-977BCE5CCCF4");
+			}
+		}
+		public static System.Guid GuidRefCompType
+		{
+			get
+			{
+				return new System.Guid("F477491B-872F-4940-94AC-5A110F49FEAA"); 
+			}
+		}
+		public static System.Guid GuidRefStringHist1
+		{
+			get
+			{
+				return new System.Guid("A028E2B0-9BBE-4176-AA77-C22BF5EBBF60");
+			}
+		}
+        public static System.Guid GuidRefStringHist2
+		{
+			get
+			{
+				return new System.Guid("EE93179D-531C-4672-8683-A56863BB4670");
+			}
+		}
+
+        /// <summary>
+        /// Nothing in this class refers to this GUID.
+        /// </summary>
+        public static System.Guid GuidRefCompClass2b
+        {
+            get
+            {
+                return new System.Guid("6D7B0F19-4C76-4CBD-9234-6AF1417CEDF9");
+            }
+        }
+
+        /// <summary>
+        /// Backs TFMExcludeType, which binds to types (isInstance false). GuidExclude backs the
+        /// instance-level flag.
+        /// </summary>
+        public static Guid GuidExcludeType
+        {
+            get
+            {
+                return new Guid("51939AA9-56C8-4791-9D89-5880302AB0F8");
+            }
+        }
+		public static Guid GuidExclude
+		{
+			get
+			{
+				return new Guid("1480B488-EADA-483C-B3CE-A32D10CD6DE3");
+			}
+		}
+        public static Guid GuidConstructedStatus
+        {
+            get
+            {
+                return new Guid("A95EF3F0-BCC6-481A-8549-1231C41C9E7E");
+            }
+        }
+        public static Guid GuidDesignedStatus
+        {
+            get
+            {
+                return new Guid("0BEA8825-A20A-4758-8B97-FD1723C553CD");
+            }
+        }
+
+        public static Guid GuidMMI
+        {
+            get
+            {
+                return new System.Guid("7de5e30f-589b-456e-b1cf-fd855c9a5b6f");
+            }
+        }
+
+        public static Guid GuidDuplicateOwnedBy
+        {
+            get
+            {
+                return new Guid("C95084E9-A2C8-4E2E-9770-87C8B6C6F83F");
+            }
+        }
+
+        public static Guid GuidOperationalStatus
+        {
+            get
+            {
+                return new System.Guid("872E2D9D-3361-4EF3-AE02-97E58E6DED7E");
+            }
+        }
+
+        public static Guid GuidIfcTag
+        {
+            get
+            {
+                return new Guid("f113d237-6742-4ab3-8c8d-566bcbd6c6bb");
+            }
+        }
+
+        /// <summary>
+        /// Backs the property stored under the name "Reference". Its description points at the
+        /// common property set field.
+        /// </summary>
+        public static Guid GuidIfcReference
+        {
+            get
+            {
+                return new Guid("31d6c680-d219-11e1-8000-00215ad4efdf");
+            }
+        }
+        /// <summary>
+        /// The only IFC export field in this class bound to types rather than instances.
+        /// </summary>
+        public static Guid GuidIfcNameType
+        {
+            get
+            {
+                return new Guid("9080bc21-a032-4bec-ad15-80307600bbe3");
+            }
+        }
+ 
+        public static Guid GuidElementName
+        {
+            get
+            {
+                return new System.Guid("51409312-6BDB-4DBF-B9BA-6EAB0183BE05");
+            }
+        }
+        public static Guid GuidIfcName
+		{
+            get
+            {
+                return new Guid("cf633970-73fe-49cd-b03e-af60d49d4deb");
+            }
+        }
+        public static Guid GuidIfcPresentationLayer
+		{
+            get
+            {
+                return new Guid("13FCECA3-59F1-4B68-9711-1CC94C9FE910");
+            }
+        }
+        public static Guid GuidIfcClassification
+        {
+            get
+            {
+                return new Guid("f440bb0c-7518-406c-9b84-1de93ecb2d67");
+            }
+        }
+        public static Guid GuidRefComplex
+		{
+			get
+			{
+				return new Guid("C059C7BF-54AD-429F-9235-40D310A52AE3");
+			}
+		}
+		/// <summary>
+		/// RefCompLocBfac has a property below but is never bound. Only Hor and Ver go through
+		/// InitRefCompLoc.
+		/// </summary>
+		public static Guid GuidRefCompLocBfac
+		{
+			get
+			{
+				return new Guid("484962B9-E7E4-4315-86D6-1471F7DAB1E4");
+			}
+		}
+		public static Guid GuidRefCompLocHor
+		{
+			get
+			{
+				return new Guid("9164E904-0A61-46D9-9286-8C50EE756044");
+			}
+		}
+		public static Guid GuidRefCompLocVer
+		{
+			get
+			{
+				return new Guid("BC794BF6-1D4B-4590-96E1-D9BA0F6ABC34");
+			}
+		}
+		/// <summary>
+		/// The three override GUIDs back the TFMOverride* properties. Their parameter names differ
+		/// from the Ref* field names.
+		/// </summary>
+		public static Guid GuidRefPriSysOverride
+		{
+			get
+			{
+				return new Guid("EA96B0E2-FFCC-4420-9D1B-BD938115B899");
+			}
+		}
+		public static Guid GuidRefCompTypeOverride
+		{
+			get
+			{
+				return new Guid("7A31BD8C-13E0-4FC4-A658-7193946D0564");
+			}
+		}
+		public static Guid GuidRefCompInstOverride
+		{
+			get
+			{
+				return new Guid("7C5D61F5-2CFB-4041-8203-38E7C7E3A58E");
+			}
+		}
+
+		/// <summary>
+		/// TFMExcludeType Property
+		/// </summary>
+		private static SharedProperty TFMExcludeType = new SharedProperty(
+			nameof(TFMExcludeType),
+			SpecTypeId.Boolean.YesNo,
+			GroupTypeId.Ifc,
+			GuidExcludeType,
+			null,
+			false,
+			"TFM Eksluder Type",
+			true,
+			true,
+			false,
+			true);
+
+		/// <summary>
+		/// TFMExclude Property
+		/// </summary>
+		private static SharedProperty TFMExclude = new SharedProperty(
+			nameof(TFMExclude),
+			SpecTypeId.Boolean.YesNo,
+			GroupTypeId.Ifc,
+			GuidExclude,
+			null,
+			true,
+			"TFM Eksluder Instance",
+			true,
+			true,
+			false,
+			true);
+
+		/// <summary>
+		/// DesignedStatus Property
+		/// </summary>
+		private static SharedProperty DesignedStatus = new SharedProperty(
+			nameof(DesignedStatus),
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidDesignedStatus,
+			null,
+			true,
+			"Kommuniserer objektets modenhet i beslutnings- og\r\nkvalitetskontrollsprosessen i prosjekteringsfasen.\r\nKoder fra MMI000 til og med MMI399 benyttes.",
+			true,
+			true,
+			false,
+			true);
+
+        /// <summary>
+        /// MMI Property
+        /// </summary>
+        private static SharedProperty MMI = new SharedProperty(
+			nameof(MMI),
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidMMI,
+			null,
+			true,
+			"Kommuniserer objektets modenhet",
+            true,
+			true,
+			false,
+			true);
+
+		/// <summary>
+		/// ConstructedStatus Property
+		/// </summary>
+		private static SharedProperty ConstructedStatus = new SharedProperty(
+			nameof(ConstructedStatus),
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidConstructedStatus,
+			null,
+			true,
+			"Kommuniserer objektets modenhet i beslutnings- og\r\nkvalitetskontrollsprosessen i byggefasen.\r\nKoder fra MMI400 til og med MMI499 benyttes.", //Samme info som over
+			true,
+			true,
+			false,
+			true);
+		/// <summary>
+		/// OperationalStatus Property
+		/// </summary>
+		private static SharedProperty OperationalStatus = new SharedProperty(
+			nameof(OperationalStatus),
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidOperationalStatus,
+			null,
+			true,
+			"Kommuniserer objektets modenhet i beslutnings- og\r\nkvalitetskontrollsprosessen i driftsfasen.\r\nKoder fra MMI500 og høyere benyttes.",
+			true,
+			true,
+			false,
+			true);
+
+        /// <summary>
+        /// DuplicateOwnedBy Property
+        /// </summary>
+        private static SharedProperty DuplicateOwnedBy = new SharedProperty(
+            nameof(DuplicateOwnedBy),
+            SpecTypeId.String.Text,
+            GroupTypeId.Ifc,
+            GuidDuplicateOwnedBy,
+            null,
+            false,
+            "Communicates that another discipline is responsible for information of the element.\r\nThe duplicate object is represented in this model for coordination or model technical purpose.\r\nThe property specifies the code for the responsible discipline\r\ne.g., RIB, ARK, RIV, RIE etc. If not a duplicate fill out value with a dash \"-\".",
+			true,
+            true,
+            false,
+            true);
+
+
+        /// <summary>
+        /// A single factory per instance carries out every CreateParameterSetup call in this class.
+        /// </summary>
+        private readonly SharedParameterFactory util = new SharedParameterFactory();
+
+
+		public SharedProperty RefCompLocBfac = new SharedProperty(
+			"RefCompLocBfac",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefCompLocBfac,
+			null,
+			true,
+			"RefCompLocBfac",
+			true,
+			true,
+			false,
+			true);
+
+		public SharedProperty RefCompLocHor = new SharedProperty(
+			"RefCompLocHor",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefCompLocHor,
+			null,
+			true,
+			"RefCompLocHor",
+			true,
+			true,
+			false,
+			true);
+
+		public SharedProperty RefCompLocVer = new SharedProperty(
+			"RefCompLocVer",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefCompLocVer,
+			null,
+			true,
+			"RefCompLocVer",
+			true,
+			true,
+			false,
+			true);
+
+        public SharedProperty IfcTag = new SharedProperty(
+                nameof(IfcTag),
+                SpecTypeId.String.Text,
+                GroupTypeId.Ifc,
+                GuidIfcTag,
+                null,
+                true,              //isInstance
+                "IfcElement.Tag",
+                true,
+                true,
+                false,
+                true);
+
+        /// <summary>
+        /// The parameter name is "Reference", not the field name. Anything that looks this
+        /// parameter up by name has to use that string.
+        /// </summary>
+        public SharedProperty IfcReference = new SharedProperty(
+            "Reference",
+            SpecTypeId.String.Text,
+            GroupTypeId.Ifc,
+            GuidIfcReference,
+            null,
+            true,              //isInstance
+            "PSETCommonXXX.Reference",
+            true,
+            true,
+            false,
+            true);
+
+        /// <summary>
+        /// The brackets are part of the parameter name. isInstance is false, so the value sits on
+        /// the element type.
+        /// </summary>
+        public SharedProperty IfcNameType = new SharedProperty(
+                "IfcName[Type]",
+                SpecTypeId.String.Text,
+                GroupTypeId.Ifc,
+                GuidIfcNameType,
+                null,
+                false,              //isInstance
+                "IfcElementType.Name",
+                true,
+                true,
+                false,
+                true);
+
+        public SharedProperty IfcName = new SharedProperty(
+                nameof(IfcName),
+                SpecTypeId.String.Text,
+                GroupTypeId.Ifc,
+                GuidIfcName,
+                null,
+                true,              //isInstance
+                "IfcElement.Name",
+                true,
+                true,
+                false,
+                true);
+
+        /// <summary>
+        /// Registered under "ClassificationCode", which differs from both the field name and the
+        /// GUID getter name.
+        /// </summary>
+        public SharedProperty IfcClassification = new SharedProperty(
+                "ClassificationCode",
+                SpecTypeId.String.Text,
+                GroupTypeId.Ifc,
+                GuidIfcClassification,
+                null,
+                true,              //isInstance
+                "IfcElement.Classification",
+                true,
+                true,
+                false,
+                true);
+
+        public SharedProperty IfcLayer = new SharedProperty(
+            "IfcPresentationLayer",
+            SpecTypeId.String.Text,
+            GroupTypeId.Ifc,
+            GuidIfcPresentationLayer,
+            null,
+            true,              //isInstance
+            "IfcElement.Layer",
+            true,
+            true,
+            false,
+            true);
+
+        public SharedProperty RefComplex = new SharedProperty(
+			"RefComplex",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefComplex,
+			null,
+			true,
+			"Eiers overordnede ID (Kompleks)",
+			true,
+			true,
+			false,
+			true);
+
+		public SharedProperty RefPriSysLoc = new SharedProperty(
+			"RefPriSysLoc",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefPriSysLoc,
+			null,
+			true,
+			"Lokasjon - tomt og bygg (Primær)systemets plassering)",
+			true,
+			true,
+			false,
+			true);
+
+		private SharedProperty RefPriSysComp = new SharedProperty(
+			"RefPriSysComp",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefPriSysComp,
+			null,
+			true,
+			"TFM SystemKomponent",
+			true,
+			true,
+			false,
+			true);
+
+		/// <summary>
+		/// From here on, the properties that pass false as the eighth argument are the derived
+		/// coding fields whose descriptions say not to edit them by hand. The composite strings
+		/// below do the same.
+		/// </summary>
+		private SharedProperty RefPriSysClass = new SharedProperty(
+			"RefPriSysClass",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefPriSysClass,
+			null,
+			true,
+			"TFM Systemkode (Bygningsdelstabell)",
+			false,
+			true,
+			false,
+			true);
+
+		private SharedProperty RefPriSysClassOverride = new SharedProperty(
+			"TFMOverrideSystem",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefPriSysOverride,
+			null,
+			true,
+			"Used for overriding the TFM system and when importing values from other systems",
+			true,
+			true,
+			false,
+			true);
+
+		private SharedProperty RefCompTypeOverride = new SharedProperty(
+			"TFMOverrideComponentType",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefCompTypeOverride,
+			null,
+			true,
+			"Used for overriding the component type and when importing values from other systems.",
+			true,
+			true,
+			false,
+			true);
+
+		private SharedProperty RefCompInstOverride = new SharedProperty(
+			"TFMOverrideComponent",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefCompInstOverride,
+			null,
+			true,
+			"Used for overriding the component instance and when importing from other systems",
+			true,
+			true,
+			false,
+			true);
+
+		private SharedProperty RefPriSysNo1 = new SharedProperty(
+			"RefPriSysNo1",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefPriSysNo1,
+			null,
+			true,
+			"TFM Systemtypekode, bør ikke endres manuelt",
+			false,
+			true,
+			false,
+			true);
+
+		private SharedProperty RefPriSysNo2 = new SharedProperty(
+			"RefPriSysNo2",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefPriSysNo2,
+			null,
+			true,
+			"TFM Undersystemkode, bør ikke endres manuelt",
+			false,
+			true,
+			false,
+			true);
+
+		private SharedProperty RefCompClass = new SharedProperty(
+			"RefCompClass",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefCompClass,
+			null,
+			true,
+			"TFM Komponent typekode",
+			false,
+			true,
+			false,
+			true);
+
+		private SharedProperty RefCompTypeNo1 = new SharedProperty(
+			"RefCompTypeNo1",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefCompTypeNo1,
+			null,
+			true,
+			"TFM Komponent kode, bør ikke endres manuelt",
+			false,
+			true,
+			false,
+			true);
+
+		private SharedProperty RefCompTypeNo2 = new SharedProperty(
+			"RefCompTypeNo2",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefCompTypeNo2,
+			null,
+			true,
+			"TFM Komponent undernummer, bør ikke endres manuelt",
+			false,
+			true,
+			false,
+			true);
+
+		private SharedProperty RefCompOccNo = new SharedProperty(
+			"RefCompOccNo",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefCompOccNo,
+			null,
+			true,
+			"TFM Komponent løpenummer, bør ikke endres manuelt",
+			false,
+			true,
+			false,
+			true);
+
+		public SharedProperty RefString = new SharedProperty(
+			"RefString",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefString,
+			null,
+			true,
+			"TFM Sammensatt (Nivå 0)",
+			false,
+			true,
+			false,
+			true);
+
+        //PA0802RevitCOBieConfigurationReferenceStringHistorical 3.0
+        public SharedProperty RefStringHist1 = new SharedProperty(
+			"RefStringHist1",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefStringHist1,
+			null,
+			true,
+			"PA0802 Samlet streng for komponentforekomst",
+			false,
+			true,
+			false,
+			true);
+
+        //PA0802RevitCOBieConfigurationReferenceStringHistorical 3.0
+        public SharedProperty RefStringHist2 = new SharedProperty(
+			"RefStringHist2",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefStringHist2,
+			null,
+			true,
+			"PA0802 Samlet streng for komponenttype",
+			false,
+			true,
+			false,
+			true);
+
+		public SharedProperty RefCompOcc = new SharedProperty(
+			"RefCompOcc",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefCompOcc,
+			null,
+			true,
+			"TFM Sammensatt (Nivå 1)",
+			false,
+			true,
+			false,
+			true);
+
+		public SharedProperty RefPriSysOcc = new SharedProperty(
+			"RefPriSysOcc",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefPriSysOcc,
+			null,
+			true,
+			"TFM Samlet system",
+			false,
+			true,
+			false,
+			true);
+
+		/// <summary>
+		/// Has the same description as RefCompOcc ("Nivå 1"). Only the GUID tells the two apart.
+		/// </summary>
+		private SharedProperty RefCompType = new SharedProperty(
+			"RefCompType",
+			SpecTypeId.String.Text,
+			GroupTypeId.Ifc,
+			GuidRefCompType,
+			null,
+			true,
+			"TFM Sammensatt (Nivå 1)",
+			false,
+			true,
+			false,
+			true);
+
+		/// <summary>
+		/// Project categories that the TFM parameters bind to. These are
+		/// CodeTrackerUtils.ValidCategories plus curtain wall panels.
+		/// </summary>
+		private static List<ElementId> BindingCategories
+		{
+			get;
+			set;
+		}
+
+		/// <summary>
+		/// BindingCategories plus Project Information. Only RefComplex and RefPriSysLoc use it, so
+		/// only those two show up on the project info element.
+		/// </summary>
+		private static List<ElementId> BindingCategoryProjectInfo
+		{
+			get;
+			set;
+		}
+
+		private static Document Doc
+		{
+			get;
+			set;
+		}
+
+		/// <summary>
+		/// Overwrites the static Doc and category lists. Whichever instance was built last decides
+		/// the document that every instance works on.
+		/// </summary>
+		public SharedParamUtil(Document doc)
+		{
+			
+			Doc = doc;
+			// GetCategoryIds returns the filter's category set, and ToList copies it into a list
+			// so more categories can be appended.
+			BindingCategories = new ElementMulticategoryFilter(CodeTrackerUtils.ValidCategories).GetCategoryIds().ToList();
+			BindingCategories.Add(new ElementId(BuiltInCategory.OST_CurtainWallPanels));
+			// Copied before Project Information is added, so the plain list never contains that
+			// category.
+			BindingCategoryProjectInfo = BindingCategories.ToList();
+			BindingCategoryProjectInfo.Add( new ElementId(BuiltInCategory.OST_ProjectInformation) );
+		}
+
+		public bool InitRefCompLoc()
+        {
+			if (Doc == null || Doc.IsFamilyDocument)
+				return false;
+
+			// Each property gets its own copy of the list. If one list were shared, changes to one
+			// property's bindings would reach all of them.
+			RefCompLocHor.BindingCategoryIds = BindingCategories.ToList();   //需要将OST_ProjectInformation排除在外
+			RefCompLocVer.BindingCategoryIds = BindingCategories.ToList();
+
+			// The setup name ends in a new GUID on every call, so repeated runs never reuse a
+			// setup name.
+			return util.CreateParameterSetup(
+				Doc,
+				new List<SharedProperty>(){
+					RefCompLocHor,
+					RefCompLocVer,
+				},"ObvoLia_RefComplex_" + Guid.NewGuid().ToString()
+			);
+		}
+		/// <summary>
+		/// Gives every property in the list the plain category set, without Project Information.
+		/// Returns false for a missing document, a family document or an empty list.
+		/// </summary>
+		public bool InitParameters(List<SharedProperty> properties)
+        {
+			if (Doc == null)
+				return false;
+
+			if (Doc.IsFamilyDocument || properties.Count == 0)
+				return false;
+
+			foreach (SharedProperty sharedProperties in properties)
+			{
+				sharedProperties.BindingCategoryIds = BindingCategories.ToList();   //需要将OST_ProjectInformation排除在外
+			}
+
+			// The factory's result is ignored, so this method returns true even if the setup
+			// fails.
+			util.CreateParameterSetup(
+				Doc,
+				properties,
+					"ObvoLia_IFC_" + Guid.NewGuid().ToString()
+			);
+			return true;
+		}
+        /// <summary>
+        /// Binds and creates the core coding parameters in one setup call. Returns false when there
+        /// is no project document or the factory reports failure.
+        /// </summary>
+        public bool InitSharedParameters()
+        {
+            if (Doc == null || Doc.IsFamilyDocument) {
+				return false;
+			}
+
+			RefStringHist1.BindingCategoryIds = BindingCategories.ToList();
+            RefStringHist2.BindingCategoryIds = BindingCategories.ToList();
+            // Only these two location properties also bind to Project Information.
+            RefComplex.BindingCategoryIds = BindingCategoryProjectInfo.ToList();
+            RefPriSysLoc.BindingCategoryIds = BindingCategoryProjectInfo.ToList();
+            RefString.BindingCategoryIds = BindingCategories.ToList();
+			RefCompOcc.BindingCategoryIds = BindingCategories.ToList();
+			RefPriSysOcc.BindingCategoryIds = BindingCategories.ToList();
+			RefPriSysClass.BindingCategoryIds = BindingCategories.ToList();
+
+			RefPriSysClassOverride.BindingCategoryIds = BindingCategories.ToList();
+
+			RefCompClass.BindingCategoryIds = BindingCategories.ToList();
+
+			RefCompTypeOverride.BindingCategoryIds = BindingCategories.ToList();
+			RefCompInstOverride.BindingCategoryIds = BindingCategories.ToList();
+
+			RefCompType.BindingCategoryIds = BindingCategories.ToList();
+			RefPriSysNo1.BindingCategoryIds = BindingCategories.ToList();
+			RefPriSysNo2.BindingCategoryIds = BindingCategories.ToList();
+			RefCompTypeNo1.BindingCategoryIds = BindingCategories.ToList();
+			RefCompTypeNo2.BindingCategoryIds = BindingCategories.ToList();
+			RefCompOccNo.BindingCategoryIds = BindingCategories.ToList();
+            // DuplicateOwnedBy is static and InitMMI binds it too. Whichever call runs later sets
+            // its bindings, and both use the same category list.
+            DuplicateOwnedBy.BindingCategoryIds = BindingCategories.ToList();
+			TFMExcludeType.BindingCategoryIds = BindingCategories.ToList();
+			TFMExclude.BindingCategoryIds = BindingCategories.ToList();
+
+            // RefStringHist1, RefStringHist2 and RefComplex get their categories above but are
+            // left out of this list, so this call does not create them.
+            if (!util.CreateParameterSetup(Doc, new List<SharedProperty>(){
+				RefPriSysLoc,
+				RefString,
+				RefPriSysClass,
+				RefPriSysClassOverride,
+				RefCompClass,
+				RefCompTypeOverride,
+				RefCompInstOverride,
+				RefPriSysOcc,
+				RefCompOcc,
+				RefCompType,
+				RefPriSysNo1,
+				RefPriSysNo2,
+				RefCompTypeNo1,
+				RefCompTypeNo2,
+				RefCompOccNo,
+				DuplicateOwnedBy,
+				TFMExcludeType,
+				TFMExclude
+				},
+				"ObvoLia_" + Guid.NewGuid().ToString()
+			))
+			{ 
+				return false; 
+			}
+
+			return true;
+		}
+
+		/// <summary>
+		/// Creates the maturity status parameters (MMI and the designed, constructed and
+		/// operational statuses) together with DuplicateOwnedBy.
+		/// </summary>
+		public bool InitMMI()
+		{
+			if (Doc == null || Doc.IsFamilyDocument) {
+				return false;
+			}
+
+			DesignedStatus.BindingCategoryIds = BindingCategories.ToList();
+			ConstructedStatus.BindingCategoryIds = BindingCategories.ToList();
+			OperationalStatus.BindingCategoryIds = BindingCategories.ToList();
+			DuplicateOwnedBy.BindingCategoryIds = BindingCategories.ToList();
+			MMI.BindingCategoryIds = BindingCategories.ToList();
+
+			if (!util.CreateParameterSetup(Doc, new List<SharedProperty>(){
+				MMI,
+				DesignedStatus,
+				ConstructedStatus,
+				OperationalStatus,
+				DuplicateOwnedBy
+				},
+				"SimbaManage_MMI" + Guid.NewGuid().ToString()
+			))
+			{
+				return false;
+			}
+
+			return true;
+		}
+
+
+		/// <summary>
+		/// GUIDs of the coding and exclusion parameters. The location parts, IFC fields, MMI
+		/// statuses and DuplicateOwnedBy are not in this list.
+		/// </summary>
+		public static List<Guid> TFMParameterGuids = new List<Guid>() {
+			GuidRefComplex,
+			GuidRefPriSysLoc,
+            GuidRefString,
+            GuidRefStringHist1,
+            GuidRefStringHist2,
+			GuidRefCompType,
+			GuidRefCompOcc,
+			GuidRefPriSysOcc,
+			GuidRefPriSysComp,
+			GuidRefPriSysClass,
+			GuidRefPriSysOverride,
+			GuidRefPriSysNo1,
+			GuidRefPriSysNo2,
+			GuidRefCompOccNo,
+			GuidRefCompClass,
+			GuidRefCompTypeOverride,
+			GuidRefCompInstOverride,
+			GuidRefCompTypeNo1,
+			GuidRefCompTypeNo2,
+			GuidExclude,
+			GuidExcludeType
+		};
+
+		/// <summary>
+		/// Names exported together with the coding parameters. Each entry's comment gives the
+		/// export field it maps to. "IfcGUID" is not defined in this class, and neither RefComplex
+		/// nor the override parameters are listed.
+		/// </summary>
+		public static List<string> ExportableTFMParameterNames = new List<string>()
+		{
+			"IfcGUID",           //PredefinedType1
+			"RefPriSysLoc",      //Classification.Omsys.Lokasjon 
+			"RefPriSysComp",     //Classification.Omsys.Kompleks
+			"RefPriSysClass",    //Classification.Bdstabell.PrimærSystem
+			"RefPriSysNo1",      //Classification.Omsys.Systemoverordnet
+			"RefPriSysNo2",      //Classification.Omsys.Systemgruppe
+			"RefCompOccNo",      //Classification.Bdstabell.ID
+			"RefCompClass",      //classification.Bdstabell.Bygningsdel
+			"RefCompTypeNo1",    //classification.Omsys.Bygningsdelgruppe
+			"RefCompTypeNo2",    //classification.Omsys.Produkttype
+
+		};
+    }
+}
