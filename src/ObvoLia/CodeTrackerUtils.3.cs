@@ -65,7 +65,7 @@ namespace ObvoLia
             // the value decomposes and its first part is a known category class.
             if (!CodeTrackerUtils.GetParameterDataValue(item, PropertyId.RefPriSysClass, RefPriSysClass, out text2)) return;
             if (!CodeTrackerUtils.DecomposeString(text2, out text1, out text3, out text4)) return;
-            if (!CodeItemQueries.CategoryClassMap.ContainsKey(text1)) return;
+            if (!NS3451Calculator.NS3451.ContainsKey(text1)) return;
 
             item.RefPriSysClass = text1;
             item.ParameterStatus.RefPriSysClassLocked = true;
@@ -118,7 +118,7 @@ namespace ObvoLia
             if (!CodeTrackerUtils.GetNonEmptyParameterString(item.Element, IfcSharedParameters.SharedParameterGuid36, out string text1)) return false;
             if (CodeTrackerUtils.DecomposeString(text1, out string refPriSysClass, out string refPriSysNo, out string refPriComp))
             {
-                if (CodeItemQueries.CategoryClassMap.ContainsKey(refPriSysClass))
+                if (NS3451Calculator.NS3451.ContainsKey(refPriSysClass))
                 {
                     item.RefPriSysClass = refPriSysClass;
                     item.ParameterStatus.RefPriSysClassLocked = true;
@@ -146,7 +146,7 @@ namespace ObvoLia
             if (!CodeTrackerUtils.GetNonEmptyParameterString(item.Element, IfcSharedParameters.SharedParameterGuid37, out string text1)) return false;
             if (CodeTrackerUtils.DecomposeString(text1, out string refCompClass, out string refCompTypeNo, out string refCompTypeNo2))
             {
-                if (CodeItemQueries2.ComponentSystemMap.ContainsKey(refCompClass))
+                if (NS3457Calculator.NS3457.ContainsKey(refCompClass))
                 {
                     item.RefCompClass = refCompClass;
                     item.ParameterStatus.RefCompClassLocked = true;
@@ -200,7 +200,7 @@ namespace ObvoLia
                 {
                     // Component classes must be longer than one character, in addition to being
                     // listed in ComponentSystemMap.
-                    if ((text1.Length > 1) && CodeItemQueries2.ComponentSystemMap.ContainsKey(text1))
+                    if ((text1.Length > 1) && NS3457Calculator.NS3457.ContainsKey(text1))
                     {
                         item.RefCompClass = text1;
                         item.ParameterStatus.RefCompClassLocked = true;
@@ -610,6 +610,11 @@ namespace ObvoLia
             // so callers can tell "absent" apart from "blank".
             value = p1.AsString() ?? string.Empty;
             return true;
+        }
+
+        private static Parameter get_Parameter_ElementType(Element e, Guid guid)
+        {
+            return e.Document.GetElement(e.GetTypeId())?.get_Parameter(guid);
         }
 
         /// <summary>

@@ -617,7 +617,7 @@ namespace ObvoLia
 
         private static bool ContainsMatchingPair(string key)
         {
-            return CodeItemQueries2.ComponentSystemMap.Where(x => x.Key == key).Any();
+            return NS3457Calculator.NS3457.Where(x => x.Key == key).Any();
         }
         private static string TrimTrailingDot(string text)
         {

@@ -51,6 +51,8 @@ namespace ObvoLia
 
         private static string illegalChars;
 
+        private static int codePage;
+
         public static List<Type> CompoundStructuralTypes;
 
         public static List<Type> CompoundNonStructuralTypes;

@@ -13,6 +13,8 @@ namespace ObvoLia
     /// </summary>
     public class LevelUtil
     {
+        public static readonly string TFMOverridesLevelParameter = AppConfig.LevelAsOverride;
+
         /// <summary>
         /// 查找结构标高
         /// </summary>

@@ -9,7 +9,7 @@ using Autodesk.Revit.DB.Structure;
 
 namespace ObvoLia
 {
-    internal class NS3457Calculator
+    internal partial class NS3457Calculator
     {
         private const PipeSystemType GasPipeSystemType = (PipeSystemType)24;
 

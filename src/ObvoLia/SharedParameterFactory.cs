@@ -14,41 +14,8 @@ using Autodesk.Revit.Exceptions;
 
 namespace ObvoLia
 {
-    class SIMBAParamSetup
+    class SharedParameterFactory
     {
-        class TFMProperty
-        {
-            public string Name { get; set; } = string.Empty;
-
-            public ForgeTypeId ParameterType { get; set; } = SpecTypeId.String.Text;
-
-            public Guid Guid { get; set; } = Guid.Empty;
-            public List<ElementId> BindingCategoryIds { get; set; } = new List<ElementId>();
-            public string Description { get; set; } = string.Empty;
-            public bool UserModifiable { get; set; } = true;
-            public bool Visible { get; set; } = true;
-            public bool VariesAcrossGroups { get; set; } = true;
-            public bool Instance { get; set; } = true;
-            public ForgeTypeId ParameterGroup { get; set; } = GroupTypeId.Ifc;
-
-            public bool HideWhenNoValue { get; set; } = false;
-
-            public TFMProperty(string Name, ForgeTypeId ParameterType, Guid Guid, List<ElementId> BindingCategoryIds = null, bool Instance = true, string Description = "", bool UserModifiable = true, bool VariesAcrossGroups = true, bool HideWhenNoValue = false, bool Visible = true)
-            {
-                this.Name = Name;
-                this.ParameterType = ParameterType;
-                this.Guid = Guid;
-                this.BindingCategoryIds = BindingCategoryIds;
-                this.Description = Description;
-                this.UserModifiable = UserModifiable;
-                this.VariesAcrossGroups = VariesAcrossGroups;
-                this.HideWhenNoValue = HideWhenNoValue;
-                this.Visible = Visible;
-                this.Instance = Instance;
-                ParameterGroup = ParameterGroup;
-            }
-        }
-
         /// <summary>
         /// Data types for which vary-between-groups is not changed.
         /// </summary>
@@ -62,12 +29,12 @@ namespace ObvoLia
             SpecTypeId.Length
         };
 
-        private readonly string groupName;
+        private readonly string groupName = nameof(ObvoLia);
         private Dictionary<string, List<string>> NONS_Psets;
 
         private List<ParameterCache> SimbaParameterSetup;
 
-        private List<TFMProperty> PROPS_TO_CREATE { get; set; }
+        private List<SharedProperty> PROPS_TO_CREATE { get; set; }
         private Document doc { get; set; }
         private string path { get; set; }
 
@@ -260,7 +227,7 @@ namespace ObvoLia
         }
 
 
-        private bool CreateParameterSetup(Document doc, List<TFMProperty> PROPS_TO_CREATE, string localName = "")
+        public bool CreateParameterSetup(Document doc, List<SharedProperty> PROPS_TO_CREATE, string localName = "")
         {
             // Project parameters cannot be bound in a family document, so nothing is done there.
             if (doc.IsFamilyDocument)
@@ -349,7 +316,7 @@ namespace ObvoLia
         }
 
 
-        private SharedParameterElement AttachSharedParameter(Document doc, TFMProperty property, ExternalDefinition defWeNeed, ElementBinding bindingWeNeed, BindingMap parameterBindingMap)
+        private SharedParameterElement AttachSharedParameter(Document doc, SharedProperty property, ExternalDefinition defWeNeed, ElementBinding bindingWeNeed, BindingMap parameterBindingMap)
         {
             SharedParameterElement tempParameter = SharedParameterElement.Lookup(doc, defWeNeed.GUID);
             if (tempParameter == null)
@@ -420,7 +387,7 @@ namespace ObvoLia
         }
 
 
-        private bool CreateSharedParameterFile(Application app, List<TFMProperty> PROPS_TO_CREATE, out List<ExternalDefinition> created, string localName = "")
+        private bool CreateSharedParameterFile(Application app, List<SharedProperty> PROPS_TO_CREATE, out List<ExternalDefinition> created, string localName = "")
         {
             path = ParameterFile(localName);
             // The application's current shared parameter file path is saved and restored, so
@@ -437,7 +404,7 @@ namespace ObvoLia
         }
 
 
-        private void CreateExternalDefinitions(DefinitionFile definitionFile, List<TFMProperty> toCreate, out List<ExternalDefinition> created)
+        private void CreateExternalDefinitions(DefinitionFile definitionFile, List<SharedProperty> toCreate, out List<ExternalDefinition> created)
         {
             created = new List<ExternalDefinition>();
             DefinitionGroup group = definitionFile.Groups.get_Item(groupName);
@@ -459,9 +426,9 @@ namespace ObvoLia
             }
         }
 
-        private bool ValidateDefinitionFile(DefinitionFile file, List<TFMProperty> PROPS_TO_CREATE)
+        private bool ValidateDefinitionFile(DefinitionFile file, List<SharedProperty> PROPS_TO_CREATE)
         {
-            List<TFMProperty> toCreate = new List<TFMProperty>();
+            List<SharedProperty> toCreate = new List<SharedProperty>();
             // All groups are scanned, not just groupName, so a name or GUID used anywhere in the
             // file is checked against the requested properties.
             var definitions = file.Groups.Cast<DefinitionGroup>()
@@ -513,7 +480,7 @@ namespace ObvoLia
         /// Compares data type, user-modifiable, visibility, GUID and name; description is not
         /// compared.
         /// </summary>
-        private bool IsEqual(ExternalDefinition propWeHave, TFMProperty propWeNeed)
+        private bool IsEqual(ExternalDefinition propWeHave, SharedProperty propWeNeed)
         {
             if (propWeHave.GetDataType() != propWeNeed.ParameterType)
                 return false;
@@ -541,6 +508,119 @@ namespace ObvoLia
                 }
             }
             return categorySet;
+        }
+            /// <summary>
+        /// An element can be written when it still exists and is not a read-only link element;
+        /// message tells why not.
+        /// </summary>
+        public static bool ElementIsAvailable(Element element, out string message)
+        {
+            message = string.Empty;
+            if (element == null || !element.IsValidObject)
+            {
+                message = "The element is no longer in the model.";
+                return false;
+            }
+            if (element.Document.IsReadOnly)
+            {
+                message = element.Document.Title;
+                return false;
+            }
+            return true;
+        }
+
+        public static string GetStringParameter(Element element, Guid guid)
+        {
+            return GetStringValueSafe(element, guid, out string value) ? value : string.Empty;
+        }
+
+        public static string GetStringParameter(Element element, BuiltInParameter builtInParameter)
+        {
+            return GetStringValueSafe(element, builtInParameter, out string value) ? value : string.Empty;
+        }
+
+        /// <summary>
+        /// True when the element has the parameter and it holds a non-empty text.
+        /// </summary>
+        public static bool GetStringValueSafe(Element element, Guid guid, out string value)
+        {
+            return GetStringValueSafe(element?.get_Parameter(guid), out value);
+        }
+
+        public static bool GetStringValueSafe(Element element, BuiltInParameter builtInParameter, out string value)
+        {
+            return GetStringValueSafe(element?.get_Parameter(builtInParameter), out value);
+        }
+
+        public static bool GetStringValueSafe(Element element, string parameterName, out string value)
+        {
+            return GetStringValueSafe(element?.LookupParameter(parameterName), out value);
+        }
+
+        /// <summary>
+        /// Like GetStringValueSafe, but a parameter of another storage type gives its value as text.
+        /// </summary>
+        public static bool GetStringValueStringSafe(Element element, BuiltInParameter builtInParameter, out string value)
+        {
+            Parameter parameter = element?.get_Parameter(builtInParameter);
+            value = parameter == null ? string.Empty
+                : (parameter.StorageType == StorageType.String ? parameter.AsString() : parameter.AsValueString()) ?? string.Empty;
+            return value.Length > 0;
+        }
+
+        private static bool GetStringValueSafe(Parameter parameter, out string value)
+        {
+            value = parameter != null && parameter.StorageType == StorageType.String ? parameter.AsString() ?? string.Empty : string.Empty;
+            return value.Length > 0;
+        }
+
+        /// <summary>
+        /// Writes the value when it differs from the stored one. A missing, read-only or
+        /// differently typed parameter gives false.
+        /// </summary>
+        public static bool SetStringParameter(string value, Parameter parameter, bool isVariable = true)
+        {
+            if (parameter == null || parameter.IsReadOnly || parameter.StorageType != StorageType.String) return false;
+            if ((parameter.AsString() ?? string.Empty) == (value ?? string.Empty)) return true;
+            return parameter.Set(value ?? string.Empty);
+        }
+
+        public static bool SetStringParameter(string value, Element element, Parameter parameter)
+        {
+            return element != null && SetStringParameter(value, parameter);
+        }
+
+        public static bool SetStringParameter(string value, Element element, Guid guid)
+        {
+            return SetStringParameter(value, element?.get_Parameter(guid));
+        }
+
+        public static bool SetStringParameter(string value, Element element, BuiltInParameter builtInParameter)
+        {
+            return SetStringParameter(value, element?.get_Parameter(builtInParameter));
+        }
+
+        public static bool SetStringParameter(string value, Element element, Definition definition)
+        {
+            return SetStringParameter(value, element?.get_Parameter(definition));
+        }
+
+        public static bool SetIntParameter(int value, Parameter parameter, bool isVariable = true)
+        {
+            if (parameter == null || parameter.IsReadOnly || parameter.StorageType != StorageType.Integer) return false;
+            return parameter.AsInteger() == value || parameter.Set(value);
+        }
+
+        public static bool SetDoubleParameter(double value, Parameter parameter, bool isVariable = true)
+        {
+            if (parameter == null || parameter.IsReadOnly || parameter.StorageType != StorageType.Double) return false;
+            return parameter.AsDouble() == value || parameter.Set(value);
+        }
+
+        public static bool SetElementIdParameter(ElementId value, Parameter parameter, bool isVariable = true)
+        {
+            if (parameter == null || parameter.IsReadOnly || parameter.StorageType != StorageType.ElementId) return false;
+            return parameter.AsElementId() == value || parameter.Set(value);
         }
     }
 }

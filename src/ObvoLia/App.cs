@@ -1,0 +1,39 @@
+using System;
+using Autodesk.Revit.UI;
+
+namespace ObvoLia
+{
+	/// <summary>
+	/// The add-in's start: Revit calls OnStartup, which builds the ObvoLia ribbon tab with one
+	/// button per command.
+	/// </summary>
+	public class App : IExternalApplication
+	{
+		public const string TabName = "ObvoLia";
+
+		public Result OnStartup(UIControlledApplication application)
+		{
+			application.CreateRibbonTab(TabName);
+
+			RibbonPanel schedules = application.CreateRibbonPanel(TabName, "Schedules");
+			AddButton(schedules, typeof(CmdCreateTFMSchedules), "Component Schedule");
+			AddButton(schedules, typeof(CmdCreateExportableTFMSchedule), "Exportable Schedule");
+
+			RibbonPanel tools = application.CreateRibbonPanel(TabName, "Tools");
+			AddButton(tools, typeof(SelectFilter), "Select Filter");
+			AddButton(tools, typeof(ElementFilters), "Element Filters");
+			AddButton(tools, typeof(CmdRLOM), "Help");
+			return Result.Succeeded;
+		}
+
+		public Result OnShutdown(UIControlledApplication application)
+		{
+			return Result.Succeeded;
+		}
+
+		private static void AddButton(RibbonPanel panel, Type commandType, string text)
+		{
+			panel.AddItem(new PushButtonData(commandType.Name, text, typeof(App).Assembly.Location, commandType.FullName));
+		}
+	}
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace ObvoLia
+{
+    public static partial class CodeTrackerUtils
+    {
+        /// <summary>
+        /// Splits a stored reference such as "AB12.3" or "2510.12.3" into class, first number and
+        /// the rest, as DecomposeString does; count is the number of non-empty parts. An all-digit
+        /// class (an NS 3451 code) is kept whole: DecomposeString would split "2510" at its first
+        /// digit into "2" and "510".
+        /// </summary>
+        public static bool Decompose(string value, out string s0, out string s1, out string s2, out int count)
+        {
+            s0 = s1 = s2 = string.Empty;
+            count = 0;
+            if (string.IsNullOrWhiteSpace(value))
+            {
+                return false;
+            }
+
+            bool result;
+            if (GetNumericParts(value, out string text, out List<string> parts))
+            {
+                s0 = parts[0];
+                if (parts.Count > 1)
+                {
+                    s1 = parts[1];
+                }
+                if (parts.Count > 2)
+                {
+                    // As in DecomposeString, the rest is the text after the second part, with one
+                    // separator removed, so "2510.12.3.4" gives "2510", "12" and "3.4".
+                    int ic = text.IndexOf(s1, text.IndexOf(s0) + s0.Length) + s1.Length;
+                    s2 = text.Substring(ic);
+                    if (!string.IsNullOrEmpty(s2) && !char.IsLetterOrDigit(s2[0]))
+                    {
+                        s2 = s2.Substring(1);
+                    }
+                }
+                result = true;
+            }
+            else
+            {
+                result = DecomposeString(value, out s0, out s1, out s2);
+            }
+
+            count = new[] { s0, s1, s2 }.Count(t => !string.IsNullOrEmpty(t));
+            return result;
+        }
+
+        /// <summary>
+        /// Reads the value the way DecomposeString does (the part after '=', its first word, split
+        /// at '.' and '='), and is true when the first part is all digits.
+        /// </summary>
+        private static bool GetNumericParts(string value, out string text, out List<string> parts)
+        {
+            text = value;
+            string[] pzero = text.Split('=');
+            if (pzero.Count() > 1)
+            {
+                text = pzero[1];
+            }
+            text = text.Split(' ')[0];
+            parts = Regex.Split(text, @"[\.\=]").Where(x => !string.IsNullOrEmpty(x.Trim())).ToList();
+            return parts.Count > 0 && parts[0].All(char.IsDigit);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+// Namespaces that files of the build name in a using directive but that hold nothing these files use.
+namespace TaxonomyCodeNamespace { internal static class NamespaceMarker { } }
+namespace TFMTypeLibrary.Models { internal static class NamespaceMarker { } }
+namespace ObvoLia.Source.Properties { internal static class NamespaceMarker { } }
+namespace ObvoLia.Reports { internal static class NamespaceMarker { } }
+namespace Revit.SDK.Samples.AliasManagement.CS { internal static class NamespaceMarker { } }

@@ -1,0 +1,13 @@
+namespace ObvoLia
+{
+    /// <summary>
+    /// Plug-in texts (plain English, made from the member names).
+    /// </summary>
+    public static class Strings
+    {
+        public static readonly string PluginName = "ObvoLia";
+        public static readonly string BrowseByData_Error = "No data to browse yet";
+        public static readonly string BrowseByData_Error2 = "No duplicate data found";
+        public static readonly string TryFindProjectParameterByName_Error2 = "Project parameter could not be found by name";
+    }
+}
