@@ -15,6 +15,9 @@ namespace ObvoLia
 		{
 			application.CreateRibbonTab(TabName);
 
+			RibbonPanel tracker = application.CreateRibbonPanel(TabName, "Code Tracker");
+			AddButton(tracker, typeof(CmdTracker), "Code Tracker");
+
 			RibbonPanel schedules = application.CreateRibbonPanel(TabName, "Schedules");
 			AddButton(schedules, typeof(CmdCreateTFMSchedules), "Component Schedule");
 			AddButton(schedules, typeof(CmdCreateExportableTFMSchedule), "Exportable Schedule");

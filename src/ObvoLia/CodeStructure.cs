@@ -62,6 +62,20 @@ namespace ObvoLia
         public string UINumber { get; set; }
 
         /// <summary>
+        /// The combined reference strings, made from the codes and numbers as they are now.
+        /// </summary>
+        public string RefString => CodeTrackerUtils.CreateRefString(this);
+        public string RefPriSysOcc => CodeTrackerUtils.CreateRefPriSysOcc(this);
+        public string RefCompOcc => CodeTrackerUtils.CreateRefCompOcc(this);
+        public string RefCompType => CodeTrackerUtils.RefCompType(this);
+
+        /// <summary>
+        /// The classes as the grid shows them: a member shows its system's class.
+        /// </summary>
+        public string RefPriSysVisible => System.RefPriSysClass;
+        public string RefCompClassVisible => RefCompClass;
+
+        /// <summary>
         /// Grouping keys of the numbering (dictionary keys, so never null).
         /// </summary>
         public string GroupRefPriSysNo1 { get; set; } = string.Empty;

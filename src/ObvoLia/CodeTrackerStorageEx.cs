@@ -142,6 +142,11 @@ namespace ObvoLia
         /// <summary>
         /// The global marker with SelectionId -1 stands for no specific category being selected.
         /// </summary>
+        /// <summary>
+        /// Id of the phase whose new elements are coded; -1 means every phase.
+        /// </summary>
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private Int32 phaseId = -1;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private CategoryItem categoryItem = new CategoryItem
         {
@@ -179,6 +184,7 @@ namespace ObvoLia
         public Int32 DigitsRefCompTypeNo1 { get => digitsRefCompTypeNo1; set => digitsRefCompTypeNo1 = value; }
         public Int32 DigitsRefCompTypeNo2 { get => digitsRefCompTypeNo2; set => digitsRefCompTypeNo2 = value; }
         public CategoryItem CategoryItem { get => categoryItem; set => categoryItem = value; }
+        public Int32 PhaseId { get => phaseId; set => phaseId = value; }
 
         /// <summary>
         /// With create set, the storage helper is asked to create the storage when it is missing;

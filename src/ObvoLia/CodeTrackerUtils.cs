@@ -123,9 +123,9 @@ namespace ObvoLia
         public static bool GetCategories(Document doc, CodeTrackerStorageEx Settings, out List<BuiltInCategory> BuiltInCats)
         {
             BuiltInCats = new List<BuiltInCategory>();
-            // A non-negative SelectionId is taken as a BuiltInCategory value; negative ids are
-            // either the cable tray/conduit group or the id of a saved ParameterFilterElement.
-            if (Settings.CategoryItem.SelectionId >= 0)
+            // A SelectionId below -1 is taken as a BuiltInCategory value (category ids are
+            // negative); others are the cable tray/conduit group or the id of a saved ParameterFilterElement.
+            if (Settings.CategoryItem.SelectionId < -1)
             {
                 List<BuiltInCategory> list = new List<BuiltInCategory>();
                 list.Add((BuiltInCategory)Settings.CategoryItem.SelectionId);

@@ -3,4 +3,7 @@ namespace TaxonomyCodeNamespace { internal static class NamespaceMarker { } }
 namespace TFMTypeLibrary.Models { internal static class NamespaceMarker { } }
 namespace ObvoLia.Source.Properties { internal static class NamespaceMarker { } }
 namespace ObvoLia.Reports { internal static class NamespaceMarker { } }
+namespace ObvoLia.Classifications { internal static class NamespaceMarker { } }
+namespace ObvoLia.Parameters { internal static class NamespaceMarker { } }
+namespace OBVANEXShared { internal static class NamespaceMarker { } }
 namespace Revit.SDK.Samples.AliasManagement.CS { internal static class NamespaceMarker { } }

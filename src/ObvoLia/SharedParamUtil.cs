@@ -27,14 +27,14 @@ namespace ObvoLia
 		{
 			get
 			{
-				return new System.Guid("F414223C-EF23-4324-A526-B6F3FA03CB27");
+				return IfcSharedParameters.SharedParameterGuid01;
 			}
 		}
 		public static System.Guid GuidRefPriSysComp
 		{
 			get
 			{
-				return new System.Guid("0F7EC2AF-D832-4257-8E4C-73E5E73550D7");
+				return IfcSharedParameters.SharedParameterGuid02;
 			}
 		}
 		public static System.Guid GuidRefSysCompOcc
@@ -49,91 +49,91 @@ namespace ObvoLia
 		{
 			get
 			{
-				return new System.Guid("E2FFFE27-3677-421B-8C86-E4C56E2103FD");
+				return IfcSharedParameters.SharedParameterGuid04;
 			}
 		}
 		public static System.Guid GuidRefPriSysNo1
 		{
 			get
 			{
-				return new System.Guid("EAC8621B-B01C-4ED2-B293-C9D9C0E4F3DD");
+				return IfcSharedParameters.SharedParameterGuid05;
 			}
 		}
 		public static System.Guid GuidRefPriSysNo2
 		{
 			get
 			{
-				return new System.Guid("296F96FB-DDD6-4927-972A-E713D29468D8");
+				return IfcSharedParameters.SharedParameterGuid06;
 			}
 		}
 		public static System.Guid GuidRefCompClass
 		{
 			get
 			{
-				return new System.Guid("263D4215-6E4A-4760-834B-9AAB08018A1C");
+				return IfcSharedParameters.SharedParameterGuid07;
 			}
 		}
 		public static System.Guid GuidRefCompOccNo
 		{
 			get
 			{
-				return new System.Guid("4CC37018-BB97-42B2-A034-097F640CD6DD");
+				return IfcSharedParameters.SharedParameterGuid08;
 			}
 		}
         public static System.Guid GuidRefCompTypeNo1
 		{
 			get
 			{
-				return new System.Guid("2D629635-2E72-4131-87B2-885CCED229C6");
+				return IfcSharedParameters.SharedParameterGuid09;
 			}
 		}
 		public static System.Guid GuidRefCompTypeNo2
 		{
 			get
 			{
-				return new System.Guid("9C4BBA29-B76D-4300-8231-2D0DEA0CD478");
+				return IfcSharedParameters.SharedParameterGuid10;
 			}
 		}
 		public static System.Guid GuidRefString
 		{
 			get
 			{
-				return new System.Guid("1A2AEC47-9F86-4DC6-8C86-D1704473A886");
+				return IfcSharedParameters.SharedParameterGuid11;
 			}
 		}
 		public static System.Guid GuidRefPriSysOcc
 		{
 			get
 			{
-				return new System.Guid("48E332BF-924F-43CA-84DB-C1146C4440CA");
+				return IfcSharedParameters.SharedParameterGuid12;
 			}
 		}
 		public static System.Guid GuidRefCompOcc
 		{
 			get
 			{
-				return new System.Guid("B33072FA-BC25-4028-B341-977BCE5CCCF4");
+				return IfcSharedParameters.SharedParameterGuid13;
 			}
 		}
 		public static System.Guid GuidRefCompType
 		{
 			get
 			{
-				return new System.Guid("F477491B-872F-4940-94AC-5A110F49FEAA"); 
+				return IfcSharedParameters.SharedParameterGuid14; 
 			}
 		}
 		public static System.Guid GuidRefStringHist1
 		{
 			get
 			{
-				return new System.Guid("A028E2B0-9BBE-4176-AA77-C22BF5EBBF60");
+				return IfcSharedParameters.SharedParameterGuid15;
 			}
 		}
         public static System.Guid GuidRefStringHist2
 		{
 			get
 			{
-				return new System.Guid("EE93179D-531C-4672-8683-A56863BB4670");
+				return IfcSharedParameters.SharedParameterGuid16;
 			}
 		}
 
@@ -156,14 +156,14 @@ namespace ObvoLia
         {
             get
             {
-                return new Guid("51939AA9-56C8-4791-9D89-5880302AB0F8");
+                return IfcSharedParameters.SharedParameterGuid18;
             }
         }
 		public static Guid GuidExclude
 		{
 			get
 			{
-				return new Guid("1480B488-EADA-483C-B3CE-A32D10CD6DE3");
+				return IfcSharedParameters.SharedParameterGuid19;
 			}
 		}
         public static Guid GuidConstructedStatus
@@ -193,7 +193,7 @@ namespace ObvoLia
         {
             get
             {
-                return new Guid("C95084E9-A2C8-4E2E-9770-87C8B6C6F83F");
+                return IfcSharedParameters.SharedParameterGuid23;
             }
         }
 
@@ -209,7 +209,7 @@ namespace ObvoLia
         {
             get
             {
-                return new Guid("f113d237-6742-4ab3-8c8d-566bcbd6c6bb");
+                return IfcSharedParameters.SharedParameterGuid25;
             }
         }
 
@@ -221,7 +221,7 @@ namespace ObvoLia
         {
             get
             {
-                return new Guid("31d6c680-d219-11e1-8000-00215ad4efdf");
+                return IfcSharedParameters.SharedParameterGuid26;
             }
         }
         /// <summary>
@@ -231,7 +231,7 @@ namespace ObvoLia
         {
             get
             {
-                return new Guid("9080bc21-a032-4bec-ad15-80307600bbe3");
+                return IfcSharedParameters.SharedParameterGuid27;
             }
         }
  
@@ -246,28 +246,28 @@ namespace ObvoLia
 		{
             get
             {
-                return new Guid("cf633970-73fe-49cd-b03e-af60d49d4deb");
+                return IfcSharedParameters.SharedParameterGuid29;
             }
         }
         public static Guid GuidIfcPresentationLayer
 		{
             get
             {
-                return new Guid("13FCECA3-59F1-4B68-9711-1CC94C9FE910");
+                return IfcSharedParameters.SharedParameterGuid30;
             }
         }
         public static Guid GuidIfcClassification
         {
             get
             {
-                return new Guid("f440bb0c-7518-406c-9b84-1de93ecb2d67");
+                return IfcSharedParameters.SharedParameterGuid31;
             }
         }
         public static Guid GuidRefComplex
 		{
 			get
 			{
-				return new Guid("C059C7BF-54AD-429F-9235-40D310A52AE3");
+				return IfcSharedParameters.SharedParameterGuid32;
 			}
 		}
 		/// <summary>
@@ -278,21 +278,21 @@ namespace ObvoLia
 		{
 			get
 			{
-				return new Guid("484962B9-E7E4-4315-86D6-1471F7DAB1E4");
+				return IfcSharedParameters.SharedParameterGuid33;
 			}
 		}
 		public static Guid GuidRefCompLocHor
 		{
 			get
 			{
-				return new Guid("9164E904-0A61-46D9-9286-8C50EE756044");
+				return IfcSharedParameters.SharedParameterGuid34;
 			}
 		}
 		public static Guid GuidRefCompLocVer
 		{
 			get
 			{
-				return new Guid("BC794BF6-1D4B-4590-96E1-D9BA0F6ABC34");
+				return IfcSharedParameters.SharedParameterGuid35;
 			}
 		}
 		/// <summary>
@@ -303,21 +303,21 @@ namespace ObvoLia
 		{
 			get
 			{
-				return new Guid("EA96B0E2-FFCC-4420-9D1B-BD938115B899");
+				return IfcSharedParameters.SharedParameterGuid36;
 			}
 		}
 		public static Guid GuidRefCompTypeOverride
 		{
 			get
 			{
-				return new Guid("7A31BD8C-13E0-4FC4-A658-7193946D0564");
+				return IfcSharedParameters.SharedParameterGuid37;
 			}
 		}
 		public static Guid GuidRefCompInstOverride
 		{
 			get
 			{
-				return new Guid("7C5D61F5-2CFB-4041-8203-38E7C7E3A58E");
+				return IfcSharedParameters.SharedParameterGuid38;
 			}
 		}
 

@@ -529,6 +529,16 @@ namespace ObvoLia
             return true;
         }
 
+        /// <summary>
+        /// Also gives the element's state against the central model; a model that is not
+        /// work-shared is always current.
+        /// </summary>
+        public static bool ElementIsAvailable(Element element, out string owner, out ModelUpdatesStatus status)
+        {
+            status = ModelUpdatesStatus.CurrentWithCentral;
+            return ElementIsAvailable(element, out owner);
+        }
+
         public static string GetStringParameter(Element element, Guid guid)
         {
             return GetStringValueSafe(element, guid, out string value) ? value : string.Empty;

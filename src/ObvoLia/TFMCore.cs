@@ -276,7 +276,6 @@ namespace ObvoLia
                                     if (string.IsNullOrEmpty(refPriSysNo2Value))
                                     {
                                         systemData[cs].Members[cc].RefPriSysNo2 = string.Empty;
-                                        return true;
                                     }
 
                                     // A stored value shorter than five characters that parses as
@@ -1073,7 +1072,7 @@ namespace ObvoLia
             {
                 if (Form.CategoryItem.SelectionId != id.Value)
                 {
-                    if (CodeTrackerUtils.GetFilterCategories(Doc, id.Value, out var categories, out var filter))
+                    if (CodeTrackerUtils.GetFilterCategories(Doc, id.IntegerValue, out var categories, out var filter))
                     {
                         var categoryFilter = new ElementMulticategoryFilter(categories);
                         var andFilter = new LogicalAndFilter(filter.GetElementFilter(), categoryFilter);

@@ -51,6 +51,12 @@ namespace Autodesk.Revit.DB
 
 		public WorksetId WorksetId => WorksetId.InvalidWorksetId;
 
+		public DesignOption DesignOption => Document?.GetElement(new ElementId(Named("DesignOption", -1L))) as DesignOption;
+
+		/// <summary>The elements hosted by this one (doors in a wall, ...) that pass the filter.</summary>
+		public IList<ElementId> GetDependentElements(ElementFilter filter) =>
+			Document.Elements.Values.Where(e => e.HostElementId == Id && (filter == null || filter.Passes(e))).Select(e => e.Id).ToList();
+
 		public Parameter get_Parameter(BuiltInParameter parameterId)
 		{
 			if (parameterId == BuiltInParameter.INVALID) return null;

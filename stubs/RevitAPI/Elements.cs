@@ -6,6 +6,32 @@ namespace Autodesk.Revit.DB
 {
 	public class ProjectInfo : Element { }
 
+	public class DesignOption : Element
+	{
+		public bool IsPrimary => Named("IsPrimary", 1) != 0;
+	}
+
+	public class Phase : Element { }
+
+	public enum ElementOnPhaseStatus { None = 0, Past = 1, Existing = 2, Demolished = 3, New = 4, Temporary = 5, Future = 6 }
+
+	public enum ModelUpdatesStatus { CurrentWithCentral = 0, NotYetInCentral = 1, DeletedInCentral = 2, UpdatedInCentral = 3 }
+
+	/// <summary>Passes elements with the given status in the phase: "New" when created in it. An element
+	/// whose model file names no phase was created in the first phase.</summary>
+	public class ElementPhaseStatusFilter : ElementFilter
+	{
+		private readonly ElementId phaseId;
+		private readonly ElementOnPhaseStatus status;
+		public ElementPhaseStatusFilter(ElementId phaseId, ElementOnPhaseStatus phaseStatus) : base(false) { this.phaseId = phaseId; status = phaseStatus; }
+		internal override bool Test(Element e)
+		{
+			long first = e.Document.Elements.Values.OfType<Phase>().Select(p => p.Id.Value).DefaultIfEmpty(-1).Min();
+			bool created = e.Named("PhaseCreated", first) == phaseId.Value;
+			return status == ElementOnPhaseStatus.New ? created : !created;
+		}
+	}
+
 	public class Level : Element
 	{
 		public double Elevation => Named("Elevation", 0.0);
@@ -51,12 +77,13 @@ namespace Autodesk.Revit.DB
 		public FamilySymbol Symbol => Document.GetElement(TypeElementId) as FamilySymbol;
 		public Element Host => Document.GetElement(HostElementId);
 		public FamilyInstance SuperComponent => Document.GetElement(HostElementId) as FamilyInstance;
-		public MEPModel MEPModel => Document.Elements.Values.OfType<MEPSystem>().Any(s => s.MemberIds.Contains(Id) || s.HostElementId == Id) ? new MEPModel(this) : null;
+		public MEPModel MEPModel => Document.Elements.Values.OfType<Electrical.ElectricalSystem>().Any(s => s.HostElementId == Id) ? new Electrical.ElectricalEquipment(this)
+			: Document.Elements.Values.OfType<MEPSystem>().Any(s => s.MemberIds.Contains(Id)) ? new MEPModel(this) : null;
 	}
 	public class Panel : FamilyInstance { }
 	public class MEPModel
 	{
-		private readonly FamilyInstance owner;
+		internal readonly FamilyInstance owner;
 		internal MEPModel(FamilyInstance owner) { this.owner = owner; }
 		private IEnumerable<MEPSystem> Systems => owner.Document.Elements.Values.OfType<MEPSystem>().Where(s => s.MemberIds.Contains(owner.Id));
 		public ISet<Electrical.ElectricalSystem> GetElectricalSystems() => new HashSet<Electrical.ElectricalSystem>(Systems.OfType<Electrical.ElectricalSystem>());
@@ -164,6 +191,7 @@ namespace Autodesk.Revit.DB
 		public int LayerCount => Layers.Count;
 		public bool IsCoreLayer(int index) => index >= CoreFirst && index <= CoreLast;
 		public double GetWidth() => Layers.Sum(l => l.Width);
+		public ElementId GetMaterialId(int layerIndex) => Layers[layerIndex].MaterialId;
 	}
 	public class XYZ
 	{
@@ -247,6 +275,12 @@ namespace Autodesk.Revit.DB.Plumbing
 namespace Autodesk.Revit.DB.Electrical
 {
 	public enum ElectricalSystemType { UndefinedSystemType = 0, Data = 1, PowerCircuit = 2, PowerBalanced = 14, PowerUnBalanced = 15 }
+	public class ElectricalEquipment : MEPModel
+	{
+		internal ElectricalEquipment(FamilyInstance owner) : base(owner) { }
+		public ISet<ElectricalSystem> GetAssignedElectricalSystems() =>
+			new HashSet<ElectricalSystem>(owner.Document.Elements.Values.OfType<ElectricalSystem>().Where(s => s.HostElementId == owner.Id));
+	}
 	public class ElectricalSystem : MEPSystem
 	{
 		public ElectricalSystemType SystemType => (ElectricalSystemType)Named("SystemType", (int)ElectricalSystemType.PowerCircuit);

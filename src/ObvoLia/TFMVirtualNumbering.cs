@@ -13,7 +13,7 @@ namespace ObvoLia
     /// number is chosen against these caches, so a Get call should run before the matching Set call
     /// on the same instance.
     /// </summary>
-    internal class OBVANEXVirtualNumbering
+    internal class TFMVirtualNumbering
     {
         private CodeTrackerStorageEx Settings { get; set; }
         private LocalStorageEx Storage = new LocalStorageEx();
@@ -22,7 +22,7 @@ namespace ObvoLia
         private Dictionary<string, List<int>> AutoRefCompTypeNo1 { get; set; } = new Dictionary<string, List<int>>();
         private Dictionary<string, List<int>> AutoRefCompTypeNo2 { get; set; } = new Dictionary<string, List<int>>();
         private Dictionary<string, List<int>> AutoRefCompOccNo { get; set; } = new Dictionary<string, List<int>>();
-        public OBVANEXVirtualNumbering(Document doc, CodeTrackerStorageEx settings)
+        public TFMVirtualNumbering(Document doc, CodeTrackerStorageEx settings)
         {
             Settings = settings;
         }
@@ -137,7 +137,7 @@ namespace ObvoLia
                 var item = items.ElementAt(i);
                 if (propertyId == PropertyId.RefPriSysNo1)
                 {
-                    if (CodeTrackerUtils.GetGroupingValues(item, settings.IdGroupByRefPriSysNo1X, out string result))
+                    if (CodeTrackerUtils.GetParameterDataValue(item, settings.IdGroupByRefPriSysNo1X, out string result))
                     {
                         items.ElementAt(i).GroupByRefPriSysNo1 = result;
                         items.ElementAt(i).Settings = settings;
@@ -145,7 +145,7 @@ namespace ObvoLia
                 }
                 else if (propertyId == PropertyId.RefPriSysNo2)
                 {
-                    if (CodeTrackerUtils.GetGroupingValues(item, settings.IdGroupByRefPriSysNo2X, out string result))
+                    if (CodeTrackerUtils.GetParameterDataValue(item, settings.IdGroupByRefPriSysNo2X, out string result))
                     {
                         items.ElementAt(i).GroupByRefPriSysNo2 = result;
                         items.ElementAt(i).Settings = settings;
@@ -153,7 +153,7 @@ namespace ObvoLia
                 }
                 else if (propertyId == PropertyId.RefCompOccNo)
                 {
-                    if (CodeTrackerUtils.GetGroupingValues(item, settings.IdGroupByRefCompOccNoX, out string result))
+                    if (CodeTrackerUtils.GetParameterDataValue(item, settings.IdGroupByRefCompOccNoX, out string result))
                     {
                         items.ElementAt(i).GroupByRefCompOccNo = result;
                         items.ElementAt(i).Settings = settings;
@@ -161,7 +161,7 @@ namespace ObvoLia
                 }
                 else if (propertyId == PropertyId.RefCompTypeNo1)
                 {
-                    if (CodeTrackerUtils.GetGroupingValues(item, settings.IdGroupByRefCompTypeNo1X, out string result))
+                    if (CodeTrackerUtils.GetParameterDataValue(item, settings.IdGroupByRefCompTypeNo1X, out string result))
                     {
                         items.ElementAt(i).GroupByRefCompTypeNo1 = result;
                         items.ElementAt(i).Settings = settings;
@@ -169,7 +169,7 @@ namespace ObvoLia
                 }
                 else if (propertyId == PropertyId.RefCompTypeNo2)
                 {
-                    if (CodeTrackerUtils.GetGroupingValues(item, settings.IdGroupByRefCompTypeNo2X, out string result))
+                    if (CodeTrackerUtils.GetParameterDataValue(item, settings.IdGroupByRefCompTypeNo2X, out string result))
                     {
                         items.ElementAt(i).GroupByRefCompTypeNo2 = result;
                         items.ElementAt(i).Settings = settings;
@@ -240,7 +240,7 @@ namespace ObvoLia
                 groups.OrderBy(t => t.Count());
             }
 
-            return SetNumbering(groups, resetAuto, AutoRefPriSysNo1, Settings.ItemizeRefPriSysNo1, Settings.StartInRefPriSysNo1, "SysNo1", Settings.DigitsRefPriSysNo1, SharedParamUtil.GuidRefPriSysNo1, PropertyId.RefPriSysNo1);
+            return SetNumbering(groups, resetAuto, AutoRefPriSysNo1, Settings.ItemizeRefPriSysNo1, Settings.StartInRefPriSysNo1, StringLookup.crr(74559), Settings.DigitsRefPriSysNo1, SharedParamUtil.GuidRefPriSysNo1, PropertyId.RefPriSysNo1);
         }
         public bool SetAutoRefPriSysNo2(IEnumerable<CodeStructure> Items, bool resetAuto)
         {
@@ -258,7 +258,7 @@ namespace ObvoLia
             {
                 groups.OrderBy(t => t.Count());
             }
-            return SetNumbering(groups, resetAuto, AutoRefPriSysNo2, Settings.ItemizeRefPriSysNo2, Settings.StartInRefPriSysNo2, "SysNo2", Settings.DigitsRefPriSysNo2, SharedParamUtil.GuidRefPriSysNo2, PropertyId.RefPriSysNo2);
+            return SetNumbering(groups, resetAuto, AutoRefPriSysNo2, Settings.ItemizeRefPriSysNo2, Settings.StartInRefPriSysNo2, StringLookup.crr(74548), Settings.DigitsRefPriSysNo2, SharedParamUtil.GuidRefPriSysNo2, PropertyId.RefPriSysNo2);
         }
         public bool SetAutoRefCompTypeNo1(IEnumerable<CodeStructure> Items, bool resetAuto)
         {
@@ -277,7 +277,7 @@ namespace ObvoLia
             {
                 groups.OrderByDescending(t => t.Count());
             }
-            return SetNumbering(groups, resetAuto, AutoRefCompTypeNo1, Settings.ItemizeRefCompTypeNo1, Settings.StartInRefCompTypeNo1, "CompNo1", Settings.DigitsRefCompTypeNo1, SharedParamUtil.GuidRefCompTypeNo1, PropertyId.RefCompTypeNo1);
+            return SetNumbering(groups, resetAuto, AutoRefCompTypeNo1, Settings.ItemizeRefCompTypeNo1, Settings.StartInRefCompTypeNo1, StringLookup.crr(73925), Settings.DigitsRefCompTypeNo1, SharedParamUtil.GuidRefCompTypeNo1, PropertyId.RefCompTypeNo1);
         }
         public bool SetAutoRefCompTypeNo2(IEnumerable<CodeStructure> Items, bool resetAuto)
         {
@@ -297,7 +297,7 @@ namespace ObvoLia
             {
                 groups.OrderBy(t => t.Count());
             }
-            return SetNumbering(groups, resetAuto, AutoRefCompTypeNo2, Settings.ItemizeRefCompTypeNo2, Settings.StartInRefCompTypeNo2, "CompNo2", Settings.DigitsRefCompTypeNo2, SharedParamUtil.GuidRefCompTypeNo2, PropertyId.RefCompTypeNo2);
+            return SetNumbering(groups, resetAuto, AutoRefCompTypeNo2, Settings.ItemizeRefCompTypeNo2, Settings.StartInRefCompTypeNo2, StringLookup.crr(73949), Settings.DigitsRefCompTypeNo2, SharedParamUtil.GuidRefCompTypeNo2, PropertyId.RefCompTypeNo2);
         }
         public bool SetAutoRefCompOccNo(IEnumerable<CodeStructure> Items, bool resetAuto)
         {
@@ -315,7 +315,7 @@ namespace ObvoLia
             {
                 So.OrderBy(t => t.Count());
             }
-            return SetNumbering(So, resetAuto, AutoRefCompOccNo, Settings.ItemizeRefCompOccNo, Settings.StartInRefCompOccNo, "CompOcc", Settings.DigitsRefCompOccNo, SharedParamUtil.GuidRefCompOccNo, PropertyId.RefCompOccNo);
+            return SetNumbering(So, resetAuto, AutoRefCompOccNo, Settings.ItemizeRefCompOccNo, Settings.StartInRefCompOccNo, StringLookup.crr(73933), Settings.DigitsRefCompOccNo, SharedParamUtil.GuidRefCompOccNo, PropertyId.RefCompOccNo);
         }
 
 
@@ -358,7 +358,7 @@ namespace ObvoLia
                 // The value is cleared first, so an item without a matching stored entry stays
                 // empty and is picked up by SetAutoRefPriSysNo1.
                 si.ElementAt(i).RefPriSysNo1 = "";
-                if (Storage.Get(si.ElementAt(i).Element, "SysNo1", out string value))
+                if (Storage.Get(si.ElementAt(i).Element, StringLookup.crr(74559), out string value))
                 {
                     // Members take their system's number instead of their own stored one, and that
                     // number is not added to the cache here.
@@ -403,7 +403,7 @@ namespace ObvoLia
             for (int i = 0; i < si.Count(); i++)
             {
                 si.ElementAt(i).RefPriSysNo2 = "";
-                if (Storage.Get(si.ElementAt(i).Element, "SysNo2", out string value))
+                if (Storage.Get(si.ElementAt(i).Element, StringLookup.crr(74548), out string value))
                 {
                     si.ElementAt(i).RefPriSysNo2 = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefPriSysNo2, si.ElementAt(i).GroupRefPriSysNo2, Settings.DigitsRefPriSysNo2, resetAuto, AutoRefPriSysNo2);
                 }
@@ -440,7 +440,7 @@ namespace ObvoLia
             for (int i = 0; i < si.Count(); i++)
             {
                 si.ElementAt(i).RefCompTypeNo1 = "";
-                if (Storage.Get(si.ElementAt(i).Element, "CompNo1", out string value))
+                if (Storage.Get(si.ElementAt(i).Element, StringLookup.crr(73925), out string value))
                 {
                     si.ElementAt(i).RefCompTypeNo1 = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefCompTypeNo1, si.ElementAt(i).GroupRefCompTypeNo1, Settings.DigitsRefCompTypeNo1, resetAuto, AutoRefCompTypeNo1);
                 }
@@ -478,7 +478,7 @@ namespace ObvoLia
             for (int i = 0; i < si.Count(); i++)
             {
                 si.ElementAt(i).RefCompTypeNo2 = "";
-                if (Storage.Get(si.ElementAt(i).Element, "CompNo2", out string value))
+                if (Storage.Get(si.ElementAt(i).Element, StringLookup.crr(73949), out string value))
                 {
                     si.ElementAt(i).RefCompTypeNo2 = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefCompTypeNo2, si.ElementAt(i).GroupRefCompTypeNo2, Settings.DigitsRefCompTypeNo2, resetAuto, AutoRefCompTypeNo2);
                 }
@@ -515,7 +515,7 @@ namespace ObvoLia
             for (int i = 0; i < si.Count(); i++)
             {
                 si.ElementAt(i).RefCompOccNo = "";
-                if (Storage.Get(si.ElementAt(i).Element, "CompOcc", out string value))
+                if (Storage.Get(si.ElementAt(i).Element, StringLookup.crr(73933), out string value))
                 {
                     si.ElementAt(i).RefCompOccNo = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefCompOccNo, si.ElementAt(i).GroupRefCompOccNo, Settings.DigitsRefCompOccNo, resetAuto, AutoRefCompOccNo);
                 }
