@@ -61,23 +61,93 @@ namespace ObvoLia.Tests
 			Assert.Equal(0, model.Doc.ParameterBindings.Size);
 		}
 
+		private static List<string[]> Rows(CodeUI form) =>
+			form.dataGridView1.Rows.Cast<DataGridViewRow>().Select(r => r.Cells.Cast<DataGridViewCell>().Select(c => (string)c.Value).ToArray()).ToList();
+
+		private static void InTransaction(Document doc, Action action)
+		{
+			using (Transaction t = new Transaction(doc, "test"))
+			{
+				t.Start();
+				action();
+				t.Commit();
+			}
+		}
+
 		[Fact]
-		public void TheWindowsRunCodesAndNumbersTheCategorysElements()
+		public void TheWindowsRunCodesAndNumbersTheCategorysElementsInTheModel()
 		{
 			TestModel model = new TestModel();
 			CodeUI form = RunTracker(model, "Walls");
-			DataGridView grid = (DataGridView)form.Controls.Find("dataGridView1", true).Single();
-			List<string[]> rows = grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells.Cast<DataGridViewCell>().Select(c => (string)c.Value).ToArray()).ToList();
-			Assert.Equal(3, rows.Count);
-
-			Document doc = model.Doc;
-			foreach (long id in new long[] { 1000, 1001, 1002 })
+			// The system rules give the exterior and interior wall codes; each wall gets its numbers.
+			Assert.Equal(new[]
 			{
-				Element wall = doc.GetElement(new ElementId(id));
-				Assert.False(string.IsNullOrEmpty(Value(wall, SharedParamUtil.GuidRefPriSysClass)));
-				Assert.Contains(rows, r => r[1] == Value(wall, SharedParamUtil.GuidRefString));
-			}
-			File.WriteAllLines("/tmp/tracker-rows.txt", rows.Select(r => string.Join(" | ", r)));
+				new[] { "2310", "101", "101", "001", "EBA", "101", "101" },
+				new[] { "2310", "101", "102", "002", "EBA", "101", "102" },
+				new[] { "2420", "101", "103", "003", "EBA", "101", "103" },
+			}, Rows(form).Select(r => r.Skip(2).ToArray()));
+
+			string saved = Path.Combine(model.Temp, "coded.xml");
+			model.Doc.SaveAs(saved);
+			Element wall = new TestModel(saved).Doc.GetElement(new ElementId(1001L));
+			Assert.Equal("2310", Value(wall, SharedParamUtil.GuidRefPriSysClass));
+			Assert.Equal("102", Value(wall, SharedParamUtil.GuidRefPriSysNo2));
+			Assert.Equal("EBA", Value(wall, SharedParamUtil.GuidRefCompClass));
+			Assert.Equal("=2310-101-102:EBA002.EBA-101-102", Value(wall, SharedParamUtil.GuidRefString));
+		}
+
+		[Fact]
+		public void ASecondRunKeepsTheNumbersAndResetAllGivesThemAgain()
+		{
+			TestModel model = new TestModel();
+			RunTracker(model, "Walls").Close();
+			InTransaction(model.Doc, () => model.Doc.Delete(new ElementId(1001L)));
+			CodeUI form = RunTracker(model, "Walls");
+			Assert.Equal(new[] { "101", "103" }, Rows(form).Select(r => r[4]));
+			form = RunTracker(model, "Walls", resetAll: true);
+			Assert.Equal(new[] { "101", "102" }, Rows(form).Select(r => r[4]));
+			Assert.Equal("102", Value(model.Doc.GetElement(new ElementId(1002L)), SharedParamUtil.GuidRefPriSysNo2));
+		}
+
+		[Fact]
+		public void NumbersFromASourceParameterAreLockedAndKept()
+		{
+			TestModel model = new TestModel();
+			RunTracker(model, "Walls").Close();
+			CodeTrackerStorageEx global = CodeTrackerStorageEx.GetSettings(model.Doc, CodeTrackerUtils._Global, false);
+			global.IdRefPriSysNo2 = CodeTrackerUtils.GetBuiltInData(BuiltInParameter.ALL_MODEL_MARK, true, SpecTypeId.String.Text);
+			CodeTrackerStorageEx.SaveSettings(model.Doc, CodeTrackerUtils._Global, global);
+			InTransaction(model.Doc, () => model.Doc.GetElement(new ElementId(1002L)).get_Parameter(BuiltInParameter.ALL_MODEL_MARK).Set("W17"));
+			CodeUI form = RunTracker(model, "Walls");
+			// The marks W1, W2, W17 give the trailing digits as locked second numbers.
+			Assert.Equal(new[] { "1", "2", "17" }, Rows(form).Select(r => r[4]));
+			Assert.Equal("17", Value(model.Doc.GetElement(new ElementId(1002L)), SharedParamUtil.GuidRefPriSysNo2));
+		}
+
+		[Fact]
+		public void AnExcludedElementIsLeftOutAndItsCodesCleared()
+		{
+			TestModel model = new TestModel();
+			RunTracker(model, "Walls").Close();
+			Element wall = model.Doc.GetElement(new ElementId(1001L));
+			Assert.Equal("2310", Value(wall, SharedParamUtil.GuidRefPriSysClass));
+			InTransaction(model.Doc, () => wall.get_Parameter(SharedParamUtil.GuidExclude).Set(1));
+			CodeUI form = RunTracker(model, "Walls");
+			Assert.Equal(2, Rows(form).Count);
+			Assert.Equal("", Value(wall, SharedParamUtil.GuidRefPriSysClass));
+			Assert.Equal("", Value(wall, SharedParamUtil.GuidRefString));
+		}
+
+		[Fact]
+		public void ACodeThatIsNotInTheCodeListIsMarked()
+		{
+			TestModel model = new TestModel();
+			CommonUtils.StorageUtil.WriteStringFieldToStorage(RuleSetStorageEx.ruleSetSysNameEx, RuleSetStorageEx.ruleSetSysGuidEx, RuleSetStorageEx.ruleSetSysDataName,
+				new List<Rule> { new Rule { Categories = new List<int> { (int)BuiltInCategory.OST_Walls }, Match = "Interior", Code = "9999" } }, model.Doc);
+			CodeUI form = RunTracker(model, "Walls");
+			DataGridViewRow row = form.dataGridView1.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["cRefPriSysClass"].Value == "9999");
+			Assert.Equal(System.Drawing.Color.PaleVioletRed, row.Cells["cRefPriSysClass"].Style.BackColor);
+			Assert.NotEqual(System.Drawing.Color.PaleVioletRed, form.dataGridView1.Rows[0].Cells["cRefPriSysClass"].Style.BackColor);
 		}
 	}
 }
