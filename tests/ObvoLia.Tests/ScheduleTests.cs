@@ -77,12 +77,7 @@ namespace ObvoLia.Tests
 		{
 			TestModel model = new TestModel();
 			model.Run(new CmdCreateTFMSchedules());
-			using (Transaction t = new Transaction(model.Doc, "set"))
-			{
-				t.Start();
-				model.Doc.GetElement(new ElementId(1000L)).get_Parameter(IfcSharedParameters.SharedParameterGuid11).Set("=231.001");
-				t.Commit();
-			}
+			TestModel.InTransaction(model.Doc, () => model.Doc.GetElement(new ElementId(1000L)).get_Parameter(IfcSharedParameters.SharedParameterGuid11).Set("=231.001"));
 			string saved = Path.Combine(model.Temp, "saved.xml");
 			model.Doc.SaveAs(saved);
 

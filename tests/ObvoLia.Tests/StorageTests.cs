@@ -10,16 +10,6 @@ namespace ObvoLia.Tests
 {
 	public class StorageTests
 	{
-		private static void InTransaction(Document doc, Action action)
-		{
-			using (Transaction t = new Transaction(doc, "test"))
-			{
-				t.Start();
-				action();
-				t.Commit();
-			}
-		}
-
 		[Fact]
 		public void SettingsSavedForAKeyAreReadBackAndListed()
 		{
@@ -94,13 +84,13 @@ namespace ObvoLia.Tests
 			TestModel model = new TestModel();
 			LocalStorageEx storage = new LocalStorageEx();
 			Element wall = model.Doc.GetElement(new ElementId(1000L));
-			InTransaction(model.Doc, () => storage.Set(wall, StringLookup.crr(74559), "101"));
+			TestModel.InTransaction(model.Doc, () => storage.Set(wall, StringLookup.crr(74559), "101"));
 			Assert.True(storage.Get(wall, StringLookup.crr(74559), out string value));
 			Assert.Equal("101", value);
 			Assert.False(storage.Get(wall, StringLookup.crr(74548), out _));
 			// An entity carried onto another element does not count as its data.
 			Element other = model.Doc.GetElement(new ElementId(1001L));
-			InTransaction(model.Doc, () => other.SetEntity(wall.GetEntity(Schema.Lookup(new Guid(StringLookup.crr(73864))))));
+			TestModel.InTransaction(model.Doc, () => other.SetEntity(wall.GetEntity(Schema.Lookup(new Guid(StringLookup.crr(73864))))));
 			Assert.False(storage.Get(other, StringLookup.crr(74559), out _));
 		}
 	}

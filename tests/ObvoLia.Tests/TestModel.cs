@@ -39,6 +39,16 @@ namespace ObvoLia.Tests
 			return result;
 		}
 
+		public static void InTransaction(Document doc, Action action)
+		{
+			using (Transaction t = new Transaction(doc, "test"))
+			{
+				t.Start();
+				action();
+				t.Commit();
+			}
+		}
+
 		/// <summary>Runs the action; each modal window it opens is recorded ("title: texts") and closed.</summary>
 		public static void Dialogs(Action action, List<string> seen = null, Action<Form> answer = null)
 		{

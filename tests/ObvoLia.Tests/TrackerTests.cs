@@ -64,16 +64,6 @@ namespace ObvoLia.Tests
 		private static List<string[]> Rows(CodeUI form) =>
 			form.dataGridView1.Rows.Cast<DataGridViewRow>().Select(r => r.Cells.Cast<DataGridViewCell>().Select(c => (string)c.Value).ToArray()).ToList();
 
-		private static void InTransaction(Document doc, Action action)
-		{
-			using (Transaction t = new Transaction(doc, "test"))
-			{
-				t.Start();
-				action();
-				t.Commit();
-			}
-		}
-
 		[Fact]
 		public void TheWindowsRunCodesAndNumbersTheCategorysElementsInTheModel()
 		{
@@ -101,7 +91,7 @@ namespace ObvoLia.Tests
 		{
 			TestModel model = new TestModel();
 			RunTracker(model, "Walls").Close();
-			InTransaction(model.Doc, () => model.Doc.Delete(new ElementId(1001L)));
+			TestModel.InTransaction(model.Doc, () => model.Doc.Delete(new ElementId(1001L)));
 			CodeUI form = RunTracker(model, "Walls");
 			Assert.Equal(new[] { "101", "103" }, Rows(form).Select(r => r[4]));
 			form = RunTracker(model, "Walls", resetAll: true);
@@ -117,7 +107,7 @@ namespace ObvoLia.Tests
 			CodeTrackerStorageEx global = CodeTrackerStorageEx.GetSettings(model.Doc, CodeTrackerUtils._Global, false);
 			global.IdRefPriSysNo2 = CodeTrackerUtils.GetBuiltInData(BuiltInParameter.ALL_MODEL_MARK, true, SpecTypeId.String.Text);
 			CodeTrackerStorageEx.SaveSettings(model.Doc, CodeTrackerUtils._Global, global);
-			InTransaction(model.Doc, () => model.Doc.GetElement(new ElementId(1002L)).get_Parameter(BuiltInParameter.ALL_MODEL_MARK).Set("W17"));
+			TestModel.InTransaction(model.Doc, () => model.Doc.GetElement(new ElementId(1002L)).get_Parameter(BuiltInParameter.ALL_MODEL_MARK).Set("W17"));
 			CodeUI form = RunTracker(model, "Walls");
 			// The marks W1, W2, W17 give the trailing digits as locked second numbers.
 			Assert.Equal(new[] { "1", "2", "17" }, Rows(form).Select(r => r[4]));
@@ -131,7 +121,7 @@ namespace ObvoLia.Tests
 			RunTracker(model, "Walls").Close();
 			Element wall = model.Doc.GetElement(new ElementId(1001L));
 			Assert.Equal("2310", Value(wall, SharedParamUtil.GuidRefPriSysClass));
-			InTransaction(model.Doc, () => wall.get_Parameter(SharedParamUtil.GuidExclude).Set(1));
+			TestModel.InTransaction(model.Doc, () => wall.get_Parameter(SharedParamUtil.GuidExclude).Set(1));
 			CodeUI form = RunTracker(model, "Walls");
 			Assert.Equal(2, Rows(form).Count);
 			Assert.Equal("", Value(wall, SharedParamUtil.GuidRefPriSysClass));
