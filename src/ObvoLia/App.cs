@@ -17,6 +17,9 @@ namespace ObvoLia
 
 			RibbonPanel tracker = application.CreateRibbonPanel(TabName, "Code Tracker");
 			AddButton(tracker, typeof(CmdTracker), "Code Tracker");
+			AddButton(tracker, typeof(CndSourceSettings), "Source Settings");
+			AddButton(tracker, typeof(CndAddFilterAsSettings), "Filters as Settings");
+			AddButton(tracker, typeof(ObjectNaming), "Object Naming");
 
 			RibbonPanel schedules = application.CreateRibbonPanel(TabName, "Schedules");
 			AddButton(schedules, typeof(CmdCreateTFMSchedules), "Component Schedule");

@@ -63,6 +63,8 @@ namespace ObvoLia
             // 
             // button2
             // 
+            noButton.DialogResult = System.Windows.Forms.DialogResult.No;
+            noButton.Click += (sender, e) => ParameterItem = null;
             noButton.Location = new System.Drawing.Point(205, 86);
             noButton.Name = "button2";
             noButton.Size = new System.Drawing.Size(75, 23);

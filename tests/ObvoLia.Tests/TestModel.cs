@@ -49,6 +49,15 @@ namespace ObvoLia.Tests
 			}
 		}
 
+		/// <summary>Runs a command as a ribbon click does, answering the windows it opens.</summary>
+		public Result Answer(IExternalCommand command, Action<Form> answer, List<string> dialogs = null)
+		{
+			string message = "";
+			Result result = Result.Failed;
+			Dialogs(() => result = command.Execute(new ExternalCommandData(UIApp), ref message, new ElementSet()), dialogs, answer);
+			return result;
+		}
+
 		/// <summary>Runs the action; each modal window it opens is recorded ("title: texts") and closed.</summary>
 		public static void Dialogs(Action action, List<string> seen = null, Action<Form> answer = null)
 		{

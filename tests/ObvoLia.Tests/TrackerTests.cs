@@ -25,7 +25,7 @@ namespace ObvoLia.Tests
 		public void Dispose() => CodeUI.Dialog()?.Close();
 
 		/// <summary>What CmdTracker does behind its expiry check, then a Run of the window for the category.</summary>
-		private static CodeUI RunTracker(TestModel model, string category, bool resetAll = false, List<string> dialogs = null)
+		internal static CodeUI RunTracker(TestModel model, string category, bool resetAll = false, List<string> dialogs = null)
 		{
 			Document doc = model.Doc;
 			using (TransactionGroup group = new TransactionGroup(doc, "Initialize Code Tracker"))
