@@ -21,6 +21,11 @@ namespace ObvoLia
 			AddButton(tracker, typeof(CndAddFilterAsSettings), "Filters as Settings");
 			AddButton(tracker, typeof(ObjectNaming), "Object Naming");
 
+			RibbonPanel rules = application.CreateRibbonPanel(TabName, "Rule Sets");
+			AddButton(rules, typeof(CmdComponentRulesets), "Component Rules");
+			AddButton(rules, typeof(CmdSystemRulesets), "System Rules");
+			AddButton(rules, typeof(CmdImportRuleUI), "Import Rules");
+
 			RibbonPanel schedules = application.CreateRibbonPanel(TabName, "Schedules");
 			AddButton(schedules, typeof(CmdCreateTFMSchedules), "Component Schedule");
 			AddButton(schedules, typeof(CmdCreateExportableTFMSchedule), "Exportable Schedule");

@@ -80,6 +80,30 @@ namespace ObvoLia
 		}
 
 		/// <summary>
+		/// Stores the rules as the document's component rules (TFMComponentType) or system rules
+		/// (any other source type), replacing the stored set. Opens its own transaction when none
+		/// is open; a write failure is reported as false.
+		/// </summary>
+		public bool SaveRuleSet(Document doc, SourceType sourceType, List<Rule> rules)
+		{
+			doc = doc ?? Doc;
+			if (doc == null || rules == null)
+			{
+				return false;
+			}
+			try
+			{
+				return sourceType == SourceType.TFMComponentType
+					? CommonUtils.StorageUtil.WriteStringFieldToStorage(ruleSetCompNameEx, ruleSetCompGuidEx, ruleSetCompDataName, rules, doc)
+					: CommonUtils.StorageUtil.WriteStringFieldToStorage(ruleSetSysNameEx, ruleSetSysGuidEx, ruleSetSysDataName, rules, doc);
+			}
+			catch
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
 		/// Nothing is written unless the whole file was read; a write failure is reported as
 		/// false.
 		/// </summary>
