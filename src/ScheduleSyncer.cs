@@ -109,7 +109,7 @@ internal partial class ScheduleSyncer
     {
         // Unknown column keys give an empty cell rather than an error. Every comparison ignores
         // case.
-        if (tabKey.ToLower() == StringLookup.crr(30667)) return codeStruct.SortId;
+        if (tabKey.ToLower() == IfcSharedParameters.ParameterNames[0].ToLower()) return codeStruct.SortId;
         else if (tabKey.Equals(PropertyId.RefPriSysLoc.ToString(), StringComparison.InvariantCultureIgnoreCase)) return codeStruct.RefPriSysLoc;
         else if (tabKey.Equals(PropertyId.RefPriSysComp.ToString(), StringComparison.InvariantCultureIgnoreCase)) return codeStruct.RefPriSysComp;
         else if (tabKey.Equals(PropertyId.RefPriSysClass.ToString(), StringComparison.InvariantCultureIgnoreCase)) return codeStruct.RefPriSysClass;
@@ -130,8 +130,7 @@ internal partial class ScheduleSyncer
 
         if (!File.Exists(file_path)) return false;
 
-        char delim = '\t';
-        String codeStructSource = delim.ToString();
+        String codeStructSource = StringLookup.crr(29812); //the export's column separator
         String takeDataPath = String.Empty;
 
         if (CodeTrackerUtils.GetNonEmptyParameterString(Doc.ProjectInformation.get_Parameter(IfcSharedParameters.SharedParameterGuid01), out String propertyPath))
@@ -170,12 +169,11 @@ internal partial class ScheduleSyncer
 
                         for (int i = 0; i < fields.Length; i++)
                         {
-                            String key = fields[i].Trim();
-                            String k = key.ToUpper();
+                            String key = KnownKey(fields[i].Trim());
                             // Columns whose heading is not a known shared parameter name are
                             // dropped. hKeys keeps the original column index, so its keys can have
                             // gaps, for example {0, 2, 3} when column 1 is unknown.
-                            if (IfcSharedParameters.ParameterNames.All(el => el.ToUpper() != k)) continue;
+                            if (key == null) continue;
                             hKeys.Add(i, key);
                         }
 
@@ -325,7 +323,7 @@ internal partial class ScheduleSyncer
             var sf = definition.GetField(sfid);
             // A single schedule column whose heading is not a known parameter name makes the whole
             // collection fail, and the ids already gathered are discarded.
-            if (!IfcSharedParameters.ParameterNames.Contains(sf.ColumnHeading)) return false; //Check if the heading is a known parameter name
+            if (KnownKey(sf.ColumnHeading) == null) return false; //Check if the heading is a known parameter name
 
             //Filter : only instance parameters which are shared or built-in
             if (sf.FieldType == ScheduleFieldType.Instance && (Doc.GetElement(sf.ParameterId) is SharedParameterElement ||
@@ -489,6 +487,16 @@ internal partial class ScheduleSyncer
         schedule_cc.Export(folder, name, options);
 
         return true;
+    }
+
+    //Parameter of the element for a schedule column
+    private Parameter GetElementParameter(Element element, BuiltInParameter parameter)
+    {
+        return element.get_Parameter(parameter);
+    }
+    private Parameter GetElementParameter(Element element, Guid guid)
+    {
+        return element.get_Parameter(guid);
     }
 
     //IFC GUID of the element
@@ -665,6 +673,21 @@ internal partial class ScheduleSyncer
         AddItemBom(codeStruct, takeVal);
 
         return codeStruct;
+    }
+    // The properties of the parameter names after the id name, in the order of ParameterNames.
+    private static readonly PropertyId[] namedKeys = { PropertyId.RefPriSysLoc, PropertyId.RefPriSysComp, PropertyId.RefPriSysClass, PropertyId.RefPriSysNo1,
+        PropertyId.RefPriSysNo2, PropertyId.RefCompOccNo, PropertyId.RefCompClass, PropertyId.RefCompTypeNo1, PropertyId.RefCompTypeNo2 };
+    /// <summary>
+    /// The key a heading is read under, or null for an unknown one. Headings are the parameters'
+    /// names (ParameterNames); the code reads them under the id name and the PropertyId names. The
+    /// marker column and the IFC GUID column hold the ids.
+    /// </summary>
+    private String KnownKey(String heading)
+    {
+        String k = heading.ToUpper();
+        int n = k == LandeTroCode || k == LabelUtils.GetLabelFor(BuiltInParameter.IFC_GUID).ToUpper() ? 0
+            : IfcSharedParameters.ParameterNames.FindIndex(el => el.ToUpper() == k);
+        return n < 0 ? null : n == 0 ? IfcSharedParameters.ParameterNames[0] : namedKeys[n - 1].ToString();
     }
     /// <summary>
     /// Each number key needs the key before it: No2 needs No1, and No1 needs Class, for both the

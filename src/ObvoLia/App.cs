@@ -30,6 +30,10 @@ namespace ObvoLia
 			AddButton(schedules, typeof(CmdCreateTFMSchedules), "Component Schedule");
 			AddButton(schedules, typeof(CmdCreateExportableTFMSchedule), "Exportable Schedule");
 
+			RibbonPanel data = application.CreateRibbonPanel(TabName, "Data");
+			AddButton(data, typeof(CmdDataImporter), "Data Import/Export");
+			AddButton(data, typeof(CmdDuplicateTracker), "Duplicates");
+
 			RibbonPanel tools = application.CreateRibbonPanel(TabName, "Tools");
 			AddButton(tools, typeof(SelectFilter), "Select Filter");
 			AddButton(tools, typeof(ElementFilters), "Element Filters");

@@ -62,6 +62,11 @@ namespace ObvoLia
         public string UINumber { get; set; }
 
         /// <summary>
+        /// The id (IFC GUID) a data file gives the element under.
+        /// </summary>
+        public string SortId { get; set; }
+
+        /// <summary>
         /// The combined reference strings, made from the codes and numbers as they are now.
         /// </summary>
         public string RefString => CodeTrackerUtils.CreateRefString(this);

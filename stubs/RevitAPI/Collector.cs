@@ -12,7 +12,12 @@ namespace Autodesk.Revit.DB
 		private readonly ICollection<ElementId> scope;
 
 		public FilteredElementCollector(Document document) { doc = document; }
-		public FilteredElementCollector(Document document, ElementId viewId) { doc = document; }
+		/// <summary>The elements of a view: for a schedule, the elements of its rows.</summary>
+		public FilteredElementCollector(Document document, ElementId viewId)
+		{
+			doc = document;
+			if (document.GetElement(viewId) is ViewSchedule schedule) scope = schedule.Definition.Rows().Select(e => e.Id).ToList();
+		}
 		public FilteredElementCollector(Document document, ICollection<ElementId> elementIds) { doc = document; scope = elementIds; }
 
 		private FilteredElementCollector Where(Func<Element, bool> test) { tests.Add(test); return this; }

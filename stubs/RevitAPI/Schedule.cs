@@ -2,6 +2,7 @@
 // sort/group, and the export of their rows.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace Autodesk.Revit.DB
@@ -108,6 +109,38 @@ namespace Autodesk.Revit.DB
 				&& (CategoryId == ElementId.InvalidElementId || e.CategoryId == CategoryId));
 		}
 
+		/// <summary>The elements of the schedule's rows: the scheduled elements that pass its filters,
+		/// in the order of its sort/group fields.</summary>
+		internal IEnumerable<Element> Rows()
+		{
+			IEnumerable<Element> rows = ScheduledElements().Where(e => Filters.All(f => Passes(f, FieldText(GetField(f.FieldId), e)))).ToList();
+			// OrderBy is stable, so sorting by the last field first leaves the first field sorting last.
+			foreach (ScheduleSortGroupField s in SortGroup.AsEnumerable().Reverse())
+				rows = rows.OrderBy(e => FieldText(GetField(s.FieldId), e), StringComparer.OrdinalIgnoreCase);
+			return rows;
+		}
+
+		private static bool Passes(ScheduleFilter filter, string value)
+		{
+			switch (filter.FilterType)
+			{
+				case ScheduleFilterType.Equal: return string.Equals(value, filter.Value ?? "", StringComparison.OrdinalIgnoreCase);
+				case ScheduleFilterType.NotEqual: return !string.Equals(value, filter.Value ?? "", StringComparison.OrdinalIgnoreCase);
+				case ScheduleFilterType.HasValue: return value.Length > 0;
+				default: return value.Length == 0;
+			}
+		}
+
+		/// <summary>The text of a field for one element: its parameter's value (of its type for a type
+		/// field), "1" for the Count field.</summary>
+		internal string FieldText(ScheduleField field, Element e)
+		{
+			if (field.FieldType == ScheduleFieldType.Count) return "1";
+			Element owner = field.FieldType == ScheduleFieldType.ElementType ? e.Document.GetElement(e.GetTypeId()) : e;
+			Parameter p = owner?.AllParameters().FirstOrDefault(x => x.Id == field.ParameterId);
+			return (p == null ? null : p.StorageType == StorageType.String ? p.AsString() : p.AsValueString()) ?? "";
+		}
+
 		public IList<SchedulableField> GetSchedulableFields()
 		{
 			Document doc = View.Document;
@@ -206,6 +239,39 @@ namespace Autodesk.Revit.DB
 		}
 
 		public static ViewSchedule CreateSchedule(Document document, ElementId categoryId, ElementId areaSchemeId) => CreateSchedule(document, categoryId);
+
+		/// <summary>Writes the schedule as Revit shows it to a delimited text file: the title (when asked
+		/// for), the column headings and one row per element, or for a schedule that is not itemized one
+		/// row per group of equal sort/group values, blank where its elements differ and with their
+		/// number in the Count field. The stand-in shows no group headers, footers or blank lines, so
+		/// HeadersFootersBlanks leaves nothing out.</summary>
+		public void Export(string folder, string name, ViewScheduleExportOptions options)
+		{
+			if (!Directory.Exists(folder)) throw new Exceptions.ArgumentException("The folder does not exist.");
+			List<ScheduleField> fields = Definition.Fields.Where(f => !f.IsHidden).ToList();
+			string q = options.TextQualifier == ExportTextQualifier.Quote ? "'" : options.TextQualifier == ExportTextQualifier.DoubleQuote ? "\"" : "";
+			Func<IEnumerable<string>, string> line = cells => string.Join(options.FieldDelimiter, cells.Select(c => q + c + q));
+			List<string> lines = new List<string>();
+			if (options.Title) lines.Add(line(new[] { Name }));
+			lines.Add(line(fields.Select(f => f.ColumnHeading)));
+			List<Element> rows = Definition.Rows().ToList();
+			IEnumerable<List<Element>> groups = Definition.IsItemized ? rows.Select(e => new List<Element> { e })
+				: rows.GroupBy(e => string.Join("\n", Definition.SortGroup.Select(s => Definition.FieldText(Definition.GetField(s.FieldId), e)))).Select(g => g.ToList());
+			foreach (List<Element> group in groups)
+				lines.Add(line(fields.Select(f => f.FieldType == ScheduleFieldType.Count ? group.Count.ToString()
+					: group.Select(e => Definition.FieldText(f, e)).Distinct().Count() == 1 ? Definition.FieldText(f, group[0]) : "")));
+			File.WriteAllLines(Path.Combine(folder, name), lines);
+		}
+	}
+
+	public enum ExportTextQualifier { None = 0, Quote = 1, DoubleQuote = 2 }
+
+	public class ViewScheduleExportOptions
+	{
+		public bool Title { get; set; } = true;
+		public bool HeadersFootersBlanks { get; set; } = true;
+		public string FieldDelimiter { get; set; } = "\t";
+		public ExportTextQualifier TextQualifier { get; set; } = ExportTextQualifier.DoubleQuote;
 	}
 
 	public class AreaScheme : Element { }
