@@ -38,6 +38,12 @@ namespace ObvoLia
 			AddButton(tools, typeof(SelectFilter), "Select Filter");
 			AddButton(tools, typeof(ElementFilters), "Element Filters");
 			AddButton(tools, typeof(CmdRLOM), "Help");
+
+			RibbonPanel project = application.CreateRibbonPanel(TabName, "Project");
+			AddButton(project, typeof(CmdSetTFMPushTest), "Manual Codes");
+			AddButton(project, typeof(CmdProjectLocation), "Project Location");
+			AddButton(project, typeof(CmdUpdateElectricalSystems), "Electrical Systems");
+			AddButton(project, typeof(CmdResourceSelector), "Keynotes");
 			return Result.Succeeded;
 		}
 

@@ -823,8 +823,8 @@ namespace ObvoLia
             }
 
             // If there is no digit after some leading text, there is no boundary to split on and
-            // the token stays whole.
-            if (s2.Count < 2)
+            // the token stays whole; so does a token that starts with a digit ("2320").
+            if (s2.Count < 2 || char.IsDigit(text[0]))
                 return false;
 
             head = s2[0];

@@ -18,7 +18,7 @@ namespace ObvoLia
         /// <summary>
         /// Returns an empty list when the model has no matching equipment.
         /// </summary>
-        private List<FamilyInstance> GetPanelsWithCircuits()
+        public List<FamilyInstance> GetPanelsWithCircuits()
         {
             FilteredElementCollector panels = new FilteredElementCollector(Document)
                 .OfClass(typeof(FamilyInstance))

@@ -105,4 +105,19 @@ namespace Autodesk.Revit.DB
 		void IModelFileData.Write(XElement x) =>
 			x.Add(MemberIds.Select(m => new XElement("Member", new XAttribute("id", m.Value))));
 	}
+
+	public abstract partial class KeyBasedTreeEntryTable : IModelFileData
+	{
+		void IModelFileData.Read(XElement x)
+		{
+			FileName = (string)x.Attribute("file") ?? "";
+			Entries = x.Elements("Entry").Select(en => FieldNames.Select(n => (string)en.Attribute(n) ?? "").ToArray()).ToList();
+		}
+
+		void IModelFileData.Write(XElement x)
+		{
+			x.Add(new XAttribute("file", FileName), Entries.Select(e => new XElement("Entry",
+				FieldNames.Take(e.Length).Select((n, i) => new XAttribute(n, e[i])).Where(a => a.Value.Length > 0))));
+		}
+	}
 }
