@@ -15,15 +15,6 @@ namespace ObvoLia.Tests
 
 		public void Dispose() => CodeUI.Dialog()?.Close();
 
-		/// <summary>Runs CndSourceSettings as its button does, answering its windows.</summary>
-		private static Result Run(TestModel model, Action<Form> answer, List<string> seen = null)
-		{
-			string message = "";
-			Result result = Result.Failed;
-			TestModel.Dialogs(() => result = new CndSourceSettings().Execute(new ExternalCommandData(model.UIApp), ref message, new ElementSet()), seen, answer);
-			return result;
-		}
-
 		/// <summary>
 		/// Chooses Walls, picks Mark for its RefPriSysNo2 in the ParameterSelector, then clicks the
 		/// given button. The pick is posted, so that the selector runs outside the timer's tick.
@@ -58,7 +49,7 @@ namespace ObvoLia.Tests
 		public void ASourceSavedForWallsMakesTheirSettingAndTheTrackerNumbersByIt()
 		{
 			TestModel model = new TestModel();
-			Assert.Equal(Result.Succeeded, Run(model, MarkForWallsThen("btnSave")));
+			Assert.Equal(Result.Succeeded, model.Answer(new CndSourceSettings(), MarkForWallsThen("btnSave")));
 
 			CodeTrackerStorageEx walls = CodeTrackerStorageEx.GetSettings(model.Doc, "Walls", false);
 			Assert.Equal(((int)BuiltInParameter.ALL_MODEL_MARK).ToString(), walls.IdRefPriSysNo2.ParameterKey);
@@ -75,7 +66,7 @@ namespace ObvoLia.Tests
 		public void CancelWritesNothing()
 		{
 			TestModel model = new TestModel();
-			Assert.Equal(Result.Succeeded, Run(model, MarkForWallsThen("btnCancel")));
+			Assert.Equal(Result.Succeeded, model.Answer(new CndSourceSettings(), MarkForWallsThen("btnCancel")));
 			Assert.Null(CodeTrackerStorageEx.GetSettings(model.Doc, "Walls", false));
 			Assert.Equal(CodeTrackerUtils._Auto, CodeTrackerStorageEx.GetSettings(model.Doc, CodeTrackerUtils._Global, false).IdRefPriSysNo2.Name);
 		}

@@ -31,13 +31,7 @@ namespace ObvoLia.Tests
 		public string Temp { get; }
 
 		/// <summary>Runs a command as a ribbon click does; dialogs it opens are recorded and closed.</summary>
-		public Result Run(IExternalCommand command, List<string> dialogs = null)
-		{
-			string message = "";
-			Result result = Result.Failed;
-			Dialogs(() => result = command.Execute(new ExternalCommandData(UIApp), ref message, new ElementSet()), dialogs);
-			return result;
-		}
+		public Result Run(IExternalCommand command, List<string> dialogs = null) => Answer(command, null, dialogs);
 
 		public static void InTransaction(Document doc, Action action)
 		{
