@@ -15,8 +15,6 @@ namespace Autodesk.Revit.ApplicationServices
 		public Creation.Application Create { get; }
 		public string SharedParametersFilename { get; set; } = "";
 		public string VersionNumber => "2024";
-		public string VersionName => "Autodesk Revit 2024 (stand-in)";
-		public string Username => Environment.UserName;
 
 		public DefinitionFile OpenSharedParameterFile()
 		{
@@ -34,7 +32,6 @@ namespace Autodesk.Revit.Creation
 	{
 		public InstanceBinding NewInstanceBinding(CategorySet categorySet) => new InstanceBinding(categorySet);
 		public TypeBinding NewTypeBinding(CategorySet categorySet) => new TypeBinding(categorySet);
-		public CategorySet NewCategorySet() => new CategorySet();
 	}
 }
 

@@ -30,8 +30,6 @@ namespace Autodesk.Revit.DB
 		public BuiltInCategory BuiltInCategory { get; }
 		public bool AllowsBoundParameters => !NoBoundParameters.Contains(BuiltInCategory);
 		public CategoryType CategoryType => Annotation.Contains(BuiltInCategory) ? CategoryType.Annotation : CategoryType.Model;
-		public Category Parent => null;
-		public bool IsTagCategory => false;
 
 		private static readonly Dictionary<BuiltInCategory, Category> All = new Dictionary<BuiltInCategory, Category>();
 
@@ -233,8 +231,6 @@ namespace Autodesk.Revit.DB
 				Map.Remove(spe.Id.Value);
 			}
 		}
-
-		public bool Contains(Definition key) { InternalDefinition d = Resolve(key); return d != null && Map.ContainsKey(d.Id.Value); }
 
 		[System.Runtime.CompilerServices.IndexerName("Entry")]
 		public Binding this[Definition key] => get_Item(key);

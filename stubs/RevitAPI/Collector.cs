@@ -33,8 +33,6 @@ namespace Autodesk.Revit.DB
 		public IList<Element> ToElements() => this.ToList();
 		public ICollection<ElementId> ToElementIds() => this.Select(e => e.Id).ToList();
 		public Element FirstElement() => this.FirstOrDefault();
-		public ElementId FirstElementId() => FirstElement()?.Id ?? ElementId.InvalidElementId;
-		public int GetElementCount() => this.Count();
 
 		public IEnumerator<Element> GetEnumerator()
 		{
@@ -83,13 +81,6 @@ namespace Autodesk.Revit.DB
 		{ categories = categoryIds.ToList(); }
 		public ICollection<ElementId> GetCategoryIds() => categories.ToList();
 		internal override bool Test(Element e) => categories.Contains(e.CategoryId);
-	}
-
-	public class ElementIsElementTypeFilter : ElementFilter
-	{
-		public ElementIsElementTypeFilter() : this(false) { }
-		public ElementIsElementTypeFilter(bool inverted) : base(inverted) { }
-		internal override bool Test(Element e) => e is ElementType;
 	}
 
 	public class LogicalOrFilter : ElementFilter
@@ -177,17 +168,6 @@ namespace Autodesk.Revit.DB
 			string v = p.StorageType == StorageType.String ? p.AsString() : p.AsValueString();
 			return Evaluator.Evaluate(v ?? "", RuleString ?? "");
 		}
-	}
-
-	public static class ParameterFilterRuleFactory
-	{
-		public static FilterRule CreateEqualsRule(ElementId parameter, string value) =>
-			new FilterStringRule(new ParameterValueProvider(parameter), new FilterStringEquals(), value);
-		public static FilterRule CreateContainsRule(ElementId parameter, string value) =>
-			new FilterStringRule(new ParameterValueProvider(parameter), new FilterStringContains(), value);
-		public static FilterRule CreateBeginsWithRule(ElementId parameter, string value) =>
-			new FilterStringRule(new ParameterValueProvider(parameter), new FilterStringBeginsWith(), value);
-		public static FilterRule CreateHasValueParameterRule(ElementId parameter) => new HasValueFilterRule(parameter);
 	}
 
 	public static class ParameterFilterUtilities

@@ -58,8 +58,6 @@ namespace Autodesk.Revit.DB
 
 		public WorksetId GetWorksetId(ElementId id) => WorksetId.InvalidWorksetId;
 
-		public WorksetTable GetWorksetTable() => new WorksetTable();
-
 		public void Save()
 		{
 			if (string.IsNullOrEmpty(PathName)) throw new Exceptions.InvalidOperationException("The document has never been saved.");

@@ -156,13 +156,6 @@ namespace Autodesk.Revit.DB
 			Entities[guid] = entity.Copy();
 		}
 
-		public bool DeleteEntity(Schema schema)
-		{
-			if (!Entities.TryGetValue(schema.GUID, out Entity old)) return false;
-			Document.Changed(() => Entities[schema.GUID] = old);
-			return Entities.Remove(schema.GUID);
-		}
-
 		public IList<Guid> GetEntitySchemaGuids() => Entities.Keys.ToList();
 
 		public virtual GeometryElement get_Geometry(Options options) => null;

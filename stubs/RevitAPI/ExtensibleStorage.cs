@@ -5,7 +5,9 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
-	public enum AccessLevel { Public = 1, Vendor = 2, Application = 3 }
+	/// <summary>What AddSimpleField, AddArrayField and AddMapField give back.</summary>
+	public class FieldBuilder { }
+
 	public enum ContainerType { Simple = 0, Array = 1, Map = 2 }
 
 	public class Field
@@ -44,16 +46,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		}
 
 		public Field GetField(string name) => Fields.FirstOrDefault(f => f.FieldName == name);
-		public IList<Field> ListFields() => Fields.ToList();
-		public bool ReadAccessGranted() => true;
-		public bool WriteAccessGranted() => true;
 	}
 
-	public class FieldBuilder
-	{
-		public FieldBuilder SetDocumentation(string documentation) => this;
-		public FieldBuilder SetSpec(ForgeTypeId spec) => this;
-	}
 
 	public class SchemaBuilder
 	{
@@ -64,10 +58,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		public SchemaBuilder(Guid guid) { this.guid = guid; }
 
 		public SchemaBuilder SetSchemaName(string schemaName) { name = schemaName; return this; }
-		public SchemaBuilder SetReadAccessLevel(AccessLevel level) => this;
-		public SchemaBuilder SetWriteAccessLevel(AccessLevel level) => this;
-		public SchemaBuilder SetVendorId(string vendorId) => this;
-		public SchemaBuilder SetDocumentation(string documentation) => this;
 
 		private FieldBuilder Add(string fieldName, ContainerType c, Type value, Type key)
 		{

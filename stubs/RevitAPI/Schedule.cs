@@ -94,9 +94,7 @@ namespace Autodesk.Revit.DB
 		public ScheduleField GetField(ScheduleFieldId id) => Fields.FirstOrDefault(f => f.FieldId.Equals(id));
 		public ScheduleFieldId GetFieldId(int index) => Fields[index].FieldId;
 		public IList<ScheduleFieldId> GetFieldOrder() => Fields.Select(f => f.FieldId).ToList();
-		public int GetSortGroupFieldCount() => SortGroup.Count;
 		public ScheduleSortGroupField GetSortGroupField(int index) => SortGroup[index];
-		public int GetFilterCount() => Filters.Count;
 		public ScheduleFilter GetFilter(int index) => Filters[index];
 
 		/// <summary>The elements this schedule lists: instances of its category (or of every category

@@ -44,7 +44,6 @@ namespace Autodesk.Revit.UI
 	{
 		public ExternalCommandData(UIApplication application) { Application = application; }
 		public UIApplication Application { get; }
-		public IDictionary<string, string> JournalData { get; } = new Dictionary<string, string>();
 	}
 
 	public class UIApplication
@@ -76,8 +75,6 @@ namespace Autodesk.Revit.UI
 		public Selection.Selection Selection { get; }
 		public View ActiveView => null;
 		public View ActiveGraphicalView => null;
-		public void RefreshActiveView() { }
-		public void ShowElements(ICollection<ElementId> ids) { }
 	}
 
 	public enum PostableCommand { Filters = 33025 }
@@ -121,8 +118,6 @@ namespace Autodesk.Revit.UI
 		private ExternalEvent(IExternalEventHandler handler) { this.handler = handler; }
 
 		public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler);
-
-		public bool IsPending { get { lock (Raised) return Raised.Contains(this); } }
 
 		public ExternalEventRequest Raise()
 		{
@@ -169,12 +164,6 @@ namespace Autodesk.Revit.UI
 			return panel;
 		}
 
-		public RibbonPanel CreateRibbonPanel(string panelName)
-		{
-			if (!Tabs.Contains("Add-Ins")) Tabs.Add("Add-Ins");
-			return CreateRibbonPanel("Add-Ins", panelName);
-		}
-
 		public List<RibbonPanel> GetRibbonPanels(string tabName) => Panels.Where(p => p.Tab == tabName).Select(p => p.Panel).ToList();
 	}
 
@@ -193,7 +182,6 @@ namespace Autodesk.Revit.UI
 			return item;
 		}
 
-		public void AddSeparator() { }
 		public IList<RibbonItem> GetItems() => Items.ToList();
 	}
 
