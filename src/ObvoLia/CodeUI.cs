@@ -398,7 +398,8 @@ namespace ObvoLia
             }
             var uidoc = app.ActiveUIDocument;
             Document doc = uidoc.Document;
-            // Without stored settings Settings stays null and TFMCore gives its own message.
+            // Without stored settings Settings stays null; TFMCore then fails in CanExecute and the
+            // handler shows what failed.
             form.LoadSettings(doc);
             // TFMCore.Execute shows its own progress window; this one is only handed over.
             using var progress = new ProgressDialog("Code Tracker", string.Empty, 0, 1, 100, false, true);
