@@ -84,7 +84,6 @@ namespace CommonUtils
         public static bool DeleteDataMapFieldKey(Document doc, string guid, string mapFieldName, string key)
         {
             Schema schema = Schema.Lookup(new Guid(guid));
-            DataStorage storage = schema == null ? null : GetDataStorage(guid, schema.SchemaName, doc);
             IDictionary<string, string> map = ReadField<IDictionary<string, string>>(schema?.SchemaName, guid, mapFieldName, doc);
             if (map == null || !map.Remove(key))
             {

@@ -9,9 +9,10 @@ namespace ObvoLia
     {
         /// <summary>
         /// Splits a stored reference such as "AB12.3" or "2510.12.3" into class, first number and
-        /// the rest, as DecomposeString does; count is the number of non-empty parts. An all-digit
-        /// class (an NS 3451 code) is kept whole: DecomposeString would split "2510" at its first
-        /// digit into "2" and "510".
+        /// the rest, as DecomposeString does; count is the number of non-empty parts. For an
+        /// all-digit class (an NS 3451 code) the rest is looked for after the class and number, so
+        /// "2510.25.3" gives "2510", "25" and "3", where DecomposeString's first-occurrence search
+        /// would find "25" inside "2510".
         /// </summary>
         public static bool Decompose(string value, out string s0, out string s1, out string s2, out int count)
         {

@@ -252,8 +252,6 @@ namespace Autodesk.Revit.DB
 				if (v.Binding.Categories.Any(c => c.Id == e.CategoryId)) yield return v.Definition.SharedGuid.Value;
 			}
 		}
-
-		internal bool IsBoundTo(Element e, Guid guid) => GuidsBoundTo(e).Contains(guid);
 	}
 
 	public class DefinitionBindingMapIterator

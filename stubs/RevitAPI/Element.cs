@@ -100,10 +100,10 @@ namespace Autodesk.Revit.DB
 				yield return Parameter.Computed(this, BuiltInParameter.ELEM_FAMILY_PARAM, StorageType.ElementId, TypeElementId);
 				yield return Parameter.Computed(this, BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM, StorageType.ElementId, TypeElementId);
 			}
+			// A shared parameter's key comes from a binding to the element's category, or from a
+			// value the element holds.
 			foreach (string key in DefaultKeys().Concat(Values.Keys).Distinct().ToList())
 			{
-				if (key.StartsWith("g:") && Document != null && !Document.ParameterBindings.IsBoundTo(this, new Guid(key.Substring(2))) && !Values.ContainsKey(key))
-					continue;
 				Parameter p = Parameter.Stored(this, key);
 				if (p != null) yield return p;
 			}
