@@ -41,11 +41,8 @@ namespace ObvoLia
             Controls.Add(buttons);
             CancelButton = btnClose;
 
-            // The reference parameters the tracker writes.
+            // The reference the tracker writes: the one parameter whose values carry Strings.PluginName.
             cbParameter.Items.Add(new KeyValuePair<string, Guid>("RefString", SharedParamUtil.GuidRefString));
-            cbParameter.Items.Add(new KeyValuePair<string, Guid>("RefPriSysOcc", SharedParamUtil.GuidRefPriSysOcc));
-            cbParameter.Items.Add(new KeyValuePair<string, Guid>("RefCompOcc", SharedParamUtil.GuidRefCompOcc));
-            cbParameter.Items.Add(new KeyValuePair<string, Guid>("RefCompType", SharedParamUtil.GuidRefCompType));
             cbParameter.SelectedIndex = 0;
             dgvDuplicates.Columns.Add("cValue", "Value");
             dgvDuplicates.Columns.Add("cElement", "Element");
