@@ -133,11 +133,11 @@ namespace RevitHost
 			foreach (string tab in host.Controlled.Tabs)
 			{
 				TabPage page = new TabPage(tab);
-				FlowLayoutPanel panels = new FlowLayoutPanel { Dock = DockStyle.Fill };
+				FlowLayoutPanel panels = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
 				foreach (RibbonPanel panel in host.Controlled.GetRibbonPanels(tab))
 				{
-					GroupBox box = new GroupBox { Text = panel.Name, AutoSize = true };
-					FlowLayoutPanel items = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoSize = true, Location = new Point(4, 18) };
+					GroupBox box = new GroupBox { Text = panel.Name, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
+					FlowLayoutPanel items = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Location = new Point(4, 18) };
 					foreach (PushButton button in panel.GetItems().OfType<PushButton>())
 					{
 						buttons.Add(button);
