@@ -9,9 +9,6 @@ using Autodesk.Revit.UI;
 
 partial class DocumentCache
 {
-    private readonly string GroupName;
-    private Dictionary<string, List<string>> ParameterNamesByGroup;
-    private List<SharedParameterDefinition> Parameters;
 
     public bool TrySaveSharedParameters()
     {
@@ -93,7 +90,7 @@ partial class DocumentCache
         List<String> shareName = ParameterNamesByGroup.SelectMany(t => t.Value).ToList();
         BindingMap bindingMap = RevitDocument.ParameterBindings;
         IEnumerable<Guid> csGuid = Parameters.Select(r=>r.ParameterGuid);
-        IEnumerable<Guid> createdGuid = Parameters.Where(r=>shareName.Contains(r.ParameterName)).Select(r=>r.ParameterGuid);
+        IEnumerable<Guid> createdGuid = Parameters.Where(r=>shareName.Contains(r.Name)).Select(r=>r.ParameterGuid);
         // Parameters named in ParameterNamesByGroup go only into the first schedule, never into
         // both.
         csGuid = csGuid.Except(createdGuid).ToList();

@@ -123,6 +123,8 @@ namespace Autodesk.Revit.DB
 		}
 
 		public DefinitionGroup get_Item(string name) => Items.FirstOrDefault(g => g.Name == name);
+		[System.Runtime.CompilerServices.IndexerName("Group")]
+		public DefinitionGroup this[string name] => get_Item(name);
 		public int Size => Items.Count;
 		public bool IsEmpty => Items.Count == 0;
 

@@ -200,6 +200,8 @@ namespace Autodesk.Revit.DB
 		public double Y { get; }
 		public double Z { get; }
 		public double DistanceTo(XYZ p) => System.Math.Sqrt((X - p.X) * (X - p.X) + (Y - p.Y) * (Y - p.Y) + (Z - p.Z) * (Z - p.Z));
+		public double DotProduct(XYZ p) => X * p.X + Y * p.Y + Z * p.Z;
+		public double GetLength() => System.Math.Sqrt(DotProduct(this));
 	}
 	public class CurveLoop { }
 	public class Face { }
