@@ -134,10 +134,8 @@ partial class CodeItemQueries
                     else
                     {
                         string str2nd;
-                        // The length test is on strCode, the combined value read for RefPriSysNo1,
-                        // not on str2nd. When the first lookup failed strCode is null, so a
-                        // successful read here would throw on Length.
-                        if (CodeTrackerUtils.GetParameterDataValue(cs, TrackerStorage.IdRefPriSysNo2, out str2nd) && strCode.Length < 5)
+                        // Values of five characters or more are ignored for RefPriSysNo2.
+                        if (CodeTrackerUtils.GetParameterDataValue(cs, TrackerStorage.IdRefPriSysNo2, out str2nd) && str2nd.Length < 5)
                         {
                             cs.RefPriSysNo2 = str2nd;
                             cs.ParameterStatus.RefPriSysNo2Locked = !String.IsNullOrEmpty(str2nd);
@@ -468,11 +466,11 @@ partial class CodeItemQueries
             {
                 cs.RefPriSysNo2 = matches.Value;
                 cs.ParameterStatus.RefPriSysNo2Locked = true;
-                Parameter prm = ses.BaseEquipment.get_Parameter(BuiltInParameter.DISTRIBUTION_SYSTEM_CLASSIFICATION);
-                string gPara = prm.AsValueString();
+                Parameter prm = ses.BaseEquipment?.get_Parameter(BuiltInParameter.DISTRIBUTION_SYSTEM_CLASSIFICATION);
+                string gPara = prm?.AsValueString();
                 // The component code is only taken from the base equipment when its distribution
-                // system classification displays as "Power"; any other classification leaves
-                // RefPriSysComp untouched.
+                // system classification displays as "Power"; any other classification, or a system
+                // without base equipment, leaves RefPriSysComp untouched.
                 if (gPara == "Power")
                 {
                     Parameter prm2 = ses.BaseEquipment.get_Parameter(BuiltInParameter.FABRICATION_PART_DESCRIPTION);

@@ -123,8 +123,7 @@ internal partial class CodeItemQueries2
   }
 
   /// <summary>
-  /// This overload does not set Settings, so ApplyParameters reading Settings.IdDoorFireRating
-  /// fails on objects built this way.
+  /// This overload reads the global settings from the document itself.
   /// </summary>
   public CodeItemQueries2(
     Document document,
@@ -140,6 +139,7 @@ internal partial class CodeItemQueries2
     this.UseBuiltInDetection = CodeTrackerUtils.UseBuiltInDetection(mode);
     this.ElementClassMap = new Dictionary<ElementId, string>();
     this.TrackerStorage = storage;
+    this.Settings = GlobalSettingsEx.GetSettings(document, false);
   }
 
   public void ApplyParameters(CodeStructure code)
@@ -310,7 +310,7 @@ internal partial class CodeItemQueries2
         host = panel.Host;
         return host != null;
       }
-      if (element is Rebar element1 && this.TryGetRebarHost(element1, out host))
+      if (this.TryGetRebarHost(element, out host))
         return true;
     }
     return false;

@@ -352,10 +352,10 @@ internal class RefNumberAssigner
             .Where(x => string.IsNullOrEmpty(x.RefCompTypeNo1))
             .GroupBy(y => y.GroupRefCompTypeNo1);
 
-        //Sort the groups of code structures according to their frequency in the list
+        //Sort the groups of code structures according to their frequency in the list, starting first with the most frequent one
         if (!_ctsStorage.ItemizeRefCompTypeNo1)
             codeStructures_WithoutValue =
-                codeStructures_WithoutValue.OrderByDescending(x => x.Count());
+                codeStructures_WithoutValue.OrderBy(x => x.Count());
 
         return NumberGroups(codeStructures_WithoutValue, reinitiateRefCompTypeNo1, _hash_RefCompTypeNo1, _ctsStorage.ItemizeRefCompTypeNo1, _ctsStorage.StartInRefCompTypeNo1, StringLookup.crr(73925), _ctsStorage.DigitsRefCompTypeNo1, IfcSharedParameters.SharedParameterGuid09, PropertyId.RefCompTypeNo1);
     }
@@ -755,8 +755,8 @@ internal class RefNumberAssigner
         //Store the initial value of 'start'
         int oldStart = start;
 
-        // Groups are numbered from the last to the first. With the ascending OrderBy used by most
-        // callers, the largest group therefore gets the lowest new number.
+        // Groups are numbered from the last to the first. With the ascending OrderBy the callers use,
+        // the largest group therefore gets the lowest new number.
         for (int i = groups.Count() - 1; i >= 0; i--)
         {
             //Obtain the element group
@@ -806,6 +806,10 @@ internal class RefNumberAssigner
                 //Create the list of numbers with the ones existing
                 AddNumberToHash(start, grouping.Key, hash);
 
+                //If the group code is to be itemized...
+                if (itemize)
+                    start += 1;
+
                 //Check if its parameter is available and bound to each element
                 string errorMessage;
 
@@ -824,11 +828,6 @@ internal class RefNumberAssigner
                 //Associate the element to the given TFM code
                 Parameter parameter = grouping.ElementAt(j).Element.get_Parameter(parNumber);
                 SharedParameterFactory.SetStringParameter(normalizedCode, parameter, false);
-
-
-                //If the group code is to be itemized...
-                if (itemize)
-                    start += 1;
             } //: closes 'for (int j = 0; j < grouping.Count(); j++)'
 
 

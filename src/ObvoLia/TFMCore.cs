@@ -394,6 +394,7 @@ namespace ObvoLia
             {
                 MessageBox.Show(e.Message);
                 progressDialog?.CloseIt();
+                return false;
             }
             finally
             {

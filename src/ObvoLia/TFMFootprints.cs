@@ -47,9 +47,8 @@ namespace ObvoLia
                 
             }
             watchTime.Stop();
-            // Seconds is only the seconds component of the elapsed TimeSpan, from 0 to 59, so a
-            // scan of 75 seconds shows 15. TotalSeconds would give the full duration.
-            var time = watchTime.Elapsed.Seconds;
+            // The whole duration in seconds, so a scan of 75 seconds shows 75.
+            var time = (int)watchTime.Elapsed.TotalSeconds;
             MessageBox.Show($"{refRuleLibrary.Keys.Count}" + "____" + $"{time}");
 
         }

@@ -167,7 +167,7 @@ namespace ObvoLia
 
             if (!Settings.ItemizeRefPriSysNo1)
             {
-                groups.OrderBy(t => t.Count());
+                groups = groups.OrderBy(t => t.Count());
             }
             return SetNumbering(groups, resetAuto, AutoRefPriSysNo1, Settings.ItemizeRefPriSysNo1, Settings.StartInRefPriSysNo1, "SysNo1", Settings.DigitsRefPriSysNo1, SharedParamUtil.GuidRefPriSysNo1, PropertyId.RefPriSysNo1);
         }
@@ -183,7 +183,7 @@ namespace ObvoLia
                 .GroupBy(t => t.GroupRefPriSysNo2);
             if (!Settings.ItemizeRefPriSysNo2)
             {
-                groups.OrderBy(t => t.Count());
+                groups = groups.OrderBy(t => t.Count());
             }
             return SetNumbering(groups, resetAuto, AutoRefPriSysNo2, Settings.ItemizeRefPriSysNo2, Settings.StartInRefPriSysNo2, "SysNo2", Settings.DigitsRefPriSysNo2, SharedParamUtil.GuidRefPriSysNo2, PropertyId.RefPriSysNo2);
         }
@@ -199,7 +199,7 @@ namespace ObvoLia
                 .GroupBy(t => t.GroupRefCompTypeNo1);
             if (!Settings.ItemizeRefCompTypeNo1)
             {
-                groups.OrderByDescending(t => t.Count());
+                groups = groups.OrderBy(t => t.Count());
             }
             return SetNumbering(groups, resetAuto, AutoRefCompTypeNo1, Settings.ItemizeRefCompTypeNo1, Settings.StartInRefCompTypeNo1, "CompNo1", Settings.DigitsRefCompTypeNo1, SharedParamUtil.GuidRefCompTypeNo1, PropertyId.RefCompTypeNo1);
         }
@@ -216,7 +216,7 @@ namespace ObvoLia
                 .GroupBy(t => t.GroupRefCompTypeNo2);
             if (!Settings.ItemizeRefCompTypeNo2)
             {
-                groups.OrderBy(t => t.Count());
+                groups = groups.OrderBy(t => t.Count());
             }
             return SetNumbering(groups, resetAuto, AutoRefCompTypeNo2, Settings.ItemizeRefCompTypeNo2, Settings.StartInRefCompTypeNo2, "CompNo2", Settings.DigitsRefCompTypeNo2, SharedParamUtil.GuidRefCompTypeNo2, PropertyId.RefCompTypeNo2);
         }
@@ -232,7 +232,7 @@ namespace ObvoLia
                 .GroupBy(t => t.GroupRefCompOccNo);
             if (!Settings.ItemizeRefCompOccNo)
             {
-                groups.OrderBy(t => t.Count());
+                groups = groups.OrderBy(t => t.Count());
             }
 
             return SetNumbering(groups, resetAuto, AutoRefCompOccNo, Settings.ItemizeRefCompOccNo, Settings.StartInRefCompOccNo, "CompOcc", Settings.DigitsRefCompOccNo, SharedParamUtil.GuidRefCompOccNo, PropertyId.RefCompOccNo);
@@ -459,20 +459,18 @@ namespace ObvoLia
                     // Zero-padded to the configured width. With padding 3, the number 7 becomes
                     // "007". A number with more digits than padding is not cut.
                     var Number = start.ToString().PadLeft(padding, '0');
-                    // The item and the record are updated even when the element is not available.
-                    // Only the storage, the parameter and the count advance depend on the check
-                    // below.
+                    // The item, the record and the count are updated even when the element is not
+                    // available, so an unavailable element still uses up its number. Only the
+                    // storage and the parameter depend on the check below.
                     SetNumber(group.ElementAt(j), propertyId, Number);
                     CacheNewNumber(start, group.Key, cache);
+                    if (itemized) start++;
                     if (
                         SharedParameterFactory.ElementIsAvailable(group.ElementAt(j).Element, out string sName))
                     {
                         Storage.Set(group.ElementAt(j).Element, fieldNameEx, sValue);
                         Parameter p = group.ElementAt(j).Element.get_Parameter(guidParam);
                         SharedParameterFactory.SetStringParameter(Number, p);
-                        // The count only advances for elements that were written, so an
-                        // unavailable element does not use up a number.
-                        if (itemized) start++;
                     }
                 }
                 // Itemized groups each start again at startDefault. Shared groups move to the next

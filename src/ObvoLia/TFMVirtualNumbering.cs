@@ -237,7 +237,7 @@ namespace ObvoLia
                 .GroupBy(t => t.GroupRefPriSysNo1);
             if (Settings.ItemizeRefPriSysNo1 == false)
             {
-                groups.OrderBy(t => t.Count());
+                groups = groups.OrderBy(t => t.Count());
             }
 
             return SetNumbering(groups, resetAuto, AutoRefPriSysNo1, Settings.ItemizeRefPriSysNo1, Settings.StartInRefPriSysNo1, StringLookup.crr(74559), Settings.DigitsRefPriSysNo1, SharedParamUtil.GuidRefPriSysNo1, PropertyId.RefPriSysNo1);
@@ -256,7 +256,7 @@ namespace ObvoLia
                 .GroupBy(t => t.GroupRefPriSysNo2);
             if (Settings.ItemizeRefPriSysNo2 == false)
             {
-                groups.OrderBy(t => t.Count());
+                groups = groups.OrderBy(t => t.Count());
             }
             return SetNumbering(groups, resetAuto, AutoRefPriSysNo2, Settings.ItemizeRefPriSysNo2, Settings.StartInRefPriSysNo2, StringLookup.crr(74548), Settings.DigitsRefPriSysNo2, SharedParamUtil.GuidRefPriSysNo2, PropertyId.RefPriSysNo2);
         }
@@ -275,7 +275,7 @@ namespace ObvoLia
 
             if (Settings.ItemizeRefCompTypeNo1 == false)
             {
-                groups.OrderByDescending(t => t.Count());
+                groups = groups.OrderBy(t => t.Count());
             }
             return SetNumbering(groups, resetAuto, AutoRefCompTypeNo1, Settings.ItemizeRefCompTypeNo1, Settings.StartInRefCompTypeNo1, StringLookup.crr(73925), Settings.DigitsRefCompTypeNo1, SharedParamUtil.GuidRefCompTypeNo1, PropertyId.RefCompTypeNo1);
         }
@@ -295,7 +295,7 @@ namespace ObvoLia
 
             if (Settings.ItemizeRefCompTypeNo2 == false)
             {
-                groups.OrderBy(t => t.Count());
+                groups = groups.OrderBy(t => t.Count());
             }
             return SetNumbering(groups, resetAuto, AutoRefCompTypeNo2, Settings.ItemizeRefCompTypeNo2, Settings.StartInRefCompTypeNo2, StringLookup.crr(73949), Settings.DigitsRefCompTypeNo2, SharedParamUtil.GuidRefCompTypeNo2, PropertyId.RefCompTypeNo2);
         }
@@ -313,7 +313,7 @@ namespace ObvoLia
 
             if (Settings.ItemizeRefCompOccNo == false)
             {
-                So.OrderBy(t => t.Count());
+                So = So.OrderBy(t => t.Count());
             }
             return SetNumbering(So, resetAuto, AutoRefCompOccNo, Settings.ItemizeRefCompOccNo, Settings.StartInRefCompOccNo, StringLookup.crr(73933), Settings.DigitsRefCompOccNo, SharedParamUtil.GuidRefCompOccNo, PropertyId.RefCompOccNo);
         }
@@ -576,6 +576,12 @@ namespace ObvoLia
                     // The number is cached even when the element cannot be written below. This
                     // keeps later groups from reusing it during this run.
                     CacheNewNumber(start, grping.Key, cache);
+                    if (itemized == true)
+                    {
+                        // The counter advances for every element, written or not, so no two
+                        // elements in the group share a number.
+                        start += 1;
+                    }
 
                     // Only elements that pass this check get the storage entry and the shared
                     // parameter. Others keep the value only on the in-memory item.
@@ -584,13 +590,6 @@ namespace ObvoLia
                         Storage.Set(grping.ElementAt(k).Element, fieldNameEx, groupKey);
                         var paraEx = grping.ElementAt(k).Element.get_Parameter(guidParam);
                         SharedParameterFactory.SetStringParameter(value, paraEx, false);
-                        if (itemized == true)
-                        {
-                            // The counter advances only after a successful write. An element that
-                            // fails the check shares its number with the next element in the
-                            // group.
-                            start += 1;
-                        }
                     }
                 }
                 // Itemized groups restart at the configured start. Groups that are not itemized
