@@ -55,17 +55,17 @@ partial class DocumentCache
             }
         }
         var schedules = new FilteredElementCollector(RevitDocument).OfClass(typeof(AreaScheme)).Cast<AreaScheme>();
-        // Area schedules need an area scheme. First throws when the document has none, even when
-        // no Areas category is bound.
-        var areaScheme = schedules.First();
+        // Area schedules need an area scheme; without one the Areas category is skipped below.
+        var areaScheme = schedules.FirstOrDefault();
         using (Transaction t = new Transaction(RevitDocument, "Re build Schedules"))
         {
             t.Start();
             foreach (var item in rebuildCategory)
             {
-                // Bound categories that cannot be scheduled are skipped rather than failing the
-                // transaction.
+                // Bound categories that cannot be scheduled, and Areas when there is no area
+                // scheme, are skipped rather than failing the transaction.
                 if (ViewSchedule.IsValidCategoryForSchedule(item.Key) == false) continue;
+                if (areaScheme == null && item.Key.Equals(new ElementId(BuiltInCategory.OST_Areas))) continue;
                 ViewSchedule vs = null;
                 if (item.Key.Equals(new ElementId(BuiltInCategory.OST_Areas))) vs = ViewSchedule.CreateSchedule(RevitDocument, item.Key, areaScheme.Id);
                 else vs = ViewSchedule.CreateSchedule(RevitDocument, item.Key);
@@ -174,7 +174,7 @@ partial class DocumentCache
             if (!File.Exists(DocumentPath))
             {
                 List<ExternalDefinition> outDefs;
-                CreateSharedParameterFile(doc.Application, items, out outDefs, DocumentPath);
+                CreateSharedParameterFile(doc.Application, items, out outDefs, CurSharedPath);
                 doc.Application.SharedParametersFilename = DocumentPath;
             }
             else
@@ -272,10 +272,9 @@ partial class DocumentCache
         }
         List<ElementId> catId = new List<ElementId>();
         foreach (Category cat in lookupBinding.Categories) catId.Add(cat.Id);
-        // True when every bound category is also in the item's list. Categories that are only in
-        // the item's list do not count. For example, bound {A} and requested {A,B} gives true, so
-        // B is not added. Bound {A,B} and requested {A} gives false and triggers a rebind.
-        bool hasSameCate = !catId.Except(item.Categories).Any();
+        // True when the bound categories and the item's list are the same set. For example, bound
+        // {A} and requested {A,B}, or bound {A,B} and requested {A}, give false and trigger a rebind.
+        bool hasSameCate = !catId.Except(item.Categories).Any() && !item.Categories.Except(catId).Any();
         if (hasSameCate) return spElem1;
 
         // ReInsert replaces the categories and group of the existing binding. A false result is

@@ -130,7 +130,7 @@ internal class IfcSharedParameterExporter
         if (status == ModelUpdatesStatus.DeletedInCentral
             || status == ModelUpdatesStatus.UpdatedInCentral)
         {
-            msg = msg + ModelUpdatesStatus.UpdatedInCentral.ToString() + StringLookup.crr(25232) + id.IntegerValue.ToString() + StringLookup.crr(25237);
+            msg = msg + status.ToString() + StringLookup.crr(25232) + id.IntegerValue.ToString() + StringLookup.crr(25237);
             return false;
         }
         // This overwrites msg, so any text set earlier is lost. The message is only built when the
@@ -138,7 +138,7 @@ internal class IfcSharedParameterExporter
         var state = WorksharingUtils.GetCheckoutStatus(doc, id, out msg);
         if (state == CheckoutStatus.OwnedByOtherUser)//协作模型是否被占用
         {
-            msg += msg + ("\r\t非他人占用状态");
+            msg += ("\r\t他人占用状态");
             return false;
         }
         return true;

@@ -246,8 +246,8 @@ internal class IfcSharedParameters
 
 	/// <summary>
 	/// Binds every given property to the model categories only and creates them in one setup call.
-	/// Returns false for a missing or family document or an empty list; otherwise it returns true
-	/// whatever the setup call reports.
+	/// Returns false for a missing or family document or an empty list; otherwise it returns the
+	/// setup call's result.
 	/// </summary>
 	public bool CreateParametersFor(List<SharedProperty> spf)
 	{
@@ -264,8 +264,7 @@ internal class IfcSharedParameters
 			// Overwrites any binding the caller set on these properties.
 			spf2.BindingCategoryIds = ModelCategoryIds.ToList();
 		}
-		parameterFactory.CreateParameterSetup(ActiveDocument, spf, StringLookup.crr(215236) + Guid.NewGuid().ToString());
-		return true;
+		return parameterFactory.CreateParameterSetup(ActiveDocument, spf, StringLookup.crr(215236) + Guid.NewGuid().ToString());
 	}
 
 	/// <summary>

@@ -43,9 +43,8 @@ internal class SharedParameterReport
 			}
 		}
         stopwatch.Stop();
-        // Elapsed.Seconds is only the seconds part of the time span, from 0 to 59, so a scan of 75
-        // seconds shows 15.
-        var WhatIWant = stopwatch.Elapsed.Seconds;
+        // TotalSeconds counts whole minutes too, so a scan of 75 seconds shows 75.
+        var WhatIWant = (int)stopwatch.Elapsed.TotalSeconds;
 
         MessageBox.Show(dictionary.Keys.Count.ToString() + " unique codes found in " + WhatIWant.ToString());
     }

@@ -153,7 +153,7 @@ namespace ObvoLia
             // An element changed or deleted in central has to be reloaded before it can be edited.
             if (status == ModelUpdatesStatus.DeletedInCentral || status == ModelUpdatesStatus.UpdatedInCentral)
             {
-                message += ModelUpdatesStatus.UpdatedInCentral.ToString() + " (" + elemId.Value.ToString() + ")";
+                message += status.ToString() + " (" + elemId.Value.ToString() + ")";
                 return false;
             }
 
@@ -179,7 +179,7 @@ namespace ObvoLia
         {
             var getStrResult = GetStringValueFromElement(parameter, out string ifcguid);
 
-            if (!getStrResult)
+            if (!getStrResult && !regenerate)
                 return string.Empty;
 
             if (!IsValidIFCGUID(ifcguid) & regenerate)

@@ -58,18 +58,25 @@ namespace ObvoLia
             // target before OpenSharedParameterFile is called, or the definitions go into
             // whichever file was set before.
             a.SharedParametersFilename = h;
-            // With append set to false, the file is created if it is missing and truncated to zero
-            // length if it exists. Revit therefore opens an empty file and sees no earlier groups
-            // or definitions.
-            StreamWriter sw = new StreamWriter(e, false);
-            StreamWriter streamWriter = sw;
-            // The writer is closed before Revit opens the same path, so the file handle is no
-            // longer held by this process when OpenSharedParameterFile reads it.
-            streamWriter.Close();
-            this.AddDefinitions(a.OpenSharedParameterFile(), c);
-            // The previous path is restored only after every definition has been created in the
-            // target file. Restoring it earlier would switch later writes back to the user's file.
-            a.SharedParametersFilename = s;
+            try
+            {
+                // With append set to false, the file is created if it is missing and truncated to zero
+                // length if it exists. Revit therefore opens an empty file and sees no earlier groups
+                // or definitions.
+                StreamWriter sw = new StreamWriter(e, false);
+                StreamWriter streamWriter = sw;
+                // The writer is closed before Revit opens the same path, so the file handle is no
+                // longer held by this process when OpenSharedParameterFile reads it.
+                streamWriter.Close();
+                this.AddDefinitions(a.OpenSharedParameterFile(), c);
+            }
+            finally
+            {
+                // The previous path is restored only after every definition has been created in the
+                // target file, or when the write fails. Restoring it earlier would switch later writes
+                // back to the user's file.
+                a.SharedParametersFilename = s;
+            }
             return true;
         }
         /// <summary>

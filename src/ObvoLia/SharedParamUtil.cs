@@ -906,14 +906,12 @@ namespace ObvoLia
 				sharedProperties.BindingCategoryIds = BindingCategories.ToList();   //需要将OST_ProjectInformation排除在外
 			}
 
-			// The factory's result is ignored, so this method returns true even if the setup
-			// fails.
-			util.CreateParameterSetup(
+			// The factory's result is returned, so a failed setup gives false.
+			return util.CreateParameterSetup(
 				Doc,
 				properties,
 					"ObvoLia_IFC_" + Guid.NewGuid().ToString()
 			);
-			return true;
 		}
         /// <summary>
         /// Binds and creates the core coding parameters in one setup call. Returns false when there
@@ -954,10 +952,11 @@ namespace ObvoLia
 			TFMExcludeType.BindingCategoryIds = BindingCategories.ToList();
 			TFMExclude.BindingCategoryIds = BindingCategories.ToList();
 
-            // RefStringHist1, RefStringHist2 and RefComplex get their categories above but are
-            // left out of this list, so this call does not create them.
             if (!util.CreateParameterSetup(Doc, new List<SharedProperty>(){
+				RefComplex,
 				RefPriSysLoc,
+				RefStringHist1,
+				RefStringHist2,
 				RefString,
 				RefPriSysClass,
 				RefPriSysClassOverride,

@@ -98,16 +98,19 @@ namespace ObvoLia
             }
 
             // Area schedules need an area scheme, and the first scheme found in the document is
-            // used for them.
-            var AreaScheme = new FilteredElementCollector(doc).OfClass(typeof(AreaScheme)).Cast<AreaScheme>().First();
+            // used for them; without one the Areas category is skipped below.
+            var AreaScheme = new FilteredElementCollector(doc).OfClass(typeof(AreaScheme)).Cast<AreaScheme>().FirstOrDefault();
 
             using (Transaction tx = new Transaction(doc, "Create SIMBA Schedules"))
             {
                 tx.Start();
                 foreach (var schedulableCategory in ParametersToAdd)
                 {
-                    // Bound categories that cannot be scheduled are skipped.
+                    // Bound categories that cannot be scheduled, and Areas without an area scheme,
+                    // are skipped.
                     if (!ViewSchedule.IsValidCategoryForSchedule(schedulableCategory.Key))
+                        continue;
+                    if (AreaScheme == null && schedulableCategory.Key.Equals(new ElementId(BuiltInCategory.OST_Areas)))
                         continue;
                     ViewSchedule tempView = null;
                     if (schedulableCategory.Key.Equals(new ElementId(BuiltInCategory.OST_Areas)))
@@ -246,7 +249,7 @@ namespace ObvoLia
                 if (!File.Exists(path))
                 {
                     List<ExternalDefinition> created;
-                    CreateSharedParameterFile(doc.Application, PROPS_TO_CREATE, out created, path);
+                    CreateSharedParameterFile(doc.Application, PROPS_TO_CREATE, out created, localName);
 
                     doc.Application.SharedParametersFilename = path;
                     definitionFile = doc.Application.OpenSharedParameterFile();
@@ -354,10 +357,10 @@ namespace ObvoLia
             {
                 currentBindingCategoryIds.Add(item.Id);
             }
-            // The existing binding is kept only when every category it already covers is in the
-            // requested list; categories requested but not yet bound do not count, so a binding
-            // that covers a subset of the request is returned unchanged.
-            if (!currentBindingCategoryIds.Except(property.BindingCategoryIds).Any())
+            // The existing binding is kept only when it covers exactly the requested categories;
+            // a category bound but not requested, or requested but not bound, causes a rebind.
+            if (!currentBindingCategoryIds.Except(property.BindingCategoryIds).Any()
+                && !property.BindingCategoryIds.Except(currentBindingCategoryIds).Any())
             {
                 return tempParameter;
             }

@@ -15,7 +15,7 @@ namespace ObvoLia.Tests
 		private static List<ElementId> Categories(params BuiltInCategory[] bics) => bics.Select(b => new ElementId(b)).ToList();
 
 		[Fact]
-		public void AnExistingBindingIsKeptWhileTheRequestCoversItsCategories()
+		public void AnExistingBindingFollowsTheRequestedCategories()
 		{
 			TestModel model = new TestModel();
 			Guid guid = Guid.NewGuid();
@@ -26,9 +26,9 @@ namespace ObvoLia.Tests
 			Assert.NotNull(wall.get_Parameter(guid));
 			Assert.Null(door.get_Parameter(guid));
 
-			// Every bound category is in the request: the binding stays as it is, without the doors.
+			// The request adds the doors: the binding is widened to them.
 			Assert.True(factory.CreateParameterSetup(model.Doc, new List<SharedProperty> { Property("Code A", guid, Categories(BuiltInCategory.OST_Walls, BuiltInCategory.OST_Doors)) }, file));
-			Assert.Null(door.get_Parameter(guid));
+			Assert.NotNull(door.get_Parameter(guid));
 
 			// A bound category is not requested any more: the binding is replaced by the requested one.
 			Assert.True(factory.CreateParameterSetup(model.Doc, new List<SharedProperty> { Property("Code A", guid, Categories(BuiltInCategory.OST_Windows)) }, file));
