@@ -83,8 +83,8 @@ namespace ObvoLia
                     // MatchName rather than the upper-cased FAMILYTYPE.
                     if (CodeTrackerUtils.MatchName(new List<string> { "PEL", "PILE" }, item.FamilyAndType, ""))
                     {
-                        item.IfcProductType = "IfcWallType";
-                        item.IfcPredefinedEnum = "PARAPET";
+                        item.IfcProductType = "IfcPileType";
+                        item.IfcPredefinedEnum = "NOTDEFINED";
                         break;
                     }
                     // The name check above runs first, so a wall foundation type whose name
@@ -199,8 +199,8 @@ namespace ObvoLia
                     item.IfcPredefinedEnum = "CURTAIN_PANEL";
                     break;
                 case -2000340: //CurtainWallMullionsCategory:
-                    item.IfcProductType = "IfcPlateType";
-                    item.IfcPredefinedEnum = "CURTAIN_PANEL";
+                    item.IfcProductType = "IfcMemberType";
+                    item.IfcPredefinedEnum = "MULLION";
                     break;
                 case -2000035: //RoofsCategory:
                     // A roof with no type gets no IFC values.
@@ -287,7 +287,7 @@ namespace ObvoLia
             item.IfcPredefinedEnum = string.Empty;
             if (NAME.Contains("SPOT") || NAME.Contains("DOWNLIGHT"))
             {
-                item.IfcProductType = "IfcLightingFixtureType";
+                item.IfcProductType = "IfcLightFixtureType";
                 item.IfcPredefinedEnum = "POINTSOURCE";
             }
             else if (NAME.Contains("ASPIRASJON") && NAME.Contains("SENTRAL"))
@@ -302,10 +302,10 @@ namespace ObvoLia
             }
             else if (NAME.Contains("FORDELING") || NAME.Contains("SENTRAL") || NAME.Contains("RACK") || NAME.Contains("SKAP"))
             {
-                item.IfcProductType = "IfcElectricalDistributionBoardType";
+                item.IfcProductType = "IfcElectricDistributionBoardType";
                 item.IfcPredefinedEnum = "DISTRIBUTIONBOARD";
             }
-            else if (NAME.Contains("ALARM") || NAME.Contains("OPTISK"))
+            else if (NAME.Contains("ALARM") || (NAME.Contains("OPTISK") && !(NAME.Contains("DETEKTOR") || NAME.Contains("FØLER") || NAME.Contains("SENSOR"))))
             {
                 item.IfcProductType = "IfcAlarmType";
                 item.IfcPredefinedEnum = "LIGHT";
@@ -329,6 +329,11 @@ namespace ObvoLia
             {
                 item.IfcProductType = "IfcSwitchingDeviceType";
                 item.IfcPredefinedEnum = "EMERGENCYSTOP";
+            }
+            else if (NAME.Contains("JORD") && NAME.Contains("BRYTER"))
+            {
+                item.IfcProductType = "IfcProtectiveDeviceType";
+                item.IfcPredefinedEnum = "EARTHINGSWITCH";
             }
             else if (NAME.Contains("BRYTER") || NAME.Contains("KNAPP"))
             {
@@ -412,13 +417,13 @@ namespace ObvoLia
             }
             else if (NAME.Contains("BATTERI") && (NAME.Contains("LEDE") || NAME.Contains("MARKERING") || NAME.Contains("NØD")))
             {
-                item.IfcProductType = "IfcLightingFixtureType";
-                item.IfcPredefinedEnum = "SECURITYLIGTHING";
+                item.IfcProductType = "IfcLightFixtureType";
+                item.IfcPredefinedEnum = "SECURITYLIGHTING";
             }
             else if (NAME.Contains("LEDE") || NAME.Contains("MARKERING") || NAME.Contains("NØD"))
             {
-                item.IfcProductType = "IfcLightingFixtureType";
-                item.IfcPredefinedEnum = "SECURITYLIGTHING";
+                item.IfcProductType = "IfcLightFixtureType";
+                item.IfcPredefinedEnum = "SECURITYLIGHTING";
             }
             else if (NAME.Contains("KONTROLLER"))
             {
@@ -484,11 +489,6 @@ namespace ObvoLia
             {
                 item.IfcProductType = "IfcSensorType";
                 item.IfcPredefinedEnum = "TEMPERATURESENSOR";
-            }
-            else if (NAME.Contains("JORD") && NAME.Contains("BRYTER"))
-            {
-                item.IfcProductType = "IfcProtectiveDeviceType";
-                item.IfcPredefinedEnum = "EARTHINGSWITCH";
             }
             else if (NAME.Contains("VIFTE"))
             {
@@ -590,11 +590,11 @@ namespace ObvoLia
             // rules.
             if (FAMILYTYPE.Contains("KJØL") && !FAMILYTYPE.Contains("FRYS"))
             {
-                item.IfcPredefinedEnum = "REFRIGIRATOR";
+                item.IfcPredefinedEnum = "REFRIGERATOR";
             }
             else if (!FAMILYTYPE.Contains("KJØL") && FAMILYTYPE.Contains("FRYS"))
             {
-                item.IfcPredefinedEnum = "FRIDGE_FREEER";
+                item.IfcPredefinedEnum = "FREEZER";
             }
             else if (CodeTrackerUtils.MatchName(new List<string> { "KOMBISKAP" }, FAMILYTYPE, ""))
             {
@@ -618,7 +618,7 @@ namespace ObvoLia
             }
             if (!String.IsNullOrEmpty(item.IfcPredefinedEnum))
             {
-                item.IfcProductType = "IfcElectricalApplianceType";
+                item.IfcProductType = "IfcElectricApplianceType";
             }
             return !String.IsNullOrEmpty(item.IfcPredefinedEnum);
         }
@@ -643,7 +643,7 @@ namespace ObvoLia
             {
                 item.IfcPredefinedEnum = "SOFA";
             }
-            else if (CodeTrackerUtils.MatchName(new List<string> { "BORD", "TABLE", "PLATE", "DESK" }, FAMILYTYPE, ""))
+            else if (CodeTrackerUtils.MatchName(new List<string> { "BORD", "TABLE", "PLATE", "DESK" }, FAMILYTYPE, "") && !FAMILYTYPE.Contains("SKRIVEBORD"))
             {
                 item.IfcPredefinedEnum = "TABLE";
             }
@@ -701,7 +701,7 @@ namespace ObvoLia
             Encoding encoding = Encoding.GetEncoding(Codepage);
             Char delimiter = ';';
             string delimiterStr = delimiter.ToString();
-            TextFieldParser textFieldReader = new(rlom_file, encoding)
+            using TextFieldParser textFieldReader = new(rlom_file, encoding)
             {
                 TextFieldType = FieldType.Delimited,
                 Delimiters = new[] { delimiterStr }

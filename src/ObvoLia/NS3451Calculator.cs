@@ -121,14 +121,12 @@ namespace ObvoLia
             }
             if (CodeTrackerUtils.GetParameterDataValue(item, Settings.IdRefPriSysNo2, out string no2Value))
             {
-                // An empty No2 clears the value and returns at once. The resets for parameters
-                // mapped to _None below then never run for this item.
+                // An empty No2 clears the value.
                 if (string.IsNullOrEmpty(no2Value))
                 {
                     item.RefPriSysNo2 = string.Empty;
-                    return true;
                 }
-                if (no2Value.Length < 5 && int.TryParse(no2Value, out int _))
+                else if (no2Value.Length < 5 && int.TryParse(no2Value, out int _))
                 {
                     item.RefPriSysNo2 = no2Value;
                     item.ParameterStatus.RefPriSysNo2Locked = no2Value != string.Empty;

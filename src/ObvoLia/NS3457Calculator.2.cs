@@ -39,7 +39,7 @@ namespace ObvoLia
                 return "GTZ";
             else if (NAME.Contains("FORDELING") || NAME.Contains("SENTRAL") || NAME.Contains("SKAP"))
                 return "FSC";
-            else if (NAME.Contains("ALARM") || NAME.Contains("SIRENE") || NAME.Contains("OPTISK"))
+            else if (NAME.Contains("ALARM") || NAME.Contains("SIRENE") || (NAME.Contains("OPTISK") && !(NAME.Contains("DETEKTOR") || NAME.Contains("FØLER") || NAME.Contains("SENSOR"))))
                 return "XHZ";
             else if (NAME.Contains("KORTLESER") || NAME.Contains("KODE"))
                 return "RKZ";
@@ -47,6 +47,8 @@ namespace ObvoLia
                 return "SIZ";
             else if (NAME.Contains("NØDSTOPP"))
                 return "XSC";
+            else if (NAME.Contains("JORD") && NAME.Contains("BRYTER"))
+                return "QEA";
             else if (NAME.Contains("BRYTER") || NAME.Contains("KNAPP"))
                 return "XSA";
             else if (NAME.Contains("GASS") && (NAME.Contains("DETEKTOR") || NAME.Contains("FØLER") || NAME.Contains("SENSOR")))
@@ -93,12 +95,12 @@ namespace ObvoLia
                 return "UKZ";
             else if (NAME.Contains("STRØMSKINNE"))
                 return "KOZ";
-            else if (NAME.Contains("SKINNE"))
-                return "KS";
             else if (NAME.Contains("SKINNE") && NAME.Contains("HØY"))
                 return "KSE";
             else if (NAME.Contains("SKINNE") && NAME.Contains("LAV"))
                 return "KSF";
+            else if (NAME.Contains("SKINNE"))
+                return "KS";
             else if (NAME.Contains("KANAL") && NAME.Contains("SENGEROM"))
                 return "KKD";
             else if (NAME.Contains("INSTALLASJON"))
@@ -113,8 +115,6 @@ namespace ObvoLia
                 return "RTD";
             else if (NAME.Contains("TEMPE") || NAME.Contains("TERMOMETER"))
                 return "RTC";
-            else if (NAME.Contains("JORD") && NAME.Contains("BRYTER"))
-                return "QEA";
             else if (NAME.Contains("VIFTE"))
                 return "JVZ";
             else if (NAME.Contains("REKKEKLEMME"))
@@ -369,6 +369,16 @@ namespace ObvoLia
                 return "UOB";
             var FZO_CodeList = new List<string>() { "STOL", "CHAIR", "STOOL", "SITTEBENK", "SOFA", "SENG", "CHAIR", };
             foreach (var item in FZO_CodeList) if (FAMILYTYPE.Contains(item)) return "FOZ";
+            // A name that holds both "KJØL" and "FRYS" matches neither branch and goes on to the
+            // later checks.
+            if (FAMILYTYPE.Contains("KJØL") && !FAMILYTYPE.Contains("FRYS"))
+                return "FKZ";
+            else if (!FAMILYTYPE.Contains("KJØL") && FAMILYTYPE.Contains("FRYS"))
+                return "GFA";
+            // "KJØLESKAP", "FRYSESKAP", "TØRKESKAP" and "VARMESKAP" contain "SKAP", so these
+            // checks come before the storage list.
+            var GTZ_CodeList = new List<string>() { "TØRKESKAP", "VARMESKAP" };
+            foreach (var item in GTZ_CodeList) if (FAMILYTYPE.Contains(item)) return "GTZ";
             var FSA_CodeList = new List<string>() { "SKAP", "HYLLE", "SHELF", "SKAB", "SKUFF", "RACK", "GARDEROBE", "KJØKKENMODUL", "STORAGE", };
             // This list already contains "HYLLE", so the "FHZ" check further down can only ever
             // return for names containing "REOL".
@@ -386,17 +396,6 @@ namespace ObvoLia
                 return "FTZ";
             var FHZ_CodeList = new List<string>() { "HYLLE", "REOL" };
             foreach (var item in FHZ_CodeList) if (FAMILYTYPE.Contains(item)) return "FHZ";
-            // A name that holds both "KJØL" and "FRYS" matches neither branch and goes on to the
-            // later checks.
-            if (FAMILYTYPE.Contains("KJØL") && !FAMILYTYPE.Contains("FRYS"))
-                return "FKZ";
-            else if (!FAMILYTYPE.Contains("KJØL") && FAMILYTYPE.Contains("FRYS"))
-                return "GFA";
-            // "TØRKESKAP" and "VARMESKAP" contain "SKAP", so they have already matched the storage
-            // list above and this check is never reached for them. The same applies to
-            // "OPPVASKMASKIN" below, which contains "VASKEMASKIN" and is caught one check earlier.
-            var GTZ_CodeList = new List<string>() { "TØRKESKAP", "VARMESKAP" };
-            foreach (var item in GTZ_CodeList) if (FAMILYTYPE.Contains(item)) return "GTZ";
             if (FAMILYTYPE.Contains("VASKEMASKIN"))
                 return "GVB";
             if (FAMILYTYPE.Contains("OPPVASKMASKIN"))

@@ -62,7 +62,8 @@ namespace ObvoLia
         }
 
         /// <summary>
-        /// Same as the other constructor, but rules are filtered by category ids.
+        /// Same as the other constructor, but rules are filtered by category ids and the global
+        /// settings are read from the document.
         /// </summary>
         public NS3457Calculator(Document doc, CodeTrackerStorageEx settings, List<ElementId> categoryIds, ClassificationMode mode)
         {
@@ -77,6 +78,7 @@ namespace ObvoLia
             UseBuiltInDetection = CodeTrackerUtils.UseBuiltInDetection(mode);
             ComponentCache = new Dictionary<ElementId, string>();
             Settings = settings;
+            GlobalSettings = GlobalSettingsEx.GetSettings(doc, false);
         }
 
         /// <summary>
