@@ -324,11 +324,10 @@ internal class CodeListExporter
 
                             var Num = fields[0].Trim();
 
-                            // Text is taken from the second field only when the line has at least
-                            // three fields. A line with exactly two fields gets an empty Text.
-                            if (fields.Count() > 2)
+                            // Text is taken from the second field whenever the line has one.
+                            if (fields.Count() > 1)
                             {
-                                var text = fields[1].Trim();
+                                var text = System.Security.SecurityElement.Escape(fields[1].Trim());
                                 var line = "<CodeStyle Num=\"" + Num + "\" DataType=\"1\" Size=\"0\" Text=\"" + text + "\"></CodeStyle>";
                                 file.WriteLine(line);
                             }
@@ -346,6 +345,7 @@ internal class CodeListExporter
                 
             }
             file.WriteLine("</Description>");
+            file.WriteLine("</UserLevelComponent>");
 
             file.Close();
         }
@@ -381,9 +381,9 @@ internal class CodeListExporter
 
                             var Num = fields[0].Trim();
 
-                            if (fields.Count() > 2)
+                            if (fields.Count() > 1)
                             {
-                                var text = fields[1].Trim();
+                                var text = System.Security.SecurityElement.Escape(fields[1].Trim());
                                 var line = "<CodeStyle Num=\"" + Num + "\" DataType=\"1\" Size=\"0\" Text=\"" + text + "\"></CodeStyle>";
                                 file.WriteLine(line);
                             }
@@ -401,6 +401,7 @@ internal class CodeListExporter
                 
             }
             file.WriteLine("</Description>");
+            file.WriteLine("</UserLevelComponent>");
 
             file.Close();
         }
@@ -422,6 +423,7 @@ internal class CodeListExporter
             file.WriteLine();
 
             file.WriteLine("############################## CONTENT SDIAWDDLE: Default  #####################################");
+            file.WriteLine("-->");
             file.WriteLine("<Description>");
             file.WriteLine();
 
@@ -457,6 +459,7 @@ internal class CodeListExporter
             }
             file.WriteLine("</Description>");
             file.WriteLine("</UserLevelComponent>");
+            file.WriteLine("</Description>");
 
             file.Close();
         }
@@ -509,13 +512,14 @@ internal class CodeListExporter
                     }
                     foreach (var item in dictotary)
                     {
-                        var line = "<CodeStyle Num=\"" + item.Key.ToString() + "\" DataType=\"1\" Size=\"0\" Text=\"" + item.Value + "\"></CodeStyle>";
+                        var line = "<CodeStyle Num=\"" + item.Key.ToString() + "\" DataType=\"1\" Size=\"0\" Text=\"" + System.Security.SecurityElement.Escape(item.Value) + "\"></CodeStyle>";
                         file.WriteLine(line);
                     }
                 }
                 catch { }
             }
             file.WriteLine("</Description>");
+            file.WriteLine("</UserLevelComponent>");
 
             file.Close();
         }
@@ -578,13 +582,14 @@ internal class CodeListExporter
 
                     foreach (var item in dictotary)
                     {
-                        var line = "<CodeStyle Num=\"" + item.Key.ToString() + "\" DataType=\"1\" Size=\"0\" Text=\"" + item.Value + "\"></CodeStyle>";
+                        var line = "<CodeStyle Num=\"" + item.Key.ToString() + "\" DataType=\"1\" Size=\"0\" Text=\"" + System.Security.SecurityElement.Escape(item.Value) + "\"></CodeStyle>";
                         file.WriteLine(line);
                     }
                 }
                 catch { }
             }
             file.WriteLine("</Description>");
+            file.WriteLine("</UserLevelComponent>");
 
             file.Close();
         }

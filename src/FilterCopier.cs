@@ -80,10 +80,11 @@ internal class FilterCopier
 				}
 				else if (filters[i] is ElementLogicalFilter childFilter)
 				{
-					// The result of the nested copy is ignored here, so a child that failed
-					// partway is still wrapped and added with whatever rules were gathered before
-					// the failure.
-					TryCopyLogicalFilter(SourceDocument, childFilter, out var childFilters);
+					// A child that cannot be copied whole fails the copy.
+					if (!TryCopyLogicalFilter(SourceDocument, childFilter, out var childFilters))
+					{
+						return false;
+					}
 					if (childFilter is LogicalAndFilter)
 					{
 						list.Add(new LogicalAndFilter(childFilters));
@@ -138,7 +139,10 @@ internal class FilterCopier
 				}
 				else if (filters[i] is ElementLogicalFilter childFilter)
 				{
-					TryCopyLogicalFilter(SourceDocument, childFilter, out var childFilters);
+					if (!TryCopyLogicalFilter(SourceDocument, childFilter, out var childFilters))
+					{
+						return false;
+					}
 					if (childFilter is LogicalAndFilter)
 					{
 						list.Add(new LogicalAndFilter(childFilters));
@@ -166,7 +170,7 @@ internal class FilterCopier
 	}
 
 	/// <summary>
-	/// Recursive walk that, unlike the top-level methods, stops on the first failing child at any
+	/// Recursive walk that, like the top-level methods, stops on the first failing child at any
 	/// depth.
 	/// </summary>
 	private bool TryCopyLogicalFilter(Document document, ElementLogicalFilter logicalFilter, out List<ElementFilter> copiedFilters)
@@ -244,8 +248,7 @@ internal class FilterCopier
 
 	/// <summary>
 	/// Keeps evaluator, value and, for doubles, epsilon, swapping only the parameter the rule
-	/// reads. Rule types not listed yield no copy but still return true, so such rules are silently
-	/// dropped.
+	/// reads. Rule types not listed fail the copy rather than being dropped.
 	/// </summary>
 	private bool TryCopyRule(ElementId parameterId, FilterRule rule, out List<FilterRule> copiedRules)
 	{
@@ -273,6 +276,10 @@ internal class FilterCopier
 			ParameterValueProvider valueProvider = new ParameterValueProvider(parameterId);
 			FilterElementIdRule item = new FilterElementIdRule(valueProvider, elementIdRule.GetEvaluator(), elementIdRule.RuleValue);
 			copiedRules.Add(item);
+		}
+		else
+		{
+			return false;
 		}
 		return true;
 	}

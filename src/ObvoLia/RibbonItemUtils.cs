@@ -38,12 +38,23 @@ namespace ObvoLia
 			return pushBtn;
 		}
 
+		[System.Runtime.InteropServices.DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
+
 		private static BitmapSource ConvertToBitmapSource(System.Drawing.Bitmap bitmap)
 		{
-			return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(),
+			IntPtr hBitmap = bitmap.GetHbitmap();
+			try
+			{
+				return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
 						IntPtr.Zero,
 						System.Windows.Int32Rect.Empty,
 						System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+			}
+			finally
+			{
+				DeleteObject(hBitmap);
+			}
 		}
 
 		public static PushButtonData AddPushButtonData(Type type, string visibleName = "", string tooltip = "", BitmapFrame image = null)
@@ -443,7 +454,7 @@ namespace ObvoLia
 		public static bool ValidateAndReformatRibbonTextBox(TextBox box, Units units, ForgeTypeId ut, double defaultVal = 0)
 		{
 			string inputText;
-			if (string.IsNullOrEmpty(box.Value.ToString()))
+			if (string.IsNullOrEmpty(box.Value?.ToString()))
 			{
 				inputText = defaultVal.ToString();
 			}
