@@ -242,9 +242,8 @@ namespace ObvoLia
 
 							var code = line[0].Trim();
 
-							// A description is taken only when a row has three or more fields. A
-							// row with exactly two fields gets an empty description.
-							if (line.Count() > 2)
+							// A description is taken whenever a row has a second field.
+							if (line.Count() > 1)
 							{
 								var description = line[1].Trim();
 								string insertRow = "new CodeItem{Code=\"" + code + "\", ShortDescription=\"" + description + "\", LongDescription=\"\"},";
@@ -308,7 +307,7 @@ namespace ObvoLia
 
 							var code = line[0].Trim();
 
-							if (line.Count() > 2)
+							if (line.Count() > 1)
 							{
 								var description = line[1].Trim();
 								string insertRow = "new CodeItem{Code=\"" + code + "\", ShortDescription=\"" + description + "\", LongDescription=\"\"},";
@@ -350,6 +349,8 @@ namespace ObvoLia
 				sw.WriteLine("namespace ObvoLia");
 				sw.WriteLine("{");
 				sw.WriteLine("");
+				sw.WriteLine("public static class CategoryFiltering");
+				sw.WriteLine("{");
 				sw.WriteLine("public static List<BuiltInCategory> ValidCategories = new List<BuiltInCategory>()");
 				sw.WriteLine("{");
 				foreach (object i in System.Enum.GetValues(typeof(Autodesk.Revit.DB.BuiltInCategory)))
@@ -384,6 +385,7 @@ namespace ObvoLia
 					}
 				}
 				sw.WriteLine("};");
+				sw.WriteLine("}");
 				sw.WriteLine("}");
 				sw.Close();
 			}

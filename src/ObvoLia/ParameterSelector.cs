@@ -24,9 +24,8 @@ namespace ObvoLia
         }
         private void SelectParameter(ComboBox comboBox, System.Collections.Generic.List<ParameterData> items, ParameterData selected)
         {
-            // A key that matches nothing selects index 0. Only a null selection or an empty key
-            // guards on Items.Count, so an empty list with a keyed selection can throw here.
-            if (selected != null && !string.IsNullOrEmpty(selected.ParameterKey))
+            // A key that matches nothing selects index 0; an empty list selects nothing.
+            if (selected != null && !string.IsNullOrEmpty(selected.ParameterKey) && comboBox.Items.Count > 0)
             {
                 var matches = items.Where(item => item.ParameterKey == selected.ParameterKey);
                 var index = 0;

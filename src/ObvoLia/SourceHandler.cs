@@ -207,7 +207,7 @@ namespace ObvoLia
 
         /// <summary>
         /// Opens the ParameterSelector; null when the user chose nothing or there is nothing to
-        /// choose (the selector cannot show an empty list).
+        /// choose (a message says so).
         /// </summary>
         private static ParameterData Choose(List<ParameterData> items, ParameterData selected, string title)
         {
