@@ -108,7 +108,7 @@ internal class CodeTrackerPresenter
     List<BuiltInCategory> categories;
     // The presenter keeps the path of the model it was built for; if the active model changed, the
     // rows selected so far are dropped and nothing runs against the other model.
-    if (!CodeTrackerUtils.ActiveProjectUnChanged(this.projectPath, this.document.PathName))
+    if (!CodeTrackerUtils.ActiveProjectUnChanged(this.projectPath, this.uiDocument.Application.ActiveUIDocument.Document.PathName))
     {
       this.codeUI.SelectedRows = new List<DataGridViewRow>();
       System.Windows.Forms.MessageBox.Show("Please close manage form.", "Code Tracker was open for a different model");

@@ -46,7 +46,13 @@ namespace ObvoLia
 			{
 				transactionGroup.Start();
 				ClassificationInit classificationInit = new ClassificationInit(uidoc);
-				classificationInit.Init();
+				// Without the shared parameters or rule sets the tracker cannot run; Init has
+				// already said why.
+				if (classificationInit.Init() != Result.Succeeded)
+				{
+					transactionGroup.RollBack();
+					return Result.Failed;
+				}
 				StorageInitializer storage = new StorageInitializer(uidoc.Document);
 				storage.InitDefaultStorage();
 				transactionGroup.Assimilate();

@@ -356,9 +356,9 @@ namespace ObvoLia
 
             // 添加族名称及类型名称
             ParameterData pd = GetBuiltInData((BuiltInParameter)(-1002050), false, SpecTypeId.String.Text);
-            parames.Add(pd);
+            if (!parames.Any(data => data.ParameterKey == pd.ParameterKey)) parames.Add(pd);
             ParameterData pt = GetBuiltInData((BuiltInParameter)(-1002051), false, SpecTypeId.String.Text);
-            parames.Add(pt);
+            if (!parames.Any(data => data.ParameterKey == pt.ParameterKey)) parames.Add(pt);
             parames = parames.OrderBy(param => param.Name).ToList();
             return parames;
         }
@@ -417,7 +417,7 @@ namespace ObvoLia
         {
             List<ElementId> GetAllFilterableCategories = new List<ElementId>();
             // An invalid parameter id starts the list with three fixed categories, and the scan
-            // below still runs with that id.
+            // below still runs with that id; Distinct drops a category the scan adds again.
             if (idParameter == ElementId.InvalidElementId)
             {
                 GetAllFilterableCategories = new List<ElementId>
@@ -456,7 +456,7 @@ namespace ObvoLia
                     GetAllFilterableCategories.Add(item); // 存储类别
                 }
             }
-            return GetAllFilterableCategories;
+            return GetAllFilterableCategories.Distinct().ToList();
         }
 
         /// <summary>

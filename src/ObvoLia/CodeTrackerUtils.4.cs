@@ -13,9 +13,9 @@ namespace ObvoLia
     public static partial class CodeTrackerUtils
     {
         /// <summary>
-        /// Returns true only when at least one duplicated value was found and listed. A missing
-        /// parameter, no matching elements or no duplicates all return false after showing a
-        /// dialog.
+        /// Returns true only when no value is duplicated. A missing parameter or no matching
+        /// elements return false after showing a dialog; duplicates return false after showing
+        /// the clash error and listing them.
         /// </summary>
         public static bool IsRefStringUnique(Document doc, Guid _sharedParameterGuid)
         {
@@ -55,13 +55,13 @@ namespace ObvoLia
                 .GroupBy(parameter => parameter.AsString())
                 .Where(group => group.Count() > 1);
 
-            // An empty result means every value is unique. This path reports through an error
-            // dialog and returns false.
+            // An empty result means every value is unique.
             if (!redundantParameters.Any())
             {
-                TaskDialog.Show("Error", "Always write values must be unique. Please check and ensure that no 'Ref Text Parameter' value is clashing.");
-                return false;
+                return true;
             }
+
+            TaskDialog.Show("Error", "Always write values must be unique. Please check and ensure that no 'Ref Text Parameter' value is clashing.");
 
             // Each duplicated value appears once, one per line, however many elements share it.
             string duplicateValues = string.Empty;
@@ -73,7 +73,7 @@ namespace ObvoLia
 
             System.Windows.Forms.MessageBox.Show(duplicateValues, "Duplicate (case-sensitive) Always Write Values:");
 
-            return true;
+            return false;
         }
         /// <summary>
         /// A null filter element gives an empty list. Without a stored element filter, every
@@ -334,8 +334,8 @@ namespace ObvoLia
             return height > 0.0;
         }
         /// <summary>
-        /// Always returns true, even when no edge loop is found. Callers must check profile for
-        /// null.
+        /// Always returns true, even when the level has no geometry, solid or edge loop. Callers
+        /// must check profile for null.
         /// </summary>
         static bool TryGetLevelOutline(Document doc, Level level, out CurveLoop profile)
         {
@@ -345,10 +345,11 @@ namespace ObvoLia
                 UIDocument uidoc = new UIDocument(doc);
                 Options opt = new Options() { View = uidoc.ActiveGraphicalView, IncludeNonVisibleObjects = true };
                 GeometryElement ge = level.get_Geometry(opt);
-                // Assumes the level geometry, as seen in the active graphical view with hidden
-                // objects included, contains a solid. The first face of that solid is taken as the
-                // outline.
+                if (ge == null) break;
+                // The first face of the first solid in the level geometry, as seen in the active
+                // graphical view with hidden objects included, is taken as the outline.
                 Solid geomSolid = ge.Where(o => o is Solid).FirstOrDefault() as Solid;
+                if (geomSolid == null) break;
                 PlanarFace topFace = geomSolid.Faces[0] as PlanarFace;
                 IList<CurveLoop> topEdges = topFace.GetEdgesAsCurveLoops();
 

@@ -418,8 +418,9 @@ namespace ObvoLia
                 {
                     case "Base, prefix and suffix":
                         index = suffixLength + prefixLength;
-                        // The count here adds the suffix length to the prefix length. Remove
-                        // throws ArgumentOutOfRangeException when index exceeds retValue's length.
+                        // The count here adds the suffix length to the prefix length. A value
+                        // shorter than that count gives no number.
+                        if (index > retValue.Length) return false;
                         circuitnumber = retValue.Remove(0, index);
                         break;
                     case "Circuit number only":
@@ -427,6 +428,7 @@ namespace ObvoLia
                         break;
                     case "Base and circuit number":
                         index = basenameLength + prefixLength;
+                        if (index > retValue.Length) return false;
                         circuitnumber = retValue.Remove(0, index);
                         break;
                     default:
@@ -434,10 +436,10 @@ namespace ObvoLia
                 }
 
                 // If the last stripped character is a digit, the cut fell inside a number, so the
-                // trailing digits of the whole value are used instead. For example, base "P1" with
-                // value "P112" gives "12" from the cut, but '1' precedes it, so the result becomes
-                // "112".
-                if (index != 0 && retValue.Length > index - 1)
+                // trailing digits of the whole value are used instead. With "Base and circuit
+                // number" a value that starts with the panel's name is cut right after it, so base
+                // "P1" with value "P112" gives "12".
+                if (index != 0 && retValue.Length > index - 1 && !(panelParam == "Base and circuit number" && retValue.StartsWith(eSys.BaseEquipment.Name)))
                 {
                     string s = retValue[index - 1].ToString();
                     if (IsNumeric(s))
@@ -505,6 +507,7 @@ namespace ObvoLia
                 {
                     case "Base, prefix and suffix":
                         index = suffixLength + prefixLength;
+                        if (index > retValue.Length) return false;
                         circuitnumber = retValue.Remove(0, index);
                         prefix = suf;
                         break;
@@ -513,13 +516,14 @@ namespace ObvoLia
                         break;
                     case "Base and circuit number":
                         index = basenameLength + prefixLength;
+                        if (index > retValue.Length) return false;
                         circuitnumber = retValue.Remove(0, index);
                         break;
                     default:
                         return false;
                 }
 
-                if (index != 0 && retValue.Length > index - 1)
+                if (index != 0 && retValue.Length > index - 1 && !(panelParam == "Base and circuit number" && retValue.StartsWith(eSys.BaseEquipment.Name)))
                 {
                     string s = retValue[index - 1].ToString();
                     if (IsNumeric(s))
@@ -662,8 +666,8 @@ namespace ObvoLia
 
             if (!GetSafeString(c.RefPriSysClass, out var id2))
                 return "";
-            // If a key is configured but the component value is empty, the result begins with '-'.
-            str = str + (string.IsNullOrEmpty(c.Settings.IdRefPriSysComp.ParameterKey) ? id2 : ("-" + id2));
+            // The '-' follows only a component value that was written.
+            str = str + (string.IsNullOrEmpty(str) ? id2 : ("-" + id2));
             if (!GetSafeString(c.RefPriSysNo1, out var id3))
                 return "";
             str = str + "-" + id3;

@@ -311,10 +311,10 @@ namespace ObvoLia
                     return false;
                 }
                 // For the family and type built-ins the readable name is returned, not the id
-                // number. If the owner element is not an ElementType, the value stays empty.
+                // number. For an instance the names are read from its type.
                 if (parameter.Id == new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM))
                 {
-                    if (paraElement as ElementType is ElementType elemType)
+                    if ((paraElement as ElementType ?? paraElement.Document.GetElement(paraElement.GetTypeId())) is ElementType elemType)
                         value = elemType.FamilyName;
                 }
                 else if (parameter.Id == new ElementId(BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM))
@@ -323,7 +323,7 @@ namespace ObvoLia
                 }
                 else if (parameter.Id == new ElementId(BuiltInParameter.ELEM_TYPE_PARAM))
                 {
-                    if (paraElement as ElementType is ElementType elemType)
+                    if ((paraElement as ElementType ?? paraElement.Document.GetElement(paraElement.GetTypeId())) is ElementType elemType)
                         value = elemType.Name;
                 }
                 else
@@ -337,7 +337,7 @@ namespace ObvoLia
                 {
                     int nyInt = parameter.AsInteger();
 
-                    value = nyInt == 0 ? "pYes" : "pNo";
+                    value = nyInt == 0 ? "pNo" : "pYes";
                 }
                 else
                 {
@@ -829,9 +829,9 @@ namespace ObvoLia
 
             head = s2[0];
 
-            // rest is taken from the original text after the last occurrence of head, so the
-            // digits stay together. Any leading illegal characters are then trimmed off.
-            int ic = text.LastIndexOf(head) + head.Length;
+            // rest is taken from the original text right after head, so the digits stay
+            // together. Any leading illegal characters are then trimmed off.
+            int ic = text.IndexOf(head) + head.Length;
             rest = text.Substring(ic).TrimStart(illegalChars.ToArray());
 
             return true;

@@ -99,7 +99,7 @@ namespace ObvoLia
             // kind it is.
             final.Append(text[text.Length - 1]);
 
-            var temps = final.ToString().Split(' ');
+            var temps = final.ToString().Split('_');
             for (var i = 0; i < temps.Length; i++)
             {
                 var temp = temps[i];

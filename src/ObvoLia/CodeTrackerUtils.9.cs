@@ -57,9 +57,9 @@ namespace ObvoLia
             if (isExcluded != null && isExcluded.HasValue) return (isExcluded.AsInteger() == 1);
 
             string pile = SharedParameterFactory.GetStringParameter(item.ElementType, IfcSharedParameters.SharedParameterGuid23);
-            // Here "666" and an empty value both mean not excluded. The IsExcluded(Element)
-            // overload treats "666" the opposite way.
-            if (string.IsNullOrEmpty(pile) || pile == "666") return false;
+            // Only "666" excludes, as in the IsExcluded(Element) overload; any other value,
+            // including empty, means not excluded.
+            if (pile != "666") return false;
 
             idExcluded = item.ElementType.Id;
             return true;
@@ -160,9 +160,8 @@ namespace ObvoLia
                 }
                 if (ParameterValueStringEquals(coarse, "FF00FF")) return true;
 
-                // ElementType is dereferenced without a null check. An instance with no type whose
-                // color does not match will throw here.
-                return IsParameterTrue(item.ElementType.LookupParameter("Exterior"));
+                // An instance with no type whose color does not match is not exterior.
+                return IsParameterTrue(item.ElementType?.LookupParameter("Exterior"));
             }
 
             // Structure strips

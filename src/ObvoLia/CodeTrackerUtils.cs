@@ -310,9 +310,7 @@ namespace ObvoLia
             ParameterValueProvider pvp = new ParameterValueProvider(idParameter);
             FilterStringRuleEvaluator sre = new FilterStringEquals();
             FilterRule rule = new FilterStringRule(pvp, sre, value);
-            // The second argument inverts the filter, so elements match when the string rule
-            // fails.
-            return new ElementParameterFilter(rule, true);
+            return new ElementParameterFilter(rule);
         }
 
         public static List<Autodesk.Revit.DB.Element> GetFilteredElements(Document doc, ElementFilter filter)

@@ -50,7 +50,9 @@ namespace ObvoLia
 
 		/// <summary>
 		/// Runs inside a SubTransaction, so the caller must already have an open Transaction on the
-		/// element's document. Each write also stores the element's UniqueId next to the value.
+		/// element's document. Each write also stores the element's UniqueId next to the value; an
+		/// entity stamped with another element's UniqueId (carried over by a copy) is replaced by
+		/// an empty one first, so none of its values become this element's.
 		/// </summary>
 		public void Set(Element element, string fieldName, string value)
 		{
@@ -60,6 +62,10 @@ namespace ObvoLia
 				Entity entity = GetEntity(element, create: true);
 				Field field = StorageSchema.GetField(fieldName);
 				Field field2 = StorageSchema.GetField(StringLookup.crr(74513));
+				if (entity.Get<string>(field2) != element.UniqueId)
+				{
+					entity = new Entity(StorageSchema);
+				}
 				entity.Set(field, value);
 				entity.Set(field2, element.UniqueId);
 				element.SetEntity(entity);

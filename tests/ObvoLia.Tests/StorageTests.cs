@@ -92,6 +92,10 @@ namespace ObvoLia.Tests
 			Element other = model.Doc.GetElement(new ElementId(1001L));
 			TestModel.InTransaction(model.Doc, () => other.SetEntity(wall.GetEntity(Schema.Lookup(new Guid(StringLookup.crr(73864))))));
 			Assert.False(storage.Get(other, StringLookup.crr(74559), out _));
+			// Writing one value there starts the element's own entry, without the carried values.
+			TestModel.InTransaction(model.Doc, () => storage.Set(other, StringLookup.crr(74548), "102"));
+			Assert.True(storage.Get(other, StringLookup.crr(74548), out _));
+			Assert.False(storage.Get(other, StringLookup.crr(74559), out _));
 		}
 	}
 }

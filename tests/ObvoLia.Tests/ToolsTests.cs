@@ -135,6 +135,28 @@ namespace ObvoLia.Tests
 		}
 
 		[Fact]
+		public void ACircuitNumberIsCutAfterAPanelNameEndingInADigit()
+		{
+			// Panel "P1" names its circuits by base and number: "P11" is circuit 1; a value shorter
+			// than the panel's name gives no number.
+			string sample = File.ReadAllText(TestModel.SamplePath)
+				.Replace("name=\"Panel 400A\" category=\"OST_ElectricalEquipment\" type=\"141\"", "name=\"P1\" category=\"OST_ElectricalEquipment\" type=\"141\"")
+				.Replace(">Circuit number only<", ">Base and circuit number<")
+				.Replace("readonly=\"true\">1<", "readonly=\"true\">P11<");
+			string path = Path.Combine(Path.GetTempPath(), "obvolia-tests-" + Guid.NewGuid().ToString("N") + ".xml");
+			File.WriteAllText(path, sample);
+			TestModel model = new TestModel(path);
+			List<string[]> rows = null;
+			Assert.Equal(Result.Succeeded, model.Answer(new CmdUpdateElectricalSystems(), form =>
+			{
+				rows = ((DataGridView)form.Controls.Find("dgvCircuits", true).Single()).Rows.Cast<DataGridViewRow>()
+					.Select(r => r.Cells.Cast<DataGridViewCell>().Select(c => (string)c.Value).ToArray()).ToList();
+				form.Close();
+			}));
+			Assert.Equal(new[] { new[] { "P1", "Circuit 1", "1", "1" }, new[] { "P1", "Circuit 2", "", "" } }, rows.Select(r => new[] { r[0], r[1], r[2], r[5] }));
+		}
+
+		[Fact]
 		public void ASystemOverrideIsUsedOnlyWithAClassOfTheCodeList()
 		{
 			TestModel model = new TestModel();
@@ -147,6 +169,10 @@ namespace ObvoLia.Tests
 			TestModel.InTransaction(model.Doc, () => wall.get_Parameter(IfcSharedParameters.SharedParameterGuid36).Set("2320.201"));
 			Assert.True(CodeTrackerUtils.GetRefPriSysOverride(item));
 			Assert.Equal(("2320", "201"), (item.RefPriSysClass, item.RefPriSysNo1));
+			// A one-letter component class keeps the number after it, though the letter comes again.
+			TestModel.InTransaction(model.Doc, () => wall.get_Parameter(IfcSharedParameters.SharedParameterGuid37).Set("A10A"));
+			Assert.True(CodeTrackerUtils.GetRefCompTypeOverride(item));
+			Assert.Equal(("A", "10A"), (item.RefCompClass, item.RefCompTypeNo1));
 			Assert.Equal("+A1", CodeTrackerUtils.FormatRefPriSysLoc("++A1"));
 		}
 

@@ -126,6 +126,17 @@ namespace ObvoLia.Tests
 			Assert.Equal(2, Rows(form).Count);
 			Assert.Equal("", Value(wall, SharedParamUtil.GuidRefPriSysClass));
 			Assert.Equal("", Value(wall, SharedParamUtil.GuidRefString));
+			// Read as a source, the Yes/No flag gives its ticked state.
+			ParameterData exclude = new ParameterData { ParameterKey = SharedParamUtil.GuidExclude.ToString(), Instance = true };
+			Assert.True(CodeTrackerUtils.GetParameterDataValue(wall, exclude, out string ticked) && ticked == "pYes");
+			Assert.True(CodeTrackerUtils.GetParameterDataValue(model.Doc.GetElement(new ElementId(1000L)), exclude, out string unticked) && unticked == "pNo");
+
+			// On a type, only the marker "666" excludes its elements; another value does not.
+			Element interior = model.Doc.GetElement(new ElementId(101L));
+			TestModel.InTransaction(model.Doc, () => interior.get_Parameter(IfcSharedParameters.SharedParameterGuid23).Set("1000"));
+			Assert.Equal(2, Rows(RunTracker(model, "Walls")).Count);
+			TestModel.InTransaction(model.Doc, () => interior.get_Parameter(IfcSharedParameters.SharedParameterGuid23).Set("666"));
+			Assert.Single(Rows(RunTracker(model, "Walls")));
 		}
 
 		[Fact]
