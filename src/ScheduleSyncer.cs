@@ -200,14 +200,12 @@ internal partial class ScheduleSyncer
 
                     #region Get Informations fom other lines
 
-                    // The slot count comes from the accepted header keys, while each index i is
-                    // also looked up as a file column in hKeys. Slots whose index is not an
-                    // accepted column stay null, and AddVal then receives null for them.
+                    // One slot per accepted header key; slot i takes the file column that hKeys
+                    // kept for that key, so dropped columns never shift the values.
                     String[] vals = new String[headerKeys.Length];
                     for (int i = 0; i < vals.Length; i++)
                     {
-                        if (!hKeys.ContainsKey(i)) continue;
-                        vals[i] = fields[i].Trim();
+                        vals[i] = fields[hKeys.Keys.ElementAt(i)].Trim();
                     }
 
                     CodeStructure a = GetCodeStructure(headerKeys, vals, takeDataPath);
@@ -502,7 +500,7 @@ internal partial class ScheduleSyncer
     //IFC GUID of the element
     private String GetIdOfElement(Element element)
     {
-        return element == null ? string.Empty : element.get_Parameter(BuiltInParameter.IFC_GUID).AsString();
+        return element == null ? string.Empty : element.get_Parameter(BuiltInParameter.IFC_GUID)?.AsString() ?? string.Empty;
     }
 
     //Import

@@ -103,14 +103,14 @@ namespace ObvoLia
 			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid09, out ElementId parameterIdMenge)) parameterIdsToAdd.Add(parameterIdMenge);
 			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid10, out ElementId parameterIdZusatz)) parameterIdsToAdd.Add(parameterIdZusatz);
 			ViewSchedule viewModelSchedule = ViewSchedule.CreateSchedule(doc, ElementId.InvalidElementId);
-			var avaliableParameters = viewModelSchedule.Definition.GetSchedulableFields().Select(x => x.ParameterId);
+			var avaliableParameters = viewModelSchedule.Definition.GetSchedulableFields().Where(x => x.FieldType == ScheduleFieldType.Instance).Select(x => x.ParameterId);
 
 			ScheduleFieldId itemParameterScheduleFieldId=null;
 			foreach (ElementId item in parameterIdsToAdd)
 			{
 
-				// Unlike the other schedule, there is no fallback to type fields; a failing
-				// AddField throws out of the transaction.
+				// Unlike the other schedule, there is no fallback to type fields; a parameter
+				// that is not schedulable as an instance field is left out.
 				if (!avaliableParameters.Contains(item)) continue;
 				ScheduleField schedulefield = viewModelSchedule.Definition.AddField(ScheduleFieldType.Instance, item);
 				 
@@ -118,7 +118,7 @@ namespace ObvoLia
 			}
 
 			// The filter is NotEqual with no value set and depends on Guid04 being present; the
-			// field id stays null otherwise.
+			// field id stays null otherwise, and the filter is then not added.
 			ScheduleFilter sf = new ScheduleFilter
 			{
 				FilterType = ScheduleFilterType.NotEqual,
@@ -135,7 +135,7 @@ namespace ObvoLia
 
 			// Itemized so each element keeps its own row, with its own IFC GUID.
 			viewModelSchedule.Definition.IsItemized = true;
-			viewModelSchedule.Definition.AddFilter(sf);
+			if (itemParameterScheduleFieldId != null) viewModelSchedule.Definition.AddFilter(sf);
 			return viewModelSchedule;
 		}
 	}

@@ -108,7 +108,8 @@ namespace ObvoLia
 					// parameter is dropped silently.
 					try
 					{
-						viewModelSchedule.Definition.AddField(ScheduleFieldType.ElementType, item);
+						ScheduleField x = viewModelSchedule.Definition.AddField(ScheduleFieldType.ElementType, item);
+						if (item == itemParameterId) sf = x.FieldId;
 					}
 					catch 
 					{ }
@@ -129,10 +130,13 @@ namespace ObvoLia
 			// each group's size.
 			viewModelSchedule.Definition.IsItemized = false;
 
-			// sf stays null when Guid11 was not found or not schedulable, and grouping then
-			// depends on how the API treats a null field id.
-			ScheduleSortGroupField schedulesegment = new ScheduleSortGroupField(sf);
-			viewModelSchedule.Definition.AddSortGroupField(schedulesegment);
+			// sf stays null when Guid11 was not found or not schedulable; the schedule is then left
+			// without grouping.
+			if (sf != null)
+			{
+				ScheduleSortGroupField schedulesegment = new ScheduleSortGroupField(sf);
+				viewModelSchedule.Definition.AddSortGroupField(schedulesegment);
+			}
 
 			return viewModelSchedule;
 		}

@@ -253,12 +253,12 @@ namespace ObvoLia
                                     var originHeader = lineItems[i].Trim();
                                     var toTest = originHeader.ToUpper();
                                     // Header matching is case-insensitive against the exportable
-                                    // names. The original spelling is kept as the value, and the
-                                    // file column index is the key. Columns with unknown names are
-                                    // left out of ColVal.
+                                    // names. The exportable name's own spelling is kept as the
+                                    // value, and the file column index is the key. Columns with
+                                    // unknown names are left out of ColVal.
                                     if (SharedParamUtil.ExportableTFMParameterNames.Where(t => t.ToUpper() == toTest).Any())
                                     {
-                                        ColVal.Add(key: i, value: originHeader);
+                                        ColVal.Add(key: i, value: SharedParamUtil.ExportableTFMParameterNames.First(t => t.ToUpper() == toTest));
                                     }
                                 }
                                 isFirstRow = false;
@@ -280,10 +280,8 @@ namespace ObvoLia
                                 var cItems = new string[headers.Length];
                                 for (var i= 0; i < cItems.Length; i++)
                                 {
-                                    if (ColVal.ContainsKey(i))
-                                    {
-                                        cItems[i] = lineItems[i].Trim();
-                                    } 
+                                    // Slot i holds the file column kept for headers[i].
+                                    cItems[i] = lineItems[ColVal.Keys.ElementAt(i)].Trim();
                                 }
                                 CodeStructure item = CreateValidItem(headers, cItems,refPriSysLocProject);
                                 data.Add(item);
@@ -538,9 +536,7 @@ namespace ObvoLia
                 {
                     var elem = collector.ElementAt(i);
 
-                    // A collected element without an IFC GUID parameter would make AsString fail
-                    // on null inside GetIfcGuid; such an exception is caught below and ends the
-                    // export.
+                    // A collected element without an IFC GUID parameter gets an empty id cell.
                     var line = GetIfcGuid(elem) + delim;
 
                     //write each parameter
@@ -642,7 +638,7 @@ namespace ObvoLia
                 return string.Empty;
             }
 
-            return e.get_Parameter(BuiltInParameter.IFC_GUID).AsString();
+            return e.get_Parameter(BuiltInParameter.IFC_GUID)?.AsString() ?? string.Empty;
         }
         
         /// <summary>

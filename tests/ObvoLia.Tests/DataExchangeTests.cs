@@ -140,6 +140,9 @@ namespace ObvoLia.Tests
 			Assert.Equal(new[] { "IFC9999", "2420", "EBB" }, grid.Rows[1].Cells.Cast<DataGridViewCell>().Select(c => (string)c.Value));
 			Assert.Equal(System.Drawing.Color.PaleVioletRed, grid.Rows[1].Cells[0].Style.BackColor);
 			Assert.NotEqual(System.Drawing.Color.PaleVioletRed, grid.Rows[0].Cells[0].Style.BackColor);
+			// An unknown column before and between known ones shifts no value.
+			Assert.True(Import(model, null, out keys, out rows, new[] { Marker, "Comment", Class, "Note", CompClass }, new[] { "IFC1001", "x", "2310", "y", "EBA" }));
+			Assert.Equal(new[] { "2310", "EBA" }, new[] { rows[0].RefPriSysClass, rows[0].RefCompClass });
 		}
 
 		[Fact]

@@ -73,6 +73,38 @@ namespace ObvoLia.Tests
 		}
 
 		[Fact]
+		public void CodeParametersBoundToTypesLeaveTheSchedulesWithoutTheirInstanceFields()
+		{
+			// The grouping parameter (11) and the filter's parameter (04) bound to wall types, as another tool may bind them;
+			// the commands keep such a binding.
+			TestModel model = new TestModel();
+			model.Run(new CmdCreateTFMSchedules());
+			Document doc = model.Doc;
+			TestModel.InTransaction(doc, () =>
+			{
+				foreach (Guid guid in new[] { IfcSharedParameters.SharedParameterGuid11, IfcSharedParameters.SharedParameterGuid04 })
+				{
+					CategorySet walls = new CategorySet();
+					walls.Insert(Category.GetCategory(doc, BuiltInCategory.OST_Walls));
+					doc.ParameterBindings.ReInsert(SharedParameterElement.Lookup(doc, guid).GetDefinition(), doc.Application.Create.NewTypeBinding(walls));
+				}
+			});
+			Assert.Equal(Result.Succeeded, model.Run(new CmdCreateTFMSchedules()));
+			Assert.Equal(Result.Succeeded, model.Run(new CmdCreateExportableTFMSchedule()));
+			ViewSchedule Schedule(string name) => new FilteredElementCollector(doc).OfClass(typeof(ViewSchedule)).Cast<ViewSchedule>().Single(v => v.Name == name);
+
+			// The grouped schedule groups by Guid11 as a type field.
+			ScheduleDefinition grouped = Schedule("Multi-Category Schedule").Definition;
+			ScheduleField group = grouped.GetField(grouped.GetSortGroupField(0).FieldId);
+			Assert.Equal(SharedId(doc, IfcSharedParameters.SharedParameterGuid11), group.ParameterId);
+			Assert.Equal(ScheduleFieldType.ElementType, group.FieldType);
+			// The exportable schedule takes instance fields only, so it lacks Guid04 and its filter.
+			ScheduleDefinition exportable = Schedule("Base Components").Definition;
+			Assert.Equal(8, exportable.GetFieldCount());
+			Assert.DoesNotContain(SharedId(doc, IfcSharedParameters.SharedParameterGuid04), Enumerable.Range(0, 8).Select(i => exportable.GetField(i).ParameterId));
+		}
+
+		[Fact]
 		public void TheSavedModelHoldsParametersBindingsAndSchedules()
 		{
 			TestModel model = new TestModel();
