@@ -75,8 +75,8 @@ namespace ObvoLia.Tests
 		[Fact]
 		public void CodeParametersBoundToTypesLeaveTheSchedulesWithoutTheirInstanceFields()
 		{
-			// The grouping parameter (11) and the filter's parameter (04) bound to wall types, as another tool may bind them;
-			// the commands keep such a binding.
+			// The grouping parameter (11) and the filter's parameter (04) bound to the types of the categories the command
+			// binds, as another tool may bind them; the commands keep such a binding.
 			TestModel model = new TestModel();
 			model.Run(new CmdCreateTFMSchedules());
 			Document doc = model.Doc;
@@ -84,9 +84,8 @@ namespace ObvoLia.Tests
 			{
 				foreach (Guid guid in new[] { IfcSharedParameters.SharedParameterGuid11, IfcSharedParameters.SharedParameterGuid04 })
 				{
-					CategorySet walls = new CategorySet();
-					walls.Insert(Category.GetCategory(doc, BuiltInCategory.OST_Walls));
-					doc.ParameterBindings.ReInsert(SharedParameterElement.Lookup(doc, guid).GetDefinition(), doc.Application.Create.NewTypeBinding(walls));
+					Definition definition = SharedParameterElement.Lookup(doc, guid).GetDefinition();
+					doc.ParameterBindings.ReInsert(definition, doc.Application.Create.NewTypeBinding(((ElementBinding)doc.ParameterBindings.get_Item(definition)).Categories));
 				}
 			});
 			Assert.Equal(Result.Succeeded, model.Run(new CmdCreateTFMSchedules()));
