@@ -55,6 +55,12 @@ namespace RevitHost
 			XElement addIn = XDocument.Load(manifestPath).Root.Elements("AddIn").First(x => (string)x.Attribute("Type") == "Application");
 			string assemblyPath = addIn.Element("Assembly").Value.Trim();
 			if (!Path.IsPathRooted(assemblyPath)) assemblyPath = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(manifestPath)), assemblyPath);
+			// As Revit does, an assembly the add-in asks for by name is taken from the add-in's folder, whatever its version.
+			AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+			{
+				string path = Path.Combine(Path.GetDirectoryName(assemblyPath), new AssemblyName(e.Name).Name + ".dll");
+				return File.Exists(path) ? Assembly.LoadFrom(path) : null;
+			};
 			Assembly assembly = Assembly.LoadFrom(assemblyPath);
 			addin = (IExternalApplication)assembly.CreateInstance(addIn.Element("FullClassName").Value.Trim());
 
