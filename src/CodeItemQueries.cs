@@ -242,7 +242,7 @@ partial class CodeItemQueries
                 strOut = StringLookup.Get(73753);
                 break;
             case (int)BuiltInCategory.OST_StructuralFraming:
-            case -2001327:
+            case (int)BuiltInCategory.OST_StructuralFramingSystem:
                 strOut = StringLookup.Get(73756);
                 break;
             case (int)BuiltInCategory.OST_Walls:
@@ -271,7 +271,7 @@ partial class CodeItemQueries
             case (int)BuiltInCategory.OST_Windows:
                 strOut = ProcessWindow(cs);
                 break;
-            case -2000340:
+            case (int)BuiltInCategory.OST_CurtaSystem:
             case (int)BuiltInCategory.OST_CurtainWallMullions:
                 strOut = StringLookup.Get(73789);
                 break;
@@ -343,7 +343,7 @@ partial class CodeItemQueries
                 break;
             case -2000175:
             case -2000948:
-            case -2000126:
+            case (int)BuiltInCategory.OST_StairsRailing:
             case -2000123:
                 strOut = ProcessRailing(cs);
                 break;
@@ -365,15 +365,15 @@ partial class CodeItemQueries
                 strOut = StringLookup.Get(74139);
                 break;
             case (int)BuiltInCategory.OST_Rebar:
-            case -2009003:
-            case -2009016:
+            case (int)BuiltInCategory.OST_AreaRein:
+            case (int)BuiltInCategory.OST_FabricReinforcement:
             case -2009017:
                 strOut = ResolveRebarClass(cs);
                 break;
             case (int)BuiltInCategory.OST_CableTray:
             case (int)BuiltInCategory.OST_Conduit:
-            case -2008126:
-            case -2008128:
+            case (int)BuiltInCategory.OST_CableTrayFitting:
+            case (int)BuiltInCategory.OST_ConduitFitting:
             case -2008149:
                 if (CodeTrackerUtils.MatchName(new List<string>() { StringLookup.Get(74142), StringLookup.Get(74133) }, familyAndType, "")) strOut = StringLookup.Get(74146); else strOut = StringLookup.Get(74169);
                 break;

@@ -58,12 +58,12 @@ internal class CodeTrackerPresenter
   };
   private List<int> systemCategoryIds = new List<int>()
   {
-    -2008015,
-    -2008043,
-    -2008037,
-    -2000120,
-    -2000180,
-    -2000340
+    (int)BuiltInCategory.OST_DuctSystem,
+    (int)BuiltInCategory.OST_PipingSystem,
+    (int)BuiltInCategory.OST_ElectricalCircuit,
+    (int)BuiltInCategory.OST_Stairs,
+    (int)BuiltInCategory.OST_Ramps,
+    (int)BuiltInCategory.OST_CurtaSystem
   };
 
   public CodeTrackerPresenter(UIDocument uiDocument, CodeUI codeUI, ProgressDialog progressDialog)
@@ -169,7 +169,7 @@ internal class CodeTrackerPresenter
             allData[systemIndex].IsSystem = true;
             // Circuits take their members from the circuit's element set, while other system
             // categories take them from dependent elements in the dependent categories.
-            if (this.settings.CategoryItem.SelectionId == -2008037)
+            if (this.settings.CategoryItem.SelectionId == (int)BuiltInCategory.OST_ElectricalCircuit)
             {
               element = allData[systemIndex].Element as ElectricalSystem;
               if (!allowedIds.Contains(element.Id))
@@ -215,7 +215,7 @@ internal class CodeTrackerPresenter
             // RefPriSysComp comes through the System link rather than straight from the item; it
             // is only the same value when System points back to the item itself.
             allData[dataIndex].Members[memberIndex].RefPriSysComp = allData[dataIndex].System.RefPriSysComp;
-            if (this.settings.CategoryItem.SelectionId == -2008037)
+            if (this.settings.CategoryItem.SelectionId == (int)BuiltInCategory.OST_ElectricalCircuit)
               allData[dataIndex].Members[memberIndex].RefPriSysNo2 = allData[dataIndex].RefPriSysNo2;
             this.ApplyComponentClassification(allData[dataIndex].Members[memberIndex]);
           }
@@ -288,7 +288,7 @@ internal class CodeTrackerPresenter
   /// </summary>
   private bool IsGroupedSystemCategory()
   {
-    bool isSystemCategory = this.settings.CategoryItem.SelectionId == -2000120 || this.settings.CategoryItem.SelectionId == -2000180 || this.settings.CategoryItem.Name == CodeTrackerUtils._CurtainWalls || this.settings.CategoryItem.SelectionId == -2000340 || this.settings.CategoryItem.SelectionId == -2008037;
+    bool isSystemCategory = this.settings.CategoryItem.SelectionId == (int)BuiltInCategory.OST_Stairs || this.settings.CategoryItem.SelectionId == (int)BuiltInCategory.OST_Ramps || this.settings.CategoryItem.Name == CodeTrackerUtils._CurtainWalls || this.settings.CategoryItem.SelectionId == (int)BuiltInCategory.OST_CurtaSystem || this.settings.CategoryItem.SelectionId == (int)BuiltInCategory.OST_ElectricalCircuit;
     // A non-short-circuit AND; both sides are plain bools, so the result matches &&.
     return isSystemCategory & this.settings.IncludeDependents;
   }
@@ -546,7 +546,7 @@ internal class CodeTrackerPresenter
           elements.Add(element);
       }
     }
-    else if (storage.CategoryItem.SelectionId == -2008037)
+    else if (storage.CategoryItem.SelectionId == (int)BuiltInCategory.OST_ElectricalCircuit)
     {
       ElementCategoryFilter circuitFilter = new ElementCategoryFilter(BuiltInCategory.OST_ElectricalCircuit);
       elements = new FilteredElementCollector(this.document).WhereElementIsNotElementType().WherePasses(circuitFilter).ToList<Element>();
@@ -705,7 +705,7 @@ internal class CodeTrackerPresenter
     ElectricalSystemType systemType;
     // An unknown name, a name that isn't a defined value, or the value 0 gives an empty list here,
     // while GetElectricalSystems returns all systems in those cases.
-    if (!Enum.TryParse<ElectricalSystemType>(systemTypeName, true, out systemType) || !Enum.IsDefined(typeof (ElectricalSystemType), systemType) || (int) systemType == 0)
+    if (!Enum.TryParse<ElectricalSystemType>(systemTypeName, true, out systemType) || !Enum.IsDefined(typeof (ElectricalSystemType), systemType) || systemType == ElectricalSystemType.UndefinedSystemType)
       return new List<CodeStructure>();
     List<ElectricalSystem> electricalSystemList = source.Where<ElectricalSystem>(system => system.SystemType == systemType).ToList<ElectricalSystem>();
     List<CodeStructure> codeStructureList = new List<CodeStructure>();
@@ -751,7 +751,7 @@ internal class CodeTrackerPresenter
     IEnumerable<ElectricalSystem> source = new FilteredElementCollector(this.uiDocument.Document).WhereElementIsNotElementType().OfClass(typeof (ElectricalSystem)).Cast<ElectricalSystem>();
     ElectricalSystemType result;
     // A type name that fails to parse returns every electrical system instead of none.
-    if (Enum.TryParse<ElectricalSystemType>(systemTypeName, true, out result) && Enum.IsDefined(typeof (ElectricalSystemType), result) && result != 0)
+    if (Enum.TryParse<ElectricalSystemType>(systemTypeName, true, out result) && Enum.IsDefined(typeof (ElectricalSystemType), result) && result != ElectricalSystemType.UndefinedSystemType)
       return source.Where<ElectricalSystem>(system => system.SystemType == result).Select<ElectricalSystem, Element>(system => system).ToList<Element>();
     return source.Select<ElectricalSystem, Element>(system => system).ToList<Element>();
   }
