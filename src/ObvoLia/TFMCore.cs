@@ -151,9 +151,9 @@ namespace ObvoLia
             try
             {
                 progressDialog.UseTimer = true;
-                // Step 1: Launch the modeless dialog
+                // Launch the modeless dialog
                 progressDialog.RunDialog();
-                // Step 2: Do some work and iterate the progressDialog.ProgressValue, 
+                // Do some work and iterate the progressDialog.ProgressValue, 
                 // Set the text on the progress dialog
                 progressDialog.ProgressTextPrefix = $"Analyzing classifications...";
 
