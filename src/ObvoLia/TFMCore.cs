@@ -59,14 +59,14 @@ namespace ObvoLia
         };
         private Dictionary<ElementId, Material> TypeMaterialCache { get; set; } = new Dictionary<ElementId, Material>();
         private List<string> AllSettingIds { get; set; } = new List<string>();
-        public TFMCore(UIDocument uidoc, CodeUI form, ProgressDialog _dlgProgress)
+        public TFMCore(UIDocument uidoc, CodeUI form, ProgressDialog progress)
         {
             Doc = uidoc.Document;
             UIdoc = uidoc;
             Form = form;
             StartPath = Doc.PathName;
             CategoryItem = Form.CategoryItem;
-            progressDialog = _dlgProgress;
+            progressDialog = progress;
             TypeMaterialCache = new Dictionary<ElementId, Material>();
             var name = CategoryItem.Name;
             // Without stored settings the constructor returns early, leaving Settings,
@@ -161,10 +161,10 @@ namespace ObvoLia
                 _NS3451Calculator = new NS3451Calculator(Doc, Settings, BuiltInCats, Form.ClassificationMode);
 
                 _NS3457Calculator = new NS3457Calculator(Doc, Settings, GlobalSettings, BuiltInCats, Form.ClassificationMode);
-                var floor = string.Empty;
+                var projectLocation = string.Empty;
                 if (CodeTrackerUtils.GetNonEmptyParameterString(Doc.ProjectInformation.get_Parameter(SharedParamUtil.GuidRefPriSysLoc), out var refPriSysLoc))
                 {
-                    floor = refPriSysLoc;
+                    projectLocation = refPriSysLoc;
                 }
                 var toExclude = GetElementsInFilters();
                 var systemData = GetCodeElementInstance(Settings, toExclude, out var inUse);
@@ -195,14 +195,14 @@ namespace ObvoLia
                             {
                                     var items = es.Elements.Cast<Element>().Select(elem => elem).ToList();
 
-                                    var items2 = ValidateElements(toExclude, items, true, out var noco);
+                                    var circuitMembers = ValidateElements(toExclude, items, true, out var circuitOwners);
 
-                                    if (noco.Any())
+                                    if (circuitOwners.Any())
                                     {
-                                        CoWorkerExit(noco);
+                                        CoWorkerExit(circuitOwners);
                                         return false;
                                     }
-                                    systemData[i].Members = items2;
+                                    systemData[i].Members = circuitMembers;
                                     systemData[i].Members.ForEach(t => t.IsMember = true);
                                     systemData[i].Members.ForEach(t => t.System = systemData[i]);
                             }
@@ -221,11 +221,11 @@ namespace ObvoLia
                                 // with isDependents set, so elements of categories that have their
                                 // own setting are skipped here and numbered under that setting
                                 // instead.
-                                var dependentSubSet = ValidateElements(toExclude, dependentElements.ToList(), true, out var outUse); //any system fitting or such will also get another ref number
+                                var dependentSubSet = ValidateElements(toExclude, dependentElements.ToList(), true, out var dependentOwners); //any system fitting or such will also get another ref number
                                 
-                                if (outUse.Any())
+                                if (dependentOwners.Any())
                                 {
-                                    CoWorkerExit(outUse);
+                                    CoWorkerExit(dependentOwners);
                                     return false;
                                 }
                                 systemData[i].Members = dependentSubSet;
@@ -248,7 +248,7 @@ namespace ObvoLia
 
                     for (int cs = 0; cs < systemData.Count(); cs++)
                     {
-                        CodeTrackerUtils.SetLocationData(systemData[cs], floor);
+                        CodeTrackerUtils.SetLocationData(systemData[cs], projectLocation);
                         AnalyzeSystems(systemData[cs]);
                         AnalyzeComponents(systemData[cs]);
                         // Members take the system's class and primary number before their own
@@ -548,15 +548,15 @@ namespace ObvoLia
                 if (AddRow(item, out int outerIndex))
                 {
                     //get index of newly created row and insert list
-                    List<int> intList = new List<int>();
+                    List<int> memberRows = new List<int>();
                     for (int j = 0; j < item.Members.Count; j++)
                     {
                         if (AddRow(item.Members[j], out int innerIndex))
                         {
-                            intList.Add(innerIndex);
+                            memberRows.Add(innerIndex);
                         }
                     }
-                    sortedDictionary.Add(outerIndex, intList);
+                    sortedDictionary.Add(outerIndex, memberRows);
                 }
             };
 
@@ -824,8 +824,8 @@ namespace ObvoLia
             {
                 // Custom circuit category names carry the system type after a colon, for example
                 // "Circuits: PowerCircuit" gives "PowerCircuit".
-                var split = settings.CategoryItem.Name.Split(':')[1].Trim();
-                elements = GetElectricalSystemElements(split);
+                var systemTypeName = settings.CategoryItem.Name.Split(':')[1].Trim();
+                elements = GetElectricalSystemElements(systemTypeName);
             }
             else if (settings.CategoryItem.IsPanelBoardCategory)
             {
@@ -853,8 +853,8 @@ namespace ObvoLia
                                 elements.Add(element);
                             }
                         }
-                        var glazingElements = new FilteredElementCollector(Doc).WhereElementIsNotElementType().OfCategoryId(new ElementId(BuiltInCategory.OST_CurtaSystem));
-                        foreach (var element in glazingElements)
+                        var curtainSystems = new FilteredElementCollector(Doc).WhereElementIsNotElementType().OfCategoryId(new ElementId(BuiltInCategory.OST_CurtaSystem));
+                        foreach (var element in curtainSystems)
                         {
                             elements.Add(element);
                         }
@@ -1085,16 +1085,16 @@ namespace ObvoLia
                     }
                 }
             }
-            if (CodeTrackerUtils.GetFilterCategories(Doc, GlobalSettings.IdElementFilter, out var filterCategories, out var filters))
+            if (CodeTrackerUtils.GetFilterCategories(Doc, GlobalSettings.IdElementFilter, out var filterCategories, out var globalFilter))
             {
                 var categoryFilterGlobal = new ElementMulticategoryFilter(filterCategories);
-                var andFilterGlobal = filters.GetElementFilter();
-                var all = new LogicalAndFilter(andFilterGlobal, categoryFilterGlobal);
-                var collector2 = new FilteredElementCollector(Doc).WhereElementIsNotElementType().WherePasses(categoryFilterGlobal).WherePasses(andFilterGlobal);
-                var count = collector2.Count();
-                if (collector2.Any())
+                var elementFilterGlobal = globalFilter.GetElementFilter();
+                var all = new LogicalAndFilter(elementFilterGlobal, categoryFilterGlobal);
+                var globalCollector = new FilteredElementCollector(Doc).WhereElementIsNotElementType().WherePasses(categoryFilterGlobal).WherePasses(elementFilterGlobal);
+                var count = globalCollector.Count();
+                if (globalCollector.Any())
                 {
-                    list.AddRange(collector2.ToElementIds());
+                    list.AddRange(globalCollector.ToElementIds());
                 }
             }
             list = list.Distinct().ToList();
