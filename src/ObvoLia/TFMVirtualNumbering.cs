@@ -306,16 +306,16 @@ namespace ObvoLia
                 return true;
             }
 
-            var So = Items
+            var groups = Items
                 .Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
                 .Where(t => string.IsNullOrEmpty(t.RefCompOccNo))
                 .GroupBy(t => t.GroupRefCompOccNo);
 
             if (Settings.ItemizeRefCompOccNo == false)
             {
-                So = So.OrderBy(t => t.Count());
+                groups = groups.OrderBy(t => t.Count());
             }
-            return SetNumbering(So, resetAuto, AutoRefCompOccNo, Settings.ItemizeRefCompOccNo, Settings.StartInRefCompOccNo, StringLookup.crr(73933), Settings.DigitsRefCompOccNo, SharedParamUtil.GuidRefCompOccNo, PropertyId.RefCompOccNo);
+            return SetNumbering(groups, resetAuto, AutoRefCompOccNo, Settings.ItemizeRefCompOccNo, Settings.StartInRefCompOccNo, StringLookup.crr(73933), Settings.DigitsRefCompOccNo, SharedParamUtil.GuidRefCompOccNo, PropertyId.RefCompOccNo);
         }
 
 
@@ -326,13 +326,13 @@ namespace ObvoLia
         {
             // Overridden values are cached first, even when this field is not on Auto, so
             // automatic numbering skips numbers that were entered by hand.
-            var So = Items.Where(t => string.IsNullOrEmpty(t.RefPriSysClass) == false)
+            var overridden = Items.Where(t => string.IsNullOrEmpty(t.RefPriSysClass) == false)
                 .Where(t => t.SystemIsOverriden);
 
-            for (int i = 0; i < So.Count(); i++)
+            for (int i = 0; i < overridden.Count(); i++)
             {
-                if (int.TryParse(So.ElementAt(i).RefPriSysNo1, out int n))
-                    CacheNewNumber(n, So.ElementAt(i).GroupRefPriSysNo1, AutoRefPriSysNo1);
+                if (int.TryParse(overridden.ElementAt(i).RefPriSysNo1, out int n))
+                    CacheNewNumber(n, overridden.ElementAt(i).GroupRefPriSysNo1, AutoRefPriSysNo1);
             }
 
             if (Settings.IdRefPriSysNo1.Name != CodeTrackerUtils._Auto)
@@ -347,41 +347,41 @@ namespace ObvoLia
                 return true;
             }
 
-            var si = Items
+            var notOverridden = Items
                 .Where(t => string.IsNullOrEmpty(t.RefPriSysClass) == false)
                 .Where(t => string.IsNullOrEmpty(t.RefPriSysNo1))
                 .Where(t => t.SystemIsOverriden == false)
                 .ToList();
 
-            for (int i = 0; i < si.Count(); i++)
+            for (int i = 0; i < notOverridden.Count(); i++)
             {
                 // The value is cleared first, so an item without a matching stored entry stays
                 // empty and is picked up by SetAutoRefPriSysNo1.
-                si.ElementAt(i).RefPriSysNo1 = "";
-                if (Storage.Get(si.ElementAt(i).Element, StringLookup.crr(74559), out string value))
+                notOverridden.ElementAt(i).RefPriSysNo1 = "";
+                if (Storage.Get(notOverridden.ElementAt(i).Element, StringLookup.crr(74559), out string value))
                 {
                     // Members take their system's number instead of their own stored one, and that
                     // number is not added to the cache here.
-                    if (si.ElementAt(i).IsMember == true)
+                    if (notOverridden.ElementAt(i).IsMember == true)
                     {
-                        si.ElementAt(i).RefPriSysNo1 = si.ElementAt(i).System.RefPriSysNo1;
+                        notOverridden.ElementAt(i).RefPriSysNo1 = notOverridden.ElementAt(i).System.RefPriSysNo1;
                         continue;
                     }
 
-                    si.ElementAt(i).RefPriSysNo1 = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefPriSysNo1, si.ElementAt(i).GroupRefPriSysNo1, Settings.DigitsRefPriSysNo1, resetAuto, AutoRefPriSysNo1);
+                    notOverridden.ElementAt(i).RefPriSysNo1 = GetExistingNumber(notOverridden.ElementAt(i).Element, value, SharedParamUtil.GuidRefPriSysNo1, notOverridden.ElementAt(i).GroupRefPriSysNo1, Settings.DigitsRefPriSysNo1, resetAuto, AutoRefPriSysNo1);
                 }
             }
             return true;
         }
         public bool GetAutoRefPriSysNo2(IEnumerable<CodeStructure> Items, bool resetAuto)
         {
-            var So = Items.Where(t => string.IsNullOrEmpty(t.RefPriSysClass) == false)
+            var overridden = Items.Where(t => string.IsNullOrEmpty(t.RefPriSysClass) == false)
                 .Where(t => t.SystemIsOverriden);
 
-            for (int i = 0; i < So.Count(); i++)
+            for (int i = 0; i < overridden.Count(); i++)
             {
-                if (int.TryParse(So.ElementAt(i).RefPriSysNo2, out int n))
-                    CacheNewNumber(n, So.ElementAt(i).GroupRefPriSysNo2, AutoRefPriSysNo2);
+                if (int.TryParse(overridden.ElementAt(i).RefPriSysNo2, out int n))
+                    CacheNewNumber(n, overridden.ElementAt(i).GroupRefPriSysNo2, AutoRefPriSysNo2);
             }
 
             if (Settings.IdRefPriSysNo2.Name != CodeTrackerUtils._Auto)
@@ -394,31 +394,31 @@ namespace ObvoLia
                 return true;
             }
 
-            var si = Items
+            var notOverridden = Items
                 .Where(t => string.IsNullOrEmpty(t.RefPriSysClass) == false)
                 .Where(t => string.IsNullOrEmpty(t.RefPriSysNo2))
                 .Where(t => t.SystemIsOverriden == false)
                 .ToList();
 
-            for (int i = 0; i < si.Count(); i++)
+            for (int i = 0; i < notOverridden.Count(); i++)
             {
-                si.ElementAt(i).RefPriSysNo2 = "";
-                if (Storage.Get(si.ElementAt(i).Element, StringLookup.crr(74548), out string value))
+                notOverridden.ElementAt(i).RefPriSysNo2 = "";
+                if (Storage.Get(notOverridden.ElementAt(i).Element, StringLookup.crr(74548), out string value))
                 {
-                    si.ElementAt(i).RefPriSysNo2 = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefPriSysNo2, si.ElementAt(i).GroupRefPriSysNo2, Settings.DigitsRefPriSysNo2, resetAuto, AutoRefPriSysNo2);
+                    notOverridden.ElementAt(i).RefPriSysNo2 = GetExistingNumber(notOverridden.ElementAt(i).Element, value, SharedParamUtil.GuidRefPriSysNo2, notOverridden.ElementAt(i).GroupRefPriSysNo2, Settings.DigitsRefPriSysNo2, resetAuto, AutoRefPriSysNo2);
                 }
             }
             return true;
         }
         public bool GetAutoRefCompTypeNo1(IEnumerable<CodeStructure> Items, bool resetAuto)
         {
-            var So = Items.Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
+            var overridden = Items.Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
                 .Where(t => t.ComponentTypeIsOverriden);
 
-            for (int i = 0; i < So.Count(); i++)
+            for (int i = 0; i < overridden.Count(); i++)
             {
-                if (int.TryParse(So.ElementAt(i).RefCompTypeNo1, out int n))
-                    CacheNewNumber(n, So.ElementAt(i).GroupRefCompTypeNo1, AutoRefCompTypeNo1);
+                if (int.TryParse(overridden.ElementAt(i).RefCompTypeNo1, out int n))
+                    CacheNewNumber(n, overridden.ElementAt(i).GroupRefCompTypeNo1, AutoRefCompTypeNo1);
             }
 
             if (Settings.IdRefCompTypeNo1.Name != CodeTrackerUtils._Auto)
@@ -431,31 +431,31 @@ namespace ObvoLia
                 return true;
             }
 
-            var si = Items
+            var notOverridden = Items
                 .Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
                 .Where(t => string.IsNullOrEmpty(t.RefCompTypeNo1))
                 .Where(t => t.ComponentTypeIsOverriden == false)
                 .ToList();
 
-            for (int i = 0; i < si.Count(); i++)
+            for (int i = 0; i < notOverridden.Count(); i++)
             {
-                si.ElementAt(i).RefCompTypeNo1 = "";
-                if (Storage.Get(si.ElementAt(i).Element, StringLookup.crr(73925), out string value))
+                notOverridden.ElementAt(i).RefCompTypeNo1 = "";
+                if (Storage.Get(notOverridden.ElementAt(i).Element, StringLookup.crr(73925), out string value))
                 {
-                    si.ElementAt(i).RefCompTypeNo1 = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefCompTypeNo1, si.ElementAt(i).GroupRefCompTypeNo1, Settings.DigitsRefCompTypeNo1, resetAuto, AutoRefCompTypeNo1);
+                    notOverridden.ElementAt(i).RefCompTypeNo1 = GetExistingNumber(notOverridden.ElementAt(i).Element, value, SharedParamUtil.GuidRefCompTypeNo1, notOverridden.ElementAt(i).GroupRefCompTypeNo1, Settings.DigitsRefCompTypeNo1, resetAuto, AutoRefCompTypeNo1);
                 }
             }
             return true;
         }
         public bool GetAutoRefCompTypeNo2(IEnumerable<CodeStructure> Items, bool resetAuto)
         {
-            var So = Items.Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
+            var overridden = Items.Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
                 .Where(t => t.ComponentTypeIsOverriden);
 
-            for (int i = 0; i < So.Count(); i++)
+            for (int i = 0; i < overridden.Count(); i++)
             {
-                if (int.TryParse(So.ElementAt(i).RefCompTypeNo2, out int n))
-                    CacheNewNumber(n, So.ElementAt(i).GroupRefCompTypeNo2, AutoRefCompTypeNo2);
+                if (int.TryParse(overridden.ElementAt(i).RefCompTypeNo2, out int n))
+                    CacheNewNumber(n, overridden.ElementAt(i).GroupRefCompTypeNo2, AutoRefCompTypeNo2);
             }
 
             if (Settings.IdRefCompTypeNo2.Name != CodeTrackerUtils._Auto)
@@ -468,32 +468,32 @@ namespace ObvoLia
                 return true;
             }
 
-            var si = Items
+            var notOverridden = Items
                 .Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
                 .Where(t => string.IsNullOrEmpty(t.RefCompTypeNo2))
                 .Where(t => t.ParameterStatus.RefCompTypeNo1Locked == false)
                 .Where(t => t.ComponentTypeIsOverriden == false)
                 .ToList();
 
-            for (int i = 0; i < si.Count(); i++)
+            for (int i = 0; i < notOverridden.Count(); i++)
             {
-                si.ElementAt(i).RefCompTypeNo2 = "";
-                if (Storage.Get(si.ElementAt(i).Element, StringLookup.crr(73949), out string value))
+                notOverridden.ElementAt(i).RefCompTypeNo2 = "";
+                if (Storage.Get(notOverridden.ElementAt(i).Element, StringLookup.crr(73949), out string value))
                 {
-                    si.ElementAt(i).RefCompTypeNo2 = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefCompTypeNo2, si.ElementAt(i).GroupRefCompTypeNo2, Settings.DigitsRefCompTypeNo2, resetAuto, AutoRefCompTypeNo2);
+                    notOverridden.ElementAt(i).RefCompTypeNo2 = GetExistingNumber(notOverridden.ElementAt(i).Element, value, SharedParamUtil.GuidRefCompTypeNo2, notOverridden.ElementAt(i).GroupRefCompTypeNo2, Settings.DigitsRefCompTypeNo2, resetAuto, AutoRefCompTypeNo2);
                 }
             }
             return true;
         }
         public bool GetAutoRefCompOccNo(IEnumerable<CodeStructure> Items, bool resetAuto)
         {
-            var So = Items.Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
+            var overridden = Items.Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
                 .Where(t => t.ComponentInstIsOverriden);
 
-            for (int i = 0; i < So.Count(); i++)
+            for (int i = 0; i < overridden.Count(); i++)
             {
-                if (int.TryParse(So.ElementAt(i).RefCompOccNo, out int n))
-                    CacheNewNumber(n, So.ElementAt(i).GroupRefCompOccNo, AutoRefCompOccNo);
+                if (int.TryParse(overridden.ElementAt(i).RefCompOccNo, out int n))
+                    CacheNewNumber(n, overridden.ElementAt(i).GroupRefCompOccNo, AutoRefCompOccNo);
             }
 
             if (Settings.IdRefCompOccNo.Name != CodeTrackerUtils._Auto)
@@ -508,16 +508,16 @@ namespace ObvoLia
 
             // Unlike the other Get methods, this selection does not require an empty value. Every
             // non-overridden component is cleared and then refilled from storage, or left empty.
-            var si = Items
+            var notOverridden = Items
                 .Where(t => string.IsNullOrEmpty(t.RefCompClass) == false)
                 .Where(t => t.ComponentInstIsOverriden == false);
 
-            for (int i = 0; i < si.Count(); i++)
+            for (int i = 0; i < notOverridden.Count(); i++)
             {
-                si.ElementAt(i).RefCompOccNo = "";
-                if (Storage.Get(si.ElementAt(i).Element, StringLookup.crr(73933), out string value))
+                notOverridden.ElementAt(i).RefCompOccNo = "";
+                if (Storage.Get(notOverridden.ElementAt(i).Element, StringLookup.crr(73933), out string value))
                 {
-                    si.ElementAt(i).RefCompOccNo = GetExistingNumber(si.ElementAt(i).Element, value, SharedParamUtil.GuidRefCompOccNo, si.ElementAt(i).GroupRefCompOccNo, Settings.DigitsRefCompOccNo, resetAuto, AutoRefCompOccNo);
+                    notOverridden.ElementAt(i).RefCompOccNo = GetExistingNumber(notOverridden.ElementAt(i).Element, value, SharedParamUtil.GuidRefCompOccNo, notOverridden.ElementAt(i).GroupRefCompOccNo, Settings.DigitsRefCompOccNo, resetAuto, AutoRefCompOccNo);
                 }
             }
             return true;
@@ -538,11 +538,11 @@ namespace ObvoLia
                 IGrouping<string, CodeStructure> grping = groups.ElementAt(j);
                 // This is recomputed for every group, so numbers given to earlier groups in this
                 // loop count as used. Numbers from every group are pooled, so a fresh group starts
-                // above all of them. Example: cache {A:[3], B:[5]} gives MAX 6.
+                // above all of them. Example: cache {A:[3], B:[5]} gives nextFree 6.
                 IEnumerable<int> usedNumbers = cache.SelectMany(t => t.Value).Distinct();
-                int MAX = start;
-                // With an empty cache, MAX stays at the current start value.
-                if (usedNumbers.Any()) { MAX = usedNumbers.Max() + 1; }
+                int nextFree = start;
+                // With an empty cache, nextFree stays at the current start value.
+                if (usedNumbers.Any()) { nextFree = usedNumbers.Max() + 1; }
 
                 // pre-populate the numbers here  
                 if (cache.ContainsKey(grping.Key))
@@ -558,7 +558,7 @@ namespace ObvoLia
                     // A new group that is itemized restarts from the configured start, because
                     // itemized numbers are only unique within a group. A new group that is not
                     // itemized takes the next number after everything in the cache.
-                    start = (itemized == true) ? startDefault : MAX;
+                    start = (itemized == true) ? startDefault : nextFree;
                 }
 
                 // assign the rest a number
@@ -588,8 +588,8 @@ namespace ObvoLia
                     if (SharedParameterFactory.ElementIsAvailable(grping.ElementAt(k).Element, out string _))
                     {
                         Storage.Set(grping.ElementAt(k).Element, fieldNameEx, groupKey);
-                        var paraEx = grping.ElementAt(k).Element.get_Parameter(guidParam);
-                        SharedParameterFactory.SetStringParameter(value, paraEx, false);
+                        var parameter = grping.ElementAt(k).Element.get_Parameter(guidParam);
+                        SharedParameterFactory.SetStringParameter(value, parameter, false);
                     }
                 }
                 // Itemized groups restart at the configured start. Groups that are not itemized
@@ -631,23 +631,23 @@ namespace ObvoLia
         }
         private string GetExistingNumber(Element e, string value, Guid paramGuid, string groupKey, int padding, bool reset, Dictionary<string, List<int>> cache)
         {
-            string tv = "";
+            string number = "";
 
-            // The stored value is expected as "groupKey:number". Only the key part, f[0], is
+            // The stored value is expected as "groupKey:number". Only the key part, parts[0], is
             // compared. A value with no ':' is compared whole.
-            var f = value.Split(':');
+            var parts = value.Split(':');
 
             // The parameter value is reused only when its stored key matches the current group and
             // reset is off. Otherwise an empty string is returned and the element is numbered
             // afresh by SetNumbering.
-            if (UseExistingValue(reset, groupKey, f[0]) && CodeTrackerUtils.GetNonEmptyParameterString(e.get_Parameter(paramGuid), out string p))
+            if (UseExistingValue(reset, groupKey, parts[0]) && CodeTrackerUtils.GetNonEmptyParameterString(e.get_Parameter(paramGuid), out string parameterValue))
             {
                 // Leading zeros are removed before parsing, so "007" becomes 7. A value made only
                 // of zeros becomes empty, fails to parse and yields an empty string.
-                p = p.TrimStart('0');
-                if (int.TryParse(p, out int n))
+                parameterValue = parameterValue.TrimStart('0');
+                if (int.TryParse(parameterValue, out int n))
                 {
-                    tv = n.ToString().PadLeft(padding, '0');
+                    number = n.ToString().PadLeft(padding, '0');
                     // found existing instance of a valid number - so add the key
                     if (cache.ContainsKey(groupKey))
                     {
@@ -661,7 +661,7 @@ namespace ObvoLia
                     }
                 }
             }
-            return tv;
+            return number;
         }
         private void CacheNewNumber(int n, string groupKey, Dictionary<string, List<int>> cache)
         {
