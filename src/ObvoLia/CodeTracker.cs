@@ -100,10 +100,10 @@ namespace ObvoLia
 
 		public Result Init()
 		{
-			IfcSharedParameters storageInitializer = new IfcSharedParameters(UiDoc.Document);
+			IfcSharedParameters sharedParameters = new IfcSharedParameters(UiDoc.Document);
 			// Rule sets are only loaded once the shared parameters exist; if they cannot be
 			// created, nothing is written.
-			if (!storageInitializer.CreateExtendedParameters())
+			if (!sharedParameters.CreateExtendedParameters())
 			{
 				TaskDialog.Show(
 					AsString.MasterEngDt_MessageBox_UpgraderRequired_Header,

@@ -36,15 +36,15 @@ namespace ObvoLia
 		/// </summary>
 		public static bool SetSettings(Document doc, Dictionary<string, string> data)
 		{
-			bool flag = false;
+			bool stored = false;
 			try
 			{
-				flag = CommonUtils.StorageUtil.WriteMapFieldToStorage(GlobalNumberingEx.AutoTypeNameEx, GlobalNumberingEx.AutoTypeGuidEx, GlobalNumberingEx.AutoTypeDataName, data, doc);
+				stored = CommonUtils.StorageUtil.WriteMapFieldToStorage(GlobalNumberingEx.AutoTypeNameEx, GlobalNumberingEx.AutoTypeGuidEx, GlobalNumberingEx.AutoTypeDataName, data, doc);
 			}
 			catch
 			{
 			}
-			return flag;
+			return stored;
 		}
 
 		static GlobalNumberingEx()
