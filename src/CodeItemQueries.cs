@@ -114,15 +114,15 @@ partial class CodeItemQueries
                 // from its own parameter.
                 if (TrackerStorage.IdRefPriSysNo2.Name.StartsWith(CodeTrackerUtils._ElectricalSystemPrefix))
                 {
-                    if (cs.Element is ElectricalSystem estemp) ApplyElectricalSystemNumber(cs, estemp);
+                    if (cs.Element is ElectricalSystem electricalSystem) ApplyElectricalSystemNumber(cs, electricalSystem);
                     else
                     {
                         if (CodeTrackerUtils.GetElectricalSystem(cs.Element as FamilyInstance, out ElectricalSystem elSystem))
                         {
-                            string estr2nd;
-                            if (CodeTrackerUtils.GetParameterDataValue(elSystem, TrackerStorage.IdRefPriSysNo2, out estr2nd))
+                            string systemNo2;
+                            if (CodeTrackerUtils.GetParameterDataValue(elSystem, TrackerStorage.IdRefPriSysNo2, out systemNo2))
                             {
-                                cs.RefPriSysNo2 = estr2nd;
+                                cs.RefPriSysNo2 = systemNo2;
                                 cs.ParameterStatus.RefPriSysNo2Locked = !String.IsNullOrEmpty(cs.RefPriSysNo2);
                             }
                         }
@@ -130,15 +130,15 @@ partial class CodeItemQueries
                 }
                 else
                 {
-                    if (cs.Element is ElectricalSystem es3rd) ApplyElectricalSystemNumber(cs, es3rd);
+                    if (cs.Element is ElectricalSystem electricalSystem) ApplyElectricalSystemNumber(cs, electricalSystem);
                     else
                     {
-                        string str2nd;
+                        string no2;
                         // Values of five characters or more are ignored for RefPriSysNo2.
-                        if (CodeTrackerUtils.GetParameterDataValue(cs, TrackerStorage.IdRefPriSysNo2, out str2nd) && str2nd.Length < 5)
+                        if (CodeTrackerUtils.GetParameterDataValue(cs, TrackerStorage.IdRefPriSysNo2, out no2) && no2.Length < 5)
                         {
-                            cs.RefPriSysNo2 = str2nd;
-                            cs.ParameterStatus.RefPriSysNo2Locked = !String.IsNullOrEmpty(str2nd);
+                            cs.RefPriSysNo2 = no2;
+                            cs.ParameterStatus.RefPriSysNo2Locked = !String.IsNullOrEmpty(no2);
                         }
                     }
                 }
@@ -411,27 +411,27 @@ partial class CodeItemQueries
         // overwrites RefPriSysClass with that empty value.
         if (CodeTrackerUtils.GetRebarHost(cs.Element, out Element host))
         {
-            string str1;
-            if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(IfcSharedParameters.SharedParameterGuid04), out str1))
+            string hostClass;
+            if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(IfcSharedParameters.SharedParameterGuid04), out hostClass))
             {
-                cs.RefPriSysClass = str1;
-                primaryType = str1;
+                cs.RefPriSysClass = hostClass;
+                primaryType = hostClass;
             }
-            string str2;
-            if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(IfcSharedParameters.SharedParameterGuid05), out str2)) cs.RefPriSysNo1 = str2;
-            string str3;
-            if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(IfcSharedParameters.SharedParameterGuid06), out str3)) cs.RefPriSysNo2 = str3;
+            string hostNo1;
+            if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(IfcSharedParameters.SharedParameterGuid05), out hostNo1)) cs.RefPriSysNo1 = hostNo1;
+            string hostNo2;
+            if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(IfcSharedParameters.SharedParameterGuid06), out hostNo2)) cs.RefPriSysNo2 = hostNo2;
         }
         return primaryType;
     }
 
-    private bool TryClassifyByMaterial(Element host, out string assemblyCode)
+    private bool TryClassifyByMaterial(Element material, out string assemblyCode)
     {
         assemblyCode = "";
         // Without a material there is nothing to match, so the floor falls through to its default
         // class.
-        if (host == null) return false;
-        return TryClassifyByName(host.Name, out assemblyCode);
+        if (material == null) return false;
+        return TryClassifyByName(material.Name, out assemblyCode);
     }
 
     private bool TryClassifyByName(string ifcElement, out string assemblyCode)
@@ -455,13 +455,13 @@ partial class CodeItemQueries
 
     private void ApplyElectricalSystemNumber(CodeStructure cs, ElectricalSystem ses)
     {
-        string str2nd;
-        if (CodeTrackerUtils.GetParameterDataValue(ses, TrackerStorage.IdRefPriSysNo2, out str2nd))
+        string systemNo2;
+        if (CodeTrackerUtils.GetParameterDataValue(ses, TrackerStorage.IdRefPriSysNo2, out systemNo2))
         {
             // Every match in the system's sub-division value is applied in turn, so when several
             // numbers match, the last one is what stays in RefPriSysNo2 and its lock stays set.
             Regex rx = new Regex(@"26\s13\s13\s\d{5}-\d{5}(-VH\d{2})?");
-            Match matches = rx.Match(str2nd);
+            Match matches = rx.Match(systemNo2);
             while (matches.Success)
             {
                 cs.RefPriSysNo2 = matches.Value;
@@ -473,13 +473,13 @@ partial class CodeItemQueries
                 // without base equipment, leaves RefPriSysComp untouched.
                 if (gPara == "Power")
                 {
-                    Parameter prm2 = ses.BaseEquipment.get_Parameter(BuiltInParameter.FABRICATION_PART_DESCRIPTION);
-                    if (CodeTrackerUtils.GetNonEmptyParameterString(prm2, out string str3))
+                    Parameter descriptionParameter = ses.BaseEquipment.get_Parameter(BuiltInParameter.FABRICATION_PART_DESCRIPTION);
+                    if (CodeTrackerUtils.GetNonEmptyParameterString(descriptionParameter, out string description))
                     {
                         // Keeps the digits only, in order, so a description with digits spread
                         // through it yields them joined; e.g. "A2-6 B1" gives "261". An empty
                         // result is not a key in the component map, so nothing is set.
-                        string result = new String(str3.Where(c => char.IsDigit(c)).ToArray());
+                        string result = new String(description.Where(c => char.IsDigit(c)).ToArray());
                         if (CodeItemQueries2.ComponentSystemMap.ContainsKey(result))
                         {
                             cs.RefPriSysComp = result;
