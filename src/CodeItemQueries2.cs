@@ -210,25 +210,25 @@ internal partial class CodeItemQueries2
     // Type numbers come from parameters only when GetRefCompType left the first type number empty.
     if (string.IsNullOrEmpty(code.RefCompTypeNo1))
     {
-      string rg1;
-      string rg2;
+      string typeNo1;
+      string typeNo2;
       if (CodeTrackerUtils.GetParameterDataValue(code, this.TrackerStorage.IdRefCompTypeNo1, out rg))
       {
         // In subdivision mode one parameter value is split into two parts, and each part is
         // accepted only when it is at most 5 characters; a null part compares false and is
         // skipped.
-        if (this.TrackerStorage.IdRefCompTypeNo1.Name == CodeTrackerUtils._SubDivision && CodeTrackerUtils.DecomposeString(rg, out rg1, out rg2, out string _))
+        if (this.TrackerStorage.IdRefCompTypeNo1.Name == CodeTrackerUtils._SubDivision && CodeTrackerUtils.DecomposeString(rg, out typeNo1, out typeNo2, out string _))
         {
-          if (rg1?.Length <= 5)
+          if (typeNo1?.Length <= 5)
           {
-            code.RefCompTypeNo1 = rg1;
+            code.RefCompTypeNo1 = typeNo1;
             code.ParameterStatus.RefCompTypeNo1Locked = true;
           }
           if (this.TrackerStorage.IdRefCompTypeNo2.Name == CodeTrackerUtils._SubDivision)
           {
-            if (rg2?.Length <= 5)
+            if (typeNo2?.Length <= 5)
             {
-              code.RefCompTypeNo2 = rg2;
+              code.RefCompTypeNo2 = typeNo2;
               code.ParameterStatus.RefCompTypeNo2Locked = true;
             }
           }
@@ -264,20 +264,18 @@ internal partial class CodeItemQueries2
   /// </summary>
   public bool TryClassifyByRules(CodeStructure code)
   {
-    string rg1;
-    if (Rule.Evaluate(this.Rules, code, out rg1))
+    string ruleClass;
+    if (Rule.Evaluate(this.Rules, code, out ruleClass))
     {
-      string rg2 = rg1;
-      code.RefCompClass = rg2;
+      code.RefCompClass = ruleClass;
       return true;
     }
     if (code.SignificantMaterial != null)
     {
-      string rg3;
-      if (Rule.Evaluate(this.Rules, code.SignificantMaterial.Name.ToUpper(), out rg3))
+      string materialClass;
+      if (Rule.Evaluate(this.Rules, code.SignificantMaterial.Name.ToUpper(), out materialClass))
       {
-        string rg4 = rg3;
-        code.RefCompClass = rg4;
+        code.RefCompClass = materialClass;
         return true;
       }
     }
@@ -302,7 +300,7 @@ internal partial class CodeItemQueries2
   /// </summary>
   private bool TryGetHost(Autodesk.Revit.DB.Element element, out Autodesk.Revit.DB.Element host)
   {
-    host = (Autodesk.Revit.DB.Element) null;
+    host = null;
     if (element != null)
     {
       if (element is Autodesk.Revit.DB.Panel panel)
@@ -328,18 +326,18 @@ internal partial class CodeItemQueries2
       Autodesk.Revit.DB.Element host;
       if (this.TryGetRebarHost(code.Element, out host))
       {
-        string stringParameterValue1;
-        if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(IfcSharedParameters.SharedParameterGuid04), out stringParameterValue1))
+        string hostClass;
+        if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(IfcSharedParameters.SharedParameterGuid04), out hostClass))
         {
-          code.RefPriSysClass = stringParameterValue1;
-          id = stringParameterValue1;
+          code.RefPriSysClass = hostClass;
+          id = hostClass;
         }
-        string stringParameterValue2;
-        if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(IfcSharedParameters.SharedParameterGuid05), out stringParameterValue2))
-          code.RefPriSysNo1 = stringParameterValue2;
-        string stringParameterValue3;
-        if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(IfcSharedParameters.SharedParameterGuid06), out stringParameterValue3))
-          code.RefPriSysNo2 = stringParameterValue3;
+        string hostNo1;
+        if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(IfcSharedParameters.SharedParameterGuid05), out hostNo1))
+          code.RefPriSysNo1 = hostNo1;
+        string hostNo2;
+        if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(IfcSharedParameters.SharedParameterGuid06), out hostNo2))
+          code.RefPriSysNo2 = hostNo2;
       }
     }
     return id;
@@ -351,7 +349,7 @@ internal partial class CodeItemQueries2
   /// </summary>
   private bool TryGetRebarHost(Autodesk.Revit.DB.Element element, out Autodesk.Revit.DB.Element host)
   {
-    host = (Autodesk.Revit.DB.Element) null;
+    host = null;
     if (element is Rebar rebar)
       host = this.RevitDocument.GetElement(rebar.GetHostId());
     else if (element is RebarInSystem rebarInSystem)
