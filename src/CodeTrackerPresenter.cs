@@ -155,10 +155,10 @@ internal class CodeTrackerPresenter
         if (CodeTrackerUtils.GetNonEmptyParameterString(this.document.ProjectInformation.get_Parameter(IfcSharedParameters.SharedParameterGuid01), out parameterValue))
           projectCode = parameterValue;
         RefNumberAssigner numberAssigner = new RefNumberAssigner(this.document, this.settings);
-        // Despite the name, these are ids already claimed by other saved filters and by the global
+        // These are ids already claimed by other saved filters and by the global
         // filter; they are skipped when collecting so that no element is coded under two settings.
-        List<ElementId> allowedIds = this.GetElementIdsOfOtherFilters();
-        List<CodeStructure> allData = this.CollectCodeItems(this.settings, allowedIds);
+        List<ElementId> excludedIds = this.GetElementIdsOfOtherFilters();
+        List<CodeStructure> allData = this.CollectCodeItems(this.settings, excludedIds);
         // Pass one only attaches dependents to each system; classification runs in a second pass,
         // because members copy system values that must be set on the system first.
         for (int systemIndex = 0; systemIndex < allData.Count<CodeStructure>(); ++systemIndex)
@@ -172,9 +172,9 @@ internal class CodeTrackerPresenter
             if (this.settings.CategoryItem.SelectionId == (int)BuiltInCategory.OST_ElectricalCircuit)
             {
               element = allData[systemIndex].Element as ElectricalSystem;
-              if (!allowedIds.Contains(element.Id))
+              if (!excludedIds.Contains(element.Id))
               {
-                List<CodeStructure> members = this.FilterEligibleElements(allowedIds, element.Elements.Cast<Element>().Select<Element, Element>(member => member).ToList<Element>(), true);
+                List<CodeStructure> members = this.FilterEligibleElements(excludedIds, element.Elements.Cast<Element>().Select<Element, Element>(member => member).ToList<Element>(), true);
                 allData[systemIndex].Members = members;
                 allData[systemIndex].Members.ForEach(member => member.IsMember = true);
                 allData[systemIndex].Members.ForEach(member => member.System = allData[systemIndex]);
@@ -188,7 +188,7 @@ internal class CodeTrackerPresenter
                 // The collector would return the host among its own dependents, so it is dropped
                 // to keep a system from being its own member.
                 IEnumerable<Element> source = new FilteredElementCollector(this.document, dependentElements).WhereElementIsNotElementType().Where<Element>(dependent => dependent.Id != allData[systemIndex].Element.Id);
-                List<CodeStructure> members = this.FilterEligibleElements(allowedIds, source.ToList<Element>(), true);
+                List<CodeStructure> members = this.FilterEligibleElements(excludedIds, source.ToList<Element>(), true);
                 allData[systemIndex].Members = members;
                 allData[systemIndex].Members.ForEach(member => member.IsMember = true);
                 allData[systemIndex].Members.ForEach(member => member.System = allData[systemIndex]);
@@ -247,11 +247,11 @@ internal class CodeTrackerPresenter
           numberAssigner.NumberPriSysNoGroups(allData, this.codeUI.ResetAll);
           if (this.settings.IncludeDependents)
           {
-            IEnumerable<CodeStructure> allMembers = allData.AsEnumerable<CodeStructure>();
+            IEnumerable<CodeStructure> systems = allData.AsEnumerable<CodeStructure>();
             IEnumerable<CodeStructure> members = allData.SelectMany<CodeStructure, CodeStructure>(item => item.Members);
             // Union drops duplicates by reference, so an item that is both a top-level entry and a
             // member is numbered once for type and occurrence.
-            IEnumerable<CodeStructure> codeStructures = allMembers.Union<CodeStructure>(members);
+            IEnumerable<CodeStructure> codeStructures = systems.Union<CodeStructure>(members);
             // Only members get the second system number, so it counts within the member groups
             // under each system.
             numberAssigner.NumberPriSysNo2Groups(members, this.codeUI.ResetAll);
