@@ -763,15 +763,15 @@ internal class RefNumberAssigner
             IGrouping<string, CodeStructure> grouping = groups.ElementAt(i);
 
             //Obtain a list of all distinct numbers assigned to the elements
-            IEnumerable<int> theSameDistinctNumberGroup =
+            IEnumerable<int> usedNumbers =
                 hash.SelectMany(x => x.Value).Distinct();
 
             //Next free number, by default the current one
             int startPosition = start;
 
             //If there is any number in the list...
-            if (theSameDistinctNumberGroup.Any())
-                startPosition = theSameDistinctNumberGroup.Max() + 1;
+            if (usedNumbers.Any())
+                startPosition = usedNumbers.Max() + 1;
 
             //If the given identity code already exists...
             if (hash.ContainsKey(grouping.Key))
@@ -870,17 +870,17 @@ internal class RefNumberAssigner
     }
 
     /// <summary>
-    /// Setting number should be specified.
+    /// True when the stored code belongs to the given group and the numbering is not reinitiated.
     /// </summary>
-    /// <param name="isVariable"></param>
-    /// <param name="hardCoded"></param>
-    /// <param name="variableCode"></param>
+    /// <param name="reinitiate"></param>
+    /// <param name="groupKey"></param>
+    /// <param name="storedGroup"></param>
     /// <returns></returns>
-    private bool SettingNumberNo(bool isVariable, string hardCoded, string variableCode)
+    private bool UseExistingCode(bool reinitiate, string groupKey, string storedGroup)
     {
         // Variable numbering never matches. Otherwise the group key must equal the stored group
         // exactly, case included.
-        return isVariable ? false : hardCoded.Equals(variableCode);
+        return reinitiate ? false : groupKey.Equals(storedGroup);
     }
 
     /// <summary>
@@ -889,12 +889,12 @@ internal class RefNumberAssigner
     /// <param name="element"></param>
     /// <param name="code"></param>
     /// <param name="parameterGuid"></param>
-    /// <param name="type"></param>
+    /// <param name="groupKey"></param>
     /// <param name="digits"></param>
-    /// <param name="isVariable"></param>
-    /// <param name="codeStructure"></param>
+    /// <param name="reinitiate"></param>
+    /// <param name="hash"></param>
     /// <returns></returns>
-    private string CreateNumber(Element element, string code, Guid parameterGuid, string type, int digits, bool isVariable, Dictionary<string, List<int>> codeStructure)
+    private string CreateNumber(Element element, string code, Guid parameterGuid, string groupKey, int digits, bool reinitiate, Dictionary<string, List<int>> hash)
     {
         string result = string.Empty;
 
@@ -903,7 +903,7 @@ internal class RefNumberAssigner
         string[] codeParts = code.Split(':');
 
         //Only a code of the same group is accepted
-        if (!SettingNumberNo(isVariable, type, codeParts[0]))
+        if (!UseExistingCode(reinitiate, groupKey, codeParts[0]))
             return result;
 
         //Get the existing code value for
@@ -924,10 +924,10 @@ internal class RefNumberAssigner
             result = number.ToString().PadLeft(digits, '0');
 
             //Add the existing numbers string if it is not available
-            if (codeStructure.ContainsKey(type))
-                codeStructure[type].Add(number);
+            if (hash.ContainsKey(groupKey))
+                hash[groupKey].Add(number);
             else
-                codeStructure.Add(type, new List<int>() { number });
+                hash.Add(groupKey, new List<int>() { number });
         }
 
         return result;
@@ -939,23 +939,23 @@ internal class RefNumberAssigner
     /// <summary>
     /// Adds the number to the hash dictionary
     /// </summary>
-    /// <param name="start">The numeric that is to be added to the hash dictionary</param>
+    /// <param name="number">The numeric that is to be added to the hash dictionary</param>
     /// <param name="group">The group associated to the numeric that is to be added to the hash dictionary</param>
-    /// <param name="codeStructure">The hash dictionary</param>
-    private void AddNumberToHash(int start, string group, Dictionary<string, List<int>> codeStructure)
+    /// <param name="hash">The hash dictionary</param>
+    private void AddNumberToHash(int number, string group, Dictionary<string, List<int>> hash)
     {
         //If the given group code already exists...
-        if (codeStructure.ContainsKey(group))
+        if (hash.ContainsKey(group))
         {
             //Include new number to its container
-            if (!codeStructure[group].Contains(start))
-                codeStructure[group].Add(start);
+            if (!hash[group].Contains(number))
+                hash[group].Add(number);
 
             return;
         }
 
         //Otherwise, add new element
-        codeStructure.Add(group, new List<int>() { start });
+        hash.Add(group, new List<int>() { number });
     }
 
     #endregion

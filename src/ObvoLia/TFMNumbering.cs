@@ -433,11 +433,11 @@ namespace ObvoLia
                 var group = groups.ElementAt(i);
                 // This is one above the highest number in any group, or startDefault if nothing is
                 // recorded yet. For example, if the records hold 3 and 8, the result is 9.
-                var MaxOfCacheValues = cache.SelectMany(t => t.Value).Distinct();
-                var MaxOfCacheValue = startDefault;
-                if (MaxOfCacheValues.Any()) 
+                var usedNumbers = cache.SelectMany(t => t.Value).Distinct();
+                var nextFree = startDefault;
+                if (usedNumbers.Any()) 
                 {
-                    MaxOfCacheValue = MaxOfCacheValues.Max() + 1;
+                    nextFree = usedNumbers.Max() + 1;
                 }
                 // A group already in the record carries on from its own highest number. If the
                 // group "A" holds [3, 5], itemized mode starts at 6, and shared mode reuses 5 so
@@ -448,7 +448,7 @@ namespace ObvoLia
                 }
                 else if (!reset)
                 {
-                     start = itemized ? startDefault : MaxOfCacheValue;
+                     start = itemized ? startDefault : nextFree;
                 }
                 
                 for (int j = 0; j < group.Count(); j++)
