@@ -30,18 +30,18 @@ namespace ObvoLia
             {
                 // Elements without a readable primary system classification value are skipped.
                 if(SharedParameterFactory.GetStringValueSafe(item,
-                    SharedParamUtil.GuidRefPriSysClass,out string refString))
+                    SharedParamUtil.GuidRefPriSysClass,out string systemClass))
                 {
                     string familyAndType = CodeTrackerUtils.GetFamilyAndType(item);
                     // The first element found for a code creates its list. Duplicate
                     // family-and-type names are kept, not merged.
-                    if (refRuleLibrary.ContainsKey(refString))
+                    if (refRuleLibrary.ContainsKey(systemClass))
                     {
-                        refRuleLibrary[refString].Add(familyAndType);
+                        refRuleLibrary[systemClass].Add(familyAndType);
                     }
                     else
                     {
-                        refRuleLibrary.Add(refString, new List<string>() { familyAndType });
+                        refRuleLibrary.Add(systemClass, new List<string>() { familyAndType });
                     }
                 }
                 
