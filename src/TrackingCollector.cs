@@ -37,7 +37,7 @@ class TrackingCollector
     /// <summary>
     /// The reference number assigner
     /// </summary>
-    private RefNumberAssigner _bldgDispatcher
+    private RefNumberAssigner _numberAssigner
     {
         get;
         set;
@@ -110,16 +110,16 @@ class TrackingCollector
     /// Default constructor
     /// </summary>
     /// <param name="doc">The active document</param>
-    /// <param name="dispatcher">The reference number assigner</param>
+    /// <param name="numberAssigner">The reference number assigner</param>
     /// <param name="ui">The UI form</param>
-    public TrackingCollector(Document doc, RefNumberAssigner dispatcher, CodeUI ui, ProgressDialog dialog)
+    public TrackingCollector(Document doc, RefNumberAssigner numberAssigner, CodeUI ui, ProgressDialog dialog)
     {
         _doc = doc;
         _ui = ui;
         _storage = ui.Settings;
         _dialog = dialog;
 
-        _bldgDispatcher = dispatcher;
+        _numberAssigner = numberAssigner;
     }
 
     /// <summary>
