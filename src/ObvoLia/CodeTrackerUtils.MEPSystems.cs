@@ -116,7 +116,7 @@ namespace ObvoLia
             }
 
             // get_Parameter may return null here, and AsString would then throw.
-            string str = BaseEquipment.get_Parameter(unchecked((BuiltInParameter)(-1140078))).AsString();
+            string str = BaseEquipment.get_Parameter(BuiltInParameter.RBS_ELEC_PANEL_NAME).AsString();
             if (string.IsNullOrEmpty(str))
             {
                 refPriSysClass = "";
@@ -392,14 +392,14 @@ namespace ObvoLia
                 int basenameLength = eSys.BaseEquipment.Name.Length;
                 int prefixLength = 0;
                 int suffixLength = 0;
-                var prefixp = eSys.BaseEquipment.get_Parameter(unchecked((BuiltInParameter)(-1140086)));
+                var prefixp = eSys.BaseEquipment.get_Parameter(BuiltInParameter.RBS_ELEC_CIRCUIT_PREFIX);
                 if (GetNonEmptyParameterString(prefixp, out var prefix))
                     prefixLength = prefix.Length;
-                var suffix = eSys.BaseEquipment.get_Parameter(unchecked((BuiltInParameter)(-1140085)));
+                var suffix = eSys.BaseEquipment.get_Parameter(BuiltInParameter.RBS_ELEC_CIRCUIT_PREFIX_SEPARATOR);
                 if (GetNonEmptyParameterString(suffix, out var suf))
                     suffixLength = suf.Length;
 
-                var panel = eSys.BaseEquipment.get_Parameter(unchecked((BuiltInParameter)(-1140087)));
+                var panel = eSys.BaseEquipment.get_Parameter(BuiltInParameter.RBS_ELEC_CIRCUIT_NAMING);
 
                 // If the panel parameter is null this throws. An empty option string returns the
                 // circuit number unchanged.
@@ -485,14 +485,14 @@ namespace ObvoLia
                 int basenameLength = eSys.BaseEquipment.Name.Length;
                 int prefixLength = 0;
                 int suffixLength = 0;
-                var prefixp = eSys.BaseEquipment.get_Parameter(unchecked((BuiltInParameter)(-1140086)));
+                var prefixp = eSys.BaseEquipment.get_Parameter(BuiltInParameter.RBS_ELEC_CIRCUIT_PREFIX);
                 if (GetNonEmptyParameterString(prefixp, out var prfix))
                     prefixLength = prfix.Length;
-                var suffix = eSys.BaseEquipment.get_Parameter(unchecked((BuiltInParameter)(-1140085)));
+                var suffix = eSys.BaseEquipment.get_Parameter(BuiltInParameter.RBS_ELEC_CIRCUIT_PREFIX_SEPARATOR);
                 if (GetNonEmptyParameterString(suffix, out var suf))
                     suffixLength = suf.Length;
 
-                var panel = eSys.BaseEquipment.get_Parameter(unchecked((BuiltInParameter)(-1140087)));
+                var panel = eSys.BaseEquipment.get_Parameter(BuiltInParameter.RBS_ELEC_CIRCUIT_NAMING);
 
                 var panelParam = panel.AsValueString();
                 if (string.IsNullOrEmpty(panelParam))

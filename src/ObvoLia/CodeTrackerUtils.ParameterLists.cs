@@ -177,7 +177,7 @@ namespace ObvoLia
 
                 void AddFirstBuiltInParameter()
                 {
-                    int key = -1002050;
+                    int key = (int)BuiltInParameter.ELEM_TYPE_PARAM;
                     // The entry is added only if its key is not already present, so the list never
                     // holds it twice.
                     if (!parameters.Where(data => data.ParameterKey == key.ToString()).Any())
@@ -188,7 +188,7 @@ namespace ObvoLia
                 }
                 void AddSecondBuiltInParameter()
                 {
-                    int key = -1002051;
+                    int key = (int)BuiltInParameter.ELEM_FAMILY_PARAM;
                     if (!parameters.Where(data => data.ParameterKey == key.ToString()).Any())
                     {
                         ParameterData data = GetBuiltInData((BuiltInParameter)key, false, SpecTypeId.String.Text);
@@ -355,9 +355,9 @@ namespace ObvoLia
             GetParameters(parames, elementType);
 
             // 添加族名称及类型名称
-            ParameterData pd = GetBuiltInData((BuiltInParameter)(-1002050), false, SpecTypeId.String.Text);
+            ParameterData pd = GetBuiltInData(BuiltInParameter.ELEM_TYPE_PARAM, false, SpecTypeId.String.Text);
             if (!parames.Any(data => data.ParameterKey == pd.ParameterKey)) parames.Add(pd);
-            ParameterData pt = GetBuiltInData((BuiltInParameter)(-1002051), false, SpecTypeId.String.Text);
+            ParameterData pt = GetBuiltInData(BuiltInParameter.ELEM_FAMILY_PARAM, false, SpecTypeId.String.Text);
             if (!parames.Any(data => data.ParameterKey == pt.ParameterKey)) parames.Add(pt);
             parames = parames.OrderBy(param => param.Name).ToList();
             return parames;
@@ -422,9 +422,9 @@ namespace ObvoLia
             {
                 GetAllFilterableCategories = new List<ElementId>
                 {
-                    new ElementId((BuiltInCategory)(-2000011)),
-                    new ElementId((BuiltInCategory)(-2001060)),
-                    new ElementId((BuiltInCategory)(-2008013)),
+                    new ElementId(BuiltInCategory.OST_Walls),
+                    new ElementId(BuiltInCategory.OST_ElectricalFixtures),
+                    new ElementId(BuiltInCategory.OST_DuctTerminal),
                 };
             }
             // Only model categories that parameter filters accept, and that are not in
@@ -475,9 +475,9 @@ namespace ObvoLia
             {
                 if (idParameter == ElementId.InvalidElementId)
                 {
-                    GetAllFilterableCategories.Add(new ElementId((BuiltInCategory)(-2000011)));
-                    GetAllFilterableCategories.Add(new ElementId((BuiltInCategory)(-2001060)));
-                    GetAllFilterableCategories.Add(new ElementId((BuiltInCategory)(-2008013)));
+                    GetAllFilterableCategories.Add(new ElementId(BuiltInCategory.OST_Walls));
+                    GetAllFilterableCategories.Add(new ElementId(BuiltInCategory.OST_ElectricalFixtures));
+                    GetAllFilterableCategories.Add(new ElementId(BuiltInCategory.OST_DuctTerminal));
                 }
                 ICollection<ElementId> categories = ParameterFilterUtilities.GetAllFilterableCategories();
                 foreach (var item in categories)

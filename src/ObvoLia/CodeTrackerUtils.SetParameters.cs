@@ -473,7 +473,7 @@ namespace ObvoLia
 			{
 				return true;
 			}
-			if (GetNonEmptyParameterString(item.ElementType.get_Parameter((BuiltInParameter)(-1001206)), out fireRating) && fireRating.Count((char c) => char.IsDigit(c)) > 1)
+			if (GetNonEmptyParameterString(item.ElementType.get_Parameter(BuiltInParameter.DOOR_FIRE_RATING), out fireRating) && fireRating.Count((char c) => char.IsDigit(c)) > 1)
 			{
 				return true;
 			}

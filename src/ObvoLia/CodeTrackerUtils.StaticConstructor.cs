@@ -141,9 +141,9 @@ namespace ObvoLia
             // yields the number as text instead.
             ReadOnlySystemParameters = new List<string>()
             {
-                ((BuiltInParameter)(-1140324)).ToString(),
-                ((BuiltInParameter)(-1140103)).ToString(),
-                ((BuiltInParameter)(-1140078)).ToString()
+                BuiltInParameter.RBS_SYSTEM_CLASSIFICATION_PARAM.ToString(),
+                BuiltInParameter.RBS_ELEC_CIRCUIT_NUMBER.ToString(),
+                BuiltInParameter.RBS_ELEC_PANEL_NAME.ToString()
             }
     ;
             // Characters to reject or replace in generated names, read from the lookup table like
@@ -169,18 +169,18 @@ namespace ObvoLia
             // processed.
             NoMEPNameCategories = new List<ElementId>()
             {
-                new ElementId((BuiltInCategory)(-2001120)),
-                new ElementId((BuiltInCategory)(-2001040)),
-                new ElementId((BuiltInCategory)(-2001140))
+                new ElementId(BuiltInCategory.OST_LightingFixtures),
+                new ElementId(BuiltInCategory.OST_ElectricalEquipment),
+                new ElementId(BuiltInCategory.OST_MechanicalEquipment)
             }
     ;
             // The first two values here are also in ValidCategories, as are the last two.
             CabletrayConduitCategories = new List<BuiltInCategory>()
             {
-                (BuiltInCategory)(-2008132),
-                (BuiltInCategory)(-2008128),
-                (BuiltInCategory)(-2008130),
-                (BuiltInCategory)(-2008126)
+                BuiltInCategory.OST_Conduit,
+                BuiltInCategory.OST_ConduitFitting,
+                BuiltInCategory.OST_CableTray,
+                BuiltInCategory.OST_CableTrayFitting
             }
     ;
             // This list repeats -2000126, so Contains checks are unaffected but counts and
@@ -203,18 +203,18 @@ namespace ObvoLia
             // three are also in ValidCategories.
             SystemDependentCategories = new List<BuiltInCategory>()
             {
-                (BuiltInCategory)(-2000023),
-                (BuiltInCategory)(-2000014),
-                (BuiltInCategory)(-2000011)
+                BuiltInCategory.OST_Doors,
+                BuiltInCategory.OST_Windows,
+                BuiltInCategory.OST_Walls
             }
     ;
             // All three entries are also in ValidCategories and in ExcludedInDropDowns, so they
             // are processed but not offered as choices in drop-downs.
             SystemCategories = new List<BuiltInCategory>()
             {
-                (BuiltInCategory)(-2008037),
-                (BuiltInCategory)(-2008015),
-                (BuiltInCategory)(-2008043)
+                BuiltInCategory.OST_ElectricalCircuit,
+                BuiltInCategory.OST_DuctSystem,
+                BuiltInCategory.OST_PipingSystem
             }
     ;
             // Categories the tracker accepts. The list is searched linearly, so each Contains call
