@@ -524,8 +524,7 @@ namespace ObvoLia
                 if (Enum.TryParse(eId.IntegerValue.ToString(), true, out BuiltInParameter bip) && Enum.IsDefined(typeof(BuiltInParameter), bip))
                 {
                     // The id is rebuilt from the enum, so it equals the parsed key.
-                    int bipId = (int)bip;
-                    parameterId = new ElementId(bipId);
+                    parameterId = new ElementId((int)bip);
                     return true;
                 }
             }
@@ -609,7 +608,6 @@ namespace ObvoLia
                 Category categ = null;
                 try
                 {
-                    ElementId test = new ElementId(category);
                     // GetCategory can throw for some enum values, and such categories are simply
                     // skipped.
                     categ = Category.GetCategory(m_document, category);

@@ -294,15 +294,13 @@ namespace ObvoLia
 
         public static IList<Element> GetScopeBoxes(Document doc)
         {
-            IList<Element> elements = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_VolumeOfInterest).WhereElementIsNotElementType().ToElements();
-            return elements;
+            return new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_VolumeOfInterest).WhereElementIsNotElementType().ToElements();
         }
 
         public static IList<Element> GetFilledRegions(Document doc)
         {
             ElementClassFilter filter = new ElementClassFilter(typeof(FilledRegion));
-            IList<Element> elements = new FilteredElementCollector(doc).WherePasses(filter).WhereElementIsNotElementType().ToElements();
-            return elements;
+            return new FilteredElementCollector(doc).WherePasses(filter).WhereElementIsNotElementType().ToElements();
         }
 
         /// <summary>

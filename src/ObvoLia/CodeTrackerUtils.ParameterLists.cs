@@ -520,8 +520,7 @@ namespace ObvoLia
         {
             // Ordered by UINumber through SortByStringComparer. OrderBy is stable, so records with
             // equal numbers keep their input order.
-            IOrderedEnumerable<CodeStructure> sortedData = data.OrderBy(x => x.UINumber, new SortByStringComparer());
-            return sortedData.ToList();
+            return data.OrderBy(x => x.UINumber, new SortByStringComparer()).ToList();
         }
     }
 }

@@ -90,8 +90,7 @@ namespace ObvoLia
 
         public static bool GetRefPriSysClass(CodeStructure item, CodeTrackerStorageEx settings, out string refPriSysClass)
         {
-            string text1 = "";
-            refPriSysClass = text1;
+            refPriSysClass = "";
             ParameterData IdRefPriSysClass = settings.IdRefPriSysClass;
             bool Category = settings.IdRefPriSysClass.Instance ? false : item.ElementType == null;
             if (Category)
@@ -245,8 +244,7 @@ namespace ObvoLia
 
         public static bool GetRefCompClass(CodeStructure item, CodeTrackerStorageEx Settings, out string refCompClass)
         {
-            string text1 = "";
-            refCompClass = text1;
+            refCompClass = "";
             ParameterData RefCompClass = Settings.IdRefCompClass;
             bool Category = Settings.IdRefCompClass.Instance ? false : item.ElementType == null;
             if (Category)
@@ -290,8 +288,7 @@ namespace ObvoLia
 
         public static bool GetParameterDataValue(CodeStructure item, ParameterData parameterData, out string value)
         {
-            string text1 = string.Empty;
-            value = text1;
+            value = string.Empty;
 
             if (parameterData == null || parameterData.NotSet)
             {
@@ -307,8 +304,7 @@ namespace ObvoLia
 
         public static bool GetParameterDataValue(Element elem, ParameterData parameterData, out string value)
         {
-            string text1 = string.Empty;
-            value = text1;
+            value = string.Empty;
 
             if (parameterData == null || parameterData.NotSet)
             {
@@ -343,8 +339,7 @@ namespace ObvoLia
 
         public static bool GetParameterDataValue(CodeStructure item, PropertyId propertyId, ParameterData parameterData, out string value)
         {
-            string text1 = string.Empty;
-            value = text1;
+            value = string.Empty;
 
             if (parameterData == null || parameterData.NotSet)
             {
@@ -411,8 +406,7 @@ namespace ObvoLia
         /// </summary>
         public static bool GetParameterDataValue(CodeStructure item, List<ParameterData> data, out string value)
         {
-            string text2 = string.Empty;
-            value = text2;
+            value = string.Empty;
 
             foreach (ParameterData parameterData1 in data)
             {
@@ -430,8 +424,7 @@ namespace ObvoLia
         public static bool HasParameterDataSource(CodeStructure item, ParameterData parameterData, out Parameter parameter)
         {
             Guid guid1 = new Guid();
-            Parameter p10 = null;
-            parameter = p10;
+            parameter = null;
 
             if (parameterData == null || string.IsNullOrEmpty(parameterData.ParameterKey))
             {
@@ -476,8 +469,7 @@ namespace ObvoLia
         public static bool HasParameterDataSource(Element elem, ParameterData parameterData, out Parameter parameter)
         {
             Guid guid1 = new Guid();
-            Parameter p10 = null;
-            parameter = p10;
+            parameter = null;
 
             if (parameterData == null || string.IsNullOrEmpty(parameterData.ParameterKey))
             {
@@ -510,8 +502,7 @@ namespace ObvoLia
 
         public static bool HasParameterDataSource(Element e, ElementId elemId, out Parameter parameter)
         {
-            Parameter p4 = null;
-            parameter = p4;
+            parameter = null;
 
             if (e == null)
             {
@@ -531,8 +522,7 @@ namespace ObvoLia
         public static bool HasParameterDataSource(CodeStructure item, PropertyId propertyId, ParameterData parameterData, out Parameter parameter)
         {
             Guid guid1 = Guid.Empty;
-            Parameter p14 = null;
-            parameter = p14;
+            parameter = null;
 
             if (parameterData == null || string.IsNullOrEmpty(parameterData.ParameterKey))
             {
@@ -623,8 +613,7 @@ namespace ObvoLia
         /// </summary>
         private static bool GetParameterGuid(PropertyId t, out Guid ou)
         {
-            Guid g0 = Guid.Empty;
-            ou = g0;
+            ou = Guid.Empty;
 
             if (t == PropertyId.RefCompClass)
             {

@@ -335,9 +335,7 @@ namespace ObvoLia
             {
                 if (parameter.Definition.GetDataType() == SpecTypeId.Boolean.YesNo)
                 {
-                    int nyInt = parameter.AsInteger();
-
-                    value = nyInt == 0 ? "pNo" : "pYes";
+                    value = parameter.AsInteger() == 0 ? "pNo" : "pYes";
                 }
                 else
                 {

@@ -121,8 +121,7 @@ namespace ObvoLia
             if (toTest.Length < 3) return false;
             if (!char.IsLetter(toTest[0])) return false;
             // a valid component tag holds at least one digit
-            var temp = toTest.Where(c => char.IsDigit(c)).Any();
-            if (!temp) return false;
+            if (!toTest.Where(c => char.IsDigit(c)).Any()) return false;
 
             // this may work for most cases but not all of them...
             // - Obvanex_Vs10 SJB-ER4b
@@ -384,8 +383,7 @@ namespace ObvoLia
             }
             
             // Duplicate ids are removed before the list is returned.
-            parameterDataList = parameterDataList.Distinct().ToList();
-            return parameterDataList;
+            return parameterDataList.Distinct().ToList();
         }
         /// <summary>
         /// The key either holds a Guid, which is resolved as a shared parameter, or a negative
@@ -398,15 +396,13 @@ namespace ObvoLia
             parameterId = null;
             do
             {
-                var thisParameter = parameterData;
-                if (thisParameter == null) break;
+                if (parameterData == null) break;
                 if (string.IsNullOrEmpty(parameterData.ParameterKey)) break;
                 // A key that cannot be parsed returns false at once. A missing key ends in the
                 // null check below.
                 if (!ParseValue(parameterData.ParameterKey, out object parameterKeyObject)) return false;
 
-                var comp = parameterKeyObject is Guid ? 1 : 0;
-                if (comp != 0)
+                if (parameterKeyObject is Guid)
                 {
                     guid = (Guid)parameterKeyObject;
                     var param = SharedParameterElement.Lookup(doc, guid);
@@ -438,8 +434,7 @@ namespace ObvoLia
                 if (string.IsNullOrEmpty(parameterKey)) break;
                 if (!ParseValue(parameterKey, out object parameterKeyObject)) return false;
 
-                var comp = parameterKeyObject is Guid ? 1 : 0;
-                if (comp != 0)
+                if (parameterKeyObject is Guid)
                 {
                     guid = (Guid)parameterKeyObject;
                     var param = SharedParameterElement.Lookup(doc, guid);
@@ -471,8 +466,7 @@ namespace ObvoLia
                 if (string.IsNullOrEmpty(parameterKey)) break;
                 if (!ParseValue(parameterKey, out object parameterKeyObject)) return false;
 
-                var comp = parameterKeyObject is Guid ? 1 : 0;
-                if (comp != 0)
+                if (parameterKeyObject is Guid)
                 {
                     guid = (Guid)parameterKeyObject;
                     var param = SharedParameterElement.Lookup(elem.Document, guid);

@@ -274,10 +274,9 @@ namespace ObvoLia
         }
         public static bool IsSpatialCategory(ElementId idCategory)
         {
-            bool retVal = idCategory == new ElementId(BuiltInCategory.OST_Rooms)
+            return idCategory == new ElementId(BuiltInCategory.OST_Rooms)
                 || idCategory == new ElementId(BuiltInCategory.OST_MEPSpaces)
                 || idCategory == new ElementId(BuiltInCategory.OST_Areas);
-            return retVal;
 
         }
         /// <summary>
@@ -290,7 +289,7 @@ namespace ObvoLia
             valueToWrite = null;
             do
             {
-                ElementId paraId = new ElementId((int)parameterId);
+                ElementId paraId = new ElementId(parameterId);
                 if (paraId == null || paraId == ElementId.InvalidElementId) return false;
 
                 Parameter writeValueParameter = null;

@@ -407,8 +407,7 @@ namespace ObvoLia
             if (a.Category.Id != new ElementId((BuiltInCategory)(-2000123)))
             {
                 ElementType elementType = a.Document.GetElement(a.GetTypeId()) as ElementType;
-                bool flag = ((elementType != null) ? (elementType.FamilyName == "Pipe Schedule") : false);
-                return flag;
+                return ((elementType != null) ? (elementType.FamilyName == "Pipe Schedule") : false);
             }
             return false;
         }
@@ -416,7 +415,6 @@ namespace ObvoLia
         public static bool GetRebarHost(Autodesk.Revit.DB.Element elem, out Autodesk.Revit.DB.Element host)
         {
             Document document = elem.Document;
-            Autodesk.Revit.DB.Element element = null;
             if (elem is Rebar rebar)
             {
                 host = document.GetElement(rebar.GetHostId());
@@ -436,52 +434,50 @@ namespace ObvoLia
             else
             {
                 // For other element kinds host stays null and the method returns false.
-                host = element;
+                host = null;
             }
             return host != null;
         }
 
         public static bool GetDuctSystemType(Autodesk.Revit.DB.Element elem, Domain domain, out DuctSystemType dst)
         {
-            bool flag;
+            bool found;
             if (!(elem is FamilyInstance familyInstance))
             {
                 dst = DuctSystemType.UndefinedSystemType;
-                flag = false;
+                found = false;
             }
             else
             {
                 // Elements with no MEP model or no connector manager cannot report a duct system
                 // type.
-                bool flag2 = familyInstance.MEPModel == null || familyInstance.MEPModel.ConnectorManager == null;
-                if (flag2)
+                if (familyInstance.MEPModel == null || familyInstance.MEPModel.ConnectorManager == null)
                 {
                     dst = DuctSystemType.UndefinedSystemType;
-                    flag = false;
+                    found = false;
                 }
                 else
                 {
-                    List<Connector> list = familyInstance.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Select((Connector c) => c).ToList();
-                    IEnumerable<Connector> enumerable = from a in list
+                    List<Connector> allConnectors = familyInstance.MEPModel.ConnectorManager.Connectors.Cast<Connector>().ToList();
+                    IEnumerable<Connector> connectors = from a in allConnectors
                                                         where a.Domain == domain
                                                         select a;
-                    bool flag3 = !enumerable.Any();
-                    if (flag3)
+                    if (!connectors.Any())
                     {
                         dst = DuctSystemType.UndefinedSystemType;
-                        flag = false;
+                        found = false;
                     }
                     else
                     {
                         // Only the first connector in the requested domain is read; other
                         // connectors in that domain are ignored.
-                        dst = enumerable.First().DuctSystemType;
+                        dst = connectors.First().DuctSystemType;
                         // UndefinedSystemType is passed out but counts as a failure.
-                        flag = dst != DuctSystemType.UndefinedSystemType;
+                        found = dst != DuctSystemType.UndefinedSystemType;
                     }
                 }
             }
-            return flag;
+            return found;
         }
 
         public static List<ParameterItem> GetParameterItems(Document doc, List<ElementId> parameterIds)
@@ -492,8 +488,7 @@ namespace ObvoLia
                 // Negative ids are built-in parameters, which have no element and are labelled
                 // through LabelUtils; non-negative ids are parameter elements that are looked up
                 // by name.
-                bool flag = parameterId.IntegerValue < 0;
-                if (flag)
+                if (parameterId.IntegerValue < 0)
                 {
                     BuiltInParameter builtInParameter = (BuiltInParameter)parameterId.IntegerValue;
                     string text = "";
@@ -574,8 +569,7 @@ namespace ObvoLia
         {
             // The category is passed on as its integer value, so a negative built-in category id
             // reaches the int overload unchanged.
-            int bicTemp = (int)bic;
-            return GetParameters(Doc, bicTemp);
+            return GetParameters(Doc, (int)bic);
         }
 
        
