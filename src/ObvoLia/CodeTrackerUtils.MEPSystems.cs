@@ -150,9 +150,9 @@ namespace ObvoLia
             {
                 return "";
             }
-            if (GetNonEmptyParameterString(system, idRefPriSysComp, out string String))
+            if (GetNonEmptyParameterString(system, idRefPriSysComp, out string value))
             {
-                return String;
+                return value;
             }
 
             if (system is ElectricalSystem electricalSystem)
@@ -279,12 +279,12 @@ namespace ObvoLia
             }
             else if (value is ElementId && ((ElementId)value).IntegerValue < 0)
             {
-                BuiltInParameter tout;
+                BuiltInParameter bip;
                 // Round-trips the integer through the enum so that ids unknown to this Revit
                 // version are rejected rather than passed to get_Parameter.
-                var unknownBIP = Enum.TryParse<BuiltInParameter>(((ElementId)value).IntegerValue.ToString(), true, out tout) && Enum.IsDefined(typeof(BuiltInParameter), tout);
-                if (unknownBIP)
-                    param = p.get_Parameter(tout);
+                var knownBip = Enum.TryParse<BuiltInParameter>(((ElementId)value).IntegerValue.ToString(), true, out bip) && Enum.IsDefined(typeof(BuiltInParameter), bip);
+                if (knownBip)
+                    param = p.get_Parameter(bip);
             }
 
             if (param != null)
@@ -321,9 +321,9 @@ namespace ObvoLia
             // The parameter is looked up by name, so only the first parameter carrying that name
             // is read.
             Parameter parameter = element.LookupParameter("A_TFMName_Ovr");
-            if (GetNonEmptyParameterString(parameter, out var String))
+            if (GetNonEmptyParameterString(parameter, out var value))
             {
-                result = String;
+                result = value;
             }
 
             return result;
@@ -609,44 +609,44 @@ namespace ObvoLia
         /// </summary>
         public static string CreateRefString(CodeStructure c)
         {
-            GetSafeString(c.RefComplex, out var id);
+            GetSafeString(c.RefComplex, out var refComplex);
             string refPriSysLoc = NormalizeLeadingPlus(c.RefPriSysLoc);
-            string str = id + refPriSysLoc + "=";
+            string str = refComplex + refPriSysLoc + "=";
 
 
             if (c.Settings.IdRefPriSysComp.Name != _None)
             {
-                if (GetSafeString(c.RefPriSysComp, out var id1))
-                    str = str + id1 + "-";
+                if (GetSafeString(c.RefPriSysComp, out var refPriSysComp))
+                    str = str + refPriSysComp + "-";
             }
-            if (!GetSafeString(c.RefPriSysClass, out var id2))
+            if (!GetSafeString(c.RefPriSysClass, out var refPriSysClass))
                 return "";
-            str += id2;
-            GetSafeString(c.RefPriSysNo1, out var id3);
-            if (!string.IsNullOrEmpty(id3))
-                id3 = "-" + id3;
-            GetSafeString(c.RefPriSysNo2, out var id4);
-            if (!string.IsNullOrEmpty(id4))
-                id4 = "-" + id4;
-            str = str + id3 + id4;
+            str += refPriSysClass;
+            GetSafeString(c.RefPriSysNo1, out var refPriSysNo1);
+            if (!string.IsNullOrEmpty(refPriSysNo1))
+                refPriSysNo1 = "-" + refPriSysNo1;
+            GetSafeString(c.RefPriSysNo2, out var refPriSysNo2);
+            if (!string.IsNullOrEmpty(refPriSysNo2))
+                refPriSysNo2 = "-" + refPriSysNo2;
+            str = str + refPriSysNo1 + refPriSysNo2;
             // The occurrence part is written as class followed directly by occurrence number with
             // no separator, and it requires both values. The component class then appears a second
             // time after the '.'.
-            if (GetSafeString(c.RefCompOccNo, out var id5) && GetSafeString(c.RefCompClass, out var id6))
+            if (GetSafeString(c.RefCompOccNo, out var refCompOccNo) && GetSafeString(c.RefCompClass, out var occCompClass))
             {
-                str = str + ":" + id6 + id5;
+                str = str + ":" + occCompClass + refCompOccNo;
             }
-            GetSafeString(c.RefCompClass, out var id7);
-            if (!string.IsNullOrEmpty(id7))
-                id7 = "." + id7;
-            str += id7;
-            GetSafeString(c.RefCompTypeNo1, out var id8);
-            if (!string.IsNullOrEmpty(id8))
-                id8 = "-" + id8;
-            GetSafeString(c.RefCompTypeNo2, out var id9);
-            if (!string.IsNullOrEmpty(id9))
-                id9 = "-" + id9;
-            str = str + id8 + id9 + c.PostRefString;
+            GetSafeString(c.RefCompClass, out var refCompClass);
+            if (!string.IsNullOrEmpty(refCompClass))
+                refCompClass = "." + refCompClass;
+            str += refCompClass;
+            GetSafeString(c.RefCompTypeNo1, out var refCompTypeNo1);
+            if (!string.IsNullOrEmpty(refCompTypeNo1))
+                refCompTypeNo1 = "-" + refCompTypeNo1;
+            GetSafeString(c.RefCompTypeNo2, out var refCompTypeNo2);
+            if (!string.IsNullOrEmpty(refCompTypeNo2))
+                refCompTypeNo2 = "-" + refCompTypeNo2;
+            str = str + refCompTypeNo1 + refCompTypeNo2 + c.PostRefString;
             return str;
         }
 
@@ -657,21 +657,21 @@ namespace ObvoLia
         public static string CreateRefPriSysOcc(CodeStructure c)
         {
             string str = "";
-            if (!string.IsNullOrEmpty(c.Settings.IdRefPriSysComp.ParameterKey) && GetSafeString(c.RefPriSysComp, out var id))
+            if (!string.IsNullOrEmpty(c.Settings.IdRefPriSysComp.ParameterKey) && GetSafeString(c.RefPriSysComp, out var refPriSysComp))
             {
-                str += id;
+                str += refPriSysComp;
             }
 
-            if (!GetSafeString(c.RefPriSysClass, out var id2))
+            if (!GetSafeString(c.RefPriSysClass, out var refPriSysClass))
                 return "";
             // The '-' follows only a component value that was written.
-            str = str + (string.IsNullOrEmpty(str) ? id2 : ("-" + id2));
-            if (!GetSafeString(c.RefPriSysNo1, out var id3))
+            str = str + (string.IsNullOrEmpty(str) ? refPriSysClass : ("-" + refPriSysClass));
+            if (!GetSafeString(c.RefPriSysNo1, out var refPriSysNo1))
                 return "";
-            str = str + "-" + id3;
-            if (GetSafeString(c.RefPriSysNo2, out var id4))
+            str = str + "-" + refPriSysNo1;
+            if (GetSafeString(c.RefPriSysNo2, out var refPriSysNo2))
             {
-                str = str + "-" + id4;
+                str = str + "-" + refPriSysNo2;
             }
 
             return str;

@@ -51,60 +51,60 @@ namespace ObvoLia
             ParameterData RefPriSysClass = settings.IdRefPriSysClass;
             // A type-level setting on an element with no type (ElementType null) uses the fallback
             // data instead. Instance-level settings keep the configured parameter.
-            bool Category = settings.IdRefPriSysClass.Instance ? false : item.ElementType == null;
-            if (Category)
+            bool useFallback = settings.IdRefPriSysClass.Instance ? false : item.ElementType == null;
+            if (useFallback)
             {
                 RefPriSysClass = FallbackPriSysData;
             }
 
-            string text1;
-            string text2;
-            string text3;
-            string text4;
+            string sysClass;
+            string value;
+            string sysNo1;
+            string sysNo2;
             // Each failed step leaves item untouched. The class is written and locked only once
             // the value decomposes and its first part is a known category class.
-            if (!CodeTrackerUtils.GetParameterDataValue(item, PropertyId.RefPriSysClass, RefPriSysClass, out text2)) return;
-            if (!CodeTrackerUtils.DecomposeString(text2, out text1, out text3, out text4)) return;
-            if (!NS3451Calculator.NS3451.ContainsKey(text1)) return;
+            if (!CodeTrackerUtils.GetParameterDataValue(item, PropertyId.RefPriSysClass, RefPriSysClass, out value)) return;
+            if (!CodeTrackerUtils.DecomposeString(value, out sysClass, out sysNo1, out sysNo2)) return;
+            if (!NS3451Calculator.NS3451.ContainsKey(sysClass)) return;
 
-            item.RefPriSysClass = text1;
+            item.RefPriSysClass = sysClass;
             item.ParameterStatus.RefPriSysClassLocked = true;
             // The two number parts are only taken when the matching setting is the subdivision
             // parameter and the part has at most 5 characters. If No1 is rejected, No2 is never
             // read, even when it would be valid.
-            if ((settings.IdRefPriSysNo1.Name != CodeTrackerUtils._SubDivision) || (text3.Length > 5))
+            if ((settings.IdRefPriSysNo1.Name != CodeTrackerUtils._SubDivision) || (sysNo1.Length > 5))
             {
                 return;
             }
-            item.RefPriSysNo1 = text3;
+            item.RefPriSysNo1 = sysNo1;
             // An empty part is still stored, but the field is left unlocked so the user can fill
             // it in.
-            item.ParameterStatus.RefPriSysNo1Locked = !string.IsNullOrEmpty(text3);
-            if ((settings.IdRefPriSysNo2.Name != CodeTrackerUtils._SubDivision) || (text4.Length > 5))
+            item.ParameterStatus.RefPriSysNo1Locked = !string.IsNullOrEmpty(sysNo1);
+            if ((settings.IdRefPriSysNo2.Name != CodeTrackerUtils._SubDivision) || (sysNo2.Length > 5))
             {
                 return;
             }
-            item.RefPriSysNo2 = text4;
-            item.ParameterStatus.RefPriSysNo2Locked = !string.IsNullOrEmpty(text4);
+            item.RefPriSysNo2 = sysNo2;
+            item.ParameterStatus.RefPriSysNo2Locked = !string.IsNullOrEmpty(sysNo2);
         }
 
         public static bool GetRefPriSysClass(CodeStructure item, CodeTrackerStorageEx settings, out string refPriSysClass)
         {
             refPriSysClass = "";
             ParameterData IdRefPriSysClass = settings.IdRefPriSysClass;
-            bool Category = settings.IdRefPriSysClass.Instance ? false : item.ElementType == null;
-            if (Category)
+            bool useFallback = settings.IdRefPriSysClass.Instance ? false : item.ElementType == null;
+            if (useFallback)
             {
                 IdRefPriSysClass = FallbackPriSysData;
             }
 
-            string text2;
+            string value;
             // In this check the class part must be all digits and shorter than 5 characters. An
-            // empty p3 passes both tests, so a decomposed value with an empty first part returns
+            // empty class passes both tests, so a decomposed value with an empty first part returns
             // true with "".
-            if (CodeTrackerUtils.GetParameterDataValue(item, PropertyId.RefPriSysClass, IdRefPriSysClass, out text2) && CodeTrackerUtils.DecomposeString(text2, out string p3, out string PropertyId1, out string PropertyId2) && p3.All(char.IsDigit) && (p3.Length < 5))
+            if (CodeTrackerUtils.GetParameterDataValue(item, PropertyId.RefPriSysClass, IdRefPriSysClass, out value) && CodeTrackerUtils.DecomposeString(value, out string sysClass, out string sysNo1, out string sysNo2) && sysClass.All(char.IsDigit) && (sysClass.Length < 5))
             {
-                refPriSysClass = p3;
+                refPriSysClass = sysClass;
                 return true;
             }
             return false;
@@ -183,34 +183,34 @@ namespace ObvoLia
         public static void GetRefCompType(CodeStructure item, CodeTrackerStorageEx Settings, ParameterData idDoorFire)
         {
             ParameterData RefCompClass = Settings.IdRefCompClass;
-            bool Category = Settings.IdRefCompClass.Instance ? false : item.ElementType == null;
-            if (Category)
+            bool useFallback = Settings.IdRefCompClass.Instance ? false : item.ElementType == null;
+            if (useFallback)
             {
                 RefCompClass = FallbackCompData;
             }
 
-            string text1;
-            string text2;
-            string text3;
-            string text4;
-            if (CodeTrackerUtils.GetParameterDataValue(item, PropertyId.RefCompClass, RefCompClass, out text2))
+            string compClass;
+            string value;
+            string typeNo1;
+            string typeNo2;
+            if (CodeTrackerUtils.GetParameterDataValue(item, PropertyId.RefCompClass, RefCompClass, out value))
             {
-                if (CodeTrackerUtils.DecomposeString(text2, out text1, out text3, out text4))
+                if (CodeTrackerUtils.DecomposeString(value, out compClass, out typeNo1, out typeNo2))
                 {
                     // Component classes must be longer than one character, in addition to being
                     // listed in ComponentSystemMap.
-                    if ((text1.Length > 1) && NS3457Calculator.NS3457.ContainsKey(text1))
+                    if ((compClass.Length > 1) && NS3457Calculator.NS3457.ContainsKey(compClass))
                     {
-                        item.RefCompClass = text1;
+                        item.RefCompClass = compClass;
                         item.ParameterStatus.RefCompClassLocked = true;
-                        if ((Settings.IdRefCompTypeNo1.Name == CodeTrackerUtils._SubDivision) && (text3.Length <= 5))
+                        if ((Settings.IdRefCompTypeNo1.Name == CodeTrackerUtils._SubDivision) && (typeNo1.Length <= 5))
                         {
-                            item.RefCompTypeNo1 = text3;
-                            item.ParameterStatus.RefCompTypeNo1Locked = !string.IsNullOrEmpty(text3);
-                            if ((Settings.IdRefCompTypeNo2.Name == CodeTrackerUtils._SubDivision) && (text4.Length <= 5))
+                            item.RefCompTypeNo1 = typeNo1;
+                            item.ParameterStatus.RefCompTypeNo1Locked = !string.IsNullOrEmpty(typeNo1);
+                            if ((Settings.IdRefCompTypeNo2.Name == CodeTrackerUtils._SubDivision) && (typeNo2.Length <= 5))
                             {
-                                item.RefCompTypeNo2 = text4;
-                                item.ParameterStatus.RefCompTypeNo2Locked = !string.IsNullOrEmpty(text4);
+                                item.RefCompTypeNo2 = typeNo2;
+                                item.ParameterStatus.RefCompTypeNo2Locked = !string.IsNullOrEmpty(typeNo2);
                             }
                         }
                     }
@@ -222,19 +222,19 @@ namespace ObvoLia
             // here.
             if (item.Element.Category.Id == new ElementId(BuiltInCategory.OST_Doors))
             {
-                string text5;
-                if (CodeTrackerUtils.GetParameterDataValue(item, idDoorFire, out text5))
+                string fireValue;
+                if (CodeTrackerUtils.GetParameterDataValue(item, idDoorFire, out fireValue))
                 {
                     // A single digit is not enough, so a value such as "E1" does not mark the door
                     // as fire rated.
-                    if (text5.Count<char>(c => char.IsDigit(c)) > 1)
+                    if (fireValue.Count<char>(c => char.IsDigit(c)) > 1)
                     {
                         item.RefCompClass = "RFD";
                         return;
                     }
                 }
-                string text6;
-                if (!CodeTrackerUtils.GetFireRating(item, out text6))
+                string fireRating;
+                if (!CodeTrackerUtils.GetFireRating(item, out fireRating))
                 {
                     return;
                 }
@@ -246,16 +246,16 @@ namespace ObvoLia
         {
             refCompClass = "";
             ParameterData RefCompClass = Settings.IdRefCompClass;
-            bool Category = Settings.IdRefCompClass.Instance ? false : item.ElementType == null;
-            if (Category)
+            bool useFallback = Settings.IdRefCompClass.Instance ? false : item.ElementType == null;
+            if (useFallback)
             {
                 RefCompClass = FallbackCompData;
             }
 
-            string text2;
-            if (CodeTrackerUtils.GetParameterDataValue(item, PropertyId.RefCompClass, RefCompClass, out text2) && CodeTrackerUtils.DecomposeString(text2, out string text4, out string text5, out string text6) && CodeTrackerUtils.LooksLikeValidRefCompClass(text4))
+            string value;
+            if (CodeTrackerUtils.GetParameterDataValue(item, PropertyId.RefCompClass, RefCompClass, out value) && CodeTrackerUtils.DecomposeString(value, out string compClass, out string typeNo1, out string typeNo2) && CodeTrackerUtils.LooksLikeValidRefCompClass(compClass))
             {
-                refCompClass = text4;
+                refCompClass = compClass;
                 return true;
             }
             return false;
@@ -609,25 +609,25 @@ namespace ObvoLia
 
         /// <summary>
         /// Only the three listed properties have a shared-parameter Guid. For any other property,
-        /// ou stays Guid.Empty and the result is false.
+        /// guid stays Guid.Empty and the result is false.
         /// </summary>
-        private static bool GetParameterGuid(PropertyId t, out Guid ou)
+        private static bool GetParameterGuid(PropertyId propertyId, out Guid guid)
         {
-            ou = Guid.Empty;
+            guid = Guid.Empty;
 
-            if (t == PropertyId.RefCompClass)
+            if (propertyId == PropertyId.RefCompClass)
             {
-                ou = IfcSharedParameters.SharedParameterGuid07;
+                guid = IfcSharedParameters.SharedParameterGuid07;
                 return true;
             }
-            if (t == PropertyId.RefPriSysClass)
+            if (propertyId == PropertyId.RefPriSysClass)
             {
-                ou = IfcSharedParameters.SharedParameterGuid04;
+                guid = IfcSharedParameters.SharedParameterGuid04;
                 return true;
             }
-            if (t == PropertyId.RefPriSysComp)
+            if (propertyId == PropertyId.RefPriSysComp)
             {
-                ou = IfcSharedParameters.SharedParameterGuid02;
+                guid = IfcSharedParameters.SharedParameterGuid02;
                 return true;
             }
             return false;
