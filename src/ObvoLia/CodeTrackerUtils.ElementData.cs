@@ -56,10 +56,10 @@ namespace ObvoLia
             // result and SharedParameterGuid23 is never read.
             if (isExcluded != null && isExcluded.HasValue) return (isExcluded.AsInteger() == 1);
 
-            string pile = SharedParameterFactory.GetStringParameter(item.ElementType, IfcSharedParameters.SharedParameterGuid23);
+            string exclusionCode = SharedParameterFactory.GetStringParameter(item.ElementType, IfcSharedParameters.SharedParameterGuid23);
             // Only "666" excludes, as in the IsExcluded(Element) overload; any other value,
             // including empty, means not excluded.
-            if (pile != "666") return false;
+            if (exclusionCode != "666") return false;
 
             idExcluded = item.ElementType.Id;
             return true;
@@ -93,10 +93,10 @@ namespace ObvoLia
                 excluded = elem.get_Parameter(IfcSharedParameters.SharedParameterGuid18);
                 if (excluded != null && excluded.HasValue) return (excluded.AsInteger() == 1);
 
-                string lot = SharedParameterFactory.GetStringParameter(elem, IfcSharedParameters.SharedParameterGuid23);
+                string exclusionCode = SharedParameterFactory.GetStringParameter(elem, IfcSharedParameters.SharedParameterGuid23);
                 // Here only "666" excludes, and any other value, including empty, falls through to
                 // false. Keep this rule in step with the CodeStructure overload only deliberately.
-                if (lot == "666") return true;
+                if (exclusionCode == "666") return true;
                 else break;
             }
             return false;
@@ -598,7 +598,7 @@ namespace ObvoLia
         /// </summary>
         public static ICollection<ElementId> InitCategoryFilter(Document m_document)
         {
-            ICollection<ElementId> fic = new List<ElementId>(); ;
+            ICollection<ElementId> categoryIds = new List<ElementId>(); ;
 
             foreach (BuiltInCategory category in Enum.GetValues(typeof(BuiltInCategory)))
             {
@@ -620,9 +620,9 @@ namespace ObvoLia
 
                 // Only model categories that accept bound parameters are kept. The order follows
                 // the BuiltInCategory enum.
-                fic.Add(new ElementId(category));
+                categoryIds.Add(new ElementId(category));
             }
-            return fic;
+            return categoryIds;
         }
     }
 }

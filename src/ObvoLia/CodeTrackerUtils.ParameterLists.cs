@@ -113,12 +113,12 @@ namespace ObvoLia
                 }
                 parameterIds = parameterIds.Distinct().ToList();
                 List<ParameterData> items = new List<ParameterData>();
-                List<string> vs = new List<string>();
+                List<string> seenKeys = new List<string>();
                 foreach (var item in data)
                 {
-                    if (vs.Contains(item.ParameterKey)) continue;
+                    if (seenKeys.Contains(item.ParameterKey)) continue;
                     items.Add(item);
-                    vs.Add(item.ParameterKey);
+                    seenKeys.Add(item.ParameterKey);
                 }
                 return items.OrderBy(item => item.ParameterKey).ToList();
             }
@@ -170,12 +170,12 @@ namespace ObvoLia
 
                 {
                     // 族与类型
-                    AddFirstBuiltInParameter();
+                    AddTypeParameter();
                     // 族与类型
-                    AddSecondBuiltInParameter();
+                    AddFamilyParameter();
                 }
 
-                void AddFirstBuiltInParameter()
+                void AddTypeParameter()
                 {
                     int key = (int)BuiltInParameter.ELEM_TYPE_PARAM;
                     // The entry is added only if its key is not already present, so the list never
@@ -186,7 +186,7 @@ namespace ObvoLia
                         parameters.Add(data);
                     }
                 }
-                void AddSecondBuiltInParameter()
+                void AddFamilyParameter()
                 {
                     int key = (int)BuiltInParameter.ELEM_FAMILY_PARAM;
                     if (!parameters.Where(data => data.ParameterKey == key.ToString()).Any())

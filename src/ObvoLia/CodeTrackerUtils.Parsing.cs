@@ -262,20 +262,20 @@ namespace ObvoLia
                 return false;
             }
 
-            int p1;
+            int number;
             // Integer text is tested first, so numeric text always becomes an ElementId and is
             // never read as a Guid.
-            if (int.TryParse(toParse, out p1))
+            if (int.TryParse(toParse, out number))
             {
-                value = new ElementId(p1);
+                value = new ElementId(number);
                 return true;
             }
 
 
-            Guid p2;
-            if (Guid.TryParse(toParse, out p2))
+            Guid guid;
+            if (Guid.TryParse(toParse, out guid))
             {
-                value = p2;
+                value = guid;
             }
             else
             {
@@ -807,25 +807,25 @@ namespace ObvoLia
 
             // The zero-width lookahead splits before each optionally signed digit. "AB12" splits
             // into "AB", "1" and "2", and only the head "AB" is used from that split.
-            string s1 = @"(?=[-+]?(0*\d))";
+            string pattern = @"(?=[-+]?(0*\d))";
 
-            Regex regex = new Regex(s1);
+            Regex regex = new Regex(pattern);
             String[] split = regex.Split(text);
 
-            List<string> s2 = new List<string>();
+            List<string> parts = new List<string>();
             foreach (string s in split)
             {
                 if (string.IsNullOrEmpty(s))
                     continue;
-                s2.Add(s); 
+                parts.Add(s); 
             }
 
             // If there is no digit after some leading text, there is no boundary to split on and
             // the token stays whole; so does a token that starts with a digit ("2320").
-            if (s2.Count < 2 || char.IsDigit(text[0]))
+            if (parts.Count < 2 || char.IsDigit(text[0]))
                 return false;
 
-            head = s2[0];
+            head = parts[0];
 
             // rest is taken from the original text right after head, so the digits stay
             // together. Any leading illegal characters are then trimmed off.
@@ -908,7 +908,7 @@ namespace ObvoLia
             if (string.IsNullOrEmpty(text) || (text.Length < 3))
                 return false;
 
-            bool v = false;
+            bool inRest = false;
 
             for (int i = 0; i < text.Length; i++)
             {
@@ -916,13 +916,13 @@ namespace ObvoLia
                 // s0 is the leading run of letters and digits. From the first other character on,
                 // everything goes to s1. For example, "AB12-X.3" gives s0 "AB12" and s1 "-X.3"
                 // before the illegal characters are trimmed.
-                if (!v && Char.IsLetterOrDigit(text[i]))
+                if (!inRest && Char.IsLetterOrDigit(text[i]))
                 {
                     s0 += text[i].ToString();
                     continue;
                 }
 
-                v = true;
+                inRest = true;
                 s1 += text[i].ToString();
                 
             }

@@ -339,7 +339,7 @@ namespace ObvoLia
         public static List<ElementId> GetParameterData(Document doc, Autodesk.Revit.DB.BindingMap bindingMap, List<ElementId> categoryIds, ForgeTypeId specTypeId, bool instanceOnly)
         {
             var iterator = bindingMap.ForwardIterator();
-            var parameterDataList = new List<ElementId>();
+            var parameterIds = new List<ElementId>();
 
             while (iterator.MoveNext())
             {
@@ -362,7 +362,7 @@ namespace ObvoLia
                     if (param != null)
                     {
                         if(param.GetDefinition().VariesAcrossGroups == false) continue;
-                        parameterDataList.Add(param.Id);
+                        parameterIds.Add(param.Id);
                     }
                 }
                 else
@@ -376,14 +376,14 @@ namespace ObvoLia
                         var param = doc.GetElement(defInt.Id) as SharedParameterElement;
                         if (param == null) continue;
                         if (defInt.VariesAcrossGroups == false) continue;
-                        parameterDataList.Add(defInt.Id);
+                        parameterIds.Add(defInt.Id);
                     }
                 }
 
             }
             
             // Duplicate ids are removed before the list is returned.
-            return parameterDataList.Distinct().ToList();
+            return parameterIds.Distinct().ToList();
         }
         /// <summary>
         /// The key either holds a Guid, which is resolved as a shared parameter, or a negative

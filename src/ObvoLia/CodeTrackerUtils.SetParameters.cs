@@ -73,21 +73,21 @@ namespace ObvoLia
         /// <summary>
         /// SetParameterItem
         /// </summary>
-		public static bool SetParameterItem(Element element, ZoneData data, int a)
+		public static bool SetParameterItem(Element element, ZoneData data, int pairIndex)
 		{
-			// Copies the source value of pair a onto the target parameter of the element,
+			// Copies the source value of pair pairIndex onto the target parameter of the element,
 			// converting by the target's storage type. Returns false on a missing pair side, a
 			// missing parameter or an unconvertible value.
-			if (data.ParameterPair[a].Target == null)
+			if (data.ParameterPair[pairIndex].Target == null)
 			{
 				return false;
 			}
-			if (data.ParameterPair[a].Source == null)
+			if (data.ParameterPair[pairIndex].Source == null)
 			{
 				return false;
 			}
-			ParameterItem target = data.ParameterPair[a].Target;
-			ParameterItem source = data.ParameterPair[a].Source;
+			ParameterItem target = data.ParameterPair[pairIndex].Target;
+			ParameterItem source = data.ParameterPair[pairIndex].Source;
 			object obj = source.Value;
 			// Database nulls from the source become an empty string, so a String target is
 			// cleared; other targets then fail their parse and return false.
@@ -209,13 +209,13 @@ namespace ObvoLia
 			}
 			if (p.StorageType == StorageType.Integer)
 			{
-				if (value is int id)
+				if (value is int intValue)
 				{
-					return SharedParameterFactory.SetIntParameter(id, p, isVariable: false);
+					return SharedParameterFactory.SetIntParameter(intValue, p, isVariable: false);
 				}
-				if (int.TryParse(value.ToString(), out int id2))
+				if (int.TryParse(value.ToString(), out int parsedInt))
 				{
-					return SharedParameterFactory.SetIntParameter(id2, p, isVariable: false);
+					return SharedParameterFactory.SetIntParameter(parsedInt, p, isVariable: false);
 				}
 			}
 			else

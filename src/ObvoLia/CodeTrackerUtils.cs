@@ -171,8 +171,8 @@ namespace ObvoLia
 
             // These categories count as curtain members only when the element is hosted by a
             // railing.
-            var excludedCategories = CurtainMemberCategories();
-            if (excludedCategories.Contains(builtInCategory))
+            var railingMemberCategories = CurtainMemberCategories();
+            if (railingMemberCategories.Contains(builtInCategory))
             {
                 return IsRailingMember(elem);
             }
@@ -192,28 +192,28 @@ namespace ObvoLia
             };
         }
 
-        private static bool IsRailingMember(Autodesk.Revit.DB.Element a)
+        private static bool IsRailingMember(Autodesk.Revit.DB.Element elem)
         {
             // HostRailingId is compared with both null and InvalidElementId, because either can
             // mean the rail stands alone.
-            if (a is ContinuousRail continuousRail && 
+            if (elem is ContinuousRail continuousRail && 
                 ((continuousRail.HostRailingId != null) && (continuousRail.HostRailingId != ElementId.InvalidElementId)))
             {
                 return true;
             }
 
-            if (a is Railing railing && railing.HasHost)
+            if (elem is Railing railing && railing.HasHost)
             {
                 return true;
             }
 
-            if (a is TopRail topRail && 
+            if (elem is TopRail topRail && 
                 (topRail.HostRailingId != null && topRail.HostRailingId != ElementId.InvalidElementId))
             {
                 return true;
             }
 
-            return a is HandRail handRail && (handRail.HostRailingId != null 
+            return elem is HandRail handRail && (handRail.HostRailingId != null 
                 && handRail.HostRailingId != ElementId.InvalidElementId);
 
         }
@@ -400,13 +400,13 @@ namespace ObvoLia
             return false;
         }
 
-        private static bool HasNamedFamilyHost(Autodesk.Revit.DB.Element a)
+        private static bool HasNamedFamilyHost(Autodesk.Revit.DB.Element elem)
         {
             // Elements in this one category are excluded before the type's family name is
             // compared.
-            if (a.Category.Id != new ElementId((BuiltInCategory)(-2000123)))
+            if (elem.Category.Id != new ElementId((BuiltInCategory)(-2000123)))
             {
-                ElementType elementType = a.Document.GetElement(a.GetTypeId()) as ElementType;
+                ElementType elementType = elem.Document.GetElement(elem.GetTypeId()) as ElementType;
                 return ((elementType != null) ? (elementType.FamilyName == "Pipe Schedule") : false);
             }
             return false;
