@@ -92,9 +92,9 @@ namespace ObvoLia
             {
                 item.ComponentInstIsOverriden = true;
             }
-            else if (CodeTrackerUtils.GetParameterDataValue(item, Settings.IdRefCompOccNo, out var ro1))
+            else if (CodeTrackerUtils.GetParameterDataValue(item, Settings.IdRefCompOccNo, out var occNoValue))
             {
-                item.RefCompOccNo = ro1;
+                item.RefCompOccNo = occNoValue;
                 item.ParameterStatus.RefCompOccNoLocked = true;
             }
 
@@ -106,24 +106,24 @@ namespace ObvoLia
 
             // A stored class is taken only if it decomposes and its class part is a known NS3457
             // code. Anything else leaves the class open for detection.
-            if (CodeTrackerUtils.GetParameterDataValue(item, PropertyId.RefCompClass, Settings.IdRefCompClass, out var st1)
-                && CodeTrackerUtils.Decompose(st1, out var rcc3, out var tn1, out var tn2, out _)
-                && NS3457.ContainsKey(rcc3))
+            if (CodeTrackerUtils.GetParameterDataValue(item, PropertyId.RefCompClass, Settings.IdRefCompClass, out var classValue)
+                && CodeTrackerUtils.Decompose(classValue, out var compClass, out var refCompTypeNo1, out var refCompTypeNo2, out _)
+                && NS3457.ContainsKey(compClass))
             {
-                item.RefCompClass = rcc3;
+                item.RefCompClass = compClass;
                 item.ParameterStatus.RefCompClassLocked = true;
                 // Type numbers longer than 5 characters are rejected. The second type number is
                 // looked at only when the first one fits.
-                if (tn1.Length <= 5)
+                if (refCompTypeNo1.Length <= 5)
                 {
-                    item.RefCompTypeNo1 = tn1;
+                    item.RefCompTypeNo1 = refCompTypeNo1;
                     // An empty type number is copied but not locked, so detection may still fill
                     // it later.
-                    item.ParameterStatus.RefCompTypeNo1Locked = !string.IsNullOrEmpty(tn1);
-                    if (tn2.Length <= 5)
+                    item.ParameterStatus.RefCompTypeNo1Locked = !string.IsNullOrEmpty(refCompTypeNo1);
+                    if (refCompTypeNo2.Length <= 5)
                     {
-                        item.RefCompTypeNo2 = tn2;
-                        item.ParameterStatus.RefCompTypeNo2Locked = !string.IsNullOrEmpty(tn2);
+                        item.RefCompTypeNo2 = refCompTypeNo2;
+                        item.ParameterStatus.RefCompTypeNo2Locked = !string.IsNullOrEmpty(refCompTypeNo2);
                     }
                 }
             }
@@ -132,21 +132,21 @@ namespace ObvoLia
             // number. It must be at most 5 characters and parse as an int, so "12" is accepted and
             // "A1" is not.
             if (string.IsNullOrEmpty(item.RefCompTypeNo1)
-                && CodeTrackerUtils.GetParameterDataValue(item, Settings.IdRefCompTypeNo1, out var tno11)
-                && tno11.Length <= 5
-                && int.TryParse(tno11, out var _))
+                && CodeTrackerUtils.GetParameterDataValue(item, Settings.IdRefCompTypeNo1, out var typeNo1Value)
+                && typeNo1Value.Length <= 5
+                && int.TryParse(typeNo1Value, out var _))
                 
             {
-                item.RefCompTypeNo1 = tno11;
-                item.ParameterStatus.RefCompTypeNo1Locked = !string.IsNullOrEmpty(tno11);
+                item.RefCompTypeNo1 = typeNo1Value;
+                item.ParameterStatus.RefCompTypeNo1Locked = !string.IsNullOrEmpty(typeNo1Value);
             }
 
             if (string.IsNullOrEmpty(item.RefCompTypeNo2)
-                && CodeTrackerUtils.GetParameterDataValue(item, Settings.IdRefCompTypeNo2, out var tno21)
-                && tno21.Length <= 5 && int.TryParse(tno21, out var _))
+                && CodeTrackerUtils.GetParameterDataValue(item, Settings.IdRefCompTypeNo2, out var typeNo2Value)
+                && typeNo2Value.Length <= 5 && int.TryParse(typeNo2Value, out var _))
             {
-                item.RefCompTypeNo2 = tno21;
-                item.ParameterStatus.RefCompTypeNo2Locked = !string.IsNullOrEmpty(tno21);
+                item.RefCompTypeNo2 = typeNo2Value;
+                item.ParameterStatus.RefCompTypeNo2Locked = !string.IsNullOrEmpty(typeNo2Value);
             }
 
             // A type-number parameter mapped to the none entry always wins. It clears and unlocks
@@ -247,20 +247,20 @@ namespace ObvoLia
                 return sys;
             }
 
-            if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(SharedParamUtil.GuidRefPriSysClass), out var v1))
+            if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(SharedParamUtil.GuidRefPriSysClass), out var hostClass))
             {
-                item.RefPriSysClass = v1;
-                sys = v1;
+                item.RefPriSysClass = hostClass;
+                sys = hostClass;
             }
 
-            if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(SharedParamUtil.GuidRefPriSysNo1), out var v2))
+            if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(SharedParamUtil.GuidRefPriSysNo1), out var hostNo1))
             {
-                item.RefPriSysNo1 = v2;
+                item.RefPriSysNo1 = hostNo1;
             }
 
-            if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(SharedParamUtil.GuidRefPriSysNo2), out var v3))
+            if (CodeTrackerUtils.GetNonEmptyParameterString(host.get_Parameter(SharedParamUtil.GuidRefPriSysNo2), out var hostNo2))
             {
-                item.RefPriSysNo2 = v3;
+                item.RefPriSysNo2 = hostNo2;
             }
 
             return sys;
@@ -311,19 +311,19 @@ namespace ObvoLia
 
             if (catId == new ElementId(BuiltInCategory.OST_Doors))
             {
-                if (CodeTrackerUtils.GetParameterDataValue(item, GlobalSettings.IdDoorFireRating, out var s))
+                if (CodeTrackerUtils.GetParameterDataValue(item, GlobalSettings.IdDoorFireRating, out var fireRating))
                 {
                     // More than one digit in the door fire rating means a real rating. For
                     // example, "EI30" has 2 digits, giving DBZ, while "E" or "1" does not.
-                    var num = s.Count(char.IsDigit);
-                    if (num > 1)
+                    var digitCount = fireRating.Count(char.IsDigit);
+                    if (digitCount > 1)
                     {
                         item.RefCompClass = "DBZ";
                         return true;
                     }
                 }
 
-                if (CodeTrackerUtils.GetFireRating(item, out var s2))
+                if (CodeTrackerUtils.GetFireRating(item, out _))
                 {
                     item.RefCompClass = "DBZ";
                     return true;
@@ -369,7 +369,7 @@ namespace ObvoLia
                 item.RefCompClass = "BIB";
                 return true;
             }
-            else if (catId == new ElementId(BuiltInCategory.OST_DuctTerminal) && item.Element is FamilyInstance ductTFm)
+            else if (catId == new ElementId(BuiltInCategory.OST_DuctTerminal) && item.Element is FamilyInstance ductTerminal)
             {
                 if (CodeTrackerUtils.GetDuctSystemType(item.Element, Domain.DomainHvac, out var dst))
                 {
