@@ -187,57 +187,57 @@ namespace ObvoLia
                 }
             }
 
-            string refPriSysClass = string.Empty;
+            string componentCode = string.Empty;
             // The curtain test needs a real WallType. A non-WallType element can never get "AVC"
             // here, only through the "GESIMS" keyword.
             if (wallType != null && wallType.Kind == WallKind.Curtain)
             {
-                refPriSysClass = "AVC";
+                componentCode = "AVC";
 
             }
             else if (wallFunction.Equals(WallFunction.Foundation))
             {
-                refPriSysClass = "AHF";
+                componentCode = "AHF";
             }
             else if (wallFunction.Equals(WallFunction.Retaining))
             {
-                refPriSysClass = "AVA";
+                componentCode = "AVA";
             }
             else if (revitTypeName.Contains("STØTTE"))
             {
-                refPriSysClass = "AVA";
+                componentCode = "AVA";
             }
             else if (revitTypeName.Contains("GESIMS"))
             {
-                refPriSysClass = "AVC";
+                componentCode = "AVC";
             }
 
-            if (!string.IsNullOrEmpty(refPriSysClass))
-                return refPriSysClass;
+            if (!string.IsNullOrEmpty(componentCode))
+                return componentCode;
 
 
             // A structural flag from the element is trusted first. When it is false, the material
             // keywords below can still upgrade the wall to structural.
-            var ifStructural = CodeTrackerUtils.WallIsStructural(item.Element as Wall);
+            var isStructural = CodeTrackerUtils.WallIsStructural(item.Element as Wall);
 
-            if (!ifStructural)
+            if (!isStructural)
             {
                 if (CodeTrackerUtils.MatchName(new List<string> { "BETONG", "BÆRENDE", "STØP", "LECA", "MUR", "CONCRETE" }, revitTypeName))
                 {
-                    ifStructural = true;
+                    isStructural = true;
                 }
             }
 
             // Soffit walls are grouped with exterior walls, so they land on "AVA" or "AVC".
             if (wallFunction == WallFunction.Exterior || wallFunction == WallFunction.Soffit)
             {
-                if (ifStructural)
+                if (isStructural)
                     return "AVA";
                 return "AVC";
             }
             else
             {
-                if (ifStructural)
+                if (isStructural)
                     return "AVB";
                 return "AVD";
             }
@@ -248,14 +248,14 @@ namespace ObvoLia
         /// </summary>
         private string GetStructFoundComponentCode(CodeStructure item)
         {
-            string refPriSysClass = string.Empty;
+            string componentCode = string.Empty;
             if (CodeTrackerUtils.MatchName(new List<string> { "PEL", "PILE" }, item.FamilyAndType))
-                refPriSysClass = "AHA";
+                componentCode = "AHA";
             else if (item.ElementType is WallFoundationType)
-                refPriSysClass = "AHF";
+                componentCode = "AHF";
             else if (item.ElementType is FloorType)
-                refPriSysClass = "AHG";
-            return refPriSysClass;
+                componentCode = "AHG";
+            return componentCode;
         }
         private string GetDoorWinComponentCode(CodeStructure item)
         {
@@ -329,30 +329,30 @@ namespace ObvoLia
         /// </summary>
         private string GetFloorComponentCode(string FAMILY_TYPE)
         {
-            string refPriSysClass = string.Empty;
+            string componentCode = string.Empty;
             // "GRUNN" is tested before the concrete keywords, so a cast ground slab gets "AHG"
             // rather than "ADA".
             if (CodeTrackerUtils.MatchName(new List<string> { "GRUNN" }, FAMILY_TYPE))
-                refPriSysClass = "AHG";
+                componentCode = "AHG";
             else if (CodeTrackerUtils.MatchName(new List<string> { "SÅLE", "FUNDAMENT" }, FAMILY_TYPE))
-                refPriSysClass = "AHF";
+                componentCode = "AHF";
             else if (CodeTrackerUtils.MatchName(new List<string> { "REPO", "LANDING" }, FAMILY_TYPE))
-                refPriSysClass = "CTC";
+                componentCode = "CTC";
             else if (CodeTrackerUtils.MatchName(new List<string> { "BALKONG" }, FAMILY_TYPE))
-                refPriSysClass = "CBZ";
+                componentCode = "CBZ";
             else if (CodeTrackerUtils.MatchName(new List<string> { "PLASSTØPT", "BETONG" }, FAMILY_TYPE))
-                refPriSysClass = "ADA";
+                componentCode = "ADA";
             else if (CodeTrackerUtils.MatchName(new List<string> { "HULLDEKKE", "TRP" }, FAMILY_TYPE))
-                refPriSysClass = "AEA";
+                componentCode = "AEA";
             else if (CodeTrackerUtils.MatchName(new List<string> { "BJELKELAG" }, FAMILY_TYPE))
-                refPriSysClass = "ADA";
+                componentCode = "ADA";
             else if (CodeTrackerUtils.MatchName(new List<string> { "DATA" }, FAMILY_TYPE))
-                refPriSysClass = "AOB";
+                componentCode = "AOB";
             else if (CodeTrackerUtils.MatchName(new List<string> { "PÅSTØP", "OPPFOR" }, FAMILY_TYPE))
-                refPriSysClass = "AOA";
-            if (string.IsNullOrEmpty(refPriSysClass))
-                refPriSysClass = "ADA";
-            return refPriSysClass;
+                componentCode = "AOA";
+            if (string.IsNullOrEmpty(componentCode))
+                componentCode = "ADA";
+            return componentCode;
         }
 
         /// <summary>
@@ -430,21 +430,21 @@ namespace ObvoLia
         /// </summary>
         private string GetRoofComponentCode(CodeStructure item)
         {
-            string refPriSysClass = string.Empty;
+            string componentCode = string.Empty;
             // Compared to the family name "Sloped Glazing" exactly, as the API reports it. This is
             // case-sensitive and tied to that name.
             if (item.ElementType?.FamilyName == "Sloped Glazing")
-                refPriSysClass = "AGZ";
+                componentCode = "AGZ";
             else if (item.ElementType is CurtainSystemType)
-                refPriSysClass = "DVZ";
+                componentCode = "DVZ";
             else if (item.FamilyAndType.Contains("PREFAB") || item.FamilyAndType.Contains("ELEMENT"))
-                refPriSysClass = "AEB";
+                componentCode = "AEB";
             else if (item.FamilyAndType.Contains("BALDAKIN"))
-                refPriSysClass = "CCZ";
+                componentCode = "CCZ";
 
-            if (string.IsNullOrEmpty(refPriSysClass))
-                refPriSysClass = "ADB";
-            return refPriSysClass;
+            if (string.IsNullOrEmpty(componentCode))
+                componentCode = "ADB";
+            return componentCode;
         }
     }
 
