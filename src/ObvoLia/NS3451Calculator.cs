@@ -197,7 +197,7 @@ namespace ObvoLia
             }
             switch (item.Element.Category.Id.Value)
             {
-                case -2001300L:
+                case (long)BuiltInCategory.OST_StructuralFoundation:
                     result = NSGetStructFoundSystemCode(item);
                     break;
                 case -2009030L:
@@ -206,29 +206,29 @@ namespace ObvoLia
                 case -2009017L:
                     result = GetRebarSystem(item);
                     break;
-                case -2000340L:
-                case -2000171L:
+                case (long)BuiltInCategory.OST_CurtaSystem:
+                case (long)BuiltInCategory.OST_CurtainWallMullions:
                     result = "2630";
                     break;
-                case -2001330L:
+                case (long)BuiltInCategory.OST_StructuralColumns:
                     result = "2220";
                     break;
-                case -2000100L:
+                case (long)BuiltInCategory.OST_Columns:
                     result = "2220";
                     break;
-                case -2001320L:
+                case (long)BuiltInCategory.OST_StructuralFraming:
                     result = "2230";
                     break;
-                case -2001327L:
+                case (long)BuiltInCategory.OST_StructuralFramingSystem:
                     result = "2230";
                     break;
-                case -2000011L:
+                case (long)BuiltInCategory.OST_Walls:
                     result = NSGetWallSystemCode(item);
                     break;
-                case -2001060L:
+                case (long)BuiltInCategory.OST_ElectricalFixtures:
                     result = NSGetFurnCaseSystemCode(item.FamilyAndType.ToUpper());
                     break;
-                case -2000170L:
+                case (long)BuiltInCategory.OST_CurtainWallPanels:
                     {
                         // Only panels hosted in a wall with exterior or interior function get a
                         // code. Any other host or wall function leaves the result empty.
@@ -245,13 +245,13 @@ namespace ObvoLia
                         }
                         break;
                     }
-                case -2000014L:
+                case (long)BuiltInCategory.OST_Windows:
                     result = NSGetWinSystemCode(item);
                     break;
-                case -2000023L:
+                case (long)BuiltInCategory.OST_Doors:
                     result = NSGetDoorSystemCode(item);
                     break;
-                case -2000032L:
+                case (long)BuiltInCategory.OST_Floors:
                     {
                         // Floor thickness is checked before any name. A compound structure under
                         // 50 mm gives "2550" whatever the type is called. GetWidth returns feet,
@@ -277,7 +277,7 @@ namespace ObvoLia
                         }
                         break;
                     }
-                case -2000038L:
+                case (long)BuiltInCategory.OST_Ceilings:
                     {
                         // Any of these markers in the name gives "2570". The material's surface
                         // pattern name is tested with the same markers only when the name itself
@@ -309,7 +309,7 @@ namespace ObvoLia
                         }
                         break;
                     }
-                case -2000035L:
+                case (long)BuiltInCategory.OST_Roofs:
                     result = NSGetRoofSystemCode(item);
                     break;
                 case -2001393L:
@@ -326,8 +326,8 @@ namespace ObvoLia
                     // leaves the result empty.
                     switch (item.Element.Category.Id.Value)
                     {
-                        case -2008132L:
-                        case -2008130L:
+                        case (long)BuiltInCategory.OST_Conduit:
+                        case (long)BuiltInCategory.OST_CableTray:
                             {
                                 if (CodeTrackerUtils.MatchName(new List<string> { "TELE", "AUTOMATISERING" }, FAMILY_TYPE, ""))
                                 {
@@ -339,12 +339,12 @@ namespace ObvoLia
                                 }
                                 break;
                             }
-                        case -2000120L:
+                        case (long)BuiltInCategory.OST_Stairs:
                         case -2000919L:
                         case -2000920L:
                             result = NSGetStairSystemCode(item);
                             break;
-                        case -2000180L:
+                        case (long)BuiltInCategory.OST_Ramps:
                             result = "2830";
                             break;
                         case -2001052L:
@@ -354,7 +354,7 @@ namespace ObvoLia
                         case -2001036L:
                             result = "7610";
                             break;
-                        case -2001040L:
+                        case (long)BuiltInCategory.OST_ElectricalEquipment:
                             // An element of this category without these keywords gets no code.
                             if (FAMILY_TYPE.Contains("KANAL"))
                             {
@@ -372,22 +372,22 @@ namespace ObvoLia
                         case -2001392L:
                             result = "2100";
                             break;
-                        case -2001340L:
+                        case (long)BuiltInCategory.OST_Topography:
                             result = "7620";
                             break;
-                        case -2001000L:
+                        case (long)BuiltInCategory.OST_Casework:
                         case -2001043L:
-                        case -2000080L:
+                        case (long)BuiltInCategory.OST_Furniture:
                             result = NSGetFurnCaseSystemCode(item.FamilyAndType.ToUpper());
                             break;
-                        case -2009000L:
-                        case -2009003L:
-                        case -2009016L:
+                        case (long)BuiltInCategory.OST_Rebar:
+                        case (long)BuiltInCategory.OST_AreaRein:
+                        case (long)BuiltInCategory.OST_FabricReinforcement:
                             result = GetRebarSystem(item);
                             break;
                         case -2008149L:
-                        case -2008128L:
-                        case -2008126L:
+                        case (long)BuiltInCategory.OST_ConduitFitting:
+                        case (long)BuiltInCategory.OST_CableTrayFitting:
                             {
                                 if (CodeTrackerUtils.MatchName(new List<string> { "TELE", "AUTOMATISERING" }, FAMILY_TYPE, ""))
                                 {
@@ -411,7 +411,7 @@ namespace ObvoLia
                             break;
                         case -2000175L:
                         case -2000948L:
-                        case -2000126L:
+                        case (long)BuiltInCategory.OST_StairsRailing:
                         case -2000123L:
                             result = NSGetRailingSystemCode(item);
                             break;
@@ -419,7 +419,7 @@ namespace ObvoLia
                         case -2000946L:
                             result = "2870";
                             break;
-                        case -2001360L:
+                        case (long)BuiltInCategory.OST_Planting:
                             result = "7720";
                             break;
                         case -2001336L:
@@ -737,7 +737,7 @@ namespace ObvoLia
         /// </summary>
         private string NSGetFurnCaseSystemCode(string FAMILY_TYPE)
         {
-            foreach (string item in new List<string>
+            foreach (string keyword in new List<string>
         {
             "PIPE",
 "PEIS",
@@ -745,32 +745,32 @@ namespace ObvoLia
 "SKORSTEIN"
         })
             {
-                if (FAMILY_TYPE.Contains(item))
+                if (FAMILY_TYPE.Contains(keyword))
                 {
                     return "2710";
                 }
             }
-            foreach (string item2 in new List<string>
+            foreach (string keyword in new List<string>
         {
             "KJØKKEN"
         })
             {
-                if (FAMILY_TYPE.Contains(item2))
+                if (FAMILY_TYPE.Contains(keyword))
                 {
                     return "2730";
                 }
             }
-            foreach (string item3 in new List<string>
+            foreach (string keyword in new List<string>
         {
             "BAD"
         })
             {
-                if (FAMILY_TYPE.Contains(item3))
+                if (FAMILY_TYPE.Contains(keyword))
                 {
                     return "2740";
                 }
             }
-            foreach (string item4 in new List<string>
+            foreach (string keyword in new List<string>
         {
             "SKAP",
 "SKUFF",
@@ -781,12 +781,12 @@ namespace ObvoLia
 "SHELF"
         })
             {
-                if (FAMILY_TYPE.Contains(item4))
+                if (FAMILY_TYPE.Contains(keyword))
                 {
                     return "2750";
                 }
             }
-            foreach (string item5 in new List<string>
+            foreach (string keyword in new List<string>
         {
             "STOL",
 "CHAIR",
@@ -801,18 +801,18 @@ namespace ObvoLia
 "BENCH"
         })
             {
-                if (FAMILY_TYPE.Contains(item5))
+                if (FAMILY_TYPE.Contains(keyword))
                 {
                     return "2760";
                 }
             }
-            foreach (string item6 in new List<string>
+            foreach (string keyword in new List<string>
         {
             "SKILT",
             "TAVLE"
         })
             {
-                if (FAMILY_TYPE.Contains(item6))
+                if (FAMILY_TYPE.Contains(keyword))
                 {
                     return "2770";
                 }
