@@ -21,13 +21,13 @@ namespace ObvoLia
 			ref string message,
 			ElementSet elements)
 		{
-			string dirOur = System.Environment.GetFolderPath(
+			string appFolder = System.Environment.GetFolderPath(
 				Environment.SpecialFolder.Personal);
 
-			dirOur = Path.Combine(dirOur,
+			appFolder = Path.Combine(appFolder,
 				CodeTrackerUtils.AppFolder);
 
-			string path = dirOur + @"\RevitLookup.chm";
+			string path = appFolder + @"\RevitLookup.chm";
 
 			// A missing file only shows its expected path and still returns Succeeded.
 			if (!File.Exists(path))

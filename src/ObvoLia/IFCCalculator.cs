@@ -759,8 +759,8 @@ namespace ObvoLia
         {
             // The file is looked up per user at My Documents\ObvoLia\RLOM.csv, not next to the
             // project.
-            string appdir = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            string folder = Path.Combine(appdir, "ObvoLia");
+            string documents = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+            string folder = Path.Combine(documents, "ObvoLia");
             return Path.Combine(folder, "RLOM.csv");
         }
 

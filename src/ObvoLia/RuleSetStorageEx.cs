@@ -133,15 +133,15 @@ namespace ObvoLia
 				return false;
 			}
 
-			bool flag = false;
+			bool written = false;
 			try
 			{
-				flag = CommonUtils.StorageUtil.WriteStringFieldToStorage(name, guid, dataName, rules, doc);
+				written = CommonUtils.StorageUtil.WriteStringFieldToStorage(name, guid, dataName, rules, doc);
 			}
 			catch
 			{
 			}
-			return flag;
+			return written;
 		}
 
 		/// <summary>
