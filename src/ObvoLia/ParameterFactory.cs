@@ -44,66 +44,64 @@ namespace ObvoLia
         private int CodePage { get; set; } = 1252;
         private string label = StringLookup.crr(224697);
         /// <summary>
-        /// Writes every entry of c into the shared-parameter file at path e. Any earlier content of
+        /// Writes every entry of definitions into the shared-parameter file at path. Any earlier content of
         /// that file is discarded. The method returns true whenever it gets to the end, and errors
         /// reach the caller as exceptions.
         /// </summary>
-        private bool CreateSharedParameters(Autodesk.Revit.ApplicationServices.Application a, List<ParameterFactory.ParameterDefinition> c, string e)
+        private bool CreateSharedParameters(Autodesk.Revit.ApplicationServices.Application app, List<ParameterFactory.ParameterDefinition> definitions, string path)
         {
             // The current shared-parameter file path is kept so it can be put back after the
             // write, leaving the user's own setting as it was.
-            string s = a.SharedParametersFilename;
-            string h = e;
+            string previousPath = app.SharedParametersFilename;
             // Revit opens the shared-parameter file named by this property. It must point at the
             // target before OpenSharedParameterFile is called, or the definitions go into
             // whichever file was set before.
-            a.SharedParametersFilename = h;
+            app.SharedParametersFilename = path;
             try
             {
                 // With append set to false, the file is created if it is missing and truncated to zero
                 // length if it exists. Revit therefore opens an empty file and sees no earlier groups
                 // or definitions.
-                StreamWriter sw = new StreamWriter(e, false);
-                StreamWriter streamWriter = sw;
+                StreamWriter streamWriter = new StreamWriter(path, false);
                 // The writer is closed before Revit opens the same path, so the file handle is no
                 // longer held by this process when OpenSharedParameterFile reads it.
                 streamWriter.Close();
-                this.AddDefinitions(a.OpenSharedParameterFile(), c);
+                this.AddDefinitions(app.OpenSharedParameterFile(), definitions);
             }
             finally
             {
                 // The previous path is restored only after every definition has been created in the
                 // target file, or when the write fails. Restoring it earlier would switch later writes
                 // back to the user's file.
-                a.SharedParametersFilename = s;
+                app.SharedParametersFilename = previousPath;
             }
             return true;
         }
         /// <summary>
-        /// Adds one external definition per entry of c to the group whose name comes from the
-        /// lookup, in list order. Duplicates in c are passed to Revit unchanged.
+        /// Adds one external definition per entry of definitions to the group whose name comes from the
+        /// lookup, in list order. Duplicates in definitions are passed to Revit unchanged.
         /// </summary>
-        private void AddDefinitions(DefinitionFile a, List<ParameterFactory.ParameterDefinition> c)
+        private void AddDefinitions(DefinitionFile definitionFile, List<ParameterFactory.ParameterDefinition> definitions)
         {
-            List<ExternalDefinition> e = new List<ExternalDefinition>();
+            List<ExternalDefinition> created = new List<ExternalDefinition>();
             // The indexer returns null when no group has this name. That is always the case right
             // after the file has been emptied, so the group is created on first use.
-            DefinitionGroup group = a.Groups[StringLookup.crr(25402)];
+            DefinitionGroup group = definitionFile.Groups[StringLookup.crr(25402)];
             if (group == null)
             {
-                group = a.Groups.Create(StringLookup.crr(25402));
+                group = definitionFile.Groups.Create(StringLookup.crr(25402));
             }
-            foreach (ParameterFactory.ParameterDefinition definition in c)
+            foreach (ParameterFactory.ParameterDefinition definition in definitions)
             {
                 // Each definition carries a fixed GUID instead of a generated one. Because the
                 // identifier is fixed, rewriting the file later gives the same parameters the same
                 // identity, and models that already use them still match.
-                ExternalDefinitionCreationOptions ex = new ExternalDefinitionCreationOptions(definition.ParameterName, definition.SpecType)
+                ExternalDefinitionCreationOptions options = new ExternalDefinitionCreationOptions(definition.ParameterName, definition.SpecType)
                 {
                     GUID = definition.ParameterGuid,
                     Description = definition.Description
                 };
-                e.Add(group.Definitions.Create(ex) as ExternalDefinition);
+                created.Add(group.Definitions.Create(options) as ExternalDefinition);
             }
         }
         /// <summary>
