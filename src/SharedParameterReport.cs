@@ -23,29 +23,29 @@ internal class SharedParameterReport
         stopwatch.Start();
 
         // The count is taken after the stopwatch starts, so its cost is part of the reported time.
-        int num = filteredElementCollector.Count();
+        int elementCount = filteredElementCollector.Count();
 
 		foreach (Element item in filteredElementCollector)
 		{
-			if (SharedParameterFactory.GetStringValueSafe(item, IfcSharedParameters.SharedParameterGuid04, out var text))
+			if (SharedParameterFactory.GetStringValueSafe(item, IfcSharedParameters.SharedParameterGuid04, out var systemCode))
 			{
-				string item2 = CodeTrackerUtils.GetFamilyAndType(item);
+				string familyAndType = CodeTrackerUtils.GetFamilyAndType(item);
 				// Each element adds one entry, so a list can hold the same family and type many
 				// times.
-				if (dictionary.ContainsKey(text))
+				if (dictionary.ContainsKey(systemCode))
 				{
-					dictionary[text].Add(item2);
+					dictionary[systemCode].Add(familyAndType);
 				}
 				else
 				{
-					dictionary.Add(text, new List<string> { item2 });
+					dictionary.Add(systemCode, new List<string> { familyAndType });
 				}
 			}
 		}
         stopwatch.Stop();
         // TotalSeconds counts whole minutes too, so a scan of 75 seconds shows 75.
-        var WhatIWant = (int)stopwatch.Elapsed.TotalSeconds;
+        var seconds = (int)stopwatch.Elapsed.TotalSeconds;
 
-        MessageBox.Show(dictionary.Keys.Count.ToString() + " unique codes found in " + WhatIWant.ToString());
+        MessageBox.Show(dictionary.Keys.Count.ToString() + " unique codes found in " + seconds.ToString());
     }
 }
