@@ -30,7 +30,7 @@ partial class DocumentCache
     public bool CreateSchedulesForBindings()
     {
         BindingMap bindingMap = RevitDocument.ParameterBindings;
-        IEnumerable<Guid> csGuid = Parameters.Select(r => r.ParameterGuid);
+        IEnumerable<Guid> parameterGuids = Parameters.Select(r => r.ParameterGuid);
         Dictionary<ElementId, List<ElementId>> rebuildCategory = new Dictionary<ElementId, List<ElementId>>();
 
         DefinitionBindingMapIterator iterator = bindingMap.ForwardIterator();
@@ -46,7 +46,7 @@ partial class DocumentCache
             Element ele = RevitDocument.GetElement(def.Id);
             if (!(ele is SharedParameterElement)) continue;
             SharedParameterElement shared = ele as SharedParameterElement;
-            if (csGuid.Contains(shared.GuidValue) == false) continue;
+            if (parameterGuids.Contains(shared.GuidValue) == false) continue;
 
             foreach (Category cat in binding.Categories)
             {
@@ -54,9 +54,9 @@ partial class DocumentCache
                 else rebuildCategory.Add(cat.Id, new List<ElementId>(){ele.Id});
             }
         }
-        var schedules = new FilteredElementCollector(RevitDocument).OfClass(typeof(AreaScheme)).Cast<AreaScheme>();
+        var areaSchemes = new FilteredElementCollector(RevitDocument).OfClass(typeof(AreaScheme)).Cast<AreaScheme>();
         // Area schedules need an area scheme; without one the Areas category is skipped below.
-        var areaScheme = schedules.FirstOrDefault();
+        var areaScheme = areaSchemes.FirstOrDefault();
         using (Transaction t = new Transaction(RevitDocument, "Re build Schedules"))
         {
             t.Start();
@@ -70,9 +70,9 @@ partial class DocumentCache
                 if (item.Key.Equals(new ElementId(BuiltInCategory.OST_Areas))) vs = ViewSchedule.CreateSchedule(RevitDocument, item.Key, areaScheme.Id);
                 else vs = ViewSchedule.CreateSchedule(RevitDocument, item.Key);
 
-                foreach (ElementId ee in item.Value)
+                foreach (ElementId parameterId in item.Value)
                 {
-                    vs.Definition.AddField(ScheduleFieldType.Instance, ee);
+                    vs.Definition.AddField(ScheduleFieldType.Instance, parameterId);
                 }
             }
             t.Commit();
@@ -89,15 +89,15 @@ partial class DocumentCache
     {
         List<String> shareName = ParameterNamesByGroup.SelectMany(t => t.Value).ToList();
         BindingMap bindingMap = RevitDocument.ParameterBindings;
-        IEnumerable<Guid> csGuid = Parameters.Select(r=>r.ParameterGuid);
-        IEnumerable<Guid> createdGuid = Parameters.Where(r=>shareName.Contains(r.Name)).Select(r=>r.ParameterGuid);
+        IEnumerable<Guid> parameterGuids = Parameters.Select(r=>r.ParameterGuid);
+        IEnumerable<Guid> groupedGuids = Parameters.Where(r=>shareName.Contains(r.Name)).Select(r=>r.ParameterGuid);
         // Parameters named in ParameterNamesByGroup go only into the first schedule, never into
         // both.
-        csGuid = csGuid.Except(createdGuid).ToList();
+        parameterGuids = parameterGuids.Except(groupedGuids).ToList();
 
         DefinitionBindingMapIterator iterator = bindingMap.ForwardIterator();
-        List<ElementId> toChange = new List<ElementId>();
-        List<ElementId> toNotChange = new List<ElementId>();
+        List<ElementId> groupedParameterIds = new List<ElementId>();
+        List<ElementId> otherParameterIds = new List<ElementId>();
         while (iterator.MoveNext())
         {
             ElementBinding binding = iterator.Current as ElementBinding;
@@ -108,24 +108,24 @@ partial class DocumentCache
             Element ele = RevitDocument.GetElement(def.Id);
             if (!(ele is SharedParameterElement))continue;
             SharedParameterElement shared = ele as SharedParameterElement;
-            if (createdGuid.Contains(shared.GuidValue)) toChange.Add(ele.Id);
-            else if (csGuid.Contains(shared.GuidValue)) toNotChange.Add(ele.Id);
+            if (groupedGuids.Contains(shared.GuidValue)) groupedParameterIds.Add(ele.Id);
+            else if (parameterGuids.Contains(shared.GuidValue)) otherParameterIds.Add(ele.Id);
         }
 
         var schedules = new FilteredElementCollector(RevitDocument).WhereElementIsNotElementType().OfClass(typeof(ViewSchedule)).Cast<ViewSchedule>()
             .Where(vs=>!vs.IsTemplate);
-        var schedulesGuid = schedules.Where(vs=>vs.Name == "Shared_Parameters_需求表");
-        var schedulesExisting = schedules.Where(vs=>vs.Name == "Shared_Parameters_IDS表");
+        var groupedSchedules = schedules.Where(vs=>vs.Name == "Shared_Parameters_需求表");
+        var otherSchedules = schedules.Where(vs=>vs.Name == "Shared_Parameters_IDS表");
         using (Transaction t = new Transaction(RevitDocument, "Re build Schedules"))
         {
             t.Start();
-            if (!schedulesGuid.Any())
+            if (!groupedSchedules.Any())
             {
                 // InvalidElementId creates a multi-category schedule.
                 var vs = ViewSchedule.CreateSchedule(RevitDocument, ElementId.InvalidElementId);
                 vs.Name = "Shared_Parameters_需求表";
                 var schedulableField = vs.Definition.GetSchedulableFields().Select(f => f.ParameterId);
-                foreach (var ele in toChange)
+                foreach (var ele in groupedParameterIds)
                 {
                     // Only fields offered by the multi-category schedule are added. Others are
                     // skipped, because AddField would throw for them.
@@ -133,12 +133,12 @@ partial class DocumentCache
                 }
             }
 
-            if (!schedulesExisting.Any())
+            if (!otherSchedules.Any())
             {
                 var vs = ViewSchedule.CreateSchedule(RevitDocument, ElementId.InvalidElementId);
                 vs.Name = "Shared_Parameters_IDS表";
                 var schedulableField = vs.Definition.GetSchedulableFields().Select(f => f.ParameterId);
-                foreach (var ele in toNotChange)
+                foreach (var ele in otherParameterIds)
                 {
                     if (schedulableField.Contains(ele)) vs.Definition.AddField(ScheduleFieldType.Instance,ele);
                 }
@@ -164,22 +164,22 @@ partial class DocumentCache
         // The file lives in the temp folder and is named after this assembly unless a name is
         // passed. It is reused across calls, so later runs must check it against the items instead
         // of rewriting it.
-        DocumentPath = GetTempSharedParameterFile(CurSharedPath);
+        SharedParameterFilePath = GetTempSharedParameterFile(CurSharedPath);
         using (Transaction t = new Transaction(doc, "Add Shared Parameter"))
         {
 
             TransactionStatus tStatus = t.Start(); // Start recording transaction information
 
             BindingMap currDoc_bindingMap = doc.ParameterBindings; //A Document Binding Map
-            if (!File.Exists(DocumentPath))
+            if (!File.Exists(SharedParameterFilePath))
             {
                 List<ExternalDefinition> outDefs;
                 CreateSharedParameterFile(doc.Application, items, out outDefs, CurSharedPath);
-                doc.Application.SharedParametersFilename = DocumentPath;
+                doc.Application.SharedParametersFilename = SharedParameterFilePath;
             }
             else
             {
-                doc.Application.SharedParametersFilename = DocumentPath;
+                doc.Application.SharedParametersFilename = SharedParameterFilePath;
             }
 
             DefinitionFile definitionFile = doc.Application.OpenSharedParameterFile();
@@ -207,22 +207,22 @@ partial class DocumentCache
                 if (item.IsInstance == true) eleBinding = doc.Application.Create.NewInstanceBinding(GetBindableCategories(doc, item.Categories));
                 else eleBinding = doc.Application.Create.NewTypeBinding(GetBindableCategories(doc, item.Categories));
 
-                SharedParameterElement spElem1 = InsertOrUpdateBinding(doc, item, newDefinition, eleBinding, currDoc_bindingMap);
-                if (spElem1 == null) return false;
+                SharedParameterElement sharedParameterElement = InsertOrUpdateBinding(doc, item, newDefinition, eleBinding, currDoc_bindingMap);
+                if (sharedParameterElement == null) return false;
 
                 // Only instance parameters can vary across groups, so type bindings skip the
                 // setting below.
                 if (item.IsInstance == false) continue;
 
-                InternalDefinition lvDef = spElem1.GetDefinition();
+                InternalDefinition internalDefinition = sharedParameterElement.GetDefinition();
                 try
                 {
-                    if (lvDef.VariesAcrossGroups != item.VaryAcrossGroups)
+                    if (internalDefinition.VariesAcrossGroups != item.VaryAcrossGroups)
                     {
-                        // Data types in AllowedDataTypes are skipped and keep their current
+                        // Data types in NonVaryingDataTypes are skipped and keep their current
                         // setting. Any exception from the setter is swallowed, so a failed change
                         // leaves the parameter as it was without failing the import.
-                        if (!AllowedDataTypes.Contains(lvDef.GetDataType())) lvDef.SetAllowVaryBetweenGroups(doc, item.VaryAcrossGroups);
+                        if (!NonVaryingDataTypes.Contains(internalDefinition.GetDataType())) internalDefinition.SetAllowVaryBetweenGroups(doc, item.VaryAcrossGroups);
                     }
 
 
@@ -244,26 +244,26 @@ partial class DocumentCache
     {
         // An existing element is matched by GUID only. The later branches decide whether to keep
         // it, recreate it or rebind it.
-        SharedParameterElement spElem1 = SharedParameterElement.Lookup(doc, newDefinition.GUID); //SharedParameterElement
-        if (spElem1 == null)
+        SharedParameterElement sharedParameterElement = SharedParameterElement.Lookup(doc, newDefinition.GUID); //SharedParameterElement
+        if (sharedParameterElement == null)
         {
             currDoc_bindingMap.Insert(newDefinition, eleBinding,
                 item.ParameterGroup);
             return SharedParameterElement.Lookup(doc, item.ParameterGuid);
         }
-        InternalDefinition spElem1Def = spElem1.GetDefinition();
+        InternalDefinition currentDefinition = sharedParameterElement.GetDefinition();
         // A binding cannot change a parameter's data type. The old element is deleted, and the
         // document is regenerated before the definition is inserted again under the same GUID.
         // Values stored in the old parameter are lost.
-        if (spElem1Def.GetDataType() != newDefinition.GetDataType())
+        if (currentDefinition.GetDataType() != newDefinition.GetDataType())
         {
-            doc.Delete(spElem1.Id);
+            doc.Delete(sharedParameterElement.Id);
             doc.Regenerate();
             currDoc_bindingMap.Insert(newDefinition, eleBinding,
                 item.ParameterGroup);
             return SharedParameterElement.Lookup(doc, item.ParameterGuid);
         }
-        ElementBinding lookupBinding = currDoc_bindingMap[spElem1Def] as ElementBinding;
+        ElementBinding lookupBinding = currDoc_bindingMap[currentDefinition] as ElementBinding;
         if (lookupBinding == null)
         {
             currDoc_bindingMap.Insert(newDefinition, eleBinding,
@@ -275,7 +275,7 @@ partial class DocumentCache
         // True when the bound categories and the item's list are the same set. For example, bound
         // {A} and requested {A,B}, or bound {A,B} and requested {A}, give false and trigger a rebind.
         bool hasSameCate = !catId.Except(item.Categories).Any() && !item.Categories.Except(catId).Any();
-        if (hasSameCate) return spElem1;
+        if (hasSameCate) return sharedParameterElement;
 
         // ReInsert replaces the categories and group of the existing binding. A false result is
         // reported as failure for the whole import.
@@ -288,7 +288,7 @@ partial class DocumentCache
         }
 
 
-        return spElem1;
+        return sharedParameterElement;
     }
 
 
@@ -315,12 +315,12 @@ partial class DocumentCache
     {
         // Empties the file and opens it as the application's shared parameter file, then restores
         // the previous filename. The caller then points the application back at the same path.
-        DocumentPath = GetTempSharedParameterFile(CurSharedPath);
+        SharedParameterFilePath = GetTempSharedParameterFile(CurSharedPath);
         String lastSharedFile = app.SharedParametersFilename;
-        app.SharedParametersFilename = DocumentPath;
+        app.SharedParametersFilename = SharedParameterFilePath;
         // Opening and closing the writer leaves an empty file, or truncates an existing one, which
         // OpenSharedParameterFile can read.
-        StreamWriter sw = new StreamWriter(DocumentPath, false);
+        StreamWriter sw = new StreamWriter(SharedParameterFilePath, false);
         sw.Close();
         DefinitionFile definitionFile = app.OpenSharedParameterFile();
         AddDefinitions(definitionFile, items, out definitions);
@@ -360,7 +360,7 @@ partial class DocumentCache
     ///  <returns></returns>
     private bool ResolveExistingDefinitions(DefinitionFile definitionFile, List<CachedElement> items)
     {
-        List<CachedElement> lvCs = new List<CachedElement>();
+        List<CachedElement> missingItems = new List<CachedElement>();
         IEnumerable<ExternalDefinition> allDefinitions = definitionFile.Groups.Cast<DefinitionGroup>()
             .SelectMany(dg => dg.Definitions.Cast<ExternalDefinition>(), (dg, df) => df);
 
@@ -389,10 +389,10 @@ partial class DocumentCache
             {
                 if (!IsCompatibleDefinition(dicGuid[items[i].ParameterGuid], items[i])) return false;
             }
-            else lvCs.Add(items[i]);
+            else missingItems.Add(items[i]);
         }
 
-        AddDefinitions(definitionFile, lvCs, out var _);
+        AddDefinitions(definitionFile, missingItems, out var _);
         return true;
     }
     
@@ -431,7 +431,7 @@ partial class DocumentCache
     ///  <summary>
     /// 取消设置Vary features in instance groups（这些类型无法取消设置）
     ///  </summary>
-    private static List<ForgeTypeId> AllowedDataTypes = new List<ForgeTypeId>
+    private static List<ForgeTypeId> NonVaryingDataTypes = new List<ForgeTypeId>
     {
         SpecTypeId.Angle, SpecTypeId.Int.Integer, SpecTypeId.Slope, SpecTypeId.Number, SpecTypeId.Boolean.YesNo,
         SpecTypeId.Length, 

@@ -18,7 +18,7 @@ internal partial class DocumentCache
     private Document revitDocument;
 
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private string documentPath;
+    private string sharedParameterFilePath;
 
     /// <summary>
     /// Readonly, so it can be set only in a constructor or initializer of this partial class.
@@ -45,9 +45,9 @@ internal partial class DocumentCache
         set => this.revitDocument = value;
     }
 
-    private string DocumentPath
+    private string SharedParameterFilePath
     {
-        get => this.documentPath;
-        set => this.documentPath = value;
+        get => this.sharedParameterFilePath;
+        set => this.sharedParameterFilePath = value;
     }
 }
