@@ -34,8 +34,8 @@ namespace ObvoLia
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private ParameterData idRefPriSysClass = new ParameterData
         {
-            Name = LabelUtils.GetLabelFor((BuiltInParameter)(-1002500)),
-            ParameterKey = (-1002500).ToString(),
+            Name = LabelUtils.GetLabelFor(BuiltInParameter.UNIFORMAT_CODE),
+            ParameterKey = ((int)BuiltInParameter.UNIFORMAT_CODE).ToString(),
             Instance = false
         };
         /// <summary>
@@ -97,8 +97,8 @@ namespace ObvoLia
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private ParameterData idRefCompClass = new ParameterData
         {
-            Name = LabelUtils.GetLabelFor((BuiltInParameter)(-1140422)),
-            ParameterKey = (-1140422).ToString(),
+            Name = LabelUtils.GetLabelFor(BuiltInParameter.OMNICLASS_CODE),
+            ParameterKey = ((int)BuiltInParameter.OMNICLASS_CODE).ToString(),
             Instance = false
         };
         /// <summary>

@@ -68,8 +68,8 @@ namespace ObvoLia
                     {
                         new ParameterData
                         {
-                            Name = LabelUtils.GetLabelFor((BuiltInParameter)(-1002050)),
-                            ParameterKey = (-1002050).ToString(),
+                            Name = LabelUtils.GetLabelFor(BuiltInParameter.ELEM_TYPE_PARAM),
+                            ParameterKey = ((int)BuiltInParameter.ELEM_TYPE_PARAM).ToString(),
                             Instance = false,
                         }
                     };
@@ -313,8 +313,8 @@ namespace ObvoLia
                 // only. Both use the same built-in parameter.
                 var groupParameter = new ParameterData
                 {
-                    Name = LabelUtils.GetLabelFor((BuiltInParameter)(-1019001)),
-                    ParameterKey = (-1019001).ToString(),
+                    Name = LabelUtils.GetLabelFor(BuiltInParameter.IFC_TYPE_GUID),
+                    ParameterKey = ((int)BuiltInParameter.IFC_TYPE_GUID).ToString(),
                     Instance = false,
                 };
 
@@ -398,8 +398,8 @@ namespace ObvoLia
                 };
                 var groupParameter = new ParameterData
                 {
-                    Name = LabelUtils.GetLabelFor((BuiltInParameter)(-1019001)),
-                    ParameterKey = (-1019001).ToString(),
+                    Name = LabelUtils.GetLabelFor(BuiltInParameter.IFC_TYPE_GUID),
+                    ParameterKey = ((int)BuiltInParameter.IFC_TYPE_GUID).ToString(),
                     Instance = false,
                 };
 
@@ -511,8 +511,8 @@ namespace ObvoLia
                     {
                         IdRefPriSysClass = new ParameterData
                         {
-                            Name = LabelUtils.GetLabelFor((BuiltInParameter)(-1140104)),
-                            ParameterKey = (-1140104).ToString(),
+                            Name = LabelUtils.GetLabelFor(BuiltInParameter.RBS_ELEC_CIRCUIT_NAME),
+                            ParameterKey = ((int)BuiltInParameter.RBS_ELEC_CIRCUIT_NAME).ToString(),
                             Instance = true,
                         },
 
@@ -524,8 +524,8 @@ namespace ObvoLia
 
                         IdRefPriSysNo2 = new ParameterData
                         {
-                            Name = LabelUtils.GetLabelFor((BuiltInParameter)(-1140103)),
-                            ParameterKey = (-1140103).ToString(),
+                            Name = LabelUtils.GetLabelFor(BuiltInParameter.RBS_ELEC_CIRCUIT_NUMBER),
+                            ParameterKey = ((int)BuiltInParameter.RBS_ELEC_CIRCUIT_NUMBER).ToString(),
                             Instance = true,
                         },
 
@@ -578,8 +578,8 @@ namespace ObvoLia
                 {
                     IdRefPriSysClass = new ParameterData
                     {
-                        Name = LabelUtils.GetLabelFor((BuiltInParameter)(-1140128)),
-                        ParameterKey = (-1140128).ToString(),
+                        Name = LabelUtils.GetLabelFor(BuiltInParameter.RBS_SYSTEM_NAME_PARAM),
+                        ParameterKey = ((int)BuiltInParameter.RBS_SYSTEM_NAME_PARAM).ToString(),
                         Instance = true,
                     },
 
@@ -604,8 +604,8 @@ namespace ObvoLia
 
                     IdRefCompClass = new ParameterData
                     {
-                        Name = LabelUtils.GetLabelFor((BuiltInParameter)(-1140422)),
-                        ParameterKey = (-1140422).ToString(),
+                        Name = LabelUtils.GetLabelFor(BuiltInParameter.OMNICLASS_CODE),
+                        ParameterKey = ((int)BuiltInParameter.OMNICLASS_CODE).ToString(),
                         Instance = false,
                     },
 
