@@ -58,8 +58,7 @@ namespace ObvoLia
                 Schema schema = FilterStorageEx.getSchema(true);
                 Entity entity = dataStorage.GetEntity(schema);
                 // An entity with no schema means nothing was stored yet; start a fresh one.
-                bool flag = entity == null || entity.Schema == null;
-                if (flag)
+                if (entity == null || entity.Schema == null)
                 {
                     entity = new Entity(schema);
                 }
@@ -85,25 +84,22 @@ namespace ObvoLia
                 return new List<ElementId>();
             }
             Schema schema = Schema.Lookup(FilterStorageEx.SchemaGuid);
-            bool flag = schema == null;
             IList<ElementId> result;
-            if (flag)
+            if (schema == null)
             {
                 result = new List<ElementId>();
             }
             else
             {
                 Entity entity = dataStorage.GetEntity(schema);
-                bool flag2 = entity == null || entity.Schema == null;
-                if (flag2)
+                if (entity == null || entity.Schema == null)
                 {
                     result = new List<ElementId>();
                 }
                 else
                 {
                     IList<ElementId> list = entity.Get<IList<ElementId>>("ElemId");
-                    bool flag3 = list == null;
-                    if (flag3)
+                    if (list == null)
                     {
                         result = new List<ElementId>();
                     }
@@ -131,16 +127,14 @@ namespace ObvoLia
         {
             Schema result;
             FilterStorageEx.myschema = Schema.Lookup(FilterStorageEx.SchemaGuid);
-            bool flag = FilterStorageEx.myschema != null;
-            if (flag)
+            if (FilterStorageEx.myschema != null)
             {
                 result = FilterStorageEx.myschema;
             }
             else
             {
                 // Get never creates the schema; only SaveSettings passes create as true.
-                bool flag2 = !create;
-                if (flag2)
+                if (!create)
                 {
                     result = null;
                 }

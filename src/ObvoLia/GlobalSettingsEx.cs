@@ -149,15 +149,15 @@ namespace ObvoLia
 		/// </summary>
 		public static bool SetSettings(object data, Document doc)
 		{
-			bool flag = false;
+			bool success = false;
 			try
 			{
-				flag = CommonUtils.StorageUtil.WriteStringFieldToStorage(GlobalSettingsEx.RefCompLocNameEx, GlobalSettingsEx.RefCompLocGuidEx, GlobalSettingsEx.RefCompLocDataName, data, doc);
+				success = CommonUtils.StorageUtil.WriteStringFieldToStorage(GlobalSettingsEx.RefCompLocNameEx, GlobalSettingsEx.RefCompLocGuidEx, GlobalSettingsEx.RefCompLocDataName, data, doc);
 			}
 			catch
 			{
 			}
-			return flag;
+			return success;
 		}
 
 		/// <summary>
