@@ -61,13 +61,13 @@ namespace ObvoLia
 				subTransaction.Start();
 				Entity entity = GetEntity(element, create: true);
 				Field field = StorageSchema.GetField(fieldName);
-				Field field2 = StorageSchema.GetField(StringLookup.crr(74513));
-				if (entity.Get<string>(field2) != element.UniqueId)
+				Field uniqueIdField = StorageSchema.GetField(StringLookup.crr(74513));
+				if (entity.Get<string>(uniqueIdField) != element.UniqueId)
 				{
 					entity = new Entity(StorageSchema);
 				}
 				entity.Set(field, value);
-				entity.Set(field2, element.UniqueId);
+				entity.Set(uniqueIdField, element.UniqueId);
 				element.SetEntity(entity);
 				subTransaction.Commit();
 			}
@@ -89,22 +89,22 @@ namespace ObvoLia
 			{
 				return false;
 			}
-			Field field = StorageSchema.GetField(StringLookup.crr(74513));
-			if (field == null)
+			Field uniqueIdField = StorageSchema.GetField(StringLookup.crr(74513));
+			if (uniqueIdField == null)
 			{
 				return false;
 			}
-			string value2 = entity.Get<string>(field);
+			string storedUniqueId = entity.Get<string>(uniqueIdField);
 			// The stored UniqueId must match the element's own; an entity carried onto another
 			// element, for example by copying, is then treated as having no data.
-			if (element.UniqueId != value2)
+			if (element.UniqueId != storedUniqueId)
 			{
 				return false;
 			}
-			Field field2 = StorageSchema.GetField(fieldName);
+			Field field = StorageSchema.GetField(fieldName);
 			try
 			{
-				value = entity.Get<string>(field2);
+				value = entity.Get<string>(field);
 			}
 			catch
 			{
