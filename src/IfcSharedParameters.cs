@@ -249,22 +249,22 @@ internal class IfcSharedParameters
 	/// Returns false for a missing or family document or an empty list; otherwise it returns the
 	/// setup call's result.
 	/// </summary>
-	public bool CreateParametersFor(List<SharedProperty> spf)
+	public bool CreateParametersFor(List<SharedProperty> properties)
 	{
 		if (ActiveDocument == null || ActiveDocument.IsFamilyDocument)
 		{
 			return false;
 		}
-		if (spf.Count == 0)
+		if (properties.Count == 0)
 		{
 			return false;
 		}
-		foreach (SharedProperty spf2 in spf)
+		foreach (SharedProperty property in properties)
 		{
 			// Overwrites any binding the caller set on these properties.
-			spf2.BindingCategoryIds = ModelCategoryIds.ToList();
+			property.BindingCategoryIds = ModelCategoryIds.ToList();
 		}
-		return parameterFactory.CreateParameterSetup(ActiveDocument, spf, StringLookup.crr(215236) + Guid.NewGuid().ToString());
+		return parameterFactory.CreateParameterSetup(ActiveDocument, properties, StringLookup.crr(215236) + Guid.NewGuid().ToString());
 	}
 
 	/// <summary>

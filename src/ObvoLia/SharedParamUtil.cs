@@ -436,7 +436,7 @@ namespace ObvoLia
         /// <summary>
         /// A single factory per instance carries out every CreateParameterSetup call in this class.
         /// </summary>
-        private readonly SharedParameterFactory util = new SharedParameterFactory();
+        private readonly SharedParameterFactory parameterFactory = new SharedParameterFactory();
 
 
 		public SharedProperty RefCompLocBfac = new SharedProperty(
@@ -881,7 +881,7 @@ namespace ObvoLia
 
 			// The setup name ends in a new GUID on every call, so repeated runs never reuse a
 			// setup name.
-			return util.CreateParameterSetup(
+			return parameterFactory.CreateParameterSetup(
 				Doc,
 				new List<SharedProperty>(){
 					RefCompLocHor,
@@ -901,13 +901,13 @@ namespace ObvoLia
 			if (Doc.IsFamilyDocument || properties.Count == 0)
 				return false;
 
-			foreach (SharedProperty sharedProperties in properties)
+			foreach (SharedProperty property in properties)
 			{
-				sharedProperties.BindingCategoryIds = BindingCategories.ToList();   //需要将OST_ProjectInformation排除在外
+				property.BindingCategoryIds = BindingCategories.ToList();   //需要将OST_ProjectInformation排除在外
 			}
 
 			// The factory's result is returned, so a failed setup gives false.
-			return util.CreateParameterSetup(
+			return parameterFactory.CreateParameterSetup(
 				Doc,
 				properties,
 					"ObvoLia_IFC_" + Guid.NewGuid().ToString()
@@ -952,7 +952,7 @@ namespace ObvoLia
 			TFMExcludeType.BindingCategoryIds = BindingCategories.ToList();
 			TFMExclude.BindingCategoryIds = BindingCategories.ToList();
 
-            if (!util.CreateParameterSetup(Doc, new List<SharedProperty>(){
+            if (!parameterFactory.CreateParameterSetup(Doc, new List<SharedProperty>(){
 				RefComplex,
 				RefPriSysLoc,
 				RefStringHist1,
@@ -1000,7 +1000,7 @@ namespace ObvoLia
 			DuplicateOwnedBy.BindingCategoryIds = BindingCategories.ToList();
 			MMI.BindingCategoryIds = BindingCategories.ToList();
 
-			if (!util.CreateParameterSetup(Doc, new List<SharedProperty>(){
+			if (!parameterFactory.CreateParameterSetup(Doc, new List<SharedProperty>(){
 				MMI,
 				DesignedStatus,
 				ConstructedStatus,

@@ -75,10 +75,10 @@ namespace ObvoLia
                     continue;
                 // Only visible shared parameters whose GUID belongs to SimbaParameterSetup are
                 // collected, grouped by each category in their binding.
-                InternalDefinition disd = iterator.Key as InternalDefinition;
-                if (!disd.Visible)
+                InternalDefinition definition = iterator.Key as InternalDefinition;
+                if (!definition.Visible)
                     continue;
-                ParameterElement element = doc.GetElement(disd.Id) as ParameterElement;
+                ParameterElement element = doc.GetElement(definition.Id) as ParameterElement;
                 if (!(element is SharedParameterElement))
                     continue;
                 SharedParameterElement sharedParameter = element as SharedParameterElement;
@@ -159,10 +159,10 @@ namespace ObvoLia
                 ElementBinding binding = (ElementBinding)iterator.Current;
                 if (binding == null)
                     continue;
-                InternalDefinition disd = iterator.Key as InternalDefinition;
-                if (!disd.Visible)
+                InternalDefinition definition = iterator.Key as InternalDefinition;
+                if (!definition.Visible)
                     continue;
-                ParameterElement element = doc.GetElement(disd.Id) as ParameterElement;
+                ParameterElement element = doc.GetElement(definition.Id) as ParameterElement;
                 if (!(element is SharedParameterElement))
                     continue;
                 SharedParameterElement sharedParameter = element as SharedParameterElement;
@@ -324,7 +324,7 @@ namespace ObvoLia
             SharedParameterElement tempParameter = SharedParameterElement.Lookup(doc, defWeNeed.GUID);
             if (tempParameter == null)
             {
-                parameterBindingMap.Insert((Definition)defWeNeed, bindingWeNeed, property.ParameterGroup);
+                parameterBindingMap.Insert(defWeNeed, bindingWeNeed, property.ParameterGroup);
                 // The element is looked up again after the insert because Insert creates it; the
                 // result is null if the insert did not succeed.
                 return SharedParameterElement.Lookup(doc, property.Guid);
@@ -340,14 +340,14 @@ namespace ObvoLia
                 // Regeneration runs before the insert so the deletion of the old element with this
                 // GUID takes effect first.
                 doc.Regenerate();
-                parameterBindingMap.Insert((Definition)defWeNeed, bindingWeNeed, property.ParameterGroup);
+                parameterBindingMap.Insert(defWeNeed, bindingWeNeed, property.ParameterGroup);
                 return SharedParameterElement.Lookup(doc, property.Guid);
             }
 
             ElementBinding currentBinding = parameterBindingMap.get_Item(currentDefinition) as ElementBinding;
             if (currentBinding == null)
             {
-                parameterBindingMap.Insert((Definition)defWeNeed, bindingWeNeed, property.ParameterGroup);
+                parameterBindingMap.Insert(defWeNeed, bindingWeNeed, property.ParameterGroup);
                 return SharedParameterElement.Lookup(doc, property.Guid);
             }
 
@@ -367,7 +367,7 @@ namespace ObvoLia
 
             // ReInsert replaces the category set of the existing binding; a false result makes the
             // caller stop and return false.
-            if (!parameterBindingMap.ReInsert((Definition)defWeNeed, bindingWeNeed, property.ParameterGroup))
+            if (!parameterBindingMap.ReInsert(defWeNeed, bindingWeNeed, property.ParameterGroup))
             {
                 return null;
             }
@@ -378,15 +378,15 @@ namespace ObvoLia
 
         private string ParameterFile(string localName = "")
         {
-            string text = Path.GetFileNameWithoutExtension(new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).Name);
+            string fileName = Path.GetFileNameWithoutExtension(new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).Name);
             if (localName != "")
             {
-                text = localName;
+                fileName = localName;
             }
 
             // The file lives in the user's temp folder and is named after the executing assembly
             // unless localName is given, for example "Simba" gives "<temp>\Simba.txt".
-            return Path.Combine(Path.GetTempPath(), text + ".txt");
+            return Path.Combine(Path.GetTempPath(), fileName + ".txt");
         }
 
 
