@@ -169,15 +169,15 @@ internal class IfcSharedParameterExporter
     {
         Byte[] byteArray = candidate.ToByteArray();
 
-        ulong[] num = new ulong[6];
+        ulong[] numbers = new ulong[6];
         //根据定义，IfcGloballyUniqueId数值类型为128 bit.
         //这些位被分割成6个数字，除了第一个是2位，其余都是4位。
-        num[0] = byteArray[3];
-        num[1] = byteArray[2] * 65536ul + byteArray[1] * 256ul + byteArray[0];
-        num[2] = byteArray[5] * 65536ul + byteArray[4] * 256ul + byteArray[7];
-        num[3] = byteArray[6] * 65536ul + byteArray[8] * 256ul + byteArray[9];
-        num[4] = byteArray[10] * 65536ul + byteArray[11] * 256ul + byteArray[12];
-        num[5] = byteArray[13] * 65536ul + byteArray[14] * 256ul + byteArray[15];
+        numbers[0] = byteArray[3];
+        numbers[1] = byteArray[2] * 65536ul + byteArray[1] * 256ul + byteArray[0];
+        numbers[2] = byteArray[5] * 65536ul + byteArray[4] * 256ul + byteArray[7];
+        numbers[3] = byteArray[6] * 65536ul + byteArray[8] * 256ul + byteArray[9];
+        numbers[4] = byteArray[10] * 65536ul + byteArray[11] * 256ul + byteArray[12];
+        numbers[5] = byteArray[13] * 65536ul + byteArray[14] * 256ul + byteArray[15];
 
         char[] characterArray = new char[22];
         int characterArrayIndex = 0;
@@ -188,8 +188,8 @@ internal class IfcSharedParameterExporter
             {
                 // Digits are filled from the right within each group, so the most significant
                 // digit comes first. For example, 65 gives "11" in a two-digit group (1×64 + 1).
-                characterArray[characterArrayIndex + radix - dig - 1] = characterMap[(int)(num[numIndex] % 64)];
-                num[numIndex] /= 64;
+                characterArray[characterArrayIndex + radix - dig - 1] = characterMap[(int)(numbers[numIndex] % 64)];
+                numbers[numIndex] /= 64;
             }
             characterArrayIndex += radix;
         }
@@ -210,9 +210,9 @@ internal class IfcSharedParameterExporter
         // can only be '0' to '3'.
         if(source[0] < '0' || source[0] > '3') return false;//[0]的范围是[0:3]
 
-        foreach (var mem in source) {
-            if (!((mem >= '0' && (mem <= '9')) || (mem >= 'A' && (mem <= 'Z')) || (mem >= 'a' && (mem <= 'z'))
-                || (mem == '_') || (mem == '$')))
+        foreach (var character in source) {
+            if (!((character >= '0' && (character <= '9')) || (character >= 'A' && (character <= 'Z')) || (character >= 'a' && (character <= 'z'))
+                || (character == '_') || (character == '$')))
                 return false;
         }
         return true;
@@ -221,24 +221,23 @@ internal class IfcSharedParameterExporter
     private static bool GetStringParameter(Parameter param, out string result)
     {
         result = string.Empty;
-        Parameter p = param as Parameter;
-        if (p == null || !p.HasValue) return false;
+        if (param == null || !param.HasValue) return false;
 
         // Double and integer values use the current culture's ToString, so the decimal separator
         // can change with locale.
         switch (param.StorageType)
         {
             case StorageType.Double:
-                result = p.AsDouble().ToString();
+                result = param.AsDouble().ToString();
                 return true;
             case StorageType.Integer:
-                result = p.AsInteger().ToString();
+                result = param.AsInteger().ToString();
                 return true;
             case StorageType.String:
-                result = p.AsString();
+                result = param.AsString();
                 return true;
             case StorageType.ElementId:
-                result = IdAsString(p.Element.Document, p);
+                result = IdAsString(param.Element.Document, param);
                 return true;
             case StorageType.None:
             default:
@@ -246,7 +245,7 @@ internal class IfcSharedParameterExporter
         }
     }
 
-    private static string IdAsString(Document _doc, Parameter p)
+    private static string IdAsString(Document doc, Parameter p)
     {
         ElementId elementId = p.AsElementId();
         if(elementId == ElementId.InvalidElementId) return string.Empty;
@@ -256,14 +255,14 @@ internal class IfcSharedParameterExporter
         // back to the numeric id.
         if (elementId.IntegerValue >= 0)
         {
-            Element element = _doc.GetElement(elementId);
+            Element element = doc.GetElement(elementId);
             result = (element !=null) ? element.Name : null;
             if (!String.IsNullOrEmpty(result))
             {
-                ElementType elementType = (element is ElementType) ? (element as ElementType) : (_doc.GetElement(element.GetTypeId()) as ElementType);
-                string text = (elementType != null) ? elementType.FamilyName : null;
-                if (!String.IsNullOrEmpty(text))
-                    result = text + ": " + result;
+                ElementType elementType = (element is ElementType) ? (element as ElementType) : (doc.GetElement(element.GetTypeId()) as ElementType);
+                string familyName = (elementType != null) ? elementType.FamilyName : null;
+                if (!String.IsNullOrEmpty(familyName))
+                    result = familyName + ": " + result;
             }
         }
         else

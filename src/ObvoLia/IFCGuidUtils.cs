@@ -159,8 +159,8 @@ namespace ObvoLia
 
             // The out value is the owner name and replaces the earlier message, giving "<owner>
             // needs to Save to central".
-            CheckoutStatus test = WorksharingUtils.GetCheckoutStatus(doc, elemId, out message);
-            if (test == CheckoutStatus.OwnedByOtherUser)
+            CheckoutStatus checkoutStatus = WorksharingUtils.GetCheckoutStatus(doc, elemId, out message);
+            if (checkoutStatus == CheckoutStatus.OwnedByOtherUser)
             {
                 message += " needs to Save to central";
                 return false;
@@ -190,17 +190,17 @@ namespace ObvoLia
         private static string ConvertToIFCGuid(Guid guid)
         {
             var valueBytes = guid.ToByteArray();
-            var cx = new ulong[6];
+            var groups = new ulong[6];
             // The 16 bytes split into one leading byte plus five 3-byte groups; 1 + 5×3 = 16 bytes
             // give 2 + 5×4 = 22 characters.
-            cx[0] = valueBytes[3];
+            groups[0] = valueBytes[3];
             // Guid.ToByteArray stores the first three fields little-endian, so bytes 3..0, 5..4
             // and 7..6 are read back in reverse to follow the GUID's text order.
-            cx[1] = valueBytes[2] * 65536ul + valueBytes[1] * 256ul + valueBytes[0];
-            cx[2] = valueBytes[5] * 65536ul + valueBytes[4] * 256ul + valueBytes[7];
-            cx[3] = valueBytes[6] * 65536ul + valueBytes[8] * 256ul + valueBytes[9];
-            cx[4] = valueBytes[10] * 65536ul + valueBytes[11] * 256ul + valueBytes[12];
-            cx[5] = valueBytes[13] * 65536ul + valueBytes[14] * 256ul + valueBytes[15];
+            groups[1] = valueBytes[2] * 65536ul + valueBytes[1] * 256ul + valueBytes[0];
+            groups[2] = valueBytes[5] * 65536ul + valueBytes[4] * 256ul + valueBytes[7];
+            groups[3] = valueBytes[6] * 65536ul + valueBytes[8] * 256ul + valueBytes[9];
+            groups[4] = valueBytes[10] * 65536ul + valueBytes[11] * 256ul + valueBytes[12];
+            groups[5] = valueBytes[13] * 65536ul + valueBytes[14] * 256ul + valueBytes[15];
 
             char[] buffer = new char[22];
 
@@ -215,9 +215,9 @@ namespace ObvoLia
                 for (int d = 0; d < numDigits; d++)
                 {
                     // Digits are written from the right, least significant first. For example,
-                    // cx[0] = 255 = 3×64 + 63 gives "3$".
-                    buffer[ix + numDigits - d - 1] = s_ConversionTable_2X[(int)(cx[g] % 64)];
-                    cx[g] /= 64;
+                    // groups[0] = 255 = 3×64 + 63 gives "3$".
+                    buffer[ix + numDigits - d - 1] = s_ConversionTable_2X[(int)(groups[g] % 64)];
+                    groups[g] /= 64;
                 }
 
                 ix += numDigits;

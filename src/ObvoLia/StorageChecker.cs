@@ -68,8 +68,8 @@ namespace ObvoLia
 				{
 					char ch = value[x];
 
-					TreeNode node2 = new TreeNode(ch.ToString());
-					node.Nodes.Add(node2);
+					TreeNode characterNode = new TreeNode(ch.ToString());
+					node.Nodes.Add(characterNode);
 				}
 				tree.Nodes.Add(node);
 			}
@@ -83,7 +83,7 @@ namespace ObvoLia
         private void OnLoaded(object sender, EventArgs e)
         {
 			// The order here sets the combo-box order; the first entry is selected on load.
-			List<PropertyId> dicts = new List<PropertyId>
+			List<PropertyId> propertyIds = new List<PropertyId>
 			{
 				PropertyId.RefPriSysNo1,
 				PropertyId.RefPriSysNo2,
@@ -92,7 +92,7 @@ namespace ObvoLia
 				PropertyId.RefCompTypeNo2
 			};
 
-			cbo.DataSource = dicts;
+			cbo.DataSource = propertyIds;
 			// Setting the index raises SelectedIndexChanged, which fills the tree for the first
 			// key.
 			cbo.SelectedIndex = 0;
