@@ -51,8 +51,8 @@ namespace ObvoLia
 			using (TransactionGroup transactionGroup = new TransactionGroup(doc, "OBVIVEX.AT Plugin"))
 			{
 				transactionGroup.Start();
-				IfcSharedParameters storageInitializer = new IfcSharedParameters(doc);
-				storageInitializer.CreateExtendedParameters();
+				IfcSharedParameters sharedParameters = new IfcSharedParameters(doc);
+				sharedParameters.CreateExtendedParameters();
 				using (Transaction trans = new Transaction(doc, "Create Model Schedule"))
 				{
 					trans.Start();
@@ -88,33 +88,33 @@ namespace ObvoLia
 			parameterIdsToAdd.Add(new ElementId(BuiltInParameter.IFC_GUID));
 
 
-			ElementId itemParameterId = ElementId.InvalidElementId;
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid01, out ElementId parameterIdTempId)) parameterIdsToAdd.Add(parameterIdTempId);
+			ElementId filterParameterId = ElementId.InvalidElementId;
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid01, out ElementId parameterIdPriSysLoc)) parameterIdsToAdd.Add(parameterIdPriSysLoc);
 			// Guid04 is the field the filter below tests.
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid04, out ElementId parameterId))
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid04, out ElementId parameterIdPriSysClass))
 			{
-				parameterIdsToAdd.Add(parameterId);
-				itemParameterId = parameterId;
+				parameterIdsToAdd.Add(parameterIdPriSysClass);
+				filterParameterId = parameterIdPriSysClass;
 			}
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid05, out ElementId parameterIdBaumethode)) parameterIdsToAdd.Add(parameterIdBaumethode);
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid06, out ElementId parameterIdMaterialKennwert)) parameterIdsToAdd.Add(parameterIdMaterialKennwert);
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid08, out ElementId parameterIdMaterial)) parameterIdsToAdd.Add(parameterIdMaterial);
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid07, out ElementId parameterIdEinheit)) parameterIdsToAdd.Add(parameterIdEinheit);
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid09, out ElementId parameterIdMenge)) parameterIdsToAdd.Add(parameterIdMenge);
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid10, out ElementId parameterIdZusatz)) parameterIdsToAdd.Add(parameterIdZusatz);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid05, out ElementId parameterIdPriSysNo1)) parameterIdsToAdd.Add(parameterIdPriSysNo1);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid06, out ElementId parameterIdPriSysNo2)) parameterIdsToAdd.Add(parameterIdPriSysNo2);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid08, out ElementId parameterIdCompOccNo)) parameterIdsToAdd.Add(parameterIdCompOccNo);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid07, out ElementId parameterIdCompClass)) parameterIdsToAdd.Add(parameterIdCompClass);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid09, out ElementId parameterIdCompTypeNo1)) parameterIdsToAdd.Add(parameterIdCompTypeNo1);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid10, out ElementId parameterIdCompTypeNo2)) parameterIdsToAdd.Add(parameterIdCompTypeNo2);
 			ViewSchedule viewModelSchedule = ViewSchedule.CreateSchedule(doc, ElementId.InvalidElementId);
-			var avaliableParameters = viewModelSchedule.Definition.GetSchedulableFields().Where(x => x.FieldType == ScheduleFieldType.Instance).Select(x => x.ParameterId);
+			var availableParameters = viewModelSchedule.Definition.GetSchedulableFields().Where(x => x.FieldType == ScheduleFieldType.Instance).Select(x => x.ParameterId);
 
-			ScheduleFieldId itemParameterScheduleFieldId=null;
+			ScheduleFieldId filterFieldId=null;
 			foreach (ElementId item in parameterIdsToAdd)
 			{
 
 				// Unlike the other schedule, there is no fallback to type fields; a parameter
 				// that is not schedulable as an instance field is left out.
-				if (!avaliableParameters.Contains(item)) continue;
+				if (!availableParameters.Contains(item)) continue;
 				ScheduleField schedulefield = viewModelSchedule.Definition.AddField(ScheduleFieldType.Instance, item);
 				 
-				if(item== itemParameterId) itemParameterScheduleFieldId = schedulefield.FieldId;
+				if(item== filterParameterId) filterFieldId = schedulefield.FieldId;
 			}
 
 			// The filter is NotEqual with no value set and depends on Guid04 being present; the
@@ -122,7 +122,7 @@ namespace ObvoLia
 			ScheduleFilter sf = new ScheduleFilter
 			{
 				FilterType = ScheduleFilterType.NotEqual,
-				FieldId = itemParameterScheduleFieldId
+				FieldId = filterFieldId
 			};
 
 			try
@@ -135,7 +135,7 @@ namespace ObvoLia
 
 			// Itemized so each element keeps its own row, with its own IFC GUID.
 			viewModelSchedule.Definition.IsItemized = true;
-			if (itemParameterScheduleFieldId != null) viewModelSchedule.Definition.AddFilter(sf);
+			if (filterFieldId != null) viewModelSchedule.Definition.AddFilter(sf);
 			return viewModelSchedule;
 		}
 	}

@@ -31,10 +31,10 @@ namespace ObvoLia
 			using (TransactionGroup transactionGroup = new TransactionGroup(doc,"OBVIVEX.AT Plugin"))
 			{
 				transactionGroup.Start();
-				IfcSharedParameters storageInitializer =new IfcSharedParameters(doc);
+				IfcSharedParameters sharedParameters =new IfcSharedParameters(doc);
 				// The result is ignored here; parameters that are missing are just left out of the
 				// field list below.
-				storageInitializer.CreateExtendedParameters();
+				sharedParameters.CreateExtendedParameters();
 				using (Transaction trans = new Transaction(doc, "Create Model Schedule"))
 				{
 					trans.Start();
@@ -66,41 +66,41 @@ namespace ObvoLia
 		private ViewSchedule GenerateModelBuildingSchedule(Document doc)
 		{
 			List<ElementId> parameterIdsToAdd = new List<ElementId>();
-			ElementId itemParameterId=ElementId.InvalidElementId;
+			ElementId groupParameterId=ElementId.InvalidElementId;
 			// Guid11 is the grouping field; its id is kept to find its schedule field later.
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid11, out ElementId parameterIdItem))
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid11, out ElementId parameterIdRefString))
 			{
-				parameterIdsToAdd.Add(parameterIdItem);
-				itemParameterId = parameterIdItem;
+				parameterIdsToAdd.Add(parameterIdRefString);
+				groupParameterId = parameterIdRefString;
 			}
-			if (CodeTrackerUtils.GetSharedParameterSource(doc,IfcSharedParameters.SharedParameterGuid04, out ElementId parameterId))parameterIdsToAdd.Add(parameterId);
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid05, out ElementId parameterIdBaumethode)) parameterIdsToAdd.Add(parameterIdBaumethode);
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid06, out ElementId parameterIdMaterialKennwert)) parameterIdsToAdd.Add(parameterIdMaterialKennwert);
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid08, out ElementId parameterIdMaterial)) parameterIdsToAdd.Add(parameterIdMaterial);
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid07, out ElementId parameterIdEinheit)) parameterIdsToAdd.Add(parameterIdEinheit);
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid09, out ElementId parameterIdMenge)) parameterIdsToAdd.Add(parameterIdMenge);
-			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid10, out ElementId parameterIdZusatz)) parameterIdsToAdd.Add(parameterIdZusatz);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc,IfcSharedParameters.SharedParameterGuid04, out ElementId parameterIdPriSysClass))parameterIdsToAdd.Add(parameterIdPriSysClass);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid05, out ElementId parameterIdPriSysNo1)) parameterIdsToAdd.Add(parameterIdPriSysNo1);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid06, out ElementId parameterIdPriSysNo2)) parameterIdsToAdd.Add(parameterIdPriSysNo2);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid08, out ElementId parameterIdCompOccNo)) parameterIdsToAdd.Add(parameterIdCompOccNo);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid07, out ElementId parameterIdCompClass)) parameterIdsToAdd.Add(parameterIdCompClass);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid09, out ElementId parameterIdCompTypeNo1)) parameterIdsToAdd.Add(parameterIdCompTypeNo1);
+			if (CodeTrackerUtils.GetSharedParameterSource(doc, IfcSharedParameters.SharedParameterGuid10, out ElementId parameterIdCompTypeNo2)) parameterIdsToAdd.Add(parameterIdCompTypeNo2);
 			// InvalidElementId as the category gives a multi-category schedule.
 			ViewSchedule viewModelSchedule = ViewSchedule.CreateSchedule(doc, ElementId.InvalidElementId);
 			// The query is lazy and is evaluated against the definition again on each Contains.
-			var avaliableParameters = viewModelSchedule.Definition.GetSchedulableFields().Select(x => x.ParameterId);
+			var availableParameters = viewModelSchedule.Definition.GetSchedulableFields().Select(x => x.ParameterId);
 
-			var parameterToHide = new ElementId(BuiltInParameter.ELEM_CATEGORY_PARAM);
+			var categoryParameter = new ElementId(BuiltInParameter.ELEM_CATEGORY_PARAM);
 			// Category and family/type are added first, so they lead the column order.
-			viewModelSchedule.Definition.AddField(ScheduleFieldType.Instance, parameterToHide);
-			var parameterToHide2 = new ElementId(BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM);
-			viewModelSchedule.Definition.AddField(ScheduleFieldType.Instance, parameterToHide2);
+			viewModelSchedule.Definition.AddField(ScheduleFieldType.Instance, categoryParameter);
+			var familyAndTypeParameter = new ElementId(BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM);
+			viewModelSchedule.Definition.AddField(ScheduleFieldType.Instance, familyAndTypeParameter);
 
-			ScheduleFieldId sf = null;
+			ScheduleFieldId groupFieldId = null;
 			foreach (ElementId item in parameterIdsToAdd)
 			{
 				try
 				{
 					// Parameters not schedulable in this schedule are skipped, not forced.
-					if(!avaliableParameters.Contains(item)) continue;
+					if(!availableParameters.Contains(item)) continue;
 
-					ScheduleField x = viewModelSchedule.Definition.AddField(ScheduleFieldType.Instance, item);
-					if (item == itemParameterId) sf = x.FieldId;
+					ScheduleField field = viewModelSchedule.Definition.AddField(ScheduleFieldType.Instance, item);
+					if (item == groupParameterId) groupFieldId = field.FieldId;
 				}
 				catch
 				{
@@ -108,8 +108,8 @@ namespace ObvoLia
 					// parameter is dropped silently.
 					try
 					{
-						ScheduleField x = viewModelSchedule.Definition.AddField(ScheduleFieldType.ElementType, item);
-						if (item == itemParameterId) sf = x.FieldId;
+						ScheduleField field = viewModelSchedule.Definition.AddField(ScheduleFieldType.ElementType, item);
+						if (item == groupParameterId) groupFieldId = field.FieldId;
 					}
 					catch 
 					{ }
@@ -130,12 +130,12 @@ namespace ObvoLia
 			// each group's size.
 			viewModelSchedule.Definition.IsItemized = false;
 
-			// sf stays null when Guid11 was not found or not schedulable; the schedule is then left
+			// groupFieldId stays null when Guid11 was not found or not schedulable; the schedule is then left
 			// without grouping.
-			if (sf != null)
+			if (groupFieldId != null)
 			{
-				ScheduleSortGroupField schedulesegment = new ScheduleSortGroupField(sf);
-				viewModelSchedule.Definition.AddSortGroupField(schedulesegment);
+				ScheduleSortGroupField sortGroupField = new ScheduleSortGroupField(groupFieldId);
+				viewModelSchedule.Definition.AddSortGroupField(sortGroupField);
 			}
 
 			return viewModelSchedule;
