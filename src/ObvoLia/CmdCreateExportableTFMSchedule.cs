@@ -8,7 +8,6 @@ using Application = Autodesk.Revit.ApplicationServices.Application;
 
 using System.Collections.Generic;
 using System.Linq;
-using Execption = System.Exception;
 using Path = System.IO.Path;
 using Document = Autodesk.Revit.DB.Document;
 
