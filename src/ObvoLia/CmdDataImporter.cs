@@ -38,10 +38,10 @@ namespace ObvoLia
 				return Result.Succeeded;
 			}
 
-			IfcSharedParameters storageInitializer = new IfcSharedParameters(doc);
+			IfcSharedParameters sharedParameters = new IfcSharedParameters(doc);
 			// The dialog is never shown when the parameters cannot be created, and Failed is
 			// returned.
-			if (!storageInitializer.CreateExtendedParameters())
+			if (!sharedParameters.CreateExtendedParameters())
 			{
 				TaskDialog.Show(
 					AsString.MasterEngDt_MessageBox_UpgraderRequired_Header,
