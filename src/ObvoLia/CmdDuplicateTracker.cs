@@ -68,16 +68,16 @@ namespace ObvoLia {
             IEnumerable<DuplicateItem> refrences = new List<DuplicateItem>();
             // A shared parameter is read by its GUID. A project parameter found by name is read by
             // its name.
-            if (parameter is SharedParameterElement project)
-                refrences = collector.Select(x => new DuplicateItem(x, x.get_Parameter(project.GuidValue).AsString()));
+            if (parameter is SharedParameterElement shared)
+                refrences = collector.Select(x => new DuplicateItem(x, x.get_Parameter(shared.GuidValue).AsString()));
             else
                 refrences = collector.Select(x => new DuplicateItem(x, x.LookupParameter("Code Category").AsString()));
 
             var values = refrences.Select(x => x.Value);
-            var values2 = values.Distinct();
+            var distinctValues = values.Distinct();
             // Equal counts mean every code value is unique, so there is nothing to report. For
             // example, values A, B, C give three values and three distinct ones.
-            if (values.Count() == values2.Count()) {
+            if (values.Count() == distinctValues.Count()) {
                 TaskDialog.Show("Code Plug-in Tracker", Strings.BrowseByData_Error2);
                 return false;
             }
