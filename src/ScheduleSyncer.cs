@@ -47,9 +47,9 @@ internal partial class ScheduleSyncer
     private readonly DataGridViewCellStyle missingStyle = new DataGridViewCellStyle() { Alignment = DataGridViewContentAlignment.MiddleLeft, BackColor = System.Drawing.Color.PaleVioletRed };
     private bool Id_Error { get; set; } = false;
 
-    private List<String> headerKeys1 = new List<String>() { PropertyId.RefPriSysClass.ToString(), PropertyId.RefPriSysNo1.ToString(), PropertyId.RefPriSysNo2.ToString() };
-    private List<String> headerKeys2 = new List<String>() { PropertyId.RefCompClass.ToString(), PropertyId.RefCompTypeNo1.ToString(), PropertyId.RefCompTypeNo2.ToString() };
-    private List<String> headerKeys3 = new List<String>() { PropertyId.RefCompOccNo.ToString() };
+    private List<String> priSysKeys = new List<String>() { PropertyId.RefPriSysClass.ToString(), PropertyId.RefPriSysNo1.ToString(), PropertyId.RefPriSysNo2.ToString() };
+    private List<String> compKeys = new List<String>() { PropertyId.RefCompClass.ToString(), PropertyId.RefCompTypeNo1.ToString(), PropertyId.RefCompTypeNo2.ToString() };
+    private List<String> occKeys = new List<String>() { PropertyId.RefCompOccNo.ToString() };
 
     public ScheduleSyncer(Document doc)
     {
@@ -79,14 +79,14 @@ internal partial class ScheduleSyncer
         for (int i = 0; i < codeStructs.Count(); i++)
         {
             CodeStructure codeStruct = codeStructs.ElementAt(i);
-            this.RowFomTemplate(dataGrid, tabKeys, codeStruct);
+            this.AddRowFromTemplate(dataGrid, tabKeys, codeStruct);
         }
 
         #endregion
 
         dataGrid.Refresh();
     }
-    private void RowFomTemplate(DataGridView dataGrid, List<String> tabKeys, CodeStructure codeStruct)
+    private void AddRowFromTemplate(DataGridView dataGrid, List<String> tabKeys, CodeStructure codeStruct)
     {
         DataGridViewRow row = GetRowFromTemplate(dataGrid, tabKeys, codeStruct);
         // Only the first cell is coloured, to mark a row whose GUID matched no element in the
@@ -130,12 +130,12 @@ internal partial class ScheduleSyncer
 
         if (!File.Exists(file_path)) return false;
 
-        String codeStructSource = StringLookup.crr(29812); //the export's column separator
-        String takeDataPath = String.Empty;
+        String separator = StringLookup.crr(29812); //the export's column separator
+        String projectLocation = String.Empty;
 
-        if (CodeTrackerUtils.GetNonEmptyParameterString(Doc.ProjectInformation.get_Parameter(IfcSharedParameters.SharedParameterGuid01), out String propertyPath))
+        if (CodeTrackerUtils.GetNonEmptyParameterString(Doc.ProjectInformation.get_Parameter(IfcSharedParameters.SharedParameterGuid01), out String projectValue))
         {
-            takeDataPath = propertyPath;
+            projectLocation = projectValue;
         }
 
         Dictionary<int, String> hKeys = new Dictionary<int, String>();
@@ -145,7 +145,7 @@ internal partial class ScheduleSyncer
         using (TextFieldParser parser = new TextFieldParser(file_path))
         {
             parser.TextFieldType = FieldType.Delimited;
-            parser.SetDelimiters(codeStructSource);
+            parser.SetDelimiters(separator);
             parser.TrimWhiteSpace = true;
             try
             {
@@ -208,9 +208,9 @@ internal partial class ScheduleSyncer
                         vals[i] = fields[hKeys.Keys.ElementAt(i)].Trim();
                     }
 
-                    CodeStructure a = GetCodeStructure(headerKeys, vals, takeDataPath);
+                    CodeStructure codeStruct = GetCodeStructure(headerKeys, vals, projectLocation);
 
-                    structures.Add(a);
+                    structures.Add(codeStruct);
 
                     #endregion
                 }
@@ -218,8 +218,8 @@ internal partial class ScheduleSyncer
                 #region Check IDs
 
                 List<String> ids = structures.Select(el => el.SortId).ToList();
-                List<String> distinc_ids = ids.Distinct().ToList();
-                bool duplicate = ids.Count != distinc_ids.Count;
+                List<String> distinctIds = ids.Distinct().ToList();
+                bool duplicate = ids.Count != distinctIds.Count;
                 // The whole import is still accepted in this case. Rows with a duplicate SortId or
                 // an ambiguous GUID stay in the list, and the user only gets a warning.
                 if (Id_Error | duplicate)
@@ -242,7 +242,7 @@ internal partial class ScheduleSyncer
 
         return true;
     }
-    private void AddItemBom(CodeStructure codeStruct, String itemBOM)
+    private void AddLocation(CodeStructure codeStruct, String projectLocation)
     {
         // The order of precedence is: a value already read from the file, then the path stored on
         // the project information, then the element's own parameter value. Nothing is filled in
@@ -251,9 +251,9 @@ internal partial class ScheduleSyncer
 
         if (codeStruct.Element == null) return;
 
-        if (!String.IsNullOrEmpty(itemBOM))
+        if (!String.IsNullOrEmpty(projectLocation))
         {
-            codeStruct.RefPriSysLoc = itemBOM;
+            codeStruct.RefPriSysLoc = projectLocation;
             return;
         }
 
@@ -289,18 +289,18 @@ internal partial class ScheduleSyncer
         var col = new FilteredElementCollector(doc).WhereElementIsNotElementType().WherePasses(mcf);
 
         //Check if duplicates, collect the IFC GUID
-        foreach (Element ee in col)
+        foreach (Element element in col)
         {
-            if (SharedParameterFactory.GetStringValueSafe(ee, BuiltInParameter.IFC_GUID, out String idValue))
+            if (SharedParameterFactory.GetStringValueSafe(element, BuiltInParameter.IFC_GUID, out String idValue))
             {
                 // With a duplicate IFC GUID the first element collected stays in the map. Each
                 // later element with the same GUID is recorded by name in TakeData_Dic_Error,
                 // keyed by that GUID.
-                if (!idDic.ContainsKey(idValue)) idDic.Add(idValue, ee);
+                if (!idDic.ContainsKey(idValue)) idDic.Add(idValue, element);
                 else
                 {
-                    if (TakeData_Dic_Error.ContainsKey(idValue)) TakeData_Dic_Error[idValue].Add(ee.Name);
-                    else TakeData_Dic_Error.Add(idValue, new List<string>() { ee.Name });
+                    if (TakeData_Dic_Error.ContainsKey(idValue)) TakeData_Dic_Error[idValue].Add(element.Name);
+                    else TakeData_Dic_Error.Add(idValue, new List<string>() { element.Name });
                 }
             }
         }
@@ -308,11 +308,11 @@ internal partial class ScheduleSyncer
         return idDic;
     }
     //Compare the fields of the ScheduleDefinition to the list of parameter names
-    public bool CollectScheduleFields(ViewSchedule schedule_cc, out Dictionary<ElementId, string> parameterIds)
+    public bool CollectScheduleFields(ViewSchedule schedule, out Dictionary<ElementId, string> parameterIds)
     {
         //Creation of the output variable for next steps
         parameterIds = new Dictionary<ElementId, string>();
-        ScheduleDefinition definition = schedule_cc.Definition;
+        ScheduleDefinition definition = schedule.Definition;
 
         //Retrieval of the parameters that are in the schedule and that are approved to use it
         var fieldOrder = definition.GetFieldOrder();
@@ -336,14 +336,14 @@ internal partial class ScheduleSyncer
         return !(parameterIds.Any()) ? false : true;
     }
     //Export the schedule values (header and one line per element) to a temporary file
-    public bool ExportScheduleCsv(ViewSchedule schedule_cc, Dictionary<ElementId, string> parameterIds, out String file_path)
+    public bool ExportScheduleCsv(ViewSchedule schedule, Dictionary<ElementId, string> parameterIds, out String file_path)
     {
         //Creation of the temporary file
         String tempPath = Path.GetTempFileName();
         file_path = tempPath;
 
         //Column separator
-        String parameterHistory = StringLookup.crr(29812);
+        String separator = StringLookup.crr(29812);
 
         // Code page 1252 is used so that the exported text uses a single-byte Western encoding
         // rather than UTF-8.
@@ -357,7 +357,7 @@ internal partial class ScheduleSyncer
         }
 
         //Gets all instances of the schedule in the valid categories
-        FilteredElementCollector col = new FilteredElementCollector(Doc, schedule_cc.Id)
+        FilteredElementCollector col = new FilteredElementCollector(Doc, schedule.Id)
             .WhereElementIsNotElementType()
             .WherePasses(new ElementMulticategoryFilter(CodeTrackerUtils.ValidCategories));
 
@@ -370,26 +370,26 @@ internal partial class ScheduleSyncer
         }
 
         //Initialization of the return list
-        List<String> lStratch = new List<String>();
+        List<String> lines = new List<String>();
 
         Stopwatch sw = new Stopwatch();
 
         try
         {
             //Creation of the strings for the first row of the file
-            String tempt = LandeTroCode + parameterHistory;
+            String header = LandeTroCode + separator;
             // The separator goes between columns only, not after the last one. With two fields A
             // and B the header becomes marker, sep, A, sep, B.
             for (int i = 0; i < parameterIds.Count(); i++)
             {
                 if (i < parameterIds.Count() - 1)
-                    tempt += parameterIds.ElementAt(i).Value + parameterHistory;
+                    header += parameterIds.ElementAt(i).Value + separator;
                 else
-                    tempt += parameterIds.ElementAt(i).Value;
+                    header += parameterIds.ElementAt(i).Value;
             }
 
             //Add the first row to the list
-            lStratch.Add(tempt);
+            lines.Add(header);
             sw.Start();
 
             //Take the data from the element and write in the row
@@ -397,7 +397,7 @@ internal partial class ScheduleSyncer
             {
                 //Retrieve the Id of the element
                 String eId = GetIdOfElement(element);
-                String eIdParameterHistory = eId + parameterHistory;
+                String line = eId + separator;
 
                 for (int i = 0; i < parameterIds.Count(); i++)
                 {
@@ -407,8 +407,8 @@ internal partial class ScheduleSyncer
                     //Retrieve the parameters of the element
                     if (id.IntegerValue < 0)
                     {
-                        BuiltInParameter check = (BuiltInParameter)id.IntegerValue;
-                        element_param = GetElementParameter(element, check);
+                        BuiltInParameter builtInParameter = (BuiltInParameter)id.IntegerValue;
+                        element_param = GetElementParameter(element, builtInParameter);
                     }
                     else
                     {
@@ -427,11 +427,11 @@ internal partial class ScheduleSyncer
                     if (element_param != null) result = element_param.AsString() ?? "";
 
                     if (i < parameterIds.Count() - 1) //not the last one
-                        eIdParameterHistory += result + parameterHistory;
+                        line += result + separator;
                     else //last one
-                        eIdParameterHistory += result;
+                        line += result;
                 }
-                lStratch.Add(eIdParameterHistory);
+                lines.Add(line);
             }
 
             sw.Stop();
@@ -450,9 +450,9 @@ internal partial class ScheduleSyncer
             // export.
             using (stream = new StreamWriter(tempPath, false, encoding))
             {
-                for (int i = 0; i < lStratch.Count(); i++)
+                for (int i = 0; i < lines.Count(); i++)
                 {
-                    stream.WriteLine(lStratch[i]);
+                    stream.WriteLine(lines[i]);
                 }
 
                 stream.Close();
@@ -468,7 +468,7 @@ internal partial class ScheduleSyncer
         return true;
     }
 
-    public bool ExportScheduleToTemp(ViewSchedule schedule_cc, out String file_path)
+    public bool ExportScheduleToTemp(ViewSchedule schedule, out String file_path)
     {
         ViewScheduleExportOptions options = new ViewScheduleExportOptions();
         options.HeadersFootersBlanks = false;
@@ -482,7 +482,7 @@ internal partial class ScheduleSyncer
         String folder = Path.GetDirectoryName(file_path);
         String name = Path.GetFileName(file_path);
 
-        schedule_cc.Export(folder, name, options);
+        schedule.Export(folder, name, options);
 
         return true;
     }
@@ -506,12 +506,12 @@ internal partial class ScheduleSyncer
     //Import
     public bool WriteToElements(DataGridView dataGrid)
     {
-        int ic = 0, nic = 0;
+        int importedCount = 0, missingCount = 0;
         // Each group of parameters is written only if the grid has at least one column from that
         // group. The check ignores case.
-        bool headers1 = ValidHeaderKeys(dataGrid, headerKeys1);
-        bool headers2 = ValidHeaderKeys(dataGrid, headerKeys2);
-        bool headers3 = ValidHeaderKeys(dataGrid, headerKeys3);
+        bool priSys = ValidHeaderKeys(dataGrid, priSysKeys);
+        bool comp = ValidHeaderKeys(dataGrid, compKeys);
+        bool occ = ValidHeaderKeys(dataGrid, occKeys);
 
         using (Transaction trans = new Transaction(Doc, "CodeTracker - Add data from file"))
         {
@@ -524,7 +524,7 @@ internal partial class ScheduleSyncer
                 if (!(row.Tag is CodeStructure codeStruct)) continue;
                 // Rows without a matched element are counted as not imported. Rows whose Tag is
                 // not a CodeStructure are skipped without being counted.
-                if (codeStruct.Element == null) { nic++; continue; }
+                if (codeStruct.Element == null) { missingCount++; continue; }
 
                 bool valuesEdited = false;
 
@@ -535,20 +535,20 @@ internal partial class ScheduleSyncer
                     // available.
                     if (!SharedParameterFactory.ElementIsAvailable(codeStruct.Element, out String error)) continue;
 
-                    SetString(codeStruct, headers1, headers2, headers3);
+                    SetString(codeStruct, priSys, comp, occ);
 
                     valuesEdited = true;
                 }
 
-                if (valuesEdited) ic += 1;
+                if (valuesEdited) importedCount += 1;
             }
 
             trans.Commit();
         }
 
-        String run = ic + StringLookup.crr(29752);
-        String err = nic == 0 ? "" : Environment.NewLine + Environment.NewLine +
-            nic + StringLookup.crr(30159);
+        String run = importedCount + StringLookup.crr(29752);
+        String err = missingCount == 0 ? "" : Environment.NewLine + Environment.NewLine +
+            missingCount + StringLookup.crr(30159);
         String txt = run + err;
 
         MessageBox.Show(txt, StringLookup.crr(30364),
@@ -558,7 +558,7 @@ internal partial class ScheduleSyncer
     }
 
     //SubFunctions
-    private bool ValidHeaderKeys(DataGridView dataGrid, List<String> test)
+    private bool ValidHeaderKeys(DataGridView dataGrid, List<String> keys)
     {
         // Columns whose header value is null are ignored. One matching heading is enough for the
         // whole group to count as present.
@@ -566,11 +566,11 @@ internal partial class ScheduleSyncer
             .Where(a => a.HeaderCell.Value != null)
             .Select(b => (String)b.HeaderCell.Value);
 
-        foreach (String cH in columnHeaders)
+        foreach (String heading in columnHeaders)
         {
-            foreach (String tK in test)
+            foreach (String key in keys)
             {
-                if (this.SameString(cH, tK)) return true;
+                if (this.SameString(heading, key)) return true;
             }
         }
         return false;
@@ -581,7 +581,7 @@ internal partial class ScheduleSyncer
         s2 = s2.ToLower();
         return s1 == s2;
     }
-    private String RemoveFirst(String txt)
+    private String TrimLeadingPlus(String txt)
     {
         if (String.IsNullOrEmpty(txt)) return txt;
         txt = txt.TrimStart('+');
@@ -591,7 +591,7 @@ internal partial class ScheduleSyncer
     {
         // RefPriSysLoc is always written, whichever headers are present. All leading '+' signs are
         // removed, so "++A1" becomes "A1".
-        String refPriSysLoc = RemoveFirst(codeStruct.RefPriSysLoc);
+        String refPriSysLoc = TrimLeadingPlus(codeStruct.RefPriSysLoc);
         SetParameter(codeStruct.Element, IfcSharedParameters.SharedParameterGuid01, refPriSysLoc);
 
         if (priSys)
@@ -644,7 +644,7 @@ internal partial class ScheduleSyncer
     }
 
     //Helpers
-    private CodeStructure GetCodeStructure(String[] headerKeys, String[] vals, String takeVal)
+    private CodeStructure GetCodeStructure(String[] headerKeys, String[] vals, String projectLocation)
     {
         CodeStructure codeStruct = new CodeStructure(new CodeTrackerStorageEx(), null);
 
@@ -668,7 +668,7 @@ internal partial class ScheduleSyncer
             AddVal(ref codeStruct, vals[i], headerKeys[i]);
         }
 
-        AddItemBom(codeStruct, takeVal);
+        AddLocation(codeStruct, projectLocation);
 
         return codeStruct;
     }
