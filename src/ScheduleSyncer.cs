@@ -333,7 +333,7 @@ internal partial class ScheduleSyncer
         }
         
         //return false if no data has been collected
-        return !(parameterIds.Any()) ? false : true;
+        return parameterIds.Any();
     }
     //Export the schedule values (header and one line per element) to a temporary file
     public bool ExportScheduleCsv(ViewSchedule schedule, Dictionary<ElementId, string> parameterIds, out String file_path)
