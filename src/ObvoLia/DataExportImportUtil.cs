@@ -20,7 +20,7 @@ namespace ObvoLia
     {
         #region Init
 
-        private Dictionary<string, Element> IFC_Guid;
+        private Dictionary<string, Element> ifcGuidCache;
         private Document Doc { get; set; }
         /// <summary>
         /// The cache is built lazily, on first access, by scanning every instance in the valid
@@ -31,11 +31,11 @@ namespace ObvoLia
         {
             get 
             {
-                if (IFC_Guid == null)
+                if (ifcGuidCache == null)
                 {
-                    IFC_Guid = PrepareIfcGuidCache(Doc);
+                    ifcGuidCache = PrepareIfcGuidCache(Doc);
                 }
-                return IFC_Guid;
+                return ifcGuidCache;
             }
         }
         
@@ -442,7 +442,7 @@ namespace ObvoLia
 
         #region Export
 
-        public bool GetExportableParametersX(ViewSchedule vs,
+        public bool GetExportableParameters(ViewSchedule vs,
             out Dictionary<ElementId, string> rvtParam_tfmParam)
         {
             rvtParam_tfmParam = new Dictionary<ElementId, string>();
@@ -594,9 +594,9 @@ namespace ObvoLia
             {
                 using (sWriter = new StreamWriter(filePath, false, enc))
                 {
-                    for (int i2 = 0; i2 < items.Count(); i2++)
+                    for (int i = 0; i < items.Count(); i++)
                     {
-                        sWriter.WriteLine(items[i2]);
+                        sWriter.WriteLine(items[i]);
                     }
                     sWriter.Close();
                 }
@@ -614,7 +614,7 @@ namespace ObvoLia
         /// This variant uses the schedule's own export instead. With the title and the header and
         /// footer blanks turned off, the file starts at the column headings.
         /// </summary>
-        public bool DoScheduleExportX(ViewSchedule vs, out string filePath)
+        public bool DoViewScheduleExport(ViewSchedule vs, out string filePath)
         {
             var options = new ViewScheduleExportOptions();
             options.HeadersFootersBlanks = false;
@@ -718,7 +718,7 @@ namespace ObvoLia
         /// The three flags are decided once from the grid column headers, so every row writes the
         /// same parameter groups. All writes happen in one transaction and are committed together.
         /// </summary>
-        public bool DoImportX(DataGridView dataGridView1)
+        public bool DoImport(DataGridView dataGridView1)
         {
             var successCount = 0;
             var missingCount = 0;
@@ -857,12 +857,12 @@ namespace ObvoLia
                 return false;
             }
 
-            Parameter e = elem.get_Parameter(guid);
-            if (e == null || e.IsReadOnly)
+            Parameter param = elem.get_Parameter(guid);
+            if (param == null || param.IsReadOnly)
             {
                 return false;
             }
-            return e.Set(value);
+            return param.Set(value);
         }
         private void SetItemValue(ref CodeStructure item, string columnName, string value)
         {
