@@ -587,7 +587,6 @@ namespace ObvoLia
                 return false;
             }
 
-            var x = sw.Elapsed.TotalSeconds;
 
             StreamWriter sWriter = null;
             try
