@@ -57,8 +57,8 @@ internal class CodeListExporter
     {
         // A missing target directory makes the method return silently, with no file written and no
         // error.
-        var phát = Path.GetDirectoryName(path);
-        if (System.IO.Directory.Exists(phát) == false)
+        var directory = Path.GetDirectoryName(path);
+        if (System.IO.Directory.Exists(directory) == false)
             return;
 
         // ToDictionary throws on a duplicate Code, so every code in familyCodeItems must be
@@ -103,8 +103,8 @@ internal class CodeListExporter
     /// </summary>
     public void WriteNumberedLookupFile(string path)
     {
-        var phát = Path.GetDirectoryName(path);
-        if (System.IO.Directory.Exists(phát) == false)
+        var directory = Path.GetDirectoryName(path);
+        if (System.IO.Directory.Exists(directory) == false)
             return;
         var delimiter = StaticMethods.UserLocalCodePage5Semicolon();
         var encoding = Encoding.GetEncoding(1252);
@@ -145,8 +145,8 @@ internal class CodeListExporter
     /// </summary>
     public void WriteCodeIndexWithLevels(string path)
     {
-        var phát = Path.GetDirectoryName(path);
-        if (System.IO.Directory.Exists(phát) == false)
+        var directory = Path.GetDirectoryName(path);
+        if (System.IO.Directory.Exists(directory) == false)
             return;
 
         var dict = CodeItemQueries.familyCodeItems.ToDictionary(i => i.Code, i => i.ShortDescription);
@@ -163,11 +163,11 @@ internal class CodeListExporter
             // the 1-based index of a key's length in that list. Example: keys A, A1, A11 give
             // lengths [1,2,3], so A11 gets level 3. The numbers follow first appearance, not
             // length size.
-            List<int> codelenghs = dict2.Keys.Select(x => x.Length).Distinct().ToList();
+            List<int> codeLengths = dict2.Keys.Select(x => x.Length).Distinct().ToList();
 
             foreach (KeyValuePair<string, string> kvp in dict2)
             {
-                var ID = (codelenghs.IndexOf(kvp.Key.Length) + 1);
+                var ID = (codeLengths.IndexOf(kvp.Key.Length) + 1);
                 var P = -1;
                 IList<string> strList = new List<string> { kvp.Key, kvp.Value, ID.ToString(), P.ToString() };
 
@@ -184,8 +184,8 @@ internal class CodeListExporter
     /// </summary>
     public void WriteHierarchicalLookup(string path)
     {
-        var phát = Path.GetDirectoryName(path);
-        if (System.IO.Directory.Exists(phát) == false)
+        var directory = Path.GetDirectoryName(path);
+        if (System.IO.Directory.Exists(directory) == false)
             return;
         var delimiter = StaticMethods.UserLocalCodePage5Semicolon();
         var encoding = Encoding.GetEncoding(1252);
@@ -224,8 +224,8 @@ internal class CodeListExporter
     /// </summary>
     public void WriteHierarchicalCodeLookup(string path)
     {
-        var phát = Path.GetDirectoryName(path);
-        if (System.IO.Directory.Exists(phát) == false)
+        var directory = Path.GetDirectoryName(path);
+        if (System.IO.Directory.Exists(directory) == false)
             return;
         var delimiter = StaticMethods.UserLocalCodePage5Semicolon();
         var encoding = Encoding.GetEncoding(1252);
@@ -260,8 +260,8 @@ internal class CodeListExporter
     /// </summary>
     public void WriteHierarchicalLookupWithTail(string path)
     {
-        var phát = Path.GetDirectoryName(path);
-        if (System.IO.Directory.Exists(phát) == false)
+        var directory = Path.GetDirectoryName(path);
+        if (System.IO.Directory.Exists(directory) == false)
             return;
         var delimiter = StaticMethods.UserLocalCodePage5Semicolon();
         var encoding = Encoding.GetEncoding(1252);
@@ -631,11 +631,11 @@ internal class CodeListExporter
 
                 var target = CodeItemQueries.typeCodeItems.Where(i => i.Code.Length == 3).Select(i => i.Code).ToList();
 
-                var sourcesort = source.Where(i => i.Length == 3).ToList();
+                var threeCharCodes = source.Where(i => i.Length == 3).ToList();
 
                 // A code repeated in the reference file is listed once per occurrence. If nothing
                 // is missing, the box is empty.
-                foreach (var item in sourcesort)
+                foreach (var item in threeCharCodes)
                 {
                     if (target.Contains(item) == false)
                         list.Add(item);
@@ -691,9 +691,9 @@ internal class CodeListExporter
 
                 var target = CodeItemQueries2.ComponentSystemMap.Where(i => i.Key.Length == 3).Select(i => i.Key).ToList();
 
-                var sourcesort = source.Where(i => i.Length == 3).ToList();
+                var threeCharCodes = source.Where(i => i.Length == 3).ToList();
 
-                foreach (var item in sourcesort)
+                foreach (var item in threeCharCodes)
                 {
                     if (target.Contains(item) == false)
                         list.Add(item);
