@@ -653,9 +653,9 @@ namespace ObvoLia
 				new Autodesk.Revit.DB.ElementId(Autodesk.Revit.DB.BuiltInCategory.OST_ProjectInformation),
 				new Autodesk.Revit.DB.ElementId(Autodesk.Revit.DB.BuiltInCategory.OST_HVAC_Zones),
 				new Autodesk.Revit.DB.ElementId(Autodesk.Revit.DB.BuiltInCategory.OST_Sheets),
-				new Autodesk.Revit.DB.ElementId(-2000170L),
+				new Autodesk.Revit.DB.ElementId(Autodesk.Revit.DB.BuiltInCategory.OST_CurtainWallPanels),
 				new Autodesk.Revit.DB.ElementId(-2000930L),
-				new Autodesk.Revit.DB.ElementId(-2002000L),
+				new Autodesk.Revit.DB.ElementId(Autodesk.Revit.DB.BuiltInCategory.OST_DetailComponents),
 				new Autodesk.Revit.DB.ElementId(-2008063L),
 				new Autodesk.Revit.DB.ElementId(-2008070L),
 				new Autodesk.Revit.DB.ElementId(-2008123L),
@@ -672,7 +672,7 @@ namespace ObvoLia
 				new Autodesk.Revit.DB.ElementId(-2009037L),
 				new Autodesk.Revit.DB.ElementId(-2001268L),
 				new Autodesk.Revit.DB.ElementId(-2001265L),
-				new Autodesk.Revit.DB.ElementId(-2009013L),
+				new Autodesk.Revit.DB.ElementId(Autodesk.Revit.DB.BuiltInCategory.OST_FabricAreas),
 				new Autodesk.Revit.DB.ElementId(-2001339L),
 				new Autodesk.Revit.DB.ElementId(Autodesk.Revit.DB.BuiltInCategory.OST_Levels)
 			};
