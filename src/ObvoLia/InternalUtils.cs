@@ -366,7 +366,6 @@ namespace ObvoLia
 					// Enum values that do not resolve in this document throw and are skipped.
 					try
 					{
-						var test = new Autodesk.Revit.DB.ElementId(cat);
 						avgCat = Autodesk.Revit.DB.Category.GetCategory(doc, cat);
 
 					}
@@ -493,7 +492,7 @@ namespace ObvoLia
 					// Four-character standard codes are added only where the file does not already
 					// have the number, so the file's descriptions take priority. A non-numeric key
 					// throws here and the outer catch skips the rest, including every output row.
-					var ns5000 = NS3451Calculator.NS3451.Where(t => t.Key.Length == 4).Select(t => t).ToList();
+					var ns5000 = NS3451Calculator.NS3451.Where(t => t.Key.Length == 4).ToList();
 					foreach (var pair in ns5000)
 					{
 						var currenCode = Convert.ToInt64(pair.Key);
