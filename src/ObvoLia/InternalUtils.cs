@@ -362,11 +362,11 @@ namespace ObvoLia
 						continue;
 					}
 
-					Autodesk.Revit.DB.Category avgCat = null;
+					Autodesk.Revit.DB.Category category = null;
 					// Enum values that do not resolve in this document throw and are skipped.
 					try
 					{
-						avgCat = Autodesk.Revit.DB.Category.GetCategory(doc, cat);
+						category = Autodesk.Revit.DB.Category.GetCategory(doc, cat);
 
 					}
 					catch (Exception)
@@ -374,10 +374,10 @@ namespace ObvoLia
 						continue;
 					}
 
-					if (avgCat != null)
+					if (category != null)
 					{
 						// Only model categories that accept bound parameters are written out.
-						if (avgCat.AllowsBoundParameters && avgCat.CategoryType == Autodesk.Revit.DB.CategoryType.Model)
+						if (category.AllowsBoundParameters && category.CategoryType == Autodesk.Revit.DB.CategoryType.Model)
 						{
 							sw.WriteLine("BuiltInCategory." + cat.ToString() + ",");
 						}
@@ -492,13 +492,13 @@ namespace ObvoLia
 					// Four-character standard codes are added only where the file does not already
 					// have the number, so the file's descriptions take priority. A non-numeric key
 					// throws here and the outer catch skips the rest, including every output row.
-					var ns5000 = NS3451Calculator.NS3451.Where(t => t.Key.Length == 4).ToList();
-					foreach (var pair in ns5000)
+					var fourDigitCodes = NS3451Calculator.NS3451.Where(t => t.Key.Length == 4).ToList();
+					foreach (var pair in fourDigitCodes)
 					{
-						var currenCode = Convert.ToInt64(pair.Key);
-						if (!dict.ContainsKey(currenCode))
+						var currentCode = Convert.ToInt64(pair.Key);
+						if (!dict.ContainsKey(currentCode))
 						{
-							dict.Add(currenCode, pair.Value);
+							dict.Add(currentCode, pair.Value);
 						}
 					}
 
@@ -530,7 +530,7 @@ namespace ObvoLia
 				Delimiters = new string[] { l_delimiter }
 			};
 
-			var missingFromKCS = new List<string>();
+			var missingFromStandard = new List<string>();
 
 			try
 			{
@@ -558,12 +558,12 @@ namespace ObvoLia
 
 				// Only three-character codes are compared, on both sides, with an ordinal string
 				// match.
-				var fromExcel = NS3451Calculator.NS3451_2022.Where(t => t.Code.Length == 3).Select(t => t.Code).ToList();
+				var standardCodes = NS3451Calculator.NS3451_2022.Where(t => t.Code.Length == 3).Select(t => t.Code).ToList();
 				foreach (var item in fromFile.Where(t => t.Length == 3).ToList())
 				{
-					if (!fromExcel.Contains(item))
+					if (!standardCodes.Contains(item))
 					{
-						missingFromKCS.Add(item);
+						missingFromStandard.Add(item);
 					}
 				}
 			}
@@ -573,7 +573,7 @@ namespace ObvoLia
 			}
 
 			var showString = "";
-			foreach (var item in missingFromKCS)
+			foreach (var item in missingFromStandard)
             {
 				showString += item + System.Environment.NewLine;
             }
@@ -592,7 +592,7 @@ namespace ObvoLia
 				Delimiters = new string[] { l_delimiter }
 			};
 
-			var missingFromKCS = new List<string>();
+			var missingFromStandard = new List<string>();
 
 			try
 			{
@@ -617,12 +617,12 @@ namespace ObvoLia
 					}
 				}
 
-				var fromExcel = NS3457Calculator.NS3457.Where(t => t.Key.Length == 3).Select(t => t.Key).ToList();
+				var standardCodes = NS3457Calculator.NS3457.Where(t => t.Key.Length == 3).Select(t => t.Key).ToList();
 				foreach (var item in fromFile.Where(t => t.Length == 3).ToList())
 				{
-					if (!fromExcel.Contains(item))
+					if (!standardCodes.Contains(item))
 					{
-						missingFromKCS.Add(item);
+						missingFromStandard.Add(item);
 					}
 				}
 			}
@@ -632,7 +632,7 @@ namespace ObvoLia
 			}
 
 			var showString = "";
-			foreach (var item in missingFromKCS)
+			foreach (var item in missingFromStandard)
 			{
 				showString += item + System.Environment.NewLine;
 			}
