@@ -32,7 +32,7 @@ namespace ObvoLia
 
             using (Autodesk.Revit.DB.Transaction trans = new Autodesk.Revit.DB.Transaction(doc, StringLookup.crr(175566) + fileName + StringLookup.crr(225565)))
             {
-                var startStatus = trans.Start();
+                trans.Start();
                 try
                 {
                     // The reference is absolute, so the table stays tied to this exact file
@@ -76,7 +76,7 @@ namespace ObvoLia
 
             using (Transaction trans = new Transaction(doc, StringLookup.crr(175566) + fileName + StringLookup.crr(227030)))
             {
-                var startStatus = trans.Start();
+                trans.Start();
                 try
                 {
                     ExternalResourceReference resourceRef = ExternalResourceReference.CreateLocalResource(doc, ExternalResourceTypes.BuiltInExternalResourceTypes.AssemblyCodeTable, modelPath, PathType.Absolute);
