@@ -38,12 +38,12 @@ namespace ObvoLia
                     // The reference is absolute, so the table stays tied to this exact file
                     // location.
                     ExternalResourceReference resourceRef = ExternalResourceReference.CreateLocalResource(doc, ExternalResourceTypes.BuiltInExternalResourceTypes.KeynoteTable, modelPath, PathType.Absolute);
-                    KeyBasedTreeEntriesLoadResults error = new KeyBasedTreeEntriesLoadResults();
+                    KeyBasedTreeEntriesLoadResults loadResults = new KeyBasedTreeEntriesLoadResults();
 
                     KeynoteTable table = KeynoteTable.GetKeynoteTable(doc);
                     // A failed load status is only reported; the transaction is still committed,
                     // so nothing beyond what LoadFrom changed is undone.
-                    var status = table.LoadFrom(resourceRef, error);
+                    var status = table.LoadFrom(resourceRef, loadResults);
                     if (status == ExternalResourceLoadStatus.Success) MessageBox.Show(fileName + StringLookup.crr(225577));
                     else MessageBox.Show(fileName + StringLookup.crr(227016));
                     
@@ -80,9 +80,9 @@ namespace ObvoLia
                 try
                 {
                     ExternalResourceReference resourceRef = ExternalResourceReference.CreateLocalResource(doc, ExternalResourceTypes.BuiltInExternalResourceTypes.AssemblyCodeTable, modelPath, PathType.Absolute);
-                    KeyBasedTreeEntriesLoadResults error = new KeyBasedTreeEntriesLoadResults();
+                    KeyBasedTreeEntriesLoadResults loadResults = new KeyBasedTreeEntriesLoadResults();
                     AssemblyCodeTable table = AssemblyCodeTable.GetAssemblyCodeTable(doc);
-                    var status = table.LoadFrom(resourceRef, error);
+                    var status = table.LoadFrom(resourceRef, loadResults);
 
                     if (status == ExternalResourceLoadStatus.Success) MessageBox.Show(fileName + StringLookup.crr(227065));
                     else MessageBox.Show(fileName + StringLookup.crr(226972));

@@ -40,11 +40,11 @@ namespace ObvoLia
                 ExternalResourceReference extRef = ExternalResourceReference.CreateLocalResource
                 (doc, ExternalResourceTypes.BuiltInExternalResourceTypes.KeynoteTable, modelPath, PathType.Absolute);
 
-                KeyBasedTreeEntriesLoadResults loadOptions = new KeyBasedTreeEntriesLoadResults();
+                KeyBasedTreeEntriesLoadResults loadResults = new KeyBasedTreeEntriesLoadResults();
 
                 // A load status other than Success is reported but still committed, unlike a
                 // thrown exception, which rolls back.
-                if (KeynoteTable.GetKeynoteTable(doc).LoadFrom(extRef, loadOptions) == ExternalResourceLoadStatus.Success)
+                if (KeynoteTable.GetKeynoteTable(doc).LoadFrom(extRef, loadResults) == ExternalResourceLoadStatus.Success)
                 {
                     MessageBox.Show(fileName + " loaded successfully as Keynote.");
                 }
@@ -98,10 +98,10 @@ namespace ObvoLia
                 ExternalResourceReference extRef = ExternalResourceReference.CreateLocalResource
                 (doc, ExternalResourceTypes.BuiltInExternalResourceTypes.AssemblyCodeTable, modelPath, PathType.Absolute);
 
-                KeyBasedTreeEntriesLoadResults loadOptions = new KeyBasedTreeEntriesLoadResults();
+                KeyBasedTreeEntriesLoadResults loadResults = new KeyBasedTreeEntriesLoadResults();
 
                 // A non-success status is shown and the transaction is still committed.
-                if (AssemblyCodeTable.GetAssemblyCodeTable(doc).LoadFrom(extRef, loadOptions) == ExternalResourceLoadStatus.Success)
+                if (AssemblyCodeTable.GetAssemblyCodeTable(doc).LoadFrom(extRef, loadResults) == ExternalResourceLoadStatus.Success)
                 {
                     MessageBox.Show(file + " loaded successfully as AssemblyCode");
                 }
