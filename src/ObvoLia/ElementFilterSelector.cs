@@ -54,7 +54,7 @@ namespace ObvoLia
                 MessageBox.Show("No filter is ticked.", Text);
                 return;
             }
-            FilterStorageEx.SaveSettings(doc, ticked.Select(x => new ElementId(x.ParameterFilterElement)).ToList());
+            FilterStorageEx.SaveSettings(doc, ticked.Select(x => new ElementId(x.ParameterFilterElementId)).ToList());
 
             CodeUI codeUI = CodeUI.Dialog();
             CategoryItem current = codeUI?.CategoryItem;
@@ -70,7 +70,7 @@ namespace ObvoLia
                 if (exists) continue;
                 // A new filter setting starts from the global values.
                 CodeTrackerStorageEx settings = CodeTrackerStorageEx.GetSettings(doc, CodeTrackerUtils._Global, true);
-                settings.CategoryItem = new CategoryItem { Name = key, SelectionId = (int)item.ParameterFilterElement };
+                settings.CategoryItem = new CategoryItem { Name = key, SelectionId = (int)item.ParameterFilterElementId };
                 CodeTrackerStorageEx.SaveSettings(doc, key, settings);
                 if (codeUI != null) codeUI.CategoryItem = settings.CategoryItem;
             }

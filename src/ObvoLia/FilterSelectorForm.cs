@@ -42,8 +42,8 @@ namespace ObvoLia
 		{
 			if (!(lbFilters.SelectedItem is XElementFilterItem item)) return;
 			Document doc = uiApp.ActiveUIDocument.Document;
-			ParameterFilterElement pfe = doc.GetElement(new ElementId(item.ParameterFilterElement)) as ParameterFilterElement;
-			List<ElementId> ids = CodeTrackerUtils.GetElementsByFilter(pfe).Select(x => x.Id).ToList();
+			ParameterFilterElement filter = doc.GetElement(new ElementId(item.ParameterFilterElementId)) as ParameterFilterElement;
+			List<ElementId> ids = CodeTrackerUtils.GetElementsByFilter(filter).Select(x => x.Id).ToList();
 			uiApp.ActiveUIDocument.Selection.SetElementIds(ids);
 			DialogResult = DialogResult.OK;
 			Close();

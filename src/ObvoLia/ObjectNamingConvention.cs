@@ -53,7 +53,7 @@ namespace ObvoLia
             {
                 cbElementFilter.Items.Add(new XElementFilterItem(filter));
             }
-            cbElementFilter.SelectedItem = cbElementFilter.Items.Cast<XElementFilterItem>().FirstOrDefault(x => x.ParameterFilterElement == settings.IdElementFilter) ?? cbElementFilter.Items[0];
+            cbElementFilter.SelectedItem = cbElementFilter.Items.Cast<XElementFilterItem>().FirstOrDefault(x => x.ParameterFilterElementId == settings.IdElementFilter) ?? cbElementFilter.Items[0];
 
             btnIdDoorFireRating.Click += (sender, e) => PickDoorFireRating();
             btnOk.Click += (sender, e) => Save();
@@ -89,7 +89,7 @@ namespace ObvoLia
             settings.UpdateIfcLayer = chkUpdateIfcLayer.Checked;
             settings.FilterIsExclusive = chkFilterIsExclusive.Checked;
             XElementFilterItem filter = (XElementFilterItem)cbElementFilter.SelectedItem;
-            settings.IdElementFilter = filter.ParameterFilterElement == 0 ? -1 : (int)filter.ParameterFilterElement;
+            settings.IdElementFilter = filter.ParameterFilterElementId == 0 ? -1 : (int)filter.ParameterFilterElementId;
 
             // The IFC parameters the flags ask for are made where they are missing.
             IfcSharedParameters parameters = new IfcSharedParameters(doc);

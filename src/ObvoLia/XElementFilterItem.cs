@@ -13,10 +13,10 @@ namespace ObvoLia
         /// Stays 0 for entries built from a name only, so 0 marks a filter with no model element
         /// behind it.
         /// </summary>
-        public long ParameterFilterElement { get;  set; }
+        public long ParameterFilterElementId { get;  set; }
         public XElementFilterItem(Element element)
         {
-            this.ParameterFilterElement = element.Id.Value;
+            this.ParameterFilterElementId = element.Id.Value;
             this.Name = element.Name;
         }
 
