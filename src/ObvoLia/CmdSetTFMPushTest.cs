@@ -37,7 +37,6 @@ namespace ObvoLia
                 TaskDialog.Show(StringLookup.crr(27653), StringLookup.crr(29568) + reason);
                 return Result.Cancelled;
             }
-            var elementcategory = selElement.Category.BuiltInCategory;
             if(!CodeTrackerUtils.ValidCategories.Contains(selElement.Category.BuiltInCategory))
             {
                 TaskDialog.Show(StringLookup.crr(27653), StringLookup.crr(29610));
