@@ -17,8 +17,8 @@ namespace ObvoLia {
             }
 
             // The using block disposes the form once the modal dialog closes.
-            using (InputBoxLocation as_form = new InputBoxLocation(doc)) {
-                as_form.ShowDialog();
+            using (InputBoxLocation dialog = new InputBoxLocation(doc)) {
+                dialog.ShowDialog();
             }
 
             return Result.Succeeded;

@@ -22,16 +22,16 @@ namespace ObvoLia
 		{
 			// A non-null Dialog() means the tracker window exists, and editing sources under it is
 			// blocked.
-			bool isWarned = CodeUI.Dialog() != null;
-			if (isWarned)
+			bool trackerOpen = CodeUI.Dialog() != null;
+			if (trackerOpen)
 			{
 				MessageBox.Show(AsString.CndSourceSettings_Message_CodeTracker);
 				return Result.Succeeded;
 			}
 
 			Document doc = commandData.Application.ActiveUIDocument.Document;
-			IfcSharedParameters storageInitializer = new IfcSharedParameters(doc);
-			if (!storageInitializer.CreateExtendedParameters())
+			IfcSharedParameters sharedParameters = new IfcSharedParameters(doc);
+			if (!sharedParameters.CreateExtendedParameters())
 			{
 				TaskDialog.Show(
 					AsString.MasterEngDt_MessageBox_UpgraderRequired_Header,
