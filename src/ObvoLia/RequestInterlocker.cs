@@ -4,7 +4,7 @@ namespace ObvoLia
 {
     public class RequestInterlocker
     {
-        int storedRequest = 0;
+        int storedRequest = (int)RequestId.None;
 
         /// <summary>
         /// Reads the pending request and resets it to 0 in one atomic step, so each request is
@@ -13,7 +13,7 @@ namespace ObvoLia
         public RequestId Take()
         {
             return (RequestId)Interlocked.Exchange(ref storedRequest,
-                0);
+                (int)RequestId.None);
         }
 
         public void Make(RequestId request)
