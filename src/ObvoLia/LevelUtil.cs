@@ -81,21 +81,21 @@ namespace ObvoLia
             }
             // Distance to (0,0,elevation) includes the point's X and Y, so the ranking depends on
             // horizontal position as well as height.
-            var levelAbove = filteredLevels.OrderBy(level => new XYZ(0, 0, level.ProjectElevation).DistanceTo(point)).First();
-            levelName = levelAbove.Name;
-            if (GetNameOverride(levelAbove, AppConfig.LevelAsOverride, out var v)) levelName = v;
+            var nearestLevel = filteredLevels.OrderBy(level => new XYZ(0, 0, level.ProjectElevation).DistanceTo(point)).First();
+            levelName = nearestLevel.Name;
+            if (GetNameOverride(nearestLevel, AppConfig.LevelAsOverride, out var v)) levelName = v;
             return !string.IsNullOrEmpty(levelName);
         }
 
         private static bool TryGetLevel(Element element, out Level level)
         {
             level = null;
-            IList<BuiltInParameter> list = new List<BuiltInParameter>();
+            IList<BuiltInParameter> levelParameters = new List<BuiltInParameter>();
             Element component = element;
             //底部
             if (element is Wall)
             {
-                list.Add(BuiltInParameter.WALL_BASE_CONSTRAINT);
+                levelParameters.Add(BuiltInParameter.WALL_BASE_CONSTRAINT);
             }
             else if (element is FamilyInstance)
             {
@@ -104,18 +104,18 @@ namespace ObvoLia
                 component = (element as FamilyInstance).SuperComponent;
                 //该组件是个嵌套族整体
                 if (component == null) component = element;
-                list.Add(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM);
-                list.Add(BuiltInParameter.FAMILY_BASE_LEVEL_PARAM);
-                list.Add(BuiltInParameter.INSTANCE_REFERENCE_LEVEL_PARAM);
+                levelParameters.Add(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM);
+                levelParameters.Add(BuiltInParameter.FAMILY_BASE_LEVEL_PARAM);
+                levelParameters.Add(BuiltInParameter.INSTANCE_REFERENCE_LEVEL_PARAM);
             }
-            else if (element is Truss) list.Add(BuiltInParameter.TRUSS_BUILDINGPAD);//桁架：支撑底部
-            else if (element is Stairs || IsOtherStairsElement(element)) list.Add(BuiltInParameter.FAMILY_LEVEL_PARAM);//楼梯：图元所在标高
-            else if (element is ExtrusionRoof) list.Add(BuiltInParameter.ROOF_BASE_LEVEL_PARAM);//有底屋顶
+            else if (element is Truss) levelParameters.Add(BuiltInParameter.TRUSS_BUILDINGPAD);//桁架：支撑底部
+            else if (element is Stairs || IsOtherStairsElement(element)) levelParameters.Add(BuiltInParameter.FAMILY_LEVEL_PARAM);//楼梯：图元所在标高
+            else if (element is ExtrusionRoof) levelParameters.Add(BuiltInParameter.ROOF_BASE_LEVEL_PARAM);//有底屋顶
             // Parameters are tried in the order added; the first one holding an id of a real Level
             // wins.
-            foreach (var l in list)
+            foreach (var levelParameter in levelParameters)
             {
-                var p = component.get_Parameter(l);
+                var p = component.get_Parameter(levelParameter);
                 if (p != null && p.StorageType == StorageType.ElementId)
                 {
                     var id = p.AsElementId();
