@@ -70,10 +70,10 @@ namespace ObvoLia
                 return new List<Element>();
 
             if (system is MechanicalSystem mech)
-                return mech.DuctNetwork.Cast<Element>().Select(elem => elem).ToList();
+                return mech.DuctNetwork.Cast<Element>().ToList();
 
             if (system is PipingSystem pipe)
-                return pipe.PipingNetwork.Cast<Element>().Select(elem => elem).ToList();
+                return pipe.PipingNetwork.Cast<Element>().ToList();
 
             if (system is ElectricalSystem elec)
             {
