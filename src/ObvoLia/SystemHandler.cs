@@ -124,10 +124,10 @@ namespace ObvoLia
             });
             // Doors, windows and panels that depend on the curtain wall are collected as its
             // members.
-            var idsToDelete = curtainWall.Element.GetDependentElements(filter);
+            var dependentIds = curtainWall.Element.GetDependentElements(filter);
 
             List<Element> members = new List<Element>();
-            foreach (var id in idsToDelete)
+            foreach (var id in dependentIds)
             {
                 Element e = Doc.GetElement(id);
                 if (e == null)
@@ -138,14 +138,14 @@ namespace ObvoLia
 
                 // A panel hosted inside another panel is replaced by its host, so the element kept
                 // is the one the host wall or panel resolves to.
-                if (e is Autodesk.Revit.DB.Panel auto)
+                if (e is Autodesk.Revit.DB.Panel panel)
                 {
-                    PanelType type = auto.PanelType;
+                    PanelType type = panel.PanelType;
 
                     if (type != null && type.FamilyName == "Empty System Panel")
                         continue;
 
-                    ElementId hostId = auto.FindHostPanel();
+                    ElementId hostId = panel.FindHostPanel();
                     if (hostId != ElementId.InvalidElementId)
                     {
                         e = Doc.GetElement(hostId);
@@ -159,10 +159,10 @@ namespace ObvoLia
                 else if (e is not FamilyInstance)
                     continue;
 
-                Parameter rebar = e.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED);
+                Parameter area = e.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED);
                 // Elements without a computed area parameter are kept; elements that have it are
                 // kept only when the area is nonzero.
-                if (rebar == null || rebar.AsDouble() != 0)
+                if (area == null || area.AsDouble() != 0)
                     members.Add(e);
             }
            
