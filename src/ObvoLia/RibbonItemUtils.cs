@@ -29,11 +29,11 @@ namespace ObvoLia
 
 			if(obj is System.Drawing.Bitmap bitmap)
 			{
-				pushBtn.LargeImage = ConvertToBitmapSource(obj as System.Drawing.Bitmap);
+				pushBtn.LargeImage = ConvertToBitmapSource(bitmap);
 			}
-			else if(obj is System.Windows.Media.Imaging.BitmapSource)
+			else if(obj is System.Windows.Media.Imaging.BitmapSource bitmapSource)
 			{
-				pushBtn.LargeImage = obj as BitmapSource;
+				pushBtn.LargeImage = bitmapSource;
 			}
 			return pushBtn;
 		}
@@ -402,8 +402,7 @@ namespace ObvoLia
 			Autodesk.Windows.RibbonTabCollection tabs = ComponentManager.Ribbon.Tabs;
 			foreach (Autodesk.Windows.RibbonTab tab in tabs)
 			{
-				string msg = $"------> {tab.Title}";
-				Debug.WriteLine(msg);
+				Debug.WriteLine($"------> {tab.Title}");
 
 				foreach (Autodesk.Windows.RibbonPanel rp in tab.Panels)
 				{
