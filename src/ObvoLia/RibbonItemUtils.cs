@@ -435,9 +435,9 @@ namespace ObvoLia
 			}
 		}
 
-		private static string GetItemUniqueId(RibbonTab pane, Autodesk.Windows.RibbonPanel panel)
+		private static string GetItemUniqueId(RibbonTab tab, Autodesk.Windows.RibbonPanel panel)
 		{
-			return $"{pane.AutomationName}_{panel.Source.AutomationName}_"; 
+			return $"{tab.AutomationName}_{panel.Source.AutomationName}_"; 
 		}
 
 		public static RibbonTextBox GetAWRibbonTextbox(string tabName, string panelName, string itemName)
@@ -450,7 +450,7 @@ namespace ObvoLia
 			return GetAWRibbonItem(tabName, panelName, itemName) as RibbonCombo; 
 		}
 
-		public static bool ValidateAndReformatRibbonTextBox(TextBox box, Units units, ForgeTypeId ut, double defaultVal = 0)
+		public static bool ValidateAndReformatRibbonTextBox(TextBox box, Units units, ForgeTypeId unitType, double defaultVal = 0)
 		{
 			string inputText;
 			if (string.IsNullOrEmpty(box.Value?.ToString()))
@@ -461,12 +461,12 @@ namespace ObvoLia
 			{
 				inputText = box.Value.ToString();
 			}
-			if (ValidateAndReformatInput(inputText, units, ut, out string textOut, out double val))
+			if (ValidateAndReformatInput(inputText, units, unitType, out string textOut, out double val))
 			{
 				box.Value = textOut;
 				return true;
 			}
-			ValidateAndReformatInput(defaultVal.ToString(), units, ut, out textOut, out val);
+			ValidateAndReformatInput(defaultVal.ToString(), units, unitType, out textOut, out val);
 			box.Value = textOut;
 			return false;
 		}
