@@ -75,8 +75,7 @@ internal class FilterCopier
 					{
 						return false;
 					}
-					ElementParameterFilter item = new ElementParameterFilter(rules);
-					list.Add(item);
+					list.Add(new ElementParameterFilter(rules));
 				}
 				else if (filters[i] is ElementLogicalFilter childFilter)
 				{
@@ -134,8 +133,7 @@ internal class FilterCopier
 					{
 						return false;
 					}
-					ElementParameterFilter item = new ElementParameterFilter(rules);
-					list.Add(item);
+					list.Add(new ElementParameterFilter(rules));
 				}
 				else if (filters[i] is ElementLogicalFilter childFilter)
 				{
@@ -177,19 +175,18 @@ internal class FilterCopier
 	{
 		copiedFilters = new List<ElementFilter>();
 		IList<ElementFilter> filters = logicalFilter.GetFilters();
-		int num = 0;
-		while (num < filters.Count())
+		int i = 0;
+		while (i < filters.Count())
 		{
-			if (filters[num] is ElementParameterFilter parameterFilter)
+			if (filters[i] is ElementParameterFilter parameterFilter)
 			{
 				if (!TryCopyParameterRules(document, parameterFilter, out var rules))
 				{
 					return false;
 				}
-				ElementParameterFilter item = new ElementParameterFilter(rules);
-				copiedFilters.Add(item);
+				copiedFilters.Add(new ElementParameterFilter(rules));
 			}
-			else if (filters[num] is ElementLogicalFilter childFilter)
+			else if (filters[i] is ElementLogicalFilter childFilter)
 			{
 				if (!TryCopyLogicalFilter(document, childFilter, out var childFilters))
 				{
@@ -204,7 +201,7 @@ internal class FilterCopier
 					copiedFilters.Add(new LogicalOrFilter(childFilters));
 				}
 			}
-			num++;
+			i++;
 		}
 		return true;
 	}
@@ -236,8 +233,8 @@ internal class FilterCopier
 			}
 			// Matching is by shared-parameter GUID; if the target model lacks that parameter the
 			// copy fails rather than dropping the rule.
-			SharedParameterElement item = SharedParameterElement.Lookup(TargetDocument, sharedParameter.GuidValue);
-			if (item == null || !TryCopyRule(item.Id, rule, out var ruleCopies))
+			SharedParameterElement targetParameter = SharedParameterElement.Lookup(TargetDocument, sharedParameter.GuidValue);
+			if (targetParameter == null || !TryCopyRule(targetParameter.Id, rule, out var ruleCopies))
 			{
 				return false;
 			}
@@ -256,26 +253,22 @@ internal class FilterCopier
 		if (rule is FilterDoubleRule doubleRule)
 		{
 			ParameterValueProvider valueProvider = new ParameterValueProvider(parameterId);
-			FilterDoubleRule item = new FilterDoubleRule(valueProvider, doubleRule.GetEvaluator(), doubleRule.RuleValue, doubleRule.Epsilon);
-			copiedRules.Add(item);
+			copiedRules.Add(new FilterDoubleRule(valueProvider, doubleRule.GetEvaluator(), doubleRule.RuleValue, doubleRule.Epsilon));
 		}
 		else if (rule is FilterStringRule stringRule)
 		{
 			ParameterValueProvider valueProvider = new ParameterValueProvider(parameterId);
-			FilterStringRule item = new FilterStringRule(valueProvider, stringRule.GetEvaluator(), stringRule.RuleString);
-			copiedRules.Add(item);
+			copiedRules.Add(new FilterStringRule(valueProvider, stringRule.GetEvaluator(), stringRule.RuleString));
 		}
 		else if (rule is FilterIntegerRule integerRule)
 		{
 			ParameterValueProvider valueProvider = new ParameterValueProvider(parameterId);
-			FilterIntegerRule item = new FilterIntegerRule(valueProvider, integerRule.GetEvaluator(), integerRule.RuleValue);
-			copiedRules.Add(item);
+			copiedRules.Add(new FilterIntegerRule(valueProvider, integerRule.GetEvaluator(), integerRule.RuleValue));
 		}
 		else if (rule is FilterElementIdRule elementIdRule)
 		{
 			ParameterValueProvider valueProvider = new ParameterValueProvider(parameterId);
-			FilterElementIdRule item = new FilterElementIdRule(valueProvider, elementIdRule.GetEvaluator(), elementIdRule.RuleValue);
-			copiedRules.Add(item);
+			copiedRules.Add(new FilterElementIdRule(valueProvider, elementIdRule.GetEvaluator(), elementIdRule.RuleValue));
 		}
 		else
 		{
