@@ -114,8 +114,8 @@ namespace ObvoLia
         public static bool GetRefPriSysOverride(CodeStructure item)
         {
             if (item.Element == null) { return false; }
-            if (!CodeTrackerUtils.GetNonEmptyParameterString(item.Element, IfcSharedParameters.SharedParameterGuid36, out string text1)) return false;
-            if (CodeTrackerUtils.DecomposeString(text1, out string refPriSysClass, out string refPriSysNo, out string refPriComp))
+            if (!CodeTrackerUtils.GetNonEmptyParameterString(item.Element, IfcSharedParameters.SharedParameterGuid36, out string overrideValue)) return false;
+            if (CodeTrackerUtils.DecomposeString(overrideValue, out string refPriSysClass, out string refPriSysNo, out string refPriComp))
             {
                 if (NS3451Calculator.NS3451.ContainsKey(refPriSysClass))
                 {
@@ -142,8 +142,8 @@ namespace ObvoLia
         public static bool GetRefCompTypeOverride(CodeStructure item)
         {
             if (item.Element == null) { return false; }
-            if (!CodeTrackerUtils.GetNonEmptyParameterString(item.Element, IfcSharedParameters.SharedParameterGuid37, out string text1)) return false;
-            if (CodeTrackerUtils.DecomposeString(text1, out string refCompClass, out string refCompTypeNo, out string refCompTypeNo2))
+            if (!CodeTrackerUtils.GetNonEmptyParameterString(item.Element, IfcSharedParameters.SharedParameterGuid37, out string overrideValue)) return false;
+            if (CodeTrackerUtils.DecomposeString(overrideValue, out string refCompClass, out string refCompTypeNo, out string refCompTypeNo2))
             {
                 if (NS3457Calculator.NS3457.ContainsKey(refCompClass))
                 {
@@ -294,8 +294,8 @@ namespace ObvoLia
             {
                 return false;
             }
-            Parameter p2;
-            if (CodeTrackerUtils.HasParameterDataSource(item, parameterData, out p2) && CodeTrackerUtils.GetNonEmptyParameterString(p2, out value))
+            Parameter parameter;
+            if (CodeTrackerUtils.HasParameterDataSource(item, parameterData, out parameter) && CodeTrackerUtils.GetNonEmptyParameterString(parameter, out value))
             {
                 return true;
             }
@@ -310,8 +310,8 @@ namespace ObvoLia
             {
                 return false;
             }
-            Parameter p2;
-            if (CodeTrackerUtils.HasParameterDataSource(elem, parameterData, out p2) && CodeTrackerUtils.GetNonEmptyParameterString(p2, out value))
+            Parameter parameter;
+            if (CodeTrackerUtils.HasParameterDataSource(elem, parameterData, out parameter) && CodeTrackerUtils.GetNonEmptyParameterString(parameter, out value))
             {
                 return true;
             }
@@ -328,12 +328,12 @@ namespace ObvoLia
             }
             // Only the first electrical system is returned. A set with several systems gives
             // whichever one enumerates first, so the choice is not tied to a particular circuit.
-            ISet<ElectricalSystem> set1 = fi.MEPModel.GetElectricalSystems();
-            if (!set1.Any<ElectricalSystem>())
+            ISet<ElectricalSystem> systems = fi.MEPModel.GetElectricalSystems();
+            if (!systems.Any<ElectricalSystem>())
             {
                 return false;
             }
-            system = set1.FirstOrDefault<ElectricalSystem>();
+            system = systems.FirstOrDefault<ElectricalSystem>();
             return (system != null);
         }
 
@@ -348,13 +348,13 @@ namespace ObvoLia
             // A trimmed copy holding only the key and the Instance flag is passed on, so the
             // NotSet state and other fields of the caller's ParameterData play no part in the
             // source lookup.
-            ParameterData data1 = new ParameterData
+            ParameterData keyData = new ParameterData
             {
                 ParameterKey = parameterData.ParameterKey,
                 Instance = parameterData.Instance
             };
-            Parameter p2;
-            if (CodeTrackerUtils.HasParameterDataSource(item, propertyId, data1, out p2) && CodeTrackerUtils.GetNonEmptyParameterString(p2, out value))
+            Parameter parameter;
+            if (CodeTrackerUtils.HasParameterDataSource(item, propertyId, keyData, out parameter) && CodeTrackerUtils.GetNonEmptyParameterString(parameter, out value))
             {
                 return true;
             }
@@ -363,7 +363,7 @@ namespace ObvoLia
 
         public static bool GetParameterValue(Element e, int parameterKey, out string value)
         {
-            Parameter p0 = null;
+            Parameter parameter = null;
             value = string.Empty;
 
             // Keys below -1 are treated as BuiltInParameter values. -1 itself goes to the else
@@ -371,30 +371,30 @@ namespace ObvoLia
             // method returns false.
             if (parameterKey < -1)
             {
-                BuiltInParameter parameter1;
+                BuiltInParameter builtInParameter;
                 // The value is parsed from its own number string so that Enum.IsDefined can reject
                 // integers that parse but name no enum member.
-                if (Enum.TryParse<BuiltInParameter>(parameterKey.ToString(), true, out parameter1) && Enum.IsDefined(typeof(BuiltInParameter), parameter1))
+                if (Enum.TryParse<BuiltInParameter>(parameterKey.ToString(), true, out builtInParameter) && Enum.IsDefined(typeof(BuiltInParameter), builtInParameter))
                 {
-                    p0 = e.get_Parameter(parameter1);
+                    parameter = e.get_Parameter(builtInParameter);
                 }
             }
             else
             {
-                ElementId id1 = new ElementId(parameterKey);
-                ParameterElement element1 = e.Document.GetElement(id1) as ParameterElement;
-                if (element1 != null)
+                ElementId parameterId = new ElementId(parameterKey);
+                ParameterElement parameterElement = e.Document.GetElement(parameterId) as ParameterElement;
+                if (parameterElement != null)
                 {
-                    p0 = e.get_Parameter(element1.GetDefinition());
+                    parameter = e.get_Parameter(parameterElement.GetDefinition());
                 }
             }
-            if (p0 == null)
+            if (parameter == null)
             {
                 return false;
             }
             // A non-null parameter still returns true even when AsString is null, for example when
             // the parameter stores a number.
-            value = p0.AsString();
+            value = parameter.AsString();
             value = value ?? string.Empty;
             return true;
         }
@@ -408,14 +408,14 @@ namespace ObvoLia
         {
             value = string.Empty;
 
-            foreach (ParameterData parameterData1 in data)
+            foreach (ParameterData parameterData in data)
             {
-                string text1;
-                if (CodeTrackerUtils.GetParameterDataValue(item, parameterData1, out text1))
+                string partValue;
+                if (CodeTrackerUtils.GetParameterDataValue(item, parameterData, out partValue))
                 {
                     // Order in data sets the order of the pieces. For example "A" then "12" gives
                     // "A12".
-                    value = value + text1;
+                    value = value + partValue;
                 }
             }
             return !string.IsNullOrEmpty(value);
@@ -423,80 +423,80 @@ namespace ObvoLia
 
         public static bool HasParameterDataSource(CodeStructure item, ParameterData parameterData, out Parameter parameter)
         {
-            Guid guid1 = new Guid();
+            Guid guid = new Guid();
             parameter = null;
 
             if (parameterData == null || string.IsNullOrEmpty(parameterData.ParameterKey))
             {
                 return false;
             }
-            object obj1;
-            if (!CodeTrackerUtils.ParseValue(parameterData.ParameterKey, out obj1))
+            object parsedKey;
+            if (!CodeTrackerUtils.ParseValue(parameterData.ParameterKey, out parsedKey))
             {
                 return false;
             }
             // The Instance flag selects where the parameter is read: from the placed element, or
             // from its type. A missing type fails the lookup instead of falling back to the
             // instance.
-            Element element1 = parameterData.Instance ? item.Element : item.ElementType;
-            if (element1 == null)
+            Element sourceElement = parameterData.Instance ? item.Element : item.ElementType;
+            if (sourceElement == null)
             {
                 return false;
             }
-            if (obj1 is Guid)
+            if (parsedKey is Guid)
             {
-                guid1 = (Guid)obj1;
-                parameter = element1.get_Parameter(guid1);
+                guid = (Guid)parsedKey;
+                parameter = sourceElement.get_Parameter(guid);
                 return (parameter != null);
             }
-            ElementId id1 = obj1 as ElementId;
-            if (id1 == null)
+            ElementId elementId = parsedKey as ElementId;
+            if (elementId == null)
             {
                 return false;
             }
-            BuiltInParameter parameter1;
+            BuiltInParameter builtInParameter;
             // Only negative ids can be built-in parameters. Zero or positive ids name project or
             // shared parameter elements and are rejected here, unlike GetParameterValue(Element,
             // int, ...), which resolves them through ParameterElement.
-            if ((id1.IntegerValue >= 0) || !Enum.TryParse<BuiltInParameter>(id1.IntegerValue.ToString(), true, out parameter1) || !Enum.IsDefined(typeof(BuiltInParameter), parameter1))
+            if ((elementId.IntegerValue >= 0) || !Enum.TryParse<BuiltInParameter>(elementId.IntegerValue.ToString(), true, out builtInParameter) || !Enum.IsDefined(typeof(BuiltInParameter), builtInParameter))
             {
                 return false;
             }
-            parameter = element1.get_Parameter(parameter1);
+            parameter = sourceElement.get_Parameter(builtInParameter);
             return (parameter != null);
         }
 
         public static bool HasParameterDataSource(Element elem, ParameterData parameterData, out Parameter parameter)
         {
-            Guid guid1 = new Guid();
+            Guid guid = new Guid();
             parameter = null;
 
             if (parameterData == null || string.IsNullOrEmpty(parameterData.ParameterKey))
             {
                 return false;
             }
-            object obj1;
-            if (!CodeTrackerUtils.ParseValue(parameterData.ParameterKey, out obj1))
+            object parsedKey;
+            if (!CodeTrackerUtils.ParseValue(parameterData.ParameterKey, out parsedKey))
             {
                 return false;
             }
-            if (obj1 is Guid)
+            if (parsedKey is Guid)
             {
-                guid1 = (Guid)obj1;
-                parameter = elem.get_Parameter(guid1);
+                guid = (Guid)parsedKey;
+                parameter = elem.get_Parameter(guid);
                 return (parameter != null);
             }
-            ElementId id1 = obj1 as ElementId;
-            if (id1 == null)
+            ElementId elementId = parsedKey as ElementId;
+            if (elementId == null)
             {
                 return false;
             }
-            BuiltInParameter parameter1;
-            if ((id1.IntegerValue >= 0) || !Enum.TryParse<BuiltInParameter>(id1.IntegerValue.ToString(), true, out parameter1) || !Enum.IsDefined(typeof(BuiltInParameter), parameter1))
+            BuiltInParameter builtInParameter;
+            if ((elementId.IntegerValue >= 0) || !Enum.TryParse<BuiltInParameter>(elementId.IntegerValue.ToString(), true, out builtInParameter) || !Enum.IsDefined(typeof(BuiltInParameter), builtInParameter))
             {
                 return false;
             }
-            parameter = elem.get_Parameter(parameter1);
+            parameter = elem.get_Parameter(builtInParameter);
             return (parameter != null);
         }
 
@@ -508,12 +508,12 @@ namespace ObvoLia
             {
                 return false;
             }
-            BuiltInParameter parameter1;
+            BuiltInParameter builtInParameter;
             // elemId is dereferenced without a null check. Only defined built-in parameter ids are
             // resolved, so any other id returns false.
-            if (Enum.TryParse<BuiltInParameter>(elemId.IntegerValue.ToString(), true, out parameter1) && Enum.IsDefined(typeof(BuiltInParameter), parameter1))
+            if (Enum.TryParse<BuiltInParameter>(elemId.IntegerValue.ToString(), true, out builtInParameter) && Enum.IsDefined(typeof(BuiltInParameter), builtInParameter))
             {
-                parameter = e.get_Parameter(parameter1);
+                parameter = e.get_Parameter(builtInParameter);
             }
             return (parameter != null);
         }
@@ -521,15 +521,15 @@ namespace ObvoLia
 
         public static bool HasParameterDataSource(CodeStructure item, PropertyId propertyId, ParameterData parameterData, out Parameter parameter)
         {
-            Guid guid1 = Guid.Empty;
+            Guid guid = Guid.Empty;
             parameter = null;
 
             if (parameterData == null || string.IsNullOrEmpty(parameterData.ParameterKey))
             {
                 return false;
             }
-            object obj1;
-            if (!CodeTrackerUtils.ParseValue(parameterData.ParameterKey, out obj1))
+            object parsedKey;
+            if (!CodeTrackerUtils.ParseValue(parameterData.ParameterKey, out parsedKey))
             {
                 return false;
             }
@@ -539,20 +539,20 @@ namespace ObvoLia
             // When a type parameter is wanted but the element has no type, the lookup moves to the
             // instance and swaps the stored key for the shared-parameter Guid mapped to
             // propertyId. A built-in key is therefore ignored in that case.
-            Element element1 = (parameterData.Instance ? item.Element : item.ElementType);
+            Element sourceElement = (parameterData.Instance ? item.Element : item.ElementType);
             if (!parameterData.Instance && (item.ElementType == null))
             {
-                element1 = item.Element;
-                obj1 = propertyGuid;
+                sourceElement = item.Element;
+                parsedKey = propertyGuid;
             }
-            if (element1 == null)
+            if (sourceElement == null)
             {
                 return false;
             }
-            if (obj1 is Guid)
+            if (parsedKey is Guid)
             {
-                guid1 = (Guid)obj1;
-                parameter = element1.get_Parameter(guid1);
+                guid = (Guid)parsedKey;
+                parameter = sourceElement.get_Parameter(guid);
                 // A Guid that is missing on the chosen element falls back to the property's shared
                 // parameter on the instance. If GetParameterGuid found no mapping, propertyGuid is
                 // Guid.Empty and this lookup most likely returns null.
@@ -562,20 +562,20 @@ namespace ObvoLia
                 }
                 return (parameter != null);
             }
-            ElementId id1 = obj1 as ElementId;
-            if (id1 == null)
+            ElementId elementId = parsedKey as ElementId;
+            if (elementId == null)
             {
                 return false;
             }
-            BuiltInParameter parameter1;
-            if ((id1.IntegerValue >= 0) || (!Enum.TryParse<BuiltInParameter>(id1.IntegerValue.ToString(), true, out parameter1)) || (!Enum.IsDefined(typeof(BuiltInParameter), parameter1)))
+            BuiltInParameter builtInParameter;
+            if ((elementId.IntegerValue >= 0) || (!Enum.TryParse<BuiltInParameter>(elementId.IntegerValue.ToString(), true, out builtInParameter)) || (!Enum.IsDefined(typeof(BuiltInParameter), builtInParameter)))
             {
                 return false;
             }
-            parameter = element1.get_Parameter(parameter1);
-            // The fallback to the instance's shared parameter only applies when element1 has no
+            parameter = sourceElement.get_Parameter(builtInParameter);
+            // The fallback to the instance's shared parameter only applies when sourceElement has no
             // type of its own, so a type element that lacks the built-in parameter still fails.
-            if ((parameter == null) && (element1.GetTypeId() == ElementId.InvalidElementId))
+            if ((parameter == null) && (sourceElement.GetTypeId() == ElementId.InvalidElementId))
             {
                 parameter = item.Element.get_Parameter(propertyGuid);
             }
@@ -584,21 +584,21 @@ namespace ObvoLia
 
         public static bool GetParameterValue(Element e, ParameterData p, out string value)
         {
-            Parameter p1 = null;
+            Parameter parameter = null;
             value = string.Empty;
 
             // ParameterKey must be in Guid format here. A built-in id string or a malformed key
             // makes the Guid constructor throw instead of returning false.
             Guid guid = new Guid(p.ParameterKey);
             if (p.Instance)
-                p1 = e.get_Parameter(guid);
+                parameter = e.get_Parameter(guid);
             else
-                p1 = get_Parameter_ElementType(e, guid);
+                parameter = get_Parameter_ElementType(e, guid);
 
-            if (p1 == null) return false;
+            if (parameter == null) return false;
             // A parameter that exists but has no string value returns true with an empty string,
             // so callers can tell "absent" apart from "blank".
-            value = p1.AsString() ?? string.Empty;
+            value = parameter.AsString() ?? string.Empty;
             return true;
         }
 
@@ -677,13 +677,13 @@ namespace ObvoLia
         /// </summary>
         public static void SetTooltip(Control control, string toolTip)
         {
-            ToolTip tooltip1 = new ToolTip();
-            tooltip1.AutoPopDelay = 10000;
-            tooltip1.ToolTipTitle = CodeTrackerUtils.AppFolder;
-            tooltip1.InitialDelay = 200;
-            tooltip1.ReshowDelay = 200;
-            tooltip1.UseAnimation = true;
-            tooltip1.SetToolTip(control, toolTip);
+            ToolTip tip = new ToolTip();
+            tip.AutoPopDelay = 10000;
+            tip.ToolTipTitle = CodeTrackerUtils.AppFolder;
+            tip.InitialDelay = 200;
+            tip.ReshowDelay = 200;
+            tip.UseAnimation = true;
+            tip.SetToolTip(control, toolTip);
         }
     }
 }
