@@ -105,45 +105,45 @@ namespace ObvoLia
 				// its numeric id.
 				if (obj is ElementId elementId)
 				{
-					Element element2 = element.Document.GetElement(elementId);
-					if (element2 == null)
+					Element referencedElement = element.Document.GetElement(elementId);
+					if (referencedElement == null)
 					{
 						return false;
 					}
-					return SharedParameterFactory.SetStringParameter(element2.Name, p, isVariable: false);
+					return SharedParameterFactory.SetStringParameter(referencedElement.Name, p, isVariable: false);
 				}
 				// A double is treated as a length in internal units and written in the document's
 				// length display unit, rounded to a whole number; for example 3.28084 internal
 				// feet in a millimetre project becomes "1000".
-				if (obj is double num)
+				if (obj is double length)
 				{
 					FormatOptions formatOptions = element.Document.GetUnits().GetFormatOptions(SpecTypeId.Length);
-					double num2 = UnitUtils.ConvertFromInternalUnits(num, formatOptions.GetUnitTypeId());
-					num2 = Math.Round(num2, 0);
-					return SharedParameterFactory.SetStringParameter(num2.ToString(), p, isVariable: false);
+					double displayLength = UnitUtils.ConvertFromInternalUnits(length, formatOptions.GetUnitTypeId());
+					displayLength = Math.Round(displayLength, 0);
+					return SharedParameterFactory.SetStringParameter(displayLength.ToString(), p, isVariable: false);
 				}
 				return SharedParameterFactory.SetStringParameter(obj.ToString(), p, isVariable: false);
 			}
 			if (target.StorageType == StorageType.Integer)
 			{
-				if (obj is int num3)
+				if (obj is int intValue)
 				{
-					return SharedParameterFactory.SetIntParameter(num3, p, isVariable: false);
+					return SharedParameterFactory.SetIntParameter(intValue, p, isVariable: false);
 				}
 				// Non-int values are accepted when their text parses as an integer, so "12" and a
 				// long of 12 both work.
-				if (int.TryParse(obj.ToString(), out int num4))
+				if (int.TryParse(obj.ToString(), out int parsedInt))
 				{
-					return SharedParameterFactory.SetIntParameter(num4, p, isVariable: false);
+					return SharedParameterFactory.SetIntParameter(parsedInt, p, isVariable: false);
 				}
 			}
 			else
 			{
 				if (target.StorageType == StorageType.Double)
 				{
-					if (obj is double num5)
+					if (obj is double doubleValue)
 					{
-						return SharedParameterFactory.SetDoubleParameter(num5, p, isVariable: false);
+						return SharedParameterFactory.SetDoubleParameter(doubleValue, p, isVariable: false);
 					}
 					if (double.TryParse(obj.ToString(), out double result))
 					{
@@ -153,24 +153,24 @@ namespace ObvoLia
 				}
 				// Only valid, non-negative ids are written; negative ids are built-in categories
 				// or parameters and are refused before the write.
-				if (target.StorageType == StorageType.ElementId && obj is ElementId elementId2 && !(elementId2 == ElementId.InvalidElementId))
+				if (target.StorageType == StorageType.ElementId && obj is ElementId referenceId && !(referenceId == ElementId.InvalidElementId))
 				{
-					if (elementId2.IntegerValue < 0)
+					if (referenceId.IntegerValue < 0)
 					{
 						return false;
 					}
-					bool result2 = false;
+					bool written = false;
 					// Any exception from the write is turned into false, so one bad reference does
 					// not abort a batch.
 					try
 					{
-						result2 = SharedParameterFactory.SetElementIdParameter(elementId2, p, isVariable: false);
+						written = SharedParameterFactory.SetElementIdParameter(referenceId, p, isVariable: false);
 					}
 					catch
 					{
 						return false;
 					}
-					return result2;
+					return written;
 				}
 			}
 			return false;
@@ -198,12 +198,12 @@ namespace ObvoLia
 					}
 					return SharedParameterFactory.SetStringParameter(element.Name, p, isVariable: false);
 				}
-				if (value is double num)
+				if (value is double length)
 				{
 					FormatOptions formatOptions = p.Element.Document.GetUnits().GetFormatOptions(SpecTypeId.Length);
-					double num2 = UnitUtils.ConvertFromInternalUnits(num, formatOptions.GetUnitTypeId());
-					num2 = Math.Round(num2, 0);
-					return SharedParameterFactory.SetStringParameter(num2.ToString(), p, isVariable: false);
+					double displayLength = UnitUtils.ConvertFromInternalUnits(length, formatOptions.GetUnitTypeId());
+					displayLength = Math.Round(displayLength, 0);
+					return SharedParameterFactory.SetStringParameter(displayLength.ToString(), p, isVariable: false);
 				}
 				return SharedParameterFactory.SetStringParameter(value.ToString(), p, isVariable: false);
 			}
@@ -222,9 +222,9 @@ namespace ObvoLia
 			{
 				if (p.StorageType == StorageType.Double)
 				{
-					if (value is double num3)
+					if (value is double doubleValue)
 					{
-						return SharedParameterFactory.SetDoubleParameter(num3, p, isVariable: false);
+						return SharedParameterFactory.SetDoubleParameter(doubleValue, p, isVariable: false);
 					}
 					if (double.TryParse(value.ToString(), out double result))
 					{
@@ -232,22 +232,22 @@ namespace ObvoLia
 					}
 					return false;
 				}
-				if (p.StorageType == StorageType.ElementId && value is ElementId elementId2 && !(elementId2 == ElementId.InvalidElementId))
+				if (p.StorageType == StorageType.ElementId && value is ElementId referenceId && !(referenceId == ElementId.InvalidElementId))
 				{
-					if (elementId2.IntegerValue < 0)
+					if (referenceId.IntegerValue < 0)
 					{
 						return false;
 					}
-					bool result2 = false;
+					bool written = false;
 					try
 					{
-						result2 = SharedParameterFactory.SetElementIdParameter(elementId2, p, isVariable: false);
+						written = SharedParameterFactory.SetElementIdParameter(referenceId, p, isVariable: false);
 					}
 					catch
 					{
 						return false;
 					}
-					return result2;
+					return written;
 				}
 			}
 			return false;
@@ -361,7 +361,7 @@ namespace ObvoLia
 				return false;
 			}
 			CompoundStructureLayer compoundStructureLayer = null;
-			double num = 0;
+			double maxWidth = 0;
 			// Picks the widest core layer; on equal widths the first one wins because the
 			// comparison is strict. Zero-width core layers are never chosen, which gives false.
 			for (int i = 0; i < compoundStructure.LayerCount; i++)
@@ -370,11 +370,11 @@ namespace ObvoLia
 				{
 					// GetLayers is called on every core pass; its index matches the index
 					// IsCoreLayer uses.
-					CompoundStructureLayer compoundStructureLayer2 = compoundStructure.GetLayers()[i];
-					if (compoundStructureLayer2.Width > num)
+					CompoundStructureLayer layer = compoundStructure.GetLayers()[i];
+					if (layer.Width > maxWidth)
 					{
-						compoundStructureLayer = compoundStructureLayer2;
-						num = compoundStructureLayer2.Width;
+						compoundStructureLayer = layer;
+						maxWidth = layer.Width;
 					}
 				}
 			}
@@ -638,9 +638,9 @@ namespace ObvoLia
 			{
 				if (list != null && list.Any())
 				{
-					foreach (CompoundStructureLayer item2 in list)
+					foreach (CompoundStructureLayer layer in list)
 					{
-						if (item.ElementType.Document.GetElement(item2.MaterialId) is Material material)
+						if (item.ElementType.Document.GetElement(layer.MaterialId) is Material material)
 						{
 							materialNames.Add(material.Name);
 						}
@@ -650,11 +650,11 @@ namespace ObvoLia
 			else if (item.Element != null)
 			{
 				ICollection<ElementId> materialIds = item.Element.GetMaterialIds(false);
-				foreach (ElementId item3 in materialIds)
+				foreach (ElementId materialId in materialIds)
 				{
-					if (item.Element.Document.GetElement(item3) is Material material2)
+					if (item.Element.Document.GetElement(materialId) is Material material)
 					{
-						materialNames.Add(material2.Name);
+						materialNames.Add(material.Name);
 					}
 				}
 			}
