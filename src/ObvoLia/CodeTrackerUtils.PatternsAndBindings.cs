@@ -128,27 +128,25 @@ namespace ObvoLia
             // - Obvanex_Vs10 MIX01_PR2c-H2.598
             // - KA68_SuBa_PT2.77-B229
 
-            var s = new string(toTest.SkipWhile(c => !char.IsLetter(c)).TakeWhile(c => char.IsLetter(c)).ToArray());
+            var letters = new string(toTest.SkipWhile(c => !char.IsLetter(c)).TakeWhile(c => char.IsLetter(c)).ToArray());
             // Text made only of a run of letters cannot be a tag.
-            if (s.Length == toTest.Length) // the entire thing
+            if (letters.Length == toTest.Length) // the entire thing
                 return false;
-            var d = toTest.IndexOf(s);
+            var lettersStart = toTest.IndexOf(letters);
             // bad component type, eg. Obvanex_Vs10 
-            if (d != 0) return false;
-            var d1 = d + s.Length;
-            var components = toTest.Substring(d1);
-            var n = new string(components.SkipWhile(c => !char.IsDigit(c)).TakeWhile(c => char.IsDigit(c)).ToArray());
-            var d2 = toTest.IndexOf(n);
+            if (lettersStart != 0) return false;
+            var lettersEnd = lettersStart + letters.Length;
+            var components = toTest.Substring(lettersEnd);
+            var digits = new string(components.SkipWhile(c => !char.IsDigit(c)).TakeWhile(c => char.IsDigit(c)).ToArray());
+            var digitsStart = toTest.IndexOf(digits);
             // The first run of digits may follow the letters directly or after one separator
             // character, e.g. "AB12" or "AB-12", but not "AB--12".
-            if (d2 > d1 + 1)
+            if (digitsStart > lettersEnd + 1)
                 return false;
 
-            var n2 = toTest.Substring(d1);
-            var d3 = toTest.IndexOf(n2);
-            var d5 = toTest.IndexOf(n, StringComparison.Ordinal);
-            d5 = d5 + n.Length;
-            if (d5 == -1 || d5 + 1 > toTest.Length)
+            var digitsEnd = toTest.IndexOf(digits, StringComparison.Ordinal);
+            digitsEnd = digitsEnd + digits.Length;
+            if (digitsEnd == -1 || digitsEnd + 1 > toTest.Length)
                 return false;
 
             // The dots are not escaped, so each matches any character. "AB12-C3-XY" therefore
