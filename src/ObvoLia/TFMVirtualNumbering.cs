@@ -535,7 +535,7 @@ namespace ObvoLia
             // true and the group has no cache entry.
             for (int j = groups.Count() - 1; j >= 0; j--)
             {
-                IGrouping<string, CodeStructure> grping = groups.ElementAt(j);
+                IGrouping<string, CodeStructure> group = groups.ElementAt(j);
                 // This is recomputed for every group, so numbers given to earlier groups in this
                 // loop count as used. Numbers from every group are pooled, so a fresh group starts
                 // above all of them. Example: cache {A:[3], B:[5]} gives nextFree 6.
@@ -545,13 +545,13 @@ namespace ObvoLia
                 if (usedNumbers.Any()) { nextFree = usedNumbers.Max() + 1; }
 
                 // pre-populate the numbers here  
-                if (cache.ContainsKey(grping.Key))
+                if (cache.ContainsKey(group.Key))
                 {
                     // A group already in the cache continues from its own highest number. When not
                     // itemized, the whole group shares that number, e.g. A:[3] gives 3 to every
                     // element. When itemized, numbering continues after it, e.g. A:[3] gives 4, 5,
                     // 6.
-                    start = (itemized == false) ? cache[grping.Key].Max() : cache[grping.Key].Max() + 1;
+                    start = (itemized == false) ? cache[group.Key].Max() : cache[group.Key].Max() + 1;
                 }
                 else if (reset == false)
                 {
@@ -562,20 +562,20 @@ namespace ObvoLia
                 }
 
                 // assign the rest a number
-                for (int k = 0; k < grping.Count(); k++)
+                for (int k = 0; k < group.Count(); k++)
                 {
                     // Stored as "groupKey:number". GetExistingNumber compares the part before ':'
                     // with the element's current group, so moving an element to another group
                     // drops its old number.
-                    string groupKey = grping.Key + ":" + start.ToString();
+                    string groupKey = group.Key + ":" + start.ToString();
                     // Zero padding only widens the value. A number with more digits than the
                     // padding is written in full.
                     string value = start.ToString().PadLeft(padding, '0');
 
-                    SetNumber(grping.ElementAt(k), propertyId, value);
+                    SetNumber(group.ElementAt(k), propertyId, value);
                     // The number is cached even when the element cannot be written below. This
                     // keeps later groups from reusing it during this run.
-                    CacheNewNumber(start, grping.Key, cache);
+                    CacheNewNumber(start, group.Key, cache);
                     if (itemized == true)
                     {
                         // The counter advances for every element, written or not, so no two
@@ -585,10 +585,10 @@ namespace ObvoLia
 
                     // Only elements that pass this check get the storage entry and the shared
                     // parameter. Others keep the value only on the in-memory item.
-                    if (SharedParameterFactory.ElementIsAvailable(grping.ElementAt(k).Element, out string _))
+                    if (SharedParameterFactory.ElementIsAvailable(group.ElementAt(k).Element, out string _))
                     {
-                        Storage.Set(grping.ElementAt(k).Element, fieldNameEx, groupKey);
-                        var parameter = grping.ElementAt(k).Element.get_Parameter(guidParam);
+                        Storage.Set(group.ElementAt(k).Element, fieldNameEx, groupKey);
+                        var parameter = group.ElementAt(k).Element.get_Parameter(guidParam);
                         SharedParameterFactory.SetStringParameter(value, parameter, false);
                     }
                 }
