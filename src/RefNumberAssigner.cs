@@ -909,16 +909,16 @@ internal class RefNumberAssigner
         //Get the existing code value for
         Parameter parameter = element.get_Parameter(parameterGuid);
 
-        string s0;
-        if (!CodeTrackerUtils.GetNonEmptyParameterString(parameter, out s0))
+        string storedNumber;
+        if (!CodeTrackerUtils.GetNonEmptyParameterString(parameter, out storedNumber))
             return result;
 
         //Number conformation as a SharedParameter to the element
-        s0 = s0.TrimStart(new char[1] { '0' });
+        storedNumber = storedNumber.TrimStart(new char[1] { '0' });
 
         //Numbering Conformation as an Integer
         int number;
-        if (int.TryParse(s0, out number))
+        if (int.TryParse(storedNumber, out number))
         {
             //Set the numbering in its respective string format with its respective zero-cut left side
             result = number.ToString().PadLeft(digits, '0');
