@@ -138,14 +138,14 @@ namespace ObvoLia
 
 			using (System.IO.StreamWriter sw = new System.IO.StreamWriter(filePath, false, iso))
 			{
-				var dict1 = NS3457Calculator.NS3457.Where(t => t.Key.Length == 1);
+				var topLevelCodes = NS3457Calculator.NS3457.Where(t => t.Key.Length == 1);
 
-				foreach (var kvp in dict1)
+				foreach (var kvp in topLevelCodes)
 				{
 					sw.WriteLine(kvp.Key + delimiter + kvp.Value);
 				}
 
-				foreach (var pair in dict1)
+				foreach (var pair in topLevelCodes)
 				{
 					// Prefix match on the top-level code, so each deeper code is listed under the
 					// one group whose key is its first character.
@@ -181,14 +181,14 @@ namespace ObvoLia
 
 			using (System.IO.StreamWriter sw = new System.IO.StreamWriter(filePath, false, iso))
 			{
-				var dict1 = NS3457Calculator.NS3457.Where(t => t.Key.Length == 1);
+				var topLevelCodes = NS3457Calculator.NS3457.Where(t => t.Key.Length == 1);
 
-				foreach (var kvp in dict1)
+				foreach (var kvp in topLevelCodes)
 				{
 					sw.WriteLine(kvp.Key + delimiter + kvp.Value);
 				}
 
-				foreach (var pair in dict1)
+				foreach (var pair in topLevelCodes)
 				{
 					var dict = NS3457Calculator.NS3457.Where(t => t.Key.StartsWith(pair.Key));
 					for (int i = 0; i < dict.Count(); i++)
