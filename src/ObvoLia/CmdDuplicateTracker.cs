@@ -65,15 +65,15 @@ namespace ObvoLia {
                 return false;
             }
 
-            IEnumerable<DuplicateItem> refrences = new List<DuplicateItem>();
+            IEnumerable<DuplicateItem> references = new List<DuplicateItem>();
             // A shared parameter is read by its GUID. A project parameter found by name is read by
             // its name.
             if (parameter is SharedParameterElement shared)
-                refrences = collector.Select(x => new DuplicateItem(x, x.get_Parameter(shared.GuidValue).AsString()));
+                references = collector.Select(x => new DuplicateItem(x, x.get_Parameter(shared.GuidValue).AsString()));
             else
-                refrences = collector.Select(x => new DuplicateItem(x, x.LookupParameter("Code Category").AsString()));
+                references = collector.Select(x => new DuplicateItem(x, x.LookupParameter("Code Category").AsString()));
 
-            var values = refrences.Select(x => x.Value);
+            var values = references.Select(x => x.Value);
             var distinctValues = values.Distinct();
             // Equal counts mean every code value is unique, so there is nothing to report. For
             // example, values A, B, C give three values and three distinct ones.
@@ -84,7 +84,7 @@ namespace ObvoLia {
             else {
                 // Only groups with more than one member are kept, and all their members are
                 // returned. For example, values A, A, B yield both A items and drop B.
-                duplicates = refrences.GroupBy(x => x.Value)
+                duplicates = references.GroupBy(x => x.Value)
                                    .Where(group => group.Count() > 1)
                                    .SelectMany(dups => dups);
             }
