@@ -82,25 +82,25 @@ partial class CodeItemQueries
 
             CodeTrackerUtils.GetRefPriSys(cs, TrackerStorage);
 
-            string strCode, x, y, z;
+            string strCode, sysNo1, sysNo2, rest;
             // Check for parameter data from parameter data first
             if (CodeTrackerUtils.GetParameterDataValue(cs, TrackerStorage.IdRefPriSysNo1, out strCode))
             {
-                if (CodeTrackerUtils.DecomposeString(strCode, out x, out y, out z))
+                if (CodeTrackerUtils.DecomposeString(strCode, out sysNo1, out sysNo2, out rest))
                 {
                     // Codes of five characters or more are ignored for RefPriSysNo1, and
                     // RefPriSysNo2 is then left for the checks that follow.
-                    if (x.Length < 5)
+                    if (sysNo1.Length < 5)
                     {
-                        cs.RefPriSysNo1 = x;
-                        cs.ParameterStatus.RefPriSysNo1Locked = !String.IsNullOrEmpty(x);
+                        cs.RefPriSysNo1 = sysNo1;
+                        cs.ParameterStatus.RefPriSysNo1Locked = !String.IsNullOrEmpty(sysNo1);
                         // The second part is only taken from this combined value when the
                         // RefPriSysNo2 parameter is the sub-division parameter; otherwise it is
                         // looked up on its own below.
-                        if (TrackerStorage.IdRefPriSysNo2.Name == CodeTrackerUtils._SubDivision && y.Length < 5)
+                        if (TrackerStorage.IdRefPriSysNo2.Name == CodeTrackerUtils._SubDivision && sysNo2.Length < 5)
                         {
-                            cs.RefPriSysNo2 = y;
-                            cs.ParameterStatus.RefPriSysNo2Locked = !String.IsNullOrEmpty(y);
+                            cs.RefPriSysNo2 = sysNo2;
+                            cs.ParameterStatus.RefPriSysNo2Locked = !String.IsNullOrEmpty(sysNo2);
                         }
                     }
                 }
@@ -152,55 +152,55 @@ partial class CodeItemQueries
 
     private bool ApplyComponentParameters(CodeStructure cs, CodeTrackerStorageEx storage)
     {
-        string pstr;
-        if (CodeTrackerUtils.GetParameterDataValue(cs, TrackerStorage.IdRefPriSysComp, out pstr))
+        string componentCode;
+        if (CodeTrackerUtils.GetParameterDataValue(cs, TrackerStorage.IdRefPriSysComp, out componentCode))
         {
-            string x, y, z, k;
+            string part1, part2, part3, part4;
             // The four-part form is read in two layouts. When the first part is a known component
             // code the parts are component, class, No1, No2. Otherwise the first part is taken as
             // the class and the rest shift down by one.
-            if (CodeTrackerUtils.DecomposeString(pstr, out x, out y, out z, out k))
+            if (CodeTrackerUtils.DecomposeString(componentCode, out part1, out part2, out part3, out part4))
             {
                 // The second part is limited to under five characters here, while the later parts
                 // allow up to five.
-                if (y.Length < 5)
+                if (part2.Length < 5)
                 {
-                    if (CodeItemQueries2.ComponentSystemMap.ContainsKey(x))
+                    if (CodeItemQueries2.ComponentSystemMap.ContainsKey(part1))
                     {
-                        cs.RefPriSysComp = x;
-                        cs.ParameterStatus.RefPriSysCompLocked = !String.IsNullOrEmpty(x);
+                        cs.RefPriSysComp = part1;
+                        cs.ParameterStatus.RefPriSysCompLocked = !String.IsNullOrEmpty(part1);
                         // The class is only applied when it is a known category code and the class
                         // parameter is the sub-division parameter. No1 and No2 are then only
                         // filled in on top of an accepted class, so a rejected class drops the
                         // later parts too.
-                        if (CategoryClassMap.ContainsKey(y) && storage.IdRefPriSysClass.Name == CodeTrackerUtils._SubDivision)
+                        if (CategoryClassMap.ContainsKey(part2) && storage.IdRefPriSysClass.Name == CodeTrackerUtils._SubDivision)
                         {
-                            cs.RefPriSysClass = y;
-                            cs.ParameterStatus.RefPriSysClassLocked = !String.IsNullOrEmpty(y);
-                            if (storage.IdRefPriSysNo1.Name == CodeTrackerUtils._SubDivision && z.Length <= 5)
+                            cs.RefPriSysClass = part2;
+                            cs.ParameterStatus.RefPriSysClassLocked = !String.IsNullOrEmpty(part2);
+                            if (storage.IdRefPriSysNo1.Name == CodeTrackerUtils._SubDivision && part3.Length <= 5)
                             {
-                                cs.RefPriSysNo1 = z;
-                                cs.ParameterStatus.RefPriSysNo1Locked = !String.IsNullOrEmpty(z);
-                                if (storage.IdRefPriSysNo2.Name == CodeTrackerUtils._SubDivision && k.Length <= 5)
+                                cs.RefPriSysNo1 = part3;
+                                cs.ParameterStatus.RefPriSysNo1Locked = !String.IsNullOrEmpty(part3);
+                                if (storage.IdRefPriSysNo2.Name == CodeTrackerUtils._SubDivision && part4.Length <= 5)
                                 {
-                                    cs.RefPriSysNo2 = k;
-                                    cs.ParameterStatus.RefPriSysNo2Locked = !String.IsNullOrEmpty(k);
+                                    cs.RefPriSysNo2 = part4;
+                                    cs.ParameterStatus.RefPriSysNo2Locked = !String.IsNullOrEmpty(part4);
                                 }
                             }
                         }
                     }
-                    else if (CategoryClassMap.ContainsKey(x))
+                    else if (CategoryClassMap.ContainsKey(part1))
                     {
-                        cs.RefPriSysClass = x;
-                        cs.ParameterStatus.RefPriSysClassLocked = !String.IsNullOrEmpty(x);
-                        if (storage.IdRefPriSysNo1.Name == CodeTrackerUtils._SubDivision && y.Length <= 5)
+                        cs.RefPriSysClass = part1;
+                        cs.ParameterStatus.RefPriSysClassLocked = !String.IsNullOrEmpty(part1);
+                        if (storage.IdRefPriSysNo1.Name == CodeTrackerUtils._SubDivision && part2.Length <= 5)
                         {
-                            cs.RefPriSysNo1 = y;
-                            cs.ParameterStatus.RefPriSysNo1Locked = !String.IsNullOrEmpty(y);
-                            if (storage.IdRefPriSysNo2.Name == CodeTrackerUtils._SubDivision && z.Length <= 5)
+                            cs.RefPriSysNo1 = part2;
+                            cs.ParameterStatus.RefPriSysNo1Locked = !String.IsNullOrEmpty(part2);
+                            if (storage.IdRefPriSysNo2.Name == CodeTrackerUtils._SubDivision && part3.Length <= 5)
                             {
-                                cs.RefPriSysNo2 = z;
-                                cs.ParameterStatus.RefPriSysNo2Locked = !String.IsNullOrEmpty(z);
+                                cs.RefPriSysNo2 = part3;
+                                cs.ParameterStatus.RefPriSysNo2Locked = !String.IsNullOrEmpty(part3);
                             }
                         }
                     }
@@ -252,7 +252,7 @@ partial class CodeItemQueries
                 Wall host;
                 // A panel that is not hosted by a wall, or whose wall is neither exterior nor
                 // interior, gets no class.
-                if (cs.Element is Panel panel && panel.Host is Wall host1) host = host1; else host = null;
+                if (cs.Element is Panel panel && panel.Host is Wall hostWall) host = hostWall; else host = null;
                 if (host != null)
                 {
                     if (host.WallType.Function == WallFunction.Exterior)
@@ -453,10 +453,10 @@ partial class CodeItemQueries
 
     #region Electrical Sytem Parameter Locking
 
-    private void ApplyElectricalSystemNumber(CodeStructure cs, ElectricalSystem ses)
+    private void ApplyElectricalSystemNumber(CodeStructure cs, ElectricalSystem system)
     {
         string systemNo2;
-        if (CodeTrackerUtils.GetParameterDataValue(ses, TrackerStorage.IdRefPriSysNo2, out systemNo2))
+        if (CodeTrackerUtils.GetParameterDataValue(system, TrackerStorage.IdRefPriSysNo2, out systemNo2))
         {
             // Every match in the system's sub-division value is applied in turn, so when several
             // numbers match, the last one is what stays in RefPriSysNo2 and its lock stays set.
@@ -466,14 +466,14 @@ partial class CodeItemQueries
             {
                 cs.RefPriSysNo2 = matches.Value;
                 cs.ParameterStatus.RefPriSysNo2Locked = true;
-                Parameter prm = ses.BaseEquipment?.get_Parameter(BuiltInParameter.DISTRIBUTION_SYSTEM_CLASSIFICATION);
-                string gPara = prm?.AsValueString();
+                Parameter prm = system.BaseEquipment?.get_Parameter(BuiltInParameter.DISTRIBUTION_SYSTEM_CLASSIFICATION);
+                string classification = prm?.AsValueString();
                 // The component code is only taken from the base equipment when its distribution
                 // system classification displays as "Power"; any other classification, or a system
                 // without base equipment, leaves RefPriSysComp untouched.
-                if (gPara == "Power")
+                if (classification == "Power")
                 {
-                    Parameter descriptionParameter = ses.BaseEquipment.get_Parameter(BuiltInParameter.FABRICATION_PART_DESCRIPTION);
+                    Parameter descriptionParameter = system.BaseEquipment.get_Parameter(BuiltInParameter.FABRICATION_PART_DESCRIPTION);
                     if (CodeTrackerUtils.GetNonEmptyParameterString(descriptionParameter, out string description))
                     {
                         // Keeps the digits only, in order, so a description with digits spread
