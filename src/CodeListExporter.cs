@@ -65,24 +65,24 @@ internal class CodeListExporter
         // unique.
         var dict = CodeItemQueries.familyCodeItems.ToDictionary(i => i.Code, i => i.ShortDescription);
 
-        var dict2 = new SortedDictionary<string, string>(dict);
+        var sortedCodes = new SortedDictionary<string, string>(dict);
         var delimiter = StaticMethods.UserLocalCodePage5Semicolon();
         var encoding = Encoding.GetEncoding(1252);
         // First() throws when the list is empty, so at least one code is required.
-        var prev = dict2.First().Key[0];
+        var prev = sortedCodes.First().Key[0];
         using (StreamWriter sw = new StreamWriter(path, false, encoding))
         {
-            int num = 101;
-            for (int i = 0; i < dict2.Count(); i++)
+            int number = 101;
+            for (int i = 0; i < sortedCodes.Count(); i++)
             {
-                var kvp = dict2.ElementAt(i);
+                var kvp = sortedCodes.ElementAt(i);
                 var name = kvp.Key.Trim();
                 // The first-character check runs before the short-code skip, so a one-character
                 // code still restarts the count for its group even though it is not written.
                 if (prev != name[0])
                 {
                     prev = name[0];
-                    num = 101;
+                    number = 101;
                 }
 
                 // Codes shorter than two characters are group headers. They take no number and are
@@ -90,8 +90,8 @@ internal class CodeListExporter
                 if (name.Length < 2)
                     continue;
 
-                sw.WriteLine($"{name}{delimiter}{num}");
-                num++;
+                sw.WriteLine($"{name}{delimiter}{number}");
+                number++;
             }
             sw.Close();
         }
@@ -111,7 +111,7 @@ internal class CodeListExporter
 
         using (StreamWriter sw = new StreamWriter(path, false, encoding))
         {
-            int num = 101;
+            int number = 101;
             // First() throws on an empty map.
             var prev = CodeItemQueries2.ComponentSystemMap.First().Key[0];
             for (int i = 0; i < CodeItemQueries2.ComponentSystemMap.Count; i++)
@@ -129,12 +129,12 @@ internal class CodeListExporter
 
                 if (name[0] != prev)
                 {
-                    num = 101;
+                    number = 101;
                     prev = name[0];
                 }
 
-                sw.WriteLine($"{name}{delimiter}{num}");
-                num++;
+                sw.WriteLine($"{name}{delimiter}{number}");
+                number++;
 
             }
             sw.Close();
@@ -151,7 +151,7 @@ internal class CodeListExporter
 
         var dict = CodeItemQueries.familyCodeItems.ToDictionary(i => i.Code, i => i.ShortDescription);
 
-        var dict2 = new SortedDictionary<string, string>(dict);
+        var sortedCodes = new SortedDictionary<string, string>(dict);
 
         var delimiter = StaticMethods.UserLocalCodePage5Semicolon();
 
@@ -163,9 +163,9 @@ internal class CodeListExporter
             // the 1-based index of a key's length in that list. Example: keys A, A1, A11 give
             // lengths [1,2,3], so A11 gets level 3. The numbers follow first appearance, not
             // length size.
-            List<int> codeLengths = dict2.Keys.Select(x => x.Length).Distinct().ToList();
+            List<int> codeLengths = sortedCodes.Keys.Select(x => x.Length).Distinct().ToList();
 
-            foreach (KeyValuePair<string, string> kvp in dict2)
+            foreach (KeyValuePair<string, string> kvp in sortedCodes)
             {
                 var ID = (codeLengths.IndexOf(kvp.Key.Length) + 1);
                 var P = -1;
@@ -191,21 +191,21 @@ internal class CodeListExporter
         var encoding = Encoding.GetEncoding(1252);
         using (StreamWriter sw = new StreamWriter(path, false, encoding))
         {
-            var l1 = CodeItemQueries2.ComponentSystemMap.Where(i => i.Key.Length == 1);
+            var topLevel = CodeItemQueries2.ComponentSystemMap.Where(i => i.Key.Length == 1);
 
-            foreach (KeyValuePair<string, string> kvp in l1)
+            foreach (KeyValuePair<string, string> kvp in topLevel)
             {
                 sw.WriteLine($"{kvp.Key}{delimiter}{kvp.Value}");
             }
 
-            foreach (KeyValuePair<string, string> ikvp in l1)
+            foreach (KeyValuePair<string, string> group in topLevel)
             {
                 // Keys whose first character is not itself a one-character key are never written.
                 // Group order follows the order of the top-level entries.
-                var l2s = CodeItemQueries2.ComponentSystemMap.Where(i => i.Key.StartsWith(ikvp.Key));
-                for (int i = 0; i < l2s.Count(); i++)
+                var groupEntries = CodeItemQueries2.ComponentSystemMap.Where(i => i.Key.StartsWith(group.Key));
+                for (int i = 0; i < groupEntries.Count(); i++)
                 {
-                    var kvp = l2s.ElementAt(i);
+                    var kvp = groupEntries.ElementAt(i);
                     if (kvp.Key.Length == 1)
                         continue;
                     // The parent is the key with its last character dropped. Example: B12 has
@@ -231,19 +231,19 @@ internal class CodeListExporter
         var encoding = Encoding.GetEncoding(1252);
         using (StreamWriter sw = new StreamWriter(path, false, encoding))
         {
-            var l1 = CodeItemQueries2.ClassificationMap.Where(i => i.Key.Length == 1);
+            var topLevel = CodeItemQueries2.ClassificationMap.Where(i => i.Key.Length == 1);
 
-            foreach (KeyValuePair<string, string> kvp in l1)
+            foreach (KeyValuePair<string, string> kvp in topLevel)
             {
                 sw.WriteLine($"{kvp.Key}{delimiter}{kvp.Value}");
             }
 
-            foreach (KeyValuePair<string, string> ikvp in l1)
+            foreach (KeyValuePair<string, string> group in topLevel)
             {
-                var l2s = CodeItemQueries2.ClassificationMap.Where(i => i.Key.StartsWith(ikvp.Key));
-                for (int i = 0; i < l2s.Count(); i++)
+                var groupEntries = CodeItemQueries2.ClassificationMap.Where(i => i.Key.StartsWith(group.Key));
+                for (int i = 0; i < groupEntries.Count(); i++)
                 {
-                    var kvp = l2s.ElementAt(i);
+                    var kvp = groupEntries.ElementAt(i);
                     if (kvp.Key.Length == 1)
                         continue;
                     var parent = kvp.Key.Remove(kvp.Key.Length - 1, 1);
@@ -267,19 +267,19 @@ internal class CodeListExporter
         var encoding = Encoding.GetEncoding(1252);
         using (StreamWriter sw = new StreamWriter(path, false, encoding))
         {
-            var l1 = CodeItemQueries2.ComponentSystemMap.Where(i => i.Key.Length == 1);
+            var topLevel = CodeItemQueries2.ComponentSystemMap.Where(i => i.Key.Length == 1);
 
-            foreach (KeyValuePair<string, string> kvp in l1)
+            foreach (KeyValuePair<string, string> kvp in topLevel)
             {
                 sw.WriteLine($"{kvp.Key}{delimiter}{kvp.Value}");
             }
 
-            foreach (KeyValuePair<string, string> ikvp in l1)
+            foreach (KeyValuePair<string, string> group in topLevel)
             {
-                var l2s = CodeItemQueries2.ComponentSystemMap.Where(i => i.Key.StartsWith(ikvp.Key));
-                for (int i = 0; i < l2s.Count(); i++)
+                var groupEntries = CodeItemQueries2.ComponentSystemMap.Where(i => i.Key.StartsWith(group.Key));
+                for (int i = 0; i < groupEntries.Count(); i++)
                 {
-                    var kvp = l2s.ElementAt(i);
+                    var kvp = groupEntries.ElementAt(i);
                     if (kvp.Key.Length == 1)
                         continue;
                     var parent = kvp.Key.Remove(kvp.Key.Length - 1, 1);
@@ -470,7 +470,7 @@ internal class CodeListExporter
     /// </summary>
     public void WriteSortedIntKeyFile(string source, string target, string projectName)
     {
-        var dictotary = new SortedDictionary<int, string>();
+        var entries = new SortedDictionary<int, string>();
         using (System.IO.StreamWriter file = new System.IO.StreamWriter(target))
         {
             file.WriteLine("<UserLevelComponent Name=\"" + projectName + "\">");
@@ -495,22 +495,22 @@ internal class CodeListExporter
                             if (fields.Count() < 2)
                                 continue;
 
-                            var num = fields[0].Trim();
+                            var numberText = fields[0].Trim();
                             // A non-integer first field throws here and that line is dropped by
                             // the inner catch.
-                            var key = Convert.ToInt32(num);
+                            var key = Convert.ToInt32(numberText);
                             var text = fields[1].Trim();
 
                             // Add throws on a repeated number, so the first occurrence wins and
                             // later ones are dropped.
-                            dictotary.Add(key, text);
+                            entries.Add(key, text);
 
                         }
                         catch { }
                         
 
                     }
-                    foreach (var item in dictotary)
+                    foreach (var item in entries)
                     {
                         var line = "<CodeStyle Num=\"" + item.Key.ToString() + "\" DataType=\"1\" Size=\"0\" Text=\"" + System.Security.SecurityElement.Escape(item.Value) + "\"></CodeStyle>";
                         file.WriteLine(line);
@@ -529,7 +529,7 @@ internal class CodeListExporter
     /// </summary>
     public void WriteMergedSortedIntKeyFile(string source, string target,string projectName)
     {
-        var dictotary = new SortedDictionary<int, string>();
+        var entries = new SortedDictionary<int, string>();
         using (System.IO.StreamWriter file = new System.IO.StreamWriter(target))
         {
             file.WriteLine("<UserLevelComponent Name=\"" + projectName + "\">");
@@ -553,11 +553,11 @@ internal class CodeListExporter
                             if (fields.Count() < 2)
                                 continue;
 
-                            var num = fields[0].Trim();
-                            var key = Convert.ToInt32(num);
+                            var numberText = fields[0].Trim();
+                            var key = Convert.ToInt32(numberText);
                             var text = fields[1].Trim();
 
-                            dictotary.Add(key, text);
+                            entries.Add(key, text);
 
                         }
                         catch { }
@@ -574,13 +574,13 @@ internal class CodeListExporter
                         // A map key that is not an integer throws to the outer catch, so no
                         // CodeStyle lines at all are written, though the closing tag still is.
                         var ikey = Convert.ToInt32(item.Key);
-                        if (!dictotary.ContainsKey(ikey))
-                            dictotary.Add(ikey, item.Value);
+                        if (!entries.ContainsKey(ikey))
+                            entries.Add(ikey, item.Value);
                         else
                             System.Diagnostics.Debug.WriteLine(item.Key + " nameykonflickt " + item.Value);
                     }
 
-                    foreach (var item in dictotary)
+                    foreach (var item in entries)
                     {
                         var line = "<CodeStyle Num=\"" + item.Key.ToString() + "\" DataType=\"1\" Size=\"0\" Text=\"" + System.Security.SecurityElement.Escape(item.Value) + "\"></CodeStyle>";
                         file.WriteLine(line);
