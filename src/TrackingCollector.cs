@@ -130,22 +130,22 @@ class TrackingCollector
     private Boolean IsExcluded(Element element, ElementType type)
     {
         // An element-level flag equal to 1 excludes the element whatever its type says.
-        Parameter param1 = element.LookupParameter(StringLookup.crr(215185));
-        if (param1 != null && param1.AsInteger() == 1) return true;
+        Parameter elementFlag = element.LookupParameter(StringLookup.crr(215185));
+        if (elementFlag != null && elementFlag.AsInteger() == 1) return true;
 
         if (type == null) return false;
 
         // The first type parameter name takes precedence; the second is only read when the first
         // is absent.
-        Parameter param2 = type.LookupParameter(StringLookup.crr(196770));
+        Parameter typeFlag = type.LookupParameter(StringLookup.crr(196770));
 
-        if (param2 == null)
+        if (typeFlag == null)
         {
-            param2 = type.LookupParameter(StringLookup.crr(215294));
+            typeFlag = type.LookupParameter(StringLookup.crr(215294));
         }
 
-        if (param2 == null) return false;
-        return param2.AsInteger() == 1;
+        if (typeFlag == null) return false;
+        return typeFlag.AsInteger() == 1;
     }
 
     /// <summary>
