@@ -643,9 +643,9 @@ namespace ObvoLia
         /// <summary>
         /// old name
         /// </summary>
-        public static bool DecomposeString(string text, out string s0, out string s1, out string s2)
+        public static bool DecomposeString(string text, out string first, out string second, out string rest)
         {
-            s0 = s1 = s2 = string.Empty;
+            first = second = rest = string.Empty;
 
             if (true)
             {
@@ -703,23 +703,23 @@ namespace ObvoLia
             if (splitAdjusted.Count == 0)
                 return false;
 
-            s0 = splitAdjusted[0];
+            first = splitAdjusted[0];
             if (splitAdjusted.Count() == 1)
                 return true;
 
-            s1 = splitAdjusted[1];
+            second = splitAdjusted[1];
             if (splitAdjusted.Count == 2)
                 return true;
 
-            // s2 is the rest of the text after the first place s1 occurs, so later separators stay
-            // in it. For example, "AB12.34.56" gives s0 "AB", s1 "12" and s2 "34.56".
-            int ic = text.IndexOf(s1)+ s1.Length;
-            s2 = text.Substring(ic);
+            // rest is the text after the first place second occurs, so later separators stay
+            // in it. For example, "AB12.34.56" gives first "AB", second "12" and rest "34.56".
+            int ic = text.IndexOf(second)+ second.Length;
+            rest = text.Substring(ic);
             // Only one separator is removed, and only when the rest does not already start with a
             // letter or digit.
-            if (!string.IsNullOrEmpty(s2) && !char.IsLetterOrDigit(s2[0]))
+            if (!string.IsNullOrEmpty(rest) && !char.IsLetterOrDigit(rest[0]))
             {
-                s2 = s2.Substring(1);  // Remove separator that is left behind. Only if next character is not letter or numeric.
+                rest = rest.Substring(1);  // Remove separator that is left behind. Only if next character is not letter or numeric.
             }
 
             return true;
@@ -728,9 +728,9 @@ namespace ObvoLia
         /// <summary>
         /// Decompose string text like -RA_015 20Z20-20_L400H400L0200FRS into new strings: TAGPREFIX ID КСС
         /// </summary>
-        public static bool DecomposeString(string text, out string s0, out string s1, out string s2, out string s3)
+        public static bool DecomposeString(string text, out string first, out string second, out string rest, out string fourth)
         {
-            s0 = s1 = s2 = s3 = string.Empty;
+            first = second = rest = fourth = string.Empty;
 
             if (true)
             {
@@ -777,21 +777,21 @@ namespace ObvoLia
             if (splitAdjusted.Count == 0)
                 return false;
 
-            s0 = splitAdjusted[0];
+            first = splitAdjusted[0];
             if (splitAdjusted.Count() == 1)
                 return true;
 
-            s1 = splitAdjusted[1];
+            second = splitAdjusted[1];
             if (splitAdjusted.Count == 2)
                 return true;
 
-            // s2 is the rest of the text after the first place s1 occurs, so later separators stay
-            // in it. For example, "AB12.34.56" gives s0 "AB", s1 "12" and s2 "34.56".
-            int ic = text.IndexOf(s1) + s1.Length;
-            s2 = text.Substring(ic);
-            if (!string.IsNullOrEmpty(s2) && !char.IsLetterOrDigit(s2[0]))
+            // rest is the text after the first place second occurs, so later separators stay
+            // in it. For example, "AB12.34.56" gives first "AB", second "12" and rest "34.56".
+            int ic = text.IndexOf(second) + second.Length;
+            rest = text.Substring(ic);
+            if (!string.IsNullOrEmpty(rest) && !char.IsLetterOrDigit(rest[0]))
             {
-                s2 = s2.Substring(1);  // Remove separator that is left behind. Only if next character is not letter or numeric.
+                rest = rest.Substring(1);  // Remove separator that is left behind. Only if next character is not letter or numeric.
             }
 
             return true;

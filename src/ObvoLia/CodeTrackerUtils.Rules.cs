@@ -14,9 +14,9 @@ namespace ObvoLia
         /// "2510.25.3" gives "2510", "25" and "3", where DecomposeString's first-occurrence search
         /// would find "25" inside "2510".
         /// </summary>
-        public static bool Decompose(string value, out string s0, out string s1, out string s2, out int count)
+        public static bool Decompose(string value, out string first, out string second, out string rest, out int count)
         {
-            s0 = s1 = s2 = string.Empty;
+            first = second = rest = string.Empty;
             count = 0;
             if (string.IsNullOrWhiteSpace(value))
             {
@@ -26,30 +26,30 @@ namespace ObvoLia
             bool result;
             if (GetNumericParts(value, out string text, out List<string> parts))
             {
-                s0 = parts[0];
+                first = parts[0];
                 if (parts.Count > 1)
                 {
-                    s1 = parts[1];
+                    second = parts[1];
                 }
                 if (parts.Count > 2)
                 {
                     // As in DecomposeString, the rest is the text after the second part, with one
                     // separator removed, so "2510.12.3.4" gives "2510", "12" and "3.4".
-                    int ic = text.IndexOf(s1, text.IndexOf(s0) + s0.Length) + s1.Length;
-                    s2 = text.Substring(ic);
-                    if (!string.IsNullOrEmpty(s2) && !char.IsLetterOrDigit(s2[0]))
+                    int ic = text.IndexOf(second, text.IndexOf(first) + first.Length) + second.Length;
+                    rest = text.Substring(ic);
+                    if (!string.IsNullOrEmpty(rest) && !char.IsLetterOrDigit(rest[0]))
                     {
-                        s2 = s2.Substring(1);
+                        rest = rest.Substring(1);
                     }
                 }
                 result = true;
             }
             else
             {
-                result = DecomposeString(value, out s0, out s1, out s2);
+                result = DecomposeString(value, out first, out second, out rest);
             }
 
-            count = new[] { s0, s1, s2 }.Count(t => !string.IsNullOrEmpty(t));
+            count = new[] { first, second, rest }.Count(t => !string.IsNullOrEmpty(t));
             return result;
         }
 
