@@ -574,11 +574,11 @@ namespace ObvoLia
             return false;
         }
 
-        public static bool MatchSystemPattern(string toTest, string matchPattern, out string s1, out string s2, out string s3)
+        public static bool MatchSystemPattern(string toTest, string matchPattern, out string first, out string second, out string third)
         {
-            s1 = string.Empty;
-            s2 = string.Empty;
-            s3 = string.Empty;
+            first = string.Empty;
+            second = string.Empty;
+            third = string.Empty;
 
             // An empty pattern falls back to one capital letter followed by capitals, digits, '-'
             // or '+'.
@@ -593,20 +593,20 @@ namespace ObvoLia
                 var r = m2.Value.Split('.');
                 if (r.Count() == 1)
                 {
-                    s1 = TrimTrailingDot(r[0]);
+                    first = TrimTrailingDot(r[0]);
                     return true;
                 }
                 if (r.Count() == 2)
                 {
-                    s1 = TrimTrailingDot(r[0]);
-                    s2 = TrimTrailingDot(r[1]);
+                    first = TrimTrailingDot(r[0]);
+                    second = TrimTrailingDot(r[1]);
                     return true;
                 }
                 if (r.Count() > 2)
                 {
-                    s1 = TrimTrailingDot(r[0]);
-                    s2 = TrimTrailingDot(r[1]);
-                    s3 = TrimTrailingDot(r[2]);
+                    first = TrimTrailingDot(r[0]);
+                    second = TrimTrailingDot(r[1]);
+                    third = TrimTrailingDot(r[2]);
                     return true;
                 }
             }
