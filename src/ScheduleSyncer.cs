@@ -139,6 +139,8 @@ internal partial class ScheduleSyncer
         }
 
         Dictionary<int, String> hKeys = new Dictionary<int, String>();
+        // The file column of each accepted header key, in the order of headerKeys.
+        int[] headerColumns = null;
 
         bool getHeaders = true;
 
@@ -188,6 +190,7 @@ internal partial class ScheduleSyncer
                         }
 
                         headerKeys = hKeys.Values.ToArray();
+                        headerColumns = hKeys.Keys.ToArray();
 
                         continue;
 
@@ -205,7 +208,7 @@ internal partial class ScheduleSyncer
                     String[] vals = new String[headerKeys.Length];
                     for (int i = 0; i < vals.Length; i++)
                     {
-                        vals[i] = fields[hKeys.Keys.ElementAt(i)].Trim();
+                        vals[i] = fields[headerColumns[i]].Trim();
                     }
 
                     CodeStructure codeStruct = GetCodeStructure(headerKeys, vals, projectLocation);

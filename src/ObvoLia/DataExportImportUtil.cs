@@ -223,6 +223,8 @@ namespace ObvoLia
 
 
             Dictionary<int, string> ColVal = new();
+            // The file column of each kept header, in the order of headers.
+            int[] columns = null;
 
             bool isFirstRow = true;
             using (TextFieldParser reader = new TextFieldParser($@"{path}"))
@@ -270,6 +272,7 @@ namespace ObvoLia
                                     return false;
                                 }
                                 headers = ColVal.Values.ToArray();
+                                columns = ColVal.Keys.ToArray();
                             }
                             else
                             {
@@ -281,7 +284,7 @@ namespace ObvoLia
                                 for (var i= 0; i < cItems.Length; i++)
                                 {
                                     // Slot i holds the file column kept for headers[i].
-                                    cItems[i] = lineItems[ColVal.Keys.ElementAt(i)].Trim();
+                                    cItems[i] = lineItems[columns[i]].Trim();
                                 }
                                 CodeStructure item = CreateValidItem(headers, cItems,refPriSysLocProject);
                                 data.Add(item);
