@@ -24,6 +24,11 @@ namespace ObvoLia.Tests
 		/// <summary>Posted, so that a message box it shows runs outside the timer's tick.</summary>
 		private static void Click(Form form, string name) => form.BeginInvoke((Action)(() => ((Button)form.Controls.Find(name, true).Single()).PerformClick()));
 
+		/// <summary>The cells of the electrical systems grid, row by row.</summary>
+		private static List<string[]> CircuitRows(Form form) =>
+			((DataGridView)form.Controls.Find("dgvCircuits", true).Single()).Rows.Cast<DataGridViewRow>()
+				.Select(r => r.Cells.Cast<DataGridViewCell>().Select(c => (string)c.Value).ToArray()).ToList();
+
 		private static void Select(TestModel model, params long[] ids) =>
 			model.UIApp.ActiveUIDocument.Selection.SetElementIds(ids.Select(i => new ElementId(i)).ToList());
 
@@ -98,8 +103,7 @@ namespace ObvoLia.Tests
 			List<string[]> rows = null;
 			model.Answer(new CmdUpdateElectricalSystems(), form =>
 			{
-				rows = ((DataGridView)form.Controls.Find("dgvCircuits", true).Single()).Rows.Cast<DataGridViewRow>()
-					.Select(r => r.Cells.Cast<DataGridViewCell>().Select(c => (string)c.Value).ToArray()).ToList();
+				rows = CircuitRows(form);
 				Click(form, "btnOk");
 			});
 			Assert.Equal(new[]
@@ -149,8 +153,7 @@ namespace ObvoLia.Tests
 			List<string[]> rows = null;
 			Assert.Equal(Result.Succeeded, model.Answer(new CmdUpdateElectricalSystems(), form =>
 			{
-				rows = ((DataGridView)form.Controls.Find("dgvCircuits", true).Single()).Rows.Cast<DataGridViewRow>()
-					.Select(r => r.Cells.Cast<DataGridViewCell>().Select(c => (string)c.Value).ToArray()).ToList();
+				rows = CircuitRows(form);
 				form.Close();
 			}));
 			Assert.Equal(new[] { new[] { "P1", "Circuit 1", "1", "1" }, new[] { "P1", "Circuit 2", "", "" } }, rows.Select(r => new[] { r[0], r[1], r[2], r[5] }));
