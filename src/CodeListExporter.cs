@@ -44,7 +44,7 @@ internal class CodeListExporter
         new ElementId((BuiltInCategory)(-2009037)),
         new ElementId((BuiltInCategory)(-2001268)),
         new ElementId((BuiltInCategory)(-2001265)),
-        new ElementId(BuiltInCategory.OST_FabricAreas),
+        new ElementId((BuiltInCategory)(-2009013)),
         new ElementId((BuiltInCategory)(-2001339)),
         new ElementId(BuiltInCategory.OST_Levels)
     };

@@ -97,8 +97,8 @@ namespace ObvoLia
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private ParameterData idRefCompClass = new ParameterData
         {
-            Name = LabelUtils.GetLabelFor(BuiltInParameter.OMNICLASS_CODE),
-            ParameterKey = ((int)BuiltInParameter.OMNICLASS_CODE).ToString(),
+            Name = LabelUtils.GetLabelFor((BuiltInParameter)(-1140422)),
+            ParameterKey = (-1140422).ToString(),
             Instance = false
         };
         /// <summary>

@@ -24,7 +24,7 @@ namespace ObvoLia
         /// Built-in parameters are addressed by their negative integer id cast to the enum, so
         /// these constants compare equal to the matching BuiltInParameter members.
         /// </summary>
-        private const BuiltInParameter CoarseScaleFillColorParameter = BuiltInParameter.COARSE_SCALE_FILL_PATTERN_COLOR;
+        private const BuiltInParameter CoarseScaleFillColorParameter = (BuiltInParameter)(-1001006);
         private const BuiltInParameter StructuralFlagParameter = (BuiltInParameter)(-1001596);
 
         /// <summary>

@@ -390,10 +390,10 @@ namespace ObvoLia
                 int basenameLength = eSys.BaseEquipment.Name.Length;
                 int prefixLength = 0;
                 int suffixLength = 0;
-                var prefixp = eSys.BaseEquipment.get_Parameter(BuiltInParameter.RBS_ELEC_CIRCUIT_PREFIX);
+                var prefixp = eSys.BaseEquipment.get_Parameter(unchecked((BuiltInParameter)(-1140086)));
                 if (GetNonEmptyParameterString(prefixp, out var prefix))
                     prefixLength = prefix.Length;
-                var suffix = eSys.BaseEquipment.get_Parameter(BuiltInParameter.RBS_ELEC_CIRCUIT_PREFIX_SEPARATOR);
+                var suffix = eSys.BaseEquipment.get_Parameter(unchecked((BuiltInParameter)(-1140085)));
                 if (GetNonEmptyParameterString(suffix, out var suf))
                     suffixLength = suf.Length;
 
@@ -483,10 +483,10 @@ namespace ObvoLia
                 int basenameLength = eSys.BaseEquipment.Name.Length;
                 int prefixLength = 0;
                 int suffixLength = 0;
-                var prefixp = eSys.BaseEquipment.get_Parameter(BuiltInParameter.RBS_ELEC_CIRCUIT_PREFIX);
+                var prefixp = eSys.BaseEquipment.get_Parameter(unchecked((BuiltInParameter)(-1140086)));
                 if (GetNonEmptyParameterString(prefixp, out var prfix))
                     prefixLength = prfix.Length;
-                var suffix = eSys.BaseEquipment.get_Parameter(BuiltInParameter.RBS_ELEC_CIRCUIT_PREFIX_SEPARATOR);
+                var suffix = eSys.BaseEquipment.get_Parameter(unchecked((BuiltInParameter)(-1140085)));
                 if (GetNonEmptyParameterString(suffix, out var suf))
                     suffixLength = suf.Length;
 

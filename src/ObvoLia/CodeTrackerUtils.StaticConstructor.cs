@@ -141,7 +141,7 @@ namespace ObvoLia
             // yields the number as text instead.
             ReadOnlySystemParameters = new List<string>()
             {
-                BuiltInParameter.RBS_SYSTEM_CLASSIFICATION_PARAM.ToString(),
+                ((BuiltInParameter)(-1140324)).ToString(),
                 BuiltInParameter.RBS_ELEC_CIRCUIT_NUMBER.ToString(),
                 BuiltInParameter.RBS_ELEC_PANEL_NAME.ToString()
             }

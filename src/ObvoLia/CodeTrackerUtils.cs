@@ -537,17 +537,17 @@ namespace ObvoLia
             list.Add(item);
             item = GetBuiltInData(BuiltInParameter.KEYNOTE_PARAM, instance: false, SpecTypeId.String.Text);
             list.Add(item);
-            item = GetBuiltInData(BuiltInParameter.ALL_MODEL_MODEL, instance: false, SpecTypeId.String.Text);
+            item = GetBuiltInData((BuiltInParameter)(-1010105), instance: false, SpecTypeId.String.Text);
             list.Add(item);
-            item = GetBuiltInData(BuiltInParameter.ALL_MODEL_DESCRIPTION, instance: false, SpecTypeId.String.Text);
+            item = GetBuiltInData((BuiltInParameter)(-1001405), instance: false, SpecTypeId.String.Text);
             list.Add(item);
-            item = GetBuiltInData(BuiltInParameter.ALL_MODEL_MANUFACTURER, instance: false, SpecTypeId.String.Text);
+            item = GetBuiltInData((BuiltInParameter)(-1010109), instance: false, SpecTypeId.String.Text);
             list.Add(item);
             item = GetBuiltInData(BuiltInParameter.ELEM_TYPE_PARAM, instance: false, SpecTypeId.String.Text);
             list.Add(item);
             item = GetBuiltInData(BuiltInParameter.ELEM_FAMILY_PARAM, instance: false, SpecTypeId.String.Text);
             list.Add(item);
-            item = GetBuiltInData(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS, instance: false, SpecTypeId.String.Text);
+            item = GetBuiltInData((BuiltInParameter)(-1010103), instance: false, SpecTypeId.String.Text);
             list.Add(item);
             return list;
         }

@@ -671,7 +671,7 @@ namespace ObvoLia
 				new Autodesk.Revit.DB.ElementId(-2009037L),
 				new Autodesk.Revit.DB.ElementId(-2001268L),
 				new Autodesk.Revit.DB.ElementId(-2001265L),
-				new Autodesk.Revit.DB.ElementId(Autodesk.Revit.DB.BuiltInCategory.OST_FabricAreas),
+				new Autodesk.Revit.DB.ElementId(-2009013L),
 				new Autodesk.Revit.DB.ElementId(-2001339L),
 				new Autodesk.Revit.DB.ElementId(Autodesk.Revit.DB.BuiltInCategory.OST_Levels)
 			};

@@ -511,8 +511,8 @@ namespace ObvoLia
                     {
                         IdRefPriSysClass = new ParameterData
                         {
-                            Name = LabelUtils.GetLabelFor(BuiltInParameter.RBS_ELEC_CIRCUIT_NAME),
-                            ParameterKey = ((int)BuiltInParameter.RBS_ELEC_CIRCUIT_NAME).ToString(),
+                            Name = LabelUtils.GetLabelFor((BuiltInParameter)(-1140104)),
+                            ParameterKey = (-1140104).ToString(),
                             Instance = true,
                         },
 
@@ -578,8 +578,8 @@ namespace ObvoLia
                 {
                     IdRefPriSysClass = new ParameterData
                     {
-                        Name = LabelUtils.GetLabelFor(BuiltInParameter.RBS_SYSTEM_NAME_PARAM),
-                        ParameterKey = ((int)BuiltInParameter.RBS_SYSTEM_NAME_PARAM).ToString(),
+                        Name = LabelUtils.GetLabelFor((BuiltInParameter)(-1140128)),
+                        ParameterKey = (-1140128).ToString(),
                         Instance = true,
                     },
 
@@ -604,8 +604,8 @@ namespace ObvoLia
 
                     IdRefCompClass = new ParameterData
                     {
-                        Name = LabelUtils.GetLabelFor(BuiltInParameter.OMNICLASS_CODE),
-                        ParameterKey = ((int)BuiltInParameter.OMNICLASS_CODE).ToString(),
+                        Name = LabelUtils.GetLabelFor((BuiltInParameter)(-1140422)),
+                        ParameterKey = (-1140422).ToString(),
                         Instance = false,
                     },
 
